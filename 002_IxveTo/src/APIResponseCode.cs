@@ -1,0 +1,18 @@
+using UnityEngine;
+using Best.HTTP;
+using UnityEngine.UI;
+using Newtonsoft;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// Values compared with the response_code field of server replies.
+/// </summary>
+internal class APIResponseCode
+{
+    public static string SUCCESS = "SUCCESS";
+    public static string SERVER_ERROR = "INTERNAL_SERVER_ERROR";
+    public static string DB_ERROR = "INVALID";
+    public static string NOT_FOUND = "NOT_FOUND";
+    public static string ALREADY_EXISTS = "ALREADY_EXISTS";
+}
