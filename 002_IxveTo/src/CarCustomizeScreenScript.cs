@@ -4,9 +4,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using DorrilixTrackStudio;
 using UnityEngine.SceneManagement;
-using WellaVik;
 
 /// <summary>
 /// Garage customise screen. Shows the chosen car, lists paint, rims, spoilers, tyres and sponsor

@@ -8,8 +8,6 @@ using System;
 using Unity.Mathematics;
 using Photon.Pun;
 using static CarPreviewManager;
-using Photon.Pun.UtilityScripts;
-using UnityEngine.UI.Extensions;
 using static GameData;
 using Newtonsoft.Json;
 using Best.HTTP;

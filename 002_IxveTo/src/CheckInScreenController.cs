@@ -1,8 +1,5 @@
-using HTTP;
 using Photon.Pun;
 using Photon.Realtime;
-using Recaptcha.Scripts.Web.Picture.Tournament;
-using Recaptcha.Scripts.Web.Picture.Tournament.Track;
 using System;
 using System.Collections;
 using System.Collections.Generic;

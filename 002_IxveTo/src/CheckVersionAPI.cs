@@ -1,6 +1,5 @@
 using Best.HTTP;
 using Best.HTTP.Request.Upload;
-using Best.HTTP.Shared.Streams;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

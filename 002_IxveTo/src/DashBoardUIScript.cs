@@ -1,16 +1,12 @@
-using Best.HTTP.Shared.Extensions;
-using NativeGalleryNamespace;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using static GameManagerScript;
 using static GameSessionManager;
 
 public class DashBoardUIScript : MonoBehaviour

@@ -1,4 +1,3 @@
-using UnityCommunityPackage;
 using Best.HTTP;
 using Best.HTTP.Request;
 using Newtonsoft.Json;
@@ -7,7 +6,6 @@ using SixLabors.ImageSharp.PixelFormats;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using static ScreenController;
 using SixLabors.ImageSharp.Processing;
 
 /// <summary>

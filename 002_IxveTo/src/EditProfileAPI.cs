@@ -3,10 +3,7 @@ using Best.HTTP;
 using Best.HTTP.Request.Upload;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Photon.Pun.Demo.PunBasics;
-using Photon.Pun.Demo.Cockpit;
 
-using DorrilixTrackStudio;
 using UnityEngine;
 
 /// <summary>

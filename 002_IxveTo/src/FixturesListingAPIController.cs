@@ -1,16 +1,11 @@
 using System;
 using System.IO;
 using Best.HTTP;
-using Best.HTTP.JSON.LitJson;
 using Best.HTTP.Request.Upload; // For JsonDataUpload
 using Best.HTTP.Request.Upload.Forms;
-using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Photon.Pun.Demo.PunBasics;
-using Photon.Pun.Demo.Cockpit;
 
-using DorrilixTrackStudio;
 using UnityEngine;
 
 /// <summary>

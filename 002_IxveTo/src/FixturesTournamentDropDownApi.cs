@@ -2,10 +2,7 @@ using System;
 using Best.HTTP;
 using Best.HTTP.Request.Upload;
 using Newtonsoft.Json;
-using Photon.Pun.Demo.PunBasics;
-using Photon.Pun.Demo.Cockpit;
 
-using DorrilixTrackStudio;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Best.HTTP;
-using Best.HTTP.JSON;
 using Best.HTTP.Request.Upload.Forms;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

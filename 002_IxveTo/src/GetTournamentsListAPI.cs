@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using Best.HTTP;
-using EasyUI.Dialogs;
 using TMPro;
 using Newtonsoft.Json;
 using UnityEngine.UI;

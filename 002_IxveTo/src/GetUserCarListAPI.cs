@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Best.HTTP;
 using Best.HTTP.Request.Upload.Forms;
-using EasyUI.Dialogs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

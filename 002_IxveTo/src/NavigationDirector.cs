@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UnityEngine.SocialPlatforms.Impl;
-using static TMPro.SpriteAssetUtilities.TexturePacker_JsonArray;
 using System.Collections;
 using System.Linq;
 

@@ -1,9 +1,7 @@
-using CSV;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static TournamentListAPI;
 
 /// <summary>
 /// Controls the Notification Listing Screen.

@@ -1,5 +1,4 @@
 using Best.HTTP;
-using Best.HTTP.Forms;
 using Best.HTTP.Request.Upload;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Best.HTTP;
-using Best.HTTP.Forms;
 using Best.HTTP.Request.Upload;
 using System;
 using Newtonsoft.Json;

@@ -1,11 +1,9 @@
 using UnityEngine;
 using Best.HTTP;
-using Best.HTTP.Forms;
 using Best.HTTP.Request.Upload;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RTS_Cam;
 /// <summary>
 /// Field names are the JSON keys sent for the match and tournament ids.
 /// </summary>

@@ -1,12 +1,9 @@
 using Best.HTTP;
-using Best.HTTP.Hosts.Connections;
 using Best.HTTP.Request.Upload.Forms;
 using Newtonsoft.Json.Linq;
 using System;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.UI;
-using static CarBrandSelectionScreenAPI;
 
 /// <summary>
 /// Fetches the player's recent race opponents and hands them to the listing UI, with its own

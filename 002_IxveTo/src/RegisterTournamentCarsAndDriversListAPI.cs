@@ -1,12 +1,9 @@
 using Best.HTTP;
-using Best.HTTP.Hosts.Connections;
 using Best.HTTP.Request.Upload.Forms;
 using Newtonsoft.Json.Linq;
 using System;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.UI;
-using static CarBrandSelectionScreenAPI;
 
 /// <summary>
 /// Loads the player's cars and drivers for a tournament and passes them to the register popup.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static DownloadAssetManager;
 
 /// <summary>
 /// Screen for one tournament. It re-fetches details on every enable, then re-evaluates the

@@ -4,9 +4,6 @@ using UnityEngine.EventSystems;
 using TMPro;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using com.cyborgAssets.inspectorButtonPro;
-using UnityEngine.Android;
-using UnityEngine.TextCore.LowLevel;
 using GameData;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Best.HTTP.JSON;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Best.HTTP;
 using Best.HTTP.Request.Upload.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ChatSystem;
 
 /// <summary>
 /// Saves the chosen driver to the profile endpoint, then sends the player to the screen picked by

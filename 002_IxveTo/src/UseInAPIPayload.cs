@@ -10,14 +10,11 @@ using Newtonsoft.Json;
 using UnityEngine.Networking;
 using Newtonsoft.Json.Linq;
 using static NavigationDirector;
-using static UnityEngine.Rendering.DebugUI;
 using System.Net.NetworkInformation;
 using static GameData;
-using static SampleClasses;
 using Best.HTTP.Request.Upload.Forms;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using ChatSystem;
 using UnityEngine.Rendering.Universal;
 
 /// <summary>

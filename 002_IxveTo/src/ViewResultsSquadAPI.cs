@@ -1,6 +1,5 @@
 using Best.HTTP;
 using UnityEngine;
-using static UnityEngine.Rendering.DebugUI;
 using static GameData;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

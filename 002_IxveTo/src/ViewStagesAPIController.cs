@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Best.HTTP;
-using Best.HTTP.Response;
 using Best.HTTP.Request.Upload;
 using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using System;
 using Best.HTTP;
 using Best.HTTP.Request.Upload.Forms;
-using Best.HTTP.Response;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,10 +1,5 @@
 using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.StructWrapping;
-using MagicPigGames;
-using NativeGalleryNamespace;
-using Photon;
 using Photon.Pun;
-using Photon.Pun.Demo.PunBasics;
 using Photon.Realtime;
 using System;
 using System.Collections;
@@ -13,7 +8,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.XR;
 
 namespace IxveTo
 {

@@ -8,12 +8,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DorrilixTrackStudio;
-using static UnityEngine.Rendering.DebugUI;
 using Photon.Pun;
 using ExitGames.Client.Photon;
 using Photon.Realtime;
-using static LocalNotificationManager;
 
 namespace IxveTo
 {

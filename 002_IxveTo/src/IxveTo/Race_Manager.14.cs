@@ -11,9 +11,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine.UI;
 using System.Linq;
 using TMPro;
-using Cinemachine;
-using UnityEngine.Rendering.VirtualTexturing;
-using GameLibrary.MyApisUpManager;
 using UnityEngine.Video;
 using Newtonsoft.Json.Serialization;
 

@@ -7,15 +7,11 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Playables;
 using System.Runtime.CompilerServices;
 using Best.HTTP;
 using System;
 using UnityEngine.Networking;
-using static API_Script;
-using static Session_Manager;
 using ExitGames.Client.Photon;
-using static Race_Chat_Manager;
 using Unity.Cinemachine;
 namespace IxveTo
 {

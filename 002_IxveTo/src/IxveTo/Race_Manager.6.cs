@@ -2,9 +2,7 @@ using Best.HTTP;
 using ExitGames.Client.Photon;
 using Newtonsoft.Json;
 using Photon.Pun;
-using Photon.Pun.UtilityScripts;
 using Photon.Realtime;
-using DorrilixTrack;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +10,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
-using UnityEngine.Scripting;
 using UnityEngine.SceneManagement;
 namespace IxveTo
 {

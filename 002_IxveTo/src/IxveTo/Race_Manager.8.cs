@@ -4,19 +4,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
-using SolsaNorUI.Garage.PopSetting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Unity.Cinemachine;
-using Photon.Chat;
 using Photon.Pun;
-using Photon.Pun.UtilityScripts;
 using Photon.Realtime;
-using SolsaNorUI.SpectatorOption;
-using Serializables;
-using static DynamicKnockOutGameControler;
 using Random = UnityEngine.Random;
 
 namespace IxveTo

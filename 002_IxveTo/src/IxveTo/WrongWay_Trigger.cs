@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.UI;
-using static IxveTo.CarSpawn_Manager;
 using UnityEngine.Rendering;
 using Photon.Pun;
 
