@@ -7,13 +7,13 @@
 // the default seed is seed.json beside the program.
 using System;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace GameServer
@@ -46,9 +46,11 @@ namespace GameServer
                 : State.LastOtp.TryGetValue(phoneEmailOrUserId.ToLowerInvariant(), out otp) ? otp : null;
         }
 
-        public static async Task<GameServerHost> StartAsync(int port = 0, string seedPath = null)
+        /// <summary>Starts the server. <paramref name="configure"/> may change the seed before the server
+        /// uses it (e.g. move a match's start_at, State.Iso(DateTime.UtcNow.AddSeconds(30))).</summary>
+        public static async Task<GameServerHost> StartAsync(int port = 0, string seedPath = null, Action<Seed> configure = null)
         {
-            GameServerHost host = Build(port, seedPath);
+            GameServerHost host = Build(port, seedPath, configure);
             await host._app.StartAsync();
             string address = host._app.Services.GetService(typeof(IServer)) is IServer server
                 ? server.Features.Get<IServerAddressesFeature>()?.Addresses.FirstOrDefault() : null;
@@ -59,15 +61,18 @@ namespace GameServer
 
         public Task StopAsync() => _app.StopAsync();
 
+        /// <summary>Completes when the host is asked to stop (Ctrl+C, SIGTERM or StopAsync).</summary>
+        public Task WaitForShutdownAsync() => _app.WaitForShutdownAsync();
+
         public async ValueTask DisposeAsync()
         {
             await _app.StopAsync();
             await _app.DisposeAsync();
         }
 
-        private static GameServerHost Build(int port, string seedPath)
+        private static GameServerHost Build(int port, string seedPath, Action<Seed> configure)
         {
-            State state = State.Load(string.IsNullOrEmpty(seedPath) ? State.DefaultSeedPath : seedPath);
+            State state = State.Load(string.IsNullOrEmpty(seedPath) ? State.DefaultSeedPath : seedPath, configure);
 
             WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
@@ -137,10 +142,7 @@ namespace GameServer
             }
 
             await using GameServerHost host = await GameServerHost.StartAsync(port, seed);
-            var stop = new TaskCompletionSource();
-            Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-            AppDomain.CurrentDomain.ProcessExit += (_, _) => stop.TrySetResult();
-            await stop.Task;
+            await host.WaitForShutdownAsync();
             return 0;
         }
     }

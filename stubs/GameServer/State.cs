@@ -41,18 +41,24 @@ namespace GameServer
                 p.access_token ??= NewId("tok");
                 if (string.IsNullOrEmpty(p.display_id)) p.display_id = NewDisplayId();
             }
+            foreach (var (t, _, m) in AllMatches())
+            {
+                foreach (Entry e in m.entries.Where(e => string.IsNullOrEmpty(e.otp_code))) e.otp_code = NewOtp();
+                Standings.Rank(t, m);
+            }
         }
 
         public static string DefaultSeedPath => Path.Combine(AppContext.BaseDirectory, "seed.json");
 
         /// <summary>Reads a seed file. Strings "now", "now+5m", "now-2d+3h" (s, m, h, d) become UTC times
         /// counted from the moment the server starts, so a seeded match is always open at start-up.</summary>
-        public static State Load(string path)
+        public static State Load(string path, Action<Seed> configure = null)
         {
             DateTime now = DateTime.UtcNow;
-            JToken root = JToken.Parse(File.ReadAllText(path));
+            JToken root = Wire.Parse(File.ReadAllText(path));
             ResolveRelativeTimes(root, now);
             Seed seed = root.ToObject<Seed>() ?? new Seed();
+            configure?.Invoke(seed);
             return new State(seed, now);
         }
 

@@ -102,6 +102,13 @@ namespace GameServer
 
         public static JToken ToJson(object value) => value is JToken t ? t : JToken.FromObject(value, Serializer);
 
+        /// <summary>Parses JSON keeping date-like strings as the text that was sent.</summary>
+        public static JToken Parse(string text)
+        {
+            using var reader = new JsonTextReader(new StringReader(text)) { DateParseHandling = DateParseHandling.None };
+            return JToken.ReadFrom(reader);
+        }
+
         // ------------------------------------------------------------------ routes
 
         public delegate Reply Handler(Call call);
@@ -147,7 +154,7 @@ namespace GameServer
 
             if (aes && !text.StartsWith("{")) text = Decrypt(text);
             if (text.StartsWith("{"))
-                foreach (var p in JObject.Parse(text).Properties()) call.Body[p.Name] = p.Value;
+                foreach (var p in ((JObject)Parse(text)).Properties()) call.Body[p.Name] = p.Value;
         }
 
         private static async Task Write(HttpContext http, Call call, Reply reply)
