@@ -251,13 +251,20 @@ namespace GameServer
             foreach (var group in EntriesOf(p.id).GroupBy(x => x.t.id))
             {
                 var next = group
-                    .Where(x => MatchStatus(x.m) == "scheduled" || MatchStatus(x.m) == "live")
+                    .Where(x => (MatchStatus(x.m) == "scheduled" || MatchStatus(x.m) == "live") && !PlayedOut(x.s, x.m, x.e))
                     .OrderBy(x => ParseTime(x.m.start_at))
                     .FirstOrDefault();
                 if (next.m != null) list.Add(next);
             }
-            return list;
+            return list.OrderBy(x => ParseTime(x.Item3.start_at)).ToList();
         }
+
+        /// <summary>True when the player has nothing left to play in the match: a result in a race, or
+        /// no attempts left in a window or time-trial round.</summary>
+        public static bool PlayedOut(Stage s, Match m, Entry e) =>
+            s.type == "window" || s.type == "time_trial"
+                ? !m.unlimited_attempts && e.attempts.Count(a => a.status == "completed") >= m.no_of_attempts
+                : Standings.HasResult(e);
 
         public Entry EntryOf(Match m, string playerId) => m.entries.FirstOrDefault(e => e.player_id == playerId);
 
