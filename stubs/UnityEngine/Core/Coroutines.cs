@@ -49,7 +49,7 @@ namespace UnityEngine
             get
             {
                 if (m_WaitUntil < 0) m_WaitUntil = Time.s_RealTime + waitTime;
-                bool wait = Time.s_RealTime < m_WaitUntil - 1e-9;
+                bool wait = Time.s_RealTime < m_WaitUntil - 1e-5;
                 if (!wait) m_WaitUntil = -1;
                 return wait;
             }
@@ -222,7 +222,7 @@ namespace UnityEngine.StandIn
                         switch (co.m_Wait)
                         {
                             case Wait.NextFrame: resume = true; break;
-                            case Wait.Seconds: resume = Time.s_Time + 1e-9 >= co.m_WaitUntil; break;
+                            case Wait.Seconds: resume = Time.s_Time + 1e-5 >= co.m_WaitUntil; break;
                             case Wait.AsyncOp: resume = ((AsyncOperation)co.m_WaitObj).isDone; break;
                             case Wait.Coroutine: resume = ((Coroutine)co.m_WaitObj).m_Done; break;
                         }

@@ -439,7 +439,7 @@ namespace UnityEngine.StandIn
         internal static void ProcessDestroys()
         {
             for (int i = s_TimedDestroys.Count - 1; i >= 0; i--)
-                if (s_TimedDestroys[i].time <= Time.s_Time + 1e-9)
+                if (s_TimedDestroys[i].time <= Time.s_Time + 1e-5)
                 {
                     var o = s_TimedDestroys[i].obj;
                     s_TimedDestroys.RemoveAt(i);
@@ -627,7 +627,7 @@ namespace UnityEngine.StandIn
                 if (mb.m_Destroyed || mb.m_Invokes == null || mb.m_Invokes.Count == 0) { s_Invokers.Remove(mb); continue; }
                 foreach (var e in mb.m_Invokes.ToArray())
                 {
-                    if (e.time > Time.s_Time + 1e-9 || !mb.m_Invokes.Contains(e)) continue;
+                    if (e.time > Time.s_Time + 1e-5 || !mb.m_Invokes.Contains(e)) continue;
                     if (e.repeat > 0f) e.time += e.repeat; else mb.m_Invokes.Remove(e);
                     var mi = FindMethod(mb.GetType(), e.method, 0);
                     if (mi == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + e.method + " couldn't be called."); mb.m_Invokes.Remove(e); continue; }
