@@ -1,0 +1,20 @@
+// Stands in for Unity's UnityEngine.TouchScreenKeyboardType, the keyboard kind an input field asks for.
+// Placed here by the unity-ui helper because TMP_InputField.keyboardType needs it; it belongs beside TouchScreenKeyboard in Core.
+namespace UnityEngine
+{
+    public enum TouchScreenKeyboardType
+    {
+        Default = 0,
+        ASCIICapable = 1,
+        NumbersAndPunctuation = 2,
+        URL = 3,
+        NumberPad = 4,
+        PhonePad = 5,
+        NamePhonePad = 6,
+        EmailAddress = 7,
+        Social = 9,
+        Search = 10,
+        DecimalPad = 11,
+        OneTimeCode = 12,
+    }
+}
