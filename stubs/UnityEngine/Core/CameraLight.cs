@@ -237,11 +237,23 @@ namespace UnityEngine
         public bool useBoundingSphereOverride { get; set; }
         public Vector4 boundingSphereOverride { get; set; }
         public bool useViewFrustumForShadowCasterCull { get; set; } = true;
+        public LightBakingOutput bakingOutput { get; set; } = new LightBakingOutput { lightmapBakeType = LightmapBakeType.Realtime, isBaked = false, probeOcclusionLightIndex = -1, occlusionMaskChannel = -1 };
         public void Reset() { }
         public static Light[] GetLights(LightType type, int layer) => Object.FindObjectsByType<Light>(FindObjectsSortMode.None).Where(l => l.type == type).ToArray();
     }
 
     public sealed class Flare : Object { }
+
+    public enum MixedLightingMode { IndirectOnly = 0, Shadowmask = 2, Subtractive = 1 }
+
+    public struct LightBakingOutput
+    {
+        public int probeOcclusionLightIndex;
+        public int occlusionMaskChannel;
+        public LightmapBakeType lightmapBakeType;
+        public MixedLightingMode mixedLightingMode;
+        public bool isBaked;
+    }
 
     public struct Resolution
     {
