@@ -126,7 +126,7 @@ namespace UnityEngine
             var e = new Event { type = EventType.Repaint, mousePosition = Input.mousePosition };
             foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
             {
-                if (key == KeyCode.None || !Input.GetKeyDown(key)) continue;
+                if (key == KeyCode.None || key.ToString().StartsWith("Mouse") || key.ToString().StartsWith("Joystick") || !Input.GetKeyDown(key)) continue;
                 e.type = EventType.KeyDown;
                 e.keyCode = key;
                 break;
