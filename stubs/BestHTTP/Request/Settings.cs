@@ -1,0 +1,27 @@
+// Stands in for Best HTTP v3's per-request settings (namespace Best.HTTP.Request.Settings).
+using System;
+using System.IO;
+
+namespace Best.HTTP.Request.Settings
+{
+    public sealed class UploadSettings
+    {
+        /// The request body: a JSonDataStream, a MultipartFormDataStream, or any stream sent as is from its position.
+        public Stream UploadStream { get; set; }
+
+        /// The stream is disposed once its bytes are read for sending.
+        public bool DisposeStream { get; set; } = true;
+    }
+
+    public sealed class DownloadSettings
+    {
+        /// Kept as a value: the replacement keeps no response cache.
+        public bool DisableCache { get; set; }
+    }
+
+    public sealed class TimeoutSettings
+    {
+        /// The whole request, connect to last byte; past it the request ends as TimedOut.
+        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
+    }
+}
