@@ -74,8 +74,8 @@ namespace Best.HTTP
         public static HTTPRequest CreatePut(string url, OnRequestFinishedDelegate callback = null)
             => new HTTPRequest(new Uri(url), HTTPMethods.Put, callback);
 
-        public Uri Uri { get; }
-        public HTTPMethods MethodType { get; }
+        internal Uri Uri { get; }
+        internal HTTPMethods MethodType { get; }
         public HTTPRequestStates State => state;
         public Exception Exception { get; private set; }
         public UploadSettings UploadSettings { get; } = new UploadSettings();
@@ -152,7 +152,7 @@ namespace Best.HTTP
                     body = copy.ToArray();
                 }
             }
-            if (upload != null && UploadSettings.DisposeStream)
+            if (upload != null)
                 upload.Dispose();
             if (body == null && MethodType != HTTPMethods.Get)
                 body = Array.Empty<byte>();

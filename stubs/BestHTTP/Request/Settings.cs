@@ -6,11 +6,9 @@ namespace Best.HTTP.Request.Settings
 {
     public sealed class UploadSettings
     {
-        /// The request body: a JSonDataStream, a MultipartFormDataStream, or any stream sent as is from its position.
+        /// The request body: a JSonDataStream, a MultipartFormDataStream, or any stream sent as is from its
+        /// position. It is disposed once its bytes are read for sending.
         public Stream UploadStream { get; set; }
-
-        /// The stream is disposed once its bytes are read for sending.
-        public bool DisposeStream { get; set; } = true;
     }
 
     public sealed class DownloadSettings
