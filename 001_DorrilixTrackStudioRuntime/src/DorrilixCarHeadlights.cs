@@ -54,9 +54,9 @@ namespace Dorrilix.TrackStudio.Runtime
             // No weather manager means headlights stay off unless alwaysOn is set.
             if (_weather == null) return false;
             var t = _weather.timeOfDay;
-            return t == DorrilixTimeOfDay.EveningWarm
+            return t == DorrilixTimeOfDay.Evening || t == DorrilixTimeOfDay.Sunset
                 || t == DorrilixTimeOfDay.Night
-                || t == DorrilixTimeOfDay.Fog;
+                || _weather.weather == DorrilixWeatherType.Fog;
         }
     }
 }

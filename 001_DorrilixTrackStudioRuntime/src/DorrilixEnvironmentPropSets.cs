@@ -4,7 +4,6 @@ using UnityEngine;
 namespace Dorrilix.TrackStudio.Runtime
 {
     // Zestawy rekwizytów zależne od środowiska, budowane z prymitywów wzdłuż toru.
-    // Vinyl nie dostaje żadnego zestawu.
     public static class DorrilixEnvironmentPropSets
     {
         public static void Build(DorrilixGenerationContext ctx, DorrilixMaterialLibrary lib)
@@ -29,10 +28,9 @@ namespace Dorrilix.TrackStudio.Runtime
                 case DorrilixEnvironmentType.Coastal:     BuildCoastal(ctx, lib, set.transform, density); break;
                 case DorrilixEnvironmentType.Mountain:    BuildMountain(ctx, lib, set.transform, density); break;
                 case DorrilixEnvironmentType.NightCircuit: BuildNight(ctx, lib, set.transform, density); break;
-                case DorrilixEnvironmentType.Vinyl:       break;
             }
 
-            // Every environment builder can skip all of its placements (Vinyl adds none at all),
+            // Every environment builder can skip all of its placements,
             // so an empty holder is destroyed rather than left in the hierarchy. DestroyImmediate
             // is used because this builds scene content outside a frame loop, where a deferred
             // Destroy would leave the empty object in place for the rest of the build.

@@ -32,7 +32,7 @@ namespace Dorrilix.TrackStudio.Runtime
                 DorrilixTrackPathPoint pt = pts[i];
                 // Every non-straight, non-pit point gets a pair of kerbs on both sides, so spacing
                 // follows path point density.
-                if (pt.segmentType == DorrilixSegmentType.Straight || pt.segmentType == DorrilixSegmentType.PitLane) continue;
+                if (pt.segmentType == DorrilixSegmentType.Straight || pt.segmentType == DorrilixSegmentType.StartFinishStraight) continue;
 
                 Vector3 right = pt.Right;
                 float width = pt.width * 0.5f;

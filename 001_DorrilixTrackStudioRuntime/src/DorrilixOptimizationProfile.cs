@@ -46,7 +46,7 @@ namespace Dorrilix.TrackStudio.Runtime
         /// Builds an in-memory profile that is not saved as an asset; callers that keep it must
         /// store or destroy it.
         /// </summary>
-        public static DorrilixOptimizationProfile CreateDefault(DorrilixOptimizationTarget target)
+        public static DorrilixOptimizationProfile CreateDefault(DorrilixOptimizationTarget target = DorrilixOptimizationTarget.Balanced)
         {
             var profile = CreateInstance<DorrilixOptimizationProfile>();
             profile.target = target;

@@ -37,7 +37,7 @@ namespace Dorrilix.TrackStudio.Runtime
                 right.Add(pt.position + inward * ox + Vector3.up * 0.03f);
             }
 
-            var mesh = DorrilixMeshUtility.BuildRibbon(left, right, closed: false, vCoordRepeats: 8f, assetName: "Dorrilix_PitLane");
+            var mesh = DorrilixMeshUtility.BuildRibbon(left, right, closed: false, uvTilingPerMeter: 8f, meshName: "Dorrilix_PitLane");
             var surface = new GameObject("PitLaneSurface");
             surface.transform.SetParent(group, false);
             var mf = surface.AddComponent<MeshFilter>(); mf.sharedMesh = mesh;
@@ -64,7 +64,7 @@ namespace Dorrilix.TrackStudio.Runtime
         {
             var list = new List<int>();
             for (int i = 0; i < path.Count; i++)
-                if (path[i].segmentType == DorrilixSegmentType.StartFinish) list.Add(i);
+                if (path[i].segmentType == DorrilixSegmentType.StartFinishStraight) list.Add(i);
             return list;
         }
     }

@@ -8,8 +8,8 @@ namespace Dorrilix.TrackStudio.Runtime
     {
         public static void SetQuality(DorrilixOptimizationTarget target)
         {
-            int newSize = target == DorrilixOptimizationTarget.QuestMobile ? 128 : 256;
-            int newAerialSize = target == DorrilixOptimizationTarget.QuestMobile ? 256 : 512;
+            int newSize = target == DorrilixOptimizationTarget.Mobile ? 128 : 256;
+            int newAerialSize = target == DorrilixOptimizationTarget.Mobile ? 256 : 512;
 
             // Only clears when a size actually changes, so calling this repeatedly with the same
             // target keeps the cache.

@@ -45,8 +45,8 @@ namespace Dorrilix.TrackStudio.Runtime
         public static void ApplySunShadows(Light sun)
         {
             if (sun == null) return;
-            // Bands are compared by order, so every band at or below Mobile loses shadows.
-            sun.shadows = DorrilixGraphicsQuality.GetBand() <= DorrilixFidelityBand.Mobile
+            // Bands are compared by order, so every band at or below Low (mobile) loses shadows.
+            sun.shadows = DorrilixGraphicsQuality.GetBand() <= GraphicsQualityBand.Low
                 ? LightShadows.None
                 : LightShadows.Soft;
         }
@@ -67,7 +67,7 @@ namespace Dorrilix.TrackStudio.Runtime
                 return;
             }
 
-            if (DorrilixGraphicsQuality.GetBand() <= DorrilixFidelityBand.Mobile)
+            if (DorrilixGraphicsQuality.GetBand() <= GraphicsQualityBand.Low)
             {
                 RenderSettings.ambientMode = UnityEngine.Rendering.AmbientMode.Flat;
                 RenderSettings.ambientLight = ambient;

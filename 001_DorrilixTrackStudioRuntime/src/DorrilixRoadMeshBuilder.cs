@@ -49,7 +49,7 @@ namespace Dorrilix.TrackStudio.Runtime
             DorrilixGeneratedProp.Tag(go, DorrilixReplacementCategory.RoadMaterial, true);
 
             DorrilixSurfaceType surface = DorrilixRoadMaterialBuilder.IsWetWeather(ctx.Settings.weather)
-                ? DorrilixSurfaceType.Wet : DorrilixSurfaceType.Asphalt;
+                ? DorrilixSurfaceType.WetAsphalt : DorrilixSurfaceType.Asphalt;
             // Colliders are added under the road surface object, not under the group.
             AddSegmentColliders(go.transform, path, surface);
 

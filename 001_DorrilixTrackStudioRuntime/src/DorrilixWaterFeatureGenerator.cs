@@ -32,7 +32,7 @@ namespace Dorrilix.TrackStudio.Runtime
             var waterTex = DorrilixProceduralTextureFactory.Water(tint);
             var water = DorrilixMaterialFactory.CreateWater("Dorrilix_Water", tint, waterTex, 3f, 0.92f);
             var shoreMat = ShoreMaterial(lib, s.environment);
-            var foamMat = DorrilixMaterialFactory.CreateLit("Dorrilix_WaterFoam", new Color(0.92f, 0.96f, 0.98f), 0.35f, 0f, emission: true);
+            var foamMat = DorrilixMaterialFactory.CreateLit("Dorrilix_WaterFoam", new Color(0.92f, 0.96f, 0.98f), 0.35f, 0f, gpuInstancing: true);
 
             Transform env = ctx.GetGroup("20_Environment");
             var root = new GameObject("Water");
@@ -93,7 +93,7 @@ namespace Dorrilix.TrackStudio.Runtime
                 BuildWaterfalls(ctx, root.transform, lib, waterY, shoreY, water, foamMat, shoreMat, bodyCentres);
 
             // ---------- reflection probes near the big bodies ----------
-            if (s.waterReflectionProbes && s.optimizationTarget != DorrilixOptimizationTarget.Preview && bodyCentres.Count > 0)
+            if (s.waterReflectionProbes && s.optimizationTarget != DorrilixOptimizationTarget.Mobile && bodyCentres.Count > 0)
                 AddReflectionProbes(root.transform, bodyCentres, centre, radius);
 
             // When every feature was skipped or rejected, the empty Water object is removed so no
