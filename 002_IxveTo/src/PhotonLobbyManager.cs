@@ -25,9 +25,9 @@ public class PhotonLobbyManager : MonoBehaviourPunCallbacks
 
     private void Start()
     {
-        // The longer timeouts are applied only when the current mode is RaceMode.Offline; other
+        // The longer timeouts are applied only when the current mode is GameMode.Offline; other
         // modes keep Photon's defaults.
-        if (GameSessionManager.Instance.currentGameMode == RaceMode.Offline)
+        if (GameSessionManager.Instance.currentGameMode == GameMode.Offline)
         {
             Application.runInBackground = true;
             // 60000 ms gives 60 seconds before the peer is treated as lost, so short stalls or

@@ -83,7 +83,7 @@ public class ShowroomManager : MonoBehaviour
         {
             CutsceneAudioManager.Instance.PlayLoadingScreenMusic();
         }
-        GameplayType gameplayType = GameSessionManager.Instance.currentGameMode;
+        GameMode gameplayType = GameSessionManager.Instance.currentGameMode;
         // The flag picks which root is shown and is reset straight after, so only the first run
         // after it is set shows the cutscene root.
         if (CONTROLLER.isInShowroom)

@@ -75,7 +75,7 @@ public class SpectatorQualifiersScript : MonoBehaviour
         yield return new WaitForSecondsRealtime(3f);
 
 
-        if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.Multi){
+        if (GameSessionManager.Instance.currentGameMode == GameMode.Compete){
 
             Debug.Log("[QUIT] Success! Leaving Room.");
 

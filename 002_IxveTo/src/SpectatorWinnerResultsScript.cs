@@ -70,7 +70,7 @@ public class SpectatorWinnerResultsScript : MonoBehaviour
         yield return StartCoroutine(FullMemoryCleanup());
         // Realtime wait, so a paused Time.timeScale does not stall the exit.
         yield return new WaitForSecondsRealtime(3.0f);
-        if (GameSessionManager.Instance.currentGameMode == GameConstants.GameMode.Multiplayer)
+        if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
         {
             Debug.Log("[QUIT] Success! Leaving Room.");
            // The grace flag is set before LeaveRoom is called.

@@ -66,7 +66,7 @@ public class Spectator_Finish_UI : MonoBehaviour
         Debug.Log("GracefulCleanupAndQuit");
         yield return StartCoroutine(FullMemoryCleanup());
         yield return new WaitForSecondsRealtime(3.0f);
-        if (GameSessionManager.Instance.currentGameMode == GameConstants.GameMode.Multiplayer)
+        if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
         {
             Debug.Log("[QUIT] Success! Leaving Room.");
            GameSessionManager.Instance.isGraceDisconnect = true;

@@ -173,7 +173,7 @@ namespace IxveTo
 
             race_Manager = FindFirstObjectByType<Race_Manager>();
             // 1. GET SAVED BEST TIME
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
             {
                 if (photonView != null && photonView.IsMine)
                 {
@@ -296,12 +296,12 @@ namespace IxveTo
                 return false;
             }
 
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
             {
                 return photonView != null && photonView.IsMine;
             }
 
-            // Outside single player, the local car is recognised by the "Player" tag instead of
+            // Outside the tournament race, the local car is recognised by the "Player" tag instead of
             // photon ownership.
             return CompareTag("Player");
         }
@@ -445,8 +445,8 @@ namespace IxveTo
             startRace = false;
 
             // 2. LOCK INPUT & SAVE TIME
-            if ((GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer && photonView != null && photonView.IsMine) ||
-                GameSessionManager.Instance.currentGameMode != GameSessionManager.GameMode.SinglePlayer)
+            if ((GameSessionManager.Instance.currentGameMode == GameMode.Compete && photonView != null && photonView.IsMine) ||
+                GameSessionManager.Instance.currentGameMode != GameMode.Compete)
             {
                 // Input is locked only for the player's car. The finish time is recorded for every
                 // qualifying car.
@@ -466,7 +466,7 @@ namespace IxveTo
         void Awake()
         {
             // Only the owner of the photonView should manage its own position/rotation
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer && photonView != null && photonView.IsMine)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete && photonView != null && photonView.IsMine)
             {
                 if (PlayerPrefs.HasKey("LastCP"))
                 {
@@ -526,7 +526,7 @@ namespace IxveTo
             if (!race_Manager.raceStarted) return;
 
             // Ownership check: only the owner runs stuck detection
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
             {
                 if (photonView == null || !photonView.IsMine) return;
             }
@@ -567,7 +567,7 @@ namespace IxveTo
         void FixedUpdate()
         {
             // 0. Ownership Check
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer ? photonView == null || !photonView.IsMine : isBot)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete ? photonView == null || !photonView.IsMine : isBot)
                 return;
 
             // --- FENCE HEIGHT CHECK ---
@@ -773,11 +773,11 @@ namespace IxveTo
 
                 // Safety Logic
                 if (this == null || gameObject == null) yield break;
-                // In single player, proxy cars of other owners still compute points but never
+                // In the tournament race, proxy cars of other owners still compute points but never
                 // report them. Each owner reports its own car under its photon ViewID. In other
                 // modes every instance reports under RacerID.
                 bool amIMaster = true;
-                if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer)
+                if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
                 {
                     if (photonView != null && !photonView.IsMine) amIMaster = false;
                 }
@@ -854,7 +854,7 @@ namespace IxveTo
 
                                 if (amIMaster)
                                 {
-                                    if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer && photonView != null)
+                                    if (GameSessionManager.Instance.currentGameMode == GameMode.Compete && photonView != null)
                                     {
                                         race_Manager.Update_Position(photonView.ViewID, totalPoints, true);
                                     }
@@ -950,7 +950,7 @@ namespace IxveTo
 
                     var gameSessionManager = GameSessionManager.Instance;
 
-                    if (gameSessionManager.currentGameMode == GameSessionManager.GameMode.SinglePlayer &&
+                    if (gameSessionManager.currentGameMode == GameMode.Compete &&
                         PhotonNetwork.LocalPlayer != null)
                     {
                         // Photon actor numbers start at 1, so subtracting 1 gives a zero-based
@@ -1029,7 +1029,7 @@ namespace IxveTo
             Vector3 finalPos = spawnPos;
             bool freeSpotFound = false;
 
-            bool isMultiplayer = GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer &&
+            bool isMultiplayer = GameSessionManager.Instance.currentGameMode == GameMode.Compete &&
                                  PhotonNetwork.InRoom;
             int assignedLane = isMultiplayer ? GetMultiplayerRespawnLane() : 0;
 
@@ -1127,7 +1127,7 @@ namespace IxveTo
             Debug.Log($"[DoRespawn] Position Applied: {finalPos}");
 
             // --- NETWORK SYNC ---
-            if (clickedRespawm && GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.SinglePlayer &&
+            if (clickedRespawm && GameSessionManager.Instance.currentGameMode == GameMode.Compete &&
                 photonView != null && photonView.IsMine)
             {
                 Debug.Log("[DoRespawn] Sending RPC SyncTeleport...");

@@ -269,7 +269,7 @@ namespace IxveTo
             if (raceIsStarted)
             {
                 // Time is not frozen in a standard race.
-                if (GameSessionManager.Instance.currentGameMode != GameSessionManager.GameModeStandardRace)
+                if (GameSessionManager.Instance.currentGameMode != GameMode.Compete)
                 {
                     Time.timeScale = 0;
                 }
@@ -359,7 +359,7 @@ namespace IxveTo
             var raceManager = FindFirstObjectByType<Race_Manager>();
 
             // ---------------- OFFLINE CHECK -----------------
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameModeStandardRace && !UiManager.Instance.IsInternetAvailable())
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete && !UiManager.Instance.IsInternetAvailable())
             {
                 Debug.LogError("[Quit] No Internet Detected! Showing Retry Panel.");
                 raceManager.ShowQuitErrorPanel();

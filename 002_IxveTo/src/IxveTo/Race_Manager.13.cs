@@ -640,7 +640,7 @@ namespace IxveTo
 
             string myID = GameSessionManager.Instance.userID;
 
-            if (GameSessionManager.Instance.currentGameMode == GameType.Race)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
             {
                 string key = $"Sync_{myID}_L{carPos.currentLap}";
 

@@ -778,7 +778,7 @@ namespace IxveTo
             }
 
             // --- NEW: CONCRETE DIRECT DISPATCH COORDINATES BROADCAST ---
-            if (GameSessionManager.Instance.currentGameMode == RaceMode.Online
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete
                 && carPv != null
                 && carPv.IsMine)
             {
@@ -798,7 +798,7 @@ namespace IxveTo
             if (carObj.GetComponentInChildren<CameraSwitch>()) carObj.GetComponentInChildren<CameraSwitch>().enabled = false;
             // The RPC goes to all clients, including this one, with the car's view ID, so every
             // client handles the finished car the same way.
-            if (GameSessionManager.Instance.currentGameMode == RaceMode.Online
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete
                 && carPv != null && raceManagerPhotonView != null)
                 raceManagerPhotonView.RPC("Rpc_DisableCarNetworked",
                     RpcTarget.All, carPv.ViewID);

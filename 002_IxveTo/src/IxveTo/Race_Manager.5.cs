@@ -83,7 +83,7 @@ namespace IxveTo
             viewIdToCarPos.Clear();
             spawnedBots.Clear();
 
-            if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.Multiplayer)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
             {
                 Debug.Log("[StartGameMultiplayer] Multiplayer Mode Active.");
 
@@ -484,7 +484,7 @@ namespace IxveTo
 
                         #region appyingTheCarAndDriverTextures
 
-                        if (GameSessionManager.Instance.currentGameMode == GameSessionManager.GameMode.Multiplayer)
+                        if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
                         {
                             if (GameData.Instance.getParticipantDetails?.data?.participants != null)
                             {
