@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
-using GameData;
+using static GameData;
 using UnityEngine.Events;
 
 /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// Card for one upcoming tournament in the registration flow; Populate may be called again on a

@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using TMPro;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using GameData;
 
 /// <summary>
 /// Closes the team player list popup via its close button.

@@ -1,4 +1,4 @@
-using GameData;
+using static GameData;
 using System;
 using System.Globalization;
 using TMPro;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// This card is one collapsible group of qualifier results. It starts collapsed, and

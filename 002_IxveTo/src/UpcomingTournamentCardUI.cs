@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// Dashboard card for an upcoming tournament: text, banner, prize, start date, registered count and

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// Notification detail popup: grows to fit its text and routes Open to a tournament screen based on

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
-using GameData;
+using static GameData;
 using Photon.Pun;
 using Photon.Realtime;
 using TMPro;
