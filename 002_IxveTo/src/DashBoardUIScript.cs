@@ -393,7 +393,7 @@ public class DashBoardUIScript : MonoBehaviour
                 HasLiveMatch = false
             };
 
-            TournamentFeatureView view = TournamentFeatureLogic.Evaluate(in ctx);
+            TournamentUIState view = TournamentFeatureLogic.Evaluate(in ctx);
             // A tournament is collected only when the shared feature logic would offer Register as
             // its primary action.
             if (view.PrimaryAction == TournamentPrimaryAction.Register)

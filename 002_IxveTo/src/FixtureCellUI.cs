@@ -1225,7 +1225,7 @@ public class FixtureCellUI : MonoBehaviour
                 true,
                 totalAttempts,
                 completedAttempts,
-                unlimitedAttempts);
+                unlimitedAttempts, false);
 
             Debug.Log(
                 $"[WindowReadyUp] id={fixtureData.id} " +
