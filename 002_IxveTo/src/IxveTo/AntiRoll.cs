@@ -16,9 +16,9 @@ namespace IxveTo
         {
             rb = GetComponent<Rigidbody>();
 
-            // AI cars turn anti-roll off on devices rated Mid or lower.
+            // AI cars turn anti-roll off on devices rated Medium or lower.
             if (GetComponent<Car_AI>() != null &&
-                DeviceQualityAdvisor.GetBand() <= DeviceQualityAdvisor.Band.Mid)
+                DeviceQualityAdvisor.GetBand() <= Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.Medium)
                 enabled = false;
         }
 

@@ -266,9 +266,9 @@ namespace IxveTo
             Dorrilix.TrackStudio.Runtime.GraphicsQualityBand band = DeviceQualityAdvisor.GetBand(-1);
             bool userEnabled = PlayerPrefs.GetInt("Opt_Mirror", 1) == 1; // default ON
 
-            // Mirrors require both at least MidLowEnd quality and the player option, which
+            // Mirrors require both at least Low quality and the player option, which
             // defaults to on.
-            bool enableMirrors = band >= Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.MidLowEnd && userEnabled;
+            bool enableMirrors = band >= Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.Low && userEnabled;
 
             // Always frees the old render textures before building new ones, so repeated refreshes
             // do not leak GPU memory.
@@ -308,8 +308,8 @@ namespace IxveTo
 
         Vector2Int GetMirrorResolution(Dorrilix.TrackStudio.Runtime.GraphicsQualityBand band)
         {
-            // Bands below HighEnd get 256x128. HighEnd and above get 512x256.
-            if (band < Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.HighEnd)
+            // Bands below High get 256x128. High and above get 512x256.
+            if (band < Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.High)
             {
                 return new Vector2Int(256, 128);
             }

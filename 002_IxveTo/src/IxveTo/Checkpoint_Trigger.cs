@@ -394,16 +394,16 @@ namespace IxveTo
                                         FreePlayUpdateResultAPI.Instance.APIUpdateFreePlayResult(
                                             gameId: GameSessionManager.Instance.freePlayGameID,
                                             userId: GameSessionManager.Instance.userID,
-                                            totalTimeSeconds: finalTimeSeconds,
-                                            laps: apiLaps,
+                                            bestTime: finalTimeSeconds,
+                                            lapJson: apiLaps,
                                             topSpeed: race_Manager.topSpeed,
                                             acceleration: race_Manager.acceleration,
                                             bestLap: result.fastest_lap,
-                                            averageLapSeconds: avgLapSeconds,
+                                            averageLap: avgLapSeconds,
                                             onSuccess: response => {
                                                 Debug.Log($"[FreePlay] Result updated. FreeplayUserDataId: {GameSessionManager.Instance.FreeplayUserDataId}");
                                             },
-                                            onFail: error => Debug.LogError($"[FreePlay] Result update failed: {error}")
+                                            onFailure: error => Debug.LogError($"[FreePlay] Result update failed: {error}")
                                         );
 
 										race_Manager.EndTrainingRace(true, "Training");
@@ -477,17 +477,17 @@ namespace IxveTo
 										FreePlayUpdateResultAPI.Instance.APIUpdateFreePlayResult(
 										    gameId: GameSessionManager.Instance.freePlayGameID,
 										    userId: GameSessionManager.Instance.userID,
-										    totalTimeSeconds: finalTimeSeconds,
-										    laps: apiLaps,
+										    bestTime: finalTimeSeconds,
+										    lapJson: apiLaps,
 										    topSpeed: race_Manager.topSpeed,
 										    acceleration: race_Manager.acceleration,
 										    bestLap: finalResult.fastest_lap,
-										    averageLapSeconds: avgLapSeconds,
+										    averageLap: avgLapSeconds,
 										    onSuccess: response =>
 										    {
 										        Debug.Log("FreeplayUserDataId: " + GameSessionManager.Instance.FreeplayUserDataId);
 										    },
-										    onFail: error =>
+										    onFailure: error =>
 										    {
 										        Debug.LogError("FreePlay result update failed: " + error);
 										    }

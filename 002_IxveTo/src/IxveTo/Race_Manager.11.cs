@@ -607,7 +607,7 @@ namespace IxveTo
             // 🆕 [FIX] 0. ⚡️ Update Live Results IMMEDIATELY when someone leaves ⚡️
             // This ensures if they left mid-race, their spot is updated from Cloud Data BEFORE the API is called.
             // Note: If match is already finished (Summary mode), we avoid resetting the UI via BroadcastRaceResults.
-            if (currentMode != ResultMode.Racing)
+            if (currentMode != ResultMode.MatchSummary)
             {
                 Debug.Log("[Host] Race still active or in Congrats phase. Broadcasting results update.");
                 BroadcastRaceResults();

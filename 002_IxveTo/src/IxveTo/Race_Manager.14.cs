@@ -755,7 +755,7 @@ namespace IxveTo
             if (inputScript != null) inputScript.SetTargetCar(newCar);
 
             // 2. Cameras (SmoothFollow2 aur Minimap)
-            SmoothFollow2 followCam = FindFirstObjectByType<SmoothFollow2>();
+            SpectatorCameraFollow followCam = FindFirstObjectByType<SpectatorCameraFollow>();
             if (followCam != null) followCam.SetTarget(newCar.transform);
 
             Minimap_Camera minimapCam = FindFirstObjectByType<Minimap_Camera>();

@@ -102,7 +102,7 @@ namespace IxveTo
 
         public enum PreRaceState { None, TournamentCard, WeatherCard, RacerList, StartingGrid, RaceLive }
 
-        public enum ResultMode { MatchSummary, Congratulation }
+        public enum ResultMode { Racing, MatchSummary, Congratulation }
 
         private string playerName = "Player";
         private KeyCode startKey = KeyCode.F;

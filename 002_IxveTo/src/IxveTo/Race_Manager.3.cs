@@ -97,7 +97,7 @@ namespace IxveTo
 
             // The spawn runs as a coroutine. The result only arrives through the callback, so
             // playerCar is still null until this yield returns.
-            yield return SpawnCarForTimeTrial(myCarName, myCarBundle, spawnPoint.position, spawnPoint.rotation, (obj) => playerCar = obj);
+            yield return SpawnCarForTimeTrial(myCarName, myCarBundle, spawnPoint.position, spawnPoint.rotation, (obj) => playerCar = obj, false);
 
             if (playerCar == null)
             {
@@ -481,7 +481,7 @@ namespace IxveTo
             string pBundle = GetBundleFromCarName(myCarName);
             // The bundle comes from the car name. Unlike bots, the player car is spawned without
             // the bot flag.
-            yield return SpawnCarForTimeTrial(myCarName, pBundle, pStart, playerTarget.rotation, (obj) => playerCar = obj);
+            yield return SpawnCarForTimeTrial(myCarName, pBundle, pStart, playerTarget.rotation, (obj) => playerCar = obj, false);
 
             // If the spawn fails, no player entry is added and isSetupComplete is not set in this
             // routine.

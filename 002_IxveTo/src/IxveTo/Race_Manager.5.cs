@@ -505,8 +505,8 @@ namespace IxveTo
                                     if (GameSessionManager.Instance.isAssetBundleMode)
                                     {
                                         // A. LOCAL Client Logic
-                                        StartCoroutine(LoadAndApplyCarTexture(myCar, GameData1.selected_car.car_name, isCutsceneMode: false, isReconnecting: true));
-                                        StartCoroutine(LoadAndApplyDriverTexture(myCar, driverName, GameData1.driver.gender, isCutsceneMode: false, isReconnecting: true));
+                                        StartCoroutine(LoadAndApplyCarTexture(myCar, GameData1.selected_car.car_name, isOpponent: false, preferCacheOnly: true));
+                                        StartCoroutine(LoadAndApplyDriverTexture(myCar, driverName, GameData1.driver.gender, isOpponent: false, preferCacheOnly: true));
 
                                         // =========================================================
                                         // 🔥 B. HOST / RPC SYNC LOGIC
@@ -541,9 +541,9 @@ namespace IxveTo
                                     else
                                     {
                                         //Car Texture Resources
-                                        StartCoroutine(ApplyCarTextureFromResources(myCar, rawCarName, isCutsceneMode: false));
+                                        StartCoroutine(ApplyCarTextureFromResources(myCar, rawCarName, isOpponent: false));
                                         // Driver Texture Resources
-                                        StartCoroutine(ApplyDriverTextureFromResources(myCar, driverName, driverBundleName, GameData1.driver.gender, isCutsceneMode: false));
+                                        StartCoroutine(ApplyDriverTextureFromResources(myCar, driverName, driverBundleName, GameData1.driver.gender, isOpponent: false));
 
                                         if (myCar != null && !string.IsNullOrEmpty(carNameResources2))
                                         {
@@ -749,13 +749,13 @@ namespace IxveTo
                                 Debug.Log($"[Reconnect] Applying Texture Locally: {rawCarName}");
                                 if (GameSessionManager.Instance.isAssetBundleMode)
                                 {
-                                    StartCoroutine(LoadAndApplyCarTexture(myCar, GameData1.selected_car.car_name, isCutsceneMode: false, isReconnecting: true));
-                                    StartCoroutine(LoadAndApplyDriverTexture(myCar, driverName, GameData1.driver.gender, isCutsceneMode: false, isReconnecting: true));
+                                    StartCoroutine(LoadAndApplyCarTexture(myCar, GameData1.selected_car.car_name, isOpponent: false, preferCacheOnly: true));
+                                    StartCoroutine(LoadAndApplyDriverTexture(myCar, driverName, GameData1.driver.gender, isOpponent: false, preferCacheOnly: true));
                                 }
                                 else
                                 {
-                                    StartCoroutine(ApplyCarTextureFromResources(myCar, rawCarName, isCutsceneMode: false));
-                                    StartCoroutine(ApplyDriverTextureFromResources(myCar, driverName, driverBundleName, GameData1.driver.gender, isCutsceneMode: false));
+                                    StartCoroutine(ApplyCarTextureFromResources(myCar, rawCarName, isOpponent: false));
+                                    StartCoroutine(ApplyDriverTextureFromResources(myCar, driverName, driverBundleName, GameData1.driver.gender, isOpponent: false));
                                 }
                             }
                         }
@@ -829,10 +829,10 @@ namespace IxveTo
                                 if (rearCam != null)
                                 {
                                     bool mirrorLevelOn = PlayerPrefs.GetInt("Opt_Mirror", 1) == 1;
-                                    // The rear mirror renders only when the device band is L1 or
+                                    // The rear mirror renders only when the device band is Low or
                                     // above and the mirror option is on. The option defaults to on
                                     // (1).
-                                    rearCam.enabled = DeviceQualityAdvisor.GetBand() >= DeviceQualityAdvisor.QualityBand.L1 && mirrorLevelOn;
+                                    rearCam.enabled = DeviceQualityAdvisor.GetBand() >= Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.Low && mirrorLevelOn;
                                 }
                             }
                             else

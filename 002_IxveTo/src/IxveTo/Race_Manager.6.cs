@@ -258,9 +258,9 @@ namespace IxveTo
             GameObject myCar = CarFinder.GetMyCar();
             // Enable Nitro
             if (FindFirstObjectByType<Pause_Menu>()) FindFirstObjectByType<Pause_Menu>().raceIsStarted = true;
-            // Assumes the car found carries Nitro_Feature; a car without it would throw here.
+            // Assumes the car found carries Nitro; a car without it would throw here.
             if (myCar)
-                myCar.GetComponent<Nitro_Feature>().raceIsStarted = true;
+                myCar.GetComponent<Nitro>().raceIsStarted = true;
             // Wait for clutch release (Physics timing)
             if (localPlayer != null)
             {

@@ -31,7 +31,7 @@ namespace IxveTo
 
         [Header("--- UI REFERENCES ---")]
         public TrackCamera_Manager trackCamera;
-        public SmoothFollow2 smoothFollow2;
+        public SpectatorCameraFollow smoothFollow2;
 
         public GameObject startUI;
         public GameObject countdownTimer;

@@ -166,7 +166,7 @@ namespace IxveTo
             if (FindFirstObjectByType<Pause_Menu>())
                 FindFirstObjectByType<Pause_Menu>().raceIsStarted = true;
             if (ourCar)
-                ourCar.GetComponent<Nitro_Feature>().raceIsStarted = true;
+                ourCar.GetComponent<Nitro>().raceIsStarted = true;
 
             // Wait for lights (Start Duration) then unfreeze
             if (localCar != null)
