@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 /// Single instance that posts a request for one page of news, stores the reply in GameData and asks
 /// the news screen to show it.
 /// </summary>
-public class GetNewsListAPI : BaseApiManager
+public partial class GetNewsListAPI : BaseApiManager
 {
     public static GetNewsListAPI Instance { get; private set; }
 

@@ -20,17 +20,8 @@ public class NewsListPayload
 /// <summary>
 /// Sends paged news requests and appends the returned records to NewsListManager.
 /// </summary>
-public class GetNewsListAPI : BaseApiManager
+public partial class GetNewsListAPI : BaseApiManager
 {
-    const string TAG = "[GetNewsList]";
-
-    public static GetNewsListAPI Instance { get; private set; }
-
-    /// <summary>
-    /// Every instance overwrites Instance; there is no duplicate check.
-    /// </summary>
-    void Awake() => Instance = this;
-
     public void APIforGetNewsList(int startIndex,int length)
     {
         // When offline, the scroll-loading state is stopped and no popup is shown.
@@ -76,7 +67,7 @@ public class GetNewsListAPI : BaseApiManager
         if (response == null)
         {
             NewsListManager.Instance.StopMissionUpdateScroll();
-            HandleNoResponse();
+            HandleNoNewsListResponse();
             return;
         }
 
@@ -90,7 +81,7 @@ public class GetNewsListAPI : BaseApiManager
 
                     if (!response.IsSuccess)
                     {
-                        HandleNoResponse();
+                        HandleNoNewsListResponse();
                         // Each failure both shows the no-response screen and releases the scroll
                         // loader and lock, so the next page can be requested.
                         StopMissionLoaderScrollLock();
@@ -118,7 +109,7 @@ public class GetNewsListAPI : BaseApiManager
                     }
                     else
                     {
-                        HandleNoResponse();
+                        HandleNoNewsListResponse();
                         StopMissionLoaderScrollLock();
                     }
                     break;
@@ -129,7 +120,7 @@ public class GetNewsListAPI : BaseApiManager
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.TimedOut:
                 Debug.LogError($"{TAG} Request failed : {request.State}");
-                HandleNoResponse();
+                HandleNoNewsListResponse();
                 StopMissionLoaderScrollLock();
                 break;
         }
@@ -160,7 +151,7 @@ public class GetNewsListAPI : BaseApiManager
     }
 
 
-    void HandleNoResponse()
+    void HandleNoNewsListResponse()
     {
         NewsListManager.Instance.ShowNoResponseScreen();
     }
@@ -173,15 +164,5 @@ public class GetNewsListAPI : BaseApiManager
         NewsListManager.Instance.StopMissionUpdateScroll();
         NewsListManager.Instance.missionLoader.ResetOverlay();
         NewsListManager.Instance.missionLoader.ResetLock();
-    }
-
-    protected override void OnDestroy()
-    {
-        base.OnDestroy();
-
-        if (Instance == this)
-        {
-            Instance = null;
-        }
     }
 }
