@@ -52,6 +52,18 @@ public class DatabaseManager : MonoBehaviour
     public const int CAT_ID_TRACK_TEXTURES = 6;
     public const int CAT_ID_TRACK_SCENES = 7;
 
+    /// <summary>
+    /// The three bundles of a free-play track by their category, in the order
+    /// GameSessionManager.StartTrackLoad takes them: SCENE its textures, GAME its model and
+    /// MANIFEST the bundle that holds the scene.
+    /// </summary>
+    public enum AssetType
+    {
+        SCENE = CAT_ID_TRACK_TEXTURES,
+        GAME = CAT_ID_TRACKS,
+        MANIFEST = CAT_ID_TRACK_SCENES,
+    }
+
     public string nextSceneName = "CarShowRoomScene";
 
     [Header("UI References")]

@@ -298,15 +298,15 @@ public static class DeviceQualityAdvisor
 	/// Maps the graphics-quality band to the content device tier:
 	/// VeryLow/Low -> Low, Medium -> Medium, High/Ultra -> High.
 	/// </summary>
-	public static DeviceTier GetContentDeviceTier(int qualityIndex = -1)
+	public static DorrilixDeviceTier GetContentDeviceTier(int qualityIndex = -1)
 	{
 		GraphicsQualityBand band = GetBand(qualityIndex);
 		switch (band)
 		{
-			case GraphicsQualityBand.Medium: return DeviceTier.Medium;
+			case GraphicsQualityBand.Medium: return DorrilixDeviceTier.Medium;
 			case GraphicsQualityBand.High:
-			case GraphicsQualityBand.Ultra:  return DeviceTier.High;
-			default:                         return DeviceTier.Low;
+			case GraphicsQualityBand.Ultra:  return DorrilixDeviceTier.High;
+			default:                         return DorrilixDeviceTier.Low;
 		}
 	}
 

@@ -73,7 +73,7 @@ public class GameSessionManager : MonoBehaviour
     public int selectedTrackIndex;
     public bool isCarsAndDriverListInitial;
     public GameMode currentGameMode;
-    public DeviceTier currentDeviceTier;
+    public Dorrilix.TrackStudio.Runtime.DorrilixDeviceTier currentDeviceTier;
 
     public bool isTestGarage;
 

@@ -223,7 +223,7 @@ public class NavigationDirector : MonoBehaviour
                 // Any mode string other than exactly "hotlap", including empty, falls back to
                 // TimeTrial.
                 FreePlayCategory category = (GameSessionManager.Instance.selectedFreePlayMode != null && GameSessionManager.Instance.selectedFreePlayMode == "hotlap")
-                                    ? FreePlayCategory.HotLaps
+                                    ? FreePlayCategory.HotLap
                                     : FreePlayCategory.TimeTrial;
 
                 // Cleared before the category click so the mode is consumed once.

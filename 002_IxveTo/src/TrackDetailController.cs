@@ -272,10 +272,10 @@ public class TrackDetailController : MonoBehaviour
             if (FreePlayController.Instance != null)
             {
                 // Honour the mode of the track the user just came from
-                // (hotlap → FREEPLAY_HOTLAP), otherwise TIME_TRIAL.
+                // (hotlap → HotLap), otherwise TimeTrial.
                 FreePlayCategory modeForReload = boundData != null && boundData.game.mode == "hotlap"
-                    ? FreePlayCategory.FREEPLAY_HOTLAP
-                    : FreePlayCategory.FREEPLAY_TIME_TRIAL;
+                    ? FreePlayCategory.HotLap
+                    : FreePlayCategory.TimeTrial;
                 FreePlayController.Instance.OnClickCategory(modeForReload);
             }
         }
@@ -329,7 +329,7 @@ public class TrackDetailController : MonoBehaviour
         GameSessionManager.Instance.selectedTimeOfDay = !string.IsNullOrEmpty(boundData.game.track_mode) ? boundData.game.track_mode : "Sunset";
         GameSessionManager.Instance.selectedWeather = !string.IsNullOrEmpty(boundData.game.weather) ? boundData.game.weather : "Clear / Sunny";
         GameSessionManager.Instance.currentTournamentName = boundData.game.game_name;
-        GameSessionManager.Instance.currentDegree = boundData.game.temperature ?? 0f;
+        GameSessionManager.Instance.currentDegree = boundData.game.temperature ?? 0;
         GameSessionManager.Instance.track = boundData.game.track_name;
         // This is set before any scene change disables the screen, so OnDisable keeps the
         // free-play selection that the race needs.
