@@ -332,7 +332,7 @@ public class CustomContentSizeFitter : MonoBehaviour
     }
 
     // Helper for setup
-    public static CustomContentSizeFitter Setup(RectTransform contentRect, bool verticalFit = true, bool horizontalFit = false)
+    public static CustomContentSizeFitter Setup(RectTransform contentRect, bool vertical = true, bool horizontal = false)
     {
         if (contentRect == null) return null;
 
@@ -343,8 +343,8 @@ public class CustomContentSizeFitter : MonoBehaviour
         }
 
         fitter.contentRect = contentRect;
-        fitter.verticalFit = verticalFit;
-        fitter.horizontalFit = horizontalFit;
+        fitter.verticalFit = vertical;
+        fitter.horizontalFit = horizontal;
 
         // Auto-detect layout group
         fitter.layoutGroup = contentRect.GetComponent<LayoutGroup>();

@@ -134,7 +134,7 @@ public class DashboardTournamentCardUI : MonoBehaviour
 
         // Server time is reset before the first refresh so timers start from the newly bound data
         // rather than time carried over from a previous binding of this card.
-        serverTime.Reset();
+        serverTime.Reset(null);
         RefreshTournamentUI();
     }
 

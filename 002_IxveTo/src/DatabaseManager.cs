@@ -447,7 +447,7 @@ public class DatabaseManager : MonoBehaviour
             {
                 serverResponse = resp; // Save result
                 apiFinished = true;
-            }, showPopupOnFailure: true);
+            }, showNoInternetPopup: true);
 
             yield return new WaitUntil(() => apiFinished);
         }

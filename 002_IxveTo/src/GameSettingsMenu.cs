@@ -76,7 +76,7 @@ public class GameSettingsMenu : MonoBehaviour
         LoadSettings();
 
         // Hide mirror on weak devices and move Player Names into its place
-        rearMirrorHiddenForQuality = DeviceQualityAdvisor.GetBand() < DeviceQualityAdvisor.QualityBand.High;
+        rearMirrorHiddenForQuality = DeviceQualityAdvisor.GetBand() < Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.High;
         // Runs after LoadSettings so the saved mirror choice is already applied before the quality
         // band may hide the toggle.
         ApplyRearMirrorAvailability(rearMirrorHiddenForQuality);
@@ -140,7 +140,7 @@ public class GameSettingsMenu : MonoBehaviour
 
         UpdatePlayerNamesToggleState();
 
-        bool hideMirrorForQuality = DeviceQualityAdvisor.GetBand() < DeviceQualityAdvisor.QualityBand.High;
+        bool hideMirrorForQuality = DeviceQualityAdvisor.GetBand() < Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.High;
         if (hideMirrorForQuality != rearMirrorHiddenForQuality)
         {
             rearMirrorHiddenForQuality = hideMirrorForQuality;
@@ -200,7 +200,7 @@ public class GameSettingsMenu : MonoBehaviour
         {
             // The rear camera renders only when the band is High or above and the player wants it,
             // so a saved "on" never forces the mirror on weak devices.
-            raceManager.playerPosition.rearCamera.enabled = DeviceQualityAdvisor.GetBand() >= DeviceQualityAdvisor.QualityBand.High && enabled;
+            raceManager.playerPosition.rearCamera.enabled = DeviceQualityAdvisor.GetBand() >= Dorrilix.TrackStudio.Runtime.GraphicsQualityBand.High && enabled;
         }
     }
 

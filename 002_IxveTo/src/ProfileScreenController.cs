@@ -837,7 +837,7 @@ else
             {
                 LogoutAPI.Instance.APIforLogout(); // Navigate to login
             },
-            onFail: () =>
+            onFailure: () =>
             {
                 UiManager.Instance.SetLoadingScreen(false);
             }

@@ -466,7 +466,7 @@ public class TournamentGroupItem : MonoBehaviour
     /// </summary>
     string FormatLapTime(string lapTime)
     {
-        return RaceTimeFormatter.ToMmSsFff(lapTime, defaultValue: "00:00:000");
+        return RaceTimeFormatter.ToMmSsFff(lapTime, fallback: "00:00:000");
     }
 
     /// <summary>Rank text shows "--" when in waiting list (rank -1), otherwise "#N".</summary>

@@ -498,7 +498,7 @@ public class UiManager : MonoBehaviour
 		}
 	}
 
-    public void SetConnectionTimeoutScreen(bool status, bool isEnableError)
+    public void SetConnectionTimeoutScreen(bool status, bool isEnableError = false)
     {
         if (status)
         {
