@@ -240,15 +240,14 @@ public class PhotonLobbyManager : MonoBehaviourPunCallbacks
     // ⭐ EXTRACTED LOGIC (Runs only after Fresh Data is fetched)
     private void RunSmartPlayLogic()
     {
-        // The null checks read getParticipantDetailsV2, but the match data below is read from
-        // getParticipantDetails.
+        // The match data is read from getParticipantDetailsV2, which the refresh above just filled.
         if (GameData.Instance == null || GameData.Instance.getParticipantDetailsV2.data == null || GameData.Instance.getParticipantDetailsV2.data.participants == null)
         {
             Debug.LogError("API Data missing or participants list is empty. Cannot determine Play logic.");
             return;
         }
 
-        GameData.MatchData m = GameData.Instance.getParticipantDetails.data;
+        GameData.GetParticipantData m = GameData.Instance.getParticipantDetailsV2.data;
 
         string matchNo = m.match_id;
         string matchStatus = m.status;

@@ -57,7 +57,7 @@ public class StartupFlowController : MonoBehaviour
             {
                 NavigationDirector.Instance.PushScreen(NavigationDirector.UIScreen.freeplayTrackDetails);
             }
-            else if (haltSource == " LiveMatchSummary")
+            else if (haltSource == "LiveMatchSummary")
             {
                 NavigationDirector.Instance.PushScreen(NavigationDirector.UIScreen.viewCurrentStandingScreen);
             }
