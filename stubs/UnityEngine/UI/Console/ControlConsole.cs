@@ -561,11 +561,11 @@ namespace UnityEngine.UI
             {
                 case TMP_InputField field:
                     text = ((IConsoleTextInput)field).shownText;
-                    if (field.textComponent != null) shownByControl.Add(field.textComponent);
-                    if (field.placeholder != null)
+                    if (field.assignedTextComponent != null) shownByControl.Add(field.assignedTextComponent);
+                    if (field.assignedPlaceholder != null)
                     {
-                        shownByControl.Add(field.placeholder);
-                        string hint = TextOf(field.placeholder);
+                        shownByControl.Add(field.assignedPlaceholder);
+                        string hint = TextOf(field.assignedPlaceholder);
                         if (string.IsNullOrEmpty(field.text) && !string.IsNullOrEmpty(hint)) state.Add("placeholder=" + Quote(hint));
                     }
                     if (field.isFocused) state.Add("focused");
@@ -583,7 +583,7 @@ namespace UnityEngine.UI
                     if (legacy.isFocused) state.Add("focused");
                     break;
                 case TMP_Dropdown dropdown:
-                    if (dropdown.captionText != null) shownByControl.Add(dropdown.captionText);
+                    if (dropdown.assignedCaptionText != null) shownByControl.Add(dropdown.assignedCaptionText);
                     text = dropdown.value >= 0 && dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "";
                     state.Add("value=" + dropdown.value);
                     state.Add("options=" + dropdown.options.Count);

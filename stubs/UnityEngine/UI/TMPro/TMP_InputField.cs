@@ -53,9 +53,38 @@ namespace TMPro
 
         public OnValidateInput onValidateInput;
 
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
+        /// <summary>Never assigned, it is a new "Text" child, as in Unity's default input field; likewise the placeholder.</summary>
+        public TMP_Text textComponent
+        {
+            get
+            {
+                if (m_TextComponent == null)
+                {
+                    m_TextComponent = DefaultChildren.Text<TextMeshProUGUI>(this, "Text");
+                    UpdateLabel();
+                }
+                return m_TextComponent;
+            }
+            set { m_TextComponent = value; UpdateLabel(); }
+        }
 
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
+        public Graphic placeholder
+        {
+            get
+            {
+                if (m_Placeholder == null)
+                {
+                    m_Placeholder = DefaultChildren.Text<TextMeshProUGUI>(this, "Placeholder");
+                    UpdateLabel();
+                }
+                return m_Placeholder;
+            }
+            set { m_Placeholder = value; UpdateLabel(); }
+        }
+
+        internal TMP_Text assignedTextComponent => m_TextComponent;
+
+        internal Graphic assignedPlaceholder => m_Placeholder;
 
         /// <summary>Setting it sets the matching validation, line type, input type and keyboard, as in TextMeshPro.</summary>
         public ContentType contentType
@@ -346,7 +375,22 @@ namespace TMPro
 
         bool m_Expanded;
 
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        /// <summary>Never assigned, it is a new "Label" child, as in Unity's default dropdown.</summary>
+        public TMP_Text captionText
+        {
+            get
+            {
+                if (m_CaptionText == null)
+                {
+                    m_CaptionText = DefaultChildren.Text<TextMeshProUGUI>(this, "Label");
+                    RefreshShownValue();
+                }
+                return m_CaptionText;
+            }
+            set { m_CaptionText = value; RefreshShownValue(); }
+        }
+
+        internal TMP_Text assignedCaptionText => m_CaptionText;
 
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; RefreshShownValue(); } }
 

@@ -25,7 +25,17 @@ namespace UnityEngine.UI
         Vector2 m_PrevPosition;
         Vector2 m_PrevNormalized;
 
-        public RectTransform content { get => m_Content; set => m_Content = value; }
+        /// <summary>Never assigned, it is a new top-stretched "Content" child, as in Unity's default scroll view.</summary>
+        public RectTransform content
+        {
+            get
+            {
+                if (m_Content == null)
+                    m_Content = DefaultChildren.Create(this, "Content", new Vector2(0f, 1f), Vector2.one, new Vector2(0f, 1f), new Vector2(0f, 300f));
+                return m_Content;
+            }
+            set => m_Content = value;
+        }
 
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
 
