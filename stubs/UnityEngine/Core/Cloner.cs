@@ -268,6 +268,9 @@ namespace UnityEngine.StandIn
             {
                 foreach (var p in pool)
                     if (!ReferenceEquals(p, owner) && !p.m_Destroyed && ft.IsInstanceOfType(p)) return p;
+                // A game script the scene does not hold stays null, as a reference the scene file cannot hold
+                // does in Unity; only the engine's own components get a new child.
+                if (IsUserType(ft) && typeof(MonoBehaviour).IsAssignableFrom(ft)) return null;
                 var concrete = Host.ConcreteTypeFor(ft);
                 if (concrete == null || concrete.IsAbstract) return null;
                 var child = NewChild(owner, fieldName, false);
