@@ -1,4 +1,28 @@
-internal static class Program
+using System;
+using UnityEngine.StandIn;
+
+namespace IxveToPlayer
 {
-    private static int Main() { System.Console.Error.WriteLine("not written yet"); return 1; }
+    /// <summary>The game's start: reads the options and settings, registers the scenes and prefabs, loads
+    /// MainMenuScene and runs the loop with the console (standard input) standing in for screen and touch.</summary>
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            PlayerOptions options;
+            try { options = PlayerOptions.Parse(args); }
+            catch (ArgumentException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                Console.Error.WriteLine(PlayerOptions.Usage);
+                return 2;
+            }
+            if (options.Help) { Console.Out.WriteLine(PlayerOptions.Usage); return 0; }
+
+            GamePlayer.Register(options);
+            GamePlayer.Start();
+            Host.Run(Console.In, paced: true);
+            return 0;
+        }
+    }
 }

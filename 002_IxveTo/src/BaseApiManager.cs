@@ -28,13 +28,16 @@ public class BaseApiManager : MonoBehaviour
 
     private static bool _http2SettingsApplied;
 
+    /// <summary>The Local environment's base URL; the start points it at a server on this machine.</summary>
+    public static string LocalApiRoot = "http://203.0.113.10:3006/api/";
+
 
     private static string GetBaseUrl(ApiEnvironment environment)
     {
         switch (environment)
         {
             case ApiEnvironment.Local:
-                return "http://203.0.113.10:3006/api/";
+                return LocalApiRoot;
 
             case ApiEnvironment.Dev:
                 return "https://dev.api.racing.example/api/";

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static NavigationDirector;
+
+namespace IxveToPlayer
+{
+    /// <summary>
+    /// MainMenuScene, the UI hub: the managers that live across scenes, NavigationDirector with every screen and
+    /// popup, UiManager and the popups it finds by name, the bottom navigation, every screen and popup
+    /// controller, every API singleton, PhotonLobbyManager and MainUtility_Script.
+    /// </summary>
+    internal static class MainMenuScene
+    {
+        /// <summary>Each screen and the controllers on its object (none: a screen whose buttons other scripts handle).</summary>
+        internal static readonly (UIScreen id, Type[] controllers)[] Screens =
+        {
+            (UIScreen.splashScreen, new[] { typeof(SplashScreenScript) }),
+            (UIScreen.welcomeScreen, new[] { typeof(WelcomeScreenFadeScript) }),
+            (UIScreen.loginScreen, new[] { typeof(LoginScreenScript) }),
+            (UIScreen.OTPScreen, new[] { typeof(OTPScreenScript) }),
+            (UIScreen.createProfileScreen, new[] { typeof(CreateProfileController) }),
+            (UIScreen.carDownloadingScreen, Type.EmptyTypes),
+            (UIScreen.carAssetDownloadScreen, new[] { typeof(CarAssetDownloadAndLoadingUIScript) }),
+            (UIScreen.carAssetDownloadCompleteScreen, Type.EmptyTypes),
+            (UIScreen.carGaragescreen, new[] { typeof(CarShowroomUIScript) }),
+            (UIScreen.driverDownloadingScreen, Type.EmptyTypes),
+            (UIScreen.driverAssetDownloadScreen, new[] { typeof(DriverAssetDownloadAndLoadingUIScript) }),
+            (UIScreen.driverAssetDownloadCompleteScreen, Type.EmptyTypes),
+            (UIScreen.driverSelectionScreen, new[] { typeof(DriverListUIScript) }),
+            (UIScreen.OnboardingCarouselScreen, new[] { typeof(OnboardingCompletedController) }),
+            (UIScreen.dashBoardScreen, new[] { typeof(DashBoardUIScript) }),
+            (UIScreen.tournamentListingScreen, new[] { typeof(TournamentListingController) }),
+            (UIScreen.profileScreen, new[] { typeof(ProfileScreenController) }),
+            (UIScreen.editProfileScreen, new[] { typeof(EditProfileScreenController) }),
+            (UIScreen.leaderBoardScreen, new[] { typeof(LeaderboardUIScript) }),
+            (UIScreen.tournamentWinnersListScreen, new[] { typeof(TournamentWinnersScreenUIScript) }),
+            (UIScreen.viewResultScreen, new[] { typeof(ViewResultScript) }),
+            (UIScreen.newsAndUpdateScreen, new[] { typeof(NewsAndUpdateScreenController), typeof(NewsListManager) }),
+            (UIScreen.checkInScreen, new[] { typeof(CheckInScreenController) }),
+            (UIScreen.otherPlayerProfileScreen, new[] { typeof(OtherPlayerProfileController) }),
+            (UIScreen.createOrJoinTeam, new[] { typeof(CreateOrJoinTeamController) }),
+            (UIScreen.tournamentCheckInScreen, new[] { typeof(TournamentCheckInController) }),
+            (UIScreen.adsScreen, new[] { typeof(AdsScreenManager) }),
+            (UIScreen.myTeamInfoListingScreen, new[] { typeof(MyTeamInfoListScreenUIScript) }),
+            (UIScreen.createTeamScreenParent, new[] { typeof(CreateTeamScreenUIScript) }),
+            (UIScreen.SingleTournamentDetailsScreen, new[] { typeof(SingleTournamentDetailScreenUIScript) }),
+            (UIScreen.teamInivitePlayerScreen, new[] { typeof(TeamInvitePlayerScreenUIScript) }),
+            (UIScreen.settingScreen, new[] { typeof(SettingScreenController), typeof(PlayerSettingScreenControllerV2) }),
+            (UIScreen.fixtureListingScreen, new[] { typeof(FixturesListingController) }),
+            (UIScreen.teamProfileScreen, new[] { typeof(TeamProfileUIScript) }),
+            (UIScreen.postMatchSummary, new[] { typeof(PostMatchSheetUI) }),
+            (UIScreen.defaultCarSelectionScreen, new[] { typeof(DefaultCarSelectionScript) }),
+            (UIScreen.defaultDriverSelectionScreen, new[] { typeof(DefaultDriverSelectionScript) }),
+            (UIScreen.recentWinnersScreen, new[] { typeof(RecentWinnersUIScripts) }),
+            (UIScreen.viewStagesScreen, Type.EmptyTypes),
+            (UIScreen.freePlayHomeScreen, new[] { typeof(FreePlayHomeScreenController) }),
+            (UIScreen.freePlayScreen, new[] { typeof(FreePlayController) }),
+            (UIScreen.freeplayTrackDetails, new[] { typeof(TrackDetailController) }),
+            (UIScreen.notificationListingScreen, new[] { typeof(NotificationListingScreenController) }),
+            (UIScreen.freePlayResultScreen, new[] { typeof(FreePlayResultScreenController) }),
+            (UIScreen.downloadAssetsScreen, new[] { typeof(DownloadAssetsScreenController) }),
+            (UIScreen.downloadAssetsLoadingScreen, new[] { typeof(DownloadAssetsLoadingScreenController) }),
+            (UIScreen.downloadAssetsSuccessPopup, new[] { typeof(DownloadAssetsSuccessScreenController) }),
+            (UIScreen.FAQScreen, new[] { typeof(FAQScreenController) }),
+            (UIScreen.viewCurrentStandingScreen, new[] { typeof(ViewCurrentStandingsUIScript) }),
+        };
+
+        /// <summary>Each popup and the controllers on its object.</summary>
+        internal static readonly (UIPopup id, Type[] controllers)[] Popups =
+        {
+            (UIPopup.tournamentRegisterPopup, new[] { typeof(TournamentRegisterPopup) }),
+            (UIPopup.tournamentRegisterLoading, new[] { typeof(TournamentLoadingPopup) }),
+            (UIPopup.tournamentRegisterSuccess, new[] { typeof(TournamentSuccessPopup) }),
+            (UIPopup.tournamentRegisterFailed, new[] { typeof(RegisterTournamentFailedPopupUIScript) }),
+            (UIPopup.menuPopup, new[] { typeof(MenuPopupController) }),
+            (UIPopup.notifyMePopup, new[] { typeof(NotifyMePopup) }),
+            (UIPopup.tournamentFilterPopup, new[] { typeof(TournamentFilterPopup) }),
+            (UIPopup.teamInvitePopup, new[] { typeof(TeamInvitePopupScript) }),
+            (UIPopup.teamInviteSuccessPopup, new[] { typeof(TeamInviteSuccessPopupScript) }),
+            (UIPopup.uploadImage, Type.EmptyTypes),
+            (UIPopup.newsDetailsPopup, new[] { typeof(NewsPopupUI) }),
+            (UIPopup.teamPlayerListPopup, new[] { typeof(TeamPlayerslistingScript) }),
+            (UIPopup.contactusPopup, new[] { typeof(ContactUsScreenController) }),
+            (UIPopup.fixtureListingPopup, Type.EmptyTypes),
+            (UIPopup.proceedToPlay, new[] { typeof(PlayPopupUI) }),
+            (UIPopup.matchNotStarted, Type.EmptyTypes),
+            (UIPopup.logoutPopup, Type.EmptyTypes),
+            (UIPopup.followUsPopup, new[] { typeof(FollowUsController) }),
+            (UIPopup.topRaceResultPopup, new[] { typeof(TopRaceResultsUIScript) }),
+            (UIPopup.recentRacersHistoryScreen, new[] { typeof(RecentRacersListingUIScript) }),
+            (UIPopup.downloadAssetsPopup, new[] { typeof(DownloadAssetsPopupController) }),
+            (UIPopup.deleteAccountAlertPopup, new[] { typeof(DeleteAccountAlertPopupUIScript) }),
+            (UIPopup.forceUpdatePopupForSoft, new[] { typeof(ForceUpdatePopupUIScript) }),
+            (UIPopup.forceUpdatePopupForForce, new[] { typeof(ForceUpdatePopupUIScript) }),
+            (UIPopup.multiDeviceLoginPopup, new[] { typeof(MultiDeviceLoginPopup) }),
+            (UIPopup.windowModePopup, new[] { typeof(WindowPopUpController) }),
+            (UIPopup.viewStagePopup, new[] { typeof(ViewStagesUIScript) }),
+            (UIPopup.collegeConfirmationPopup, new[] { typeof(CollegeConfirmationPopupUIScript) }),
+            (UIPopup.switchOrganizerPopup, new[] { typeof(SwitchOrganizerPopupUI) }),
+            (UIPopup.CommunityPopUp, new[] { typeof(CommunityController) }),
+        };
+
+        /// <summary>The managers that DontDestroyOnLoad keeps; a second MainMenuScene load makes copies that destroy themselves.</summary>
+        internal static readonly Type[] Managers =
+        {
+            typeof(CommunicationManager), typeof(GameSessionManager), typeof(GameData), typeof(DatabaseManager),
+            typeof(AssetBundleDownloader), typeof(ImageDownloader), typeof(DefaultAssetManager), typeof(BundlePrefabPool),
+            typeof(MatchTimerManager), typeof(CarSelectionScreenManager), typeof(CutsceneAudioManager),
+            typeof(FirebaseNotificationManager), typeof(DesktopPushNotificationManager), typeof(NotificationDataHandler),
+            typeof(PlatformFinder), typeof(WindowsBridge), typeof(IxveTo.FlutterBridge), typeof(OtpAutoFillBridge),
+            typeof(InGameDebugConsole), typeof(TMPInputFieldKeyboardCancelFix), typeof(SoundManager),
+            typeof(LocalizationManager), typeof(AvatarImageManager),
+        };
+
+        public static void Build()
+        {
+            var options = GamePlayer.Options;
+            foreach (var t in Managers)
+            {
+                var c = Kit.Go(t.Name, null, false, t).GetComponent(t);
+                if (c is CommunicationManager cm) cm.isCommunicate = options.DesktopHost;
+                if (c is GameSessionManager gsm) gsm.isAssetBundleMode = options.AssetBundleMode;
+            }
+
+            var camera = Kit.Go("Main Camera", null, false, typeof(Camera), typeof(AudioListener));
+            camera.tag = "MainCamera";
+            Kit.Go("EventSystem", null, false, typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
+
+            // Screens and popups: one object each under their canvas, inactive until NavigationDirector shows one.
+            var screenCanvas = Kit.Add<Canvas>("ScreenCanvas", null, true);
+            var popupCanvas = Kit.Add<Canvas>("Popups", null, true);
+            var screens = new List<ScreenMapping>();
+            foreach (var (id, controllers) in Screens)
+                screens.Add(new ScreenMapping { screenID = id, screenGameObject = Panel(id.ToString(), screenCanvas.transform, controllers) });
+            var popups = new List<PopupMapping>();
+            foreach (var (id, controllers) in Popups)
+                popups.Add(new PopupMapping { popupID = id, popupGameObject = Panel(id.ToString(), popupCanvas.transform, controllers) });
+
+            var hub = Kit.Go("MainMenu", screenCanvas.transform, true);
+            var navigation = hub.AddComponent<NavigationDirector>();
+            navigation.screenDatabase = screens;
+            navigation.popupDatabase = popups;
+            navigation.screenCanvas = screenCanvas;
+            navigation.popupCanvas = popupCanvas;
+            hub.AddComponent<UiManager>();
+            hub.AddComponent<CarDriverDownloadingUIScript>();
+            var bottom = Kit.Go("BottomNavigation", screenCanvas.transform, true, typeof(BottomNavigationController)).GetComponent<BottomNavigationController>();
+
+            // The pop-ups UiManager finds by name in the active scene, and the one the garage and check-in flows use.
+            var overlay = Kit.Go("CanvasOverlay", null, true);
+            foreach (string name in new[] { "NoInternetPopup", "ConnectionTimeoutPopup", "InsufficientStoragePopup", "LowMemoryPopup", "LoadingScreen", "RejoinLoadingBar" })
+                Kit.Go(name, overlay.transform, true, false);
+            Kit.Go("DeleteNotificationPopup", overlay.transform, true, typeof(DeleteNotificationPopup)).SetActive(false);
+            Kit.Go("DeleteAccountPopup", overlay.transform, true, typeof(DeleteAccountPopup)).SetActive(false);
+            Kit.Go("ViewNotificationDetailsPopup", overlay.transform, true, typeof(ViewNotificationDetailsPopup)).SetActive(false);
+
+            // Every API singleton the menu's screens call, one object each.
+            Apis.Add(Apis.Menu);
+
+            Kit.Go("PhotonLobbyManager", null, false, typeof(PhotonLobbyManager));
+            Kit.Go("MainUtility", null, false, typeof(MainUtility_Script));
+
+            Configure(screens, popups);
+            AfterFill.Then(() => { ControlsAfterFill(overlay.transform); BottomTabs(bottom); });
+        }
+
+        static GameObject Panel(string name, Transform parent, Type[] controllers)
+        {
+            var go = Kit.Go(name, parent, true, controllers);
+            go.SetActive(false);
+            return go;
+        }
+
+        static T On<T>(List<ScreenMapping> screens) where T : Component =>
+            screens.Select(s => s.screenGameObject.GetComponent<T>()).FirstOrDefault(c => c != null);
+
+        /// <summary>Inspector values: lists, prefabs and numbers the controllers read.</summary>
+        static void Configure(List<ScreenMapping> screens, List<PopupMapping> popups)
+        {
+            var welcome = On<WelcomeScreenFadeScript>(screens);
+            welcome.pages = Kit.Children(welcome.transform, "Page", 3);
+            welcome.pageNumberImages = Kit.Children(welcome.transform, "PageNumber", 3);
+            welcome.paginationDots = new List<Image>();
+
+            var ads = On<AdsScreenManager>(screens);
+            ads.adPrefab = Kit.Prefab("AdItem", true, go => Kit.Go("Image", go.transform, true, typeof(Image)), typeof(CanvasGroup));
+            ads.backgroundSprites = new List<Sprite> { Kit.Sprite("AdBackground1"), Kit.Sprite("AdBackground2") };
+        }
+
+        /// <summary>One tab button per bottom-bar tab, with its selected and unselected look.</summary>
+        static void BottomTabs(BottomNavigationController bottom)
+        {
+            var items = new List<BottomNavigationController.NavigationItem>();
+            foreach (BottomNavigationController.NavigationTab tab in Enum.GetValues(typeof(BottomNavigationController.NavigationTab)))
+            {
+                if (tab == BottomNavigationController.NavigationTab.Customize) continue;   // the customize button opens the garage/driver panel
+                var button = Kit.Go(tab + "Tab", bottom.transform, true, typeof(Button));
+                items.Add(new BottomNavigationController.NavigationItem
+                {
+                    tabType = tab,
+                    clickButton = button.GetComponent<Button>(),
+                    selectedState = Kit.Go("Selected", button.transform, true),
+                    unselectedState = Kit.Go("Unselected", button.transform, true),
+                });
+            }
+            Kit.Set(bottom, "navigationItems", items);
+        }
+
+        /// <summary>The controls UiManager reads inside its pop-ups by name and position.</summary>
+        static void ControlsAfterFill(Transform overlay)
+        {
+            Transform noInternet = overlay.Find("NoInternetPopup");
+            Kit.Go("CloseButton", noInternet, true, typeof(Button));
+            Kit.Go("AttemptText", noInternet, true, typeof(TextMeshProUGUI));
+            Kit.Go("RetryTimerText", noInternet, true, typeof(TextMeshProUGUI));
+            // ConnectionTimeoutPopup: its error text is the fourth child of its first child.
+            Transform timeout = overlay.Find("ConnectionTimeoutPopup");
+            var panel = Kit.Go("Panel", timeout, true);
+            Kit.Go("Title", panel.transform, true, typeof(TextMeshProUGUI));
+            Kit.Go("Message", panel.transform, true, typeof(TextMeshProUGUI));
+            Kit.Go("RetryButton", panel.transform, true, typeof(Button));
+            Kit.Go("ErrorText", panel.transform, true, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().enabled = false;
+            Kit.Go("AttemptText", timeout, true, typeof(TextMeshProUGUI));
+            Kit.Go("RetryTimerText", timeout, true, typeof(TextMeshProUGUI));
+        }
+    }
+}

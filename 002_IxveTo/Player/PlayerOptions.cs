@@ -1,0 +1,49 @@
+using System;
+
+namespace IxveToPlayer
+{
+    /// <summary>
+    /// The Player's options: values that MainMenuScene's Inspector sets in Unity where a job needs another one.
+    /// The setting IXVETO_API_ROOT (an environment variable) points BaseApiManager's Local environment at a
+    /// game server and makes it the active one.
+    /// </summary>
+    public sealed class PlayerOptions
+    {
+        public const string ApiRootVariable = "IXVETO_API_ROOT";
+
+        public const string Usage =
+            "usage: Player [--desktop-host] [--asset-bundles]\n" +
+            "  --desktop-host   CommunicationManager.isCommunicate: the game is hosted by the desktop app over the FlutterUnityPipe pipe\n" +
+            "  --asset-bundles  GameSessionManager.isAssetBundleMode: cars, drivers and tracks come from downloaded asset bundles\n" +
+            "setting: " + ApiRootVariable + "=http://127.0.0.1:3006/api/ points the game at that server (Local environment)";
+
+        /// <summary>CommunicationManager.isCommunicate (desktop-host mode, job A9).</summary>
+        public bool DesktopHost;
+
+        /// <summary>GameSessionManager.isAssetBundleMode.</summary>
+        public bool AssetBundleMode;
+
+        /// <summary>The game server's API root (IXVETO_API_ROOT); null keeps the code's own environment.</summary>
+        public string ApiRoot;
+
+        public bool Help;
+
+        public static PlayerOptions Parse(string[] args)
+        {
+            var o = new PlayerOptions { ApiRoot = Environment.GetEnvironmentVariable(ApiRootVariable) };
+            if (string.IsNullOrWhiteSpace(o.ApiRoot)) o.ApiRoot = null;
+            foreach (string a in args ?? Array.Empty<string>())
+            {
+                switch (a)
+                {
+                    case "--desktop-host": o.DesktopHost = true; break;
+                    case "--asset-bundles": o.AssetBundleMode = true; break;
+                    case "-h":
+                    case "--help": o.Help = true; break;
+                    default: throw new ArgumentException("unknown option: " + a);
+                }
+            }
+            return o;
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using GameServer;
+
+namespace IxveTo.Tests
+{
+    /// <summary>
+    /// One run of the game as a new user starts it: the game server stand-in (in this process, on a free port,
+    /// from the default seed), then the Player as its own process with IXVETO_API_ROOT pointing at it and a fresh
+    /// data folder (UNITY_PERSISTENT_DATA_PATH), driven through its console: commands on standard input, the log
+    /// and what `show` prints on standard output. Each run has its own process, so the game's statics start
+    /// clean, and its frames are paced to the wall clock, so the game's own timeouts race real HTTP replies as
+    /// they do on a device.
+    /// </summary>
+    public sealed class GameRun : IAsyncDisposable
+    {
+        public const int DefaultTimeoutSeconds = 60;
+
+        /// <summary>A line `show` prints: "path [Kind] ..." (or "(nothing shown)", "IMGUI [Kind] ...").</summary>
+        static readonly Regex ShowLine = new Regex(@"^(\(nothing shown\)|[^\[\s{}""][^\n]*? \[[A-Za-z_0-9]+\]( .*)?)$");
+
+        readonly Process _player;
+        readonly List<string> _lines = new List<string>();
+        readonly object _gate = new object();
+        bool _exited;
+        int _mark;
+
+        public GameServerHost Server { get; }
+        public string DataPath { get; }
+
+        GameRun(GameServerHost server, string dataPath, Process player)
+        {
+            Server = server;
+            DataPath = dataPath;
+            _player = player;
+        }
+
+        /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
+        public static async Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs)
+        {
+            var server = await GameServerHost.StartAsync(0, null, seed);
+            string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                WorkingDirectory = data,
+            };
+            info.ArgumentList.Add(PlayerDll());
+            foreach (string a in playerArgs) info.ArgumentList.Add(a);
+            info.Environment["IXVETO_API_ROOT"] = server.ApiRoot;
+            info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
+            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true });
+            run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
+            run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
+            run._player.Exited += (_, _) => { lock (run._gate) { run._exited = true; Monitor.PulseAll(run._gate); } };
+            run._player.Start();
+            run._player.BeginOutputReadLine();
+            run._player.BeginErrorReadLine();
+            return run;
+        }
+
+        /// <summary>The Player built beside the tests (the test project references it).</summary>
+        static string PlayerDll()
+        {
+            string beside = Path.Combine(AppContext.BaseDirectory, "Player.dll");
+            if (File.Exists(Path.Combine(AppContext.BaseDirectory, "Player.runtimeconfig.json"))) return beside;
+            throw new FileNotFoundException("Player.dll and Player.runtimeconfig.json are not beside the tests", beside);
+        }
+
+        void Add(string line)
+        {
+            if (line == null) return;
+            lock (_gate)
+            {
+                _lines.Add(line);
+                Monitor.PulseAll(_gate);
+            }
+        }
+
+        /// <summary>Everything the Player printed so far.</summary>
+        public string Log { get { lock (_gate) return string.Join("\n", _lines); } }
+
+        /// <summary>Sends one console command (tap, type, call, show, wait, key, quit...).</summary>
+        public void Send(string command)
+        {
+            _player.StandardInput.WriteLine(command);
+            _player.StandardInput.Flush();
+        }
+
+        /// <summary>
+        /// Waits until a line printed after the last match holds <paramref name="text"/> and returns it; later
+        /// waits start after it. Fails with the end of the log when the time runs out or the Player exits.
+        /// </summary>
+        public string WaitFor(string text, int timeoutSeconds = DefaultTimeoutSeconds) =>
+            WaitFor(l => l.Contains(text, StringComparison.Ordinal), "\"" + text + "\"", timeoutSeconds);
+
+        public string WaitFor(Func<string, bool> match, string what, int timeoutSeconds = DefaultTimeoutSeconds)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+            lock (_gate)
+            {
+                while (true)
+                {
+                    for (int i = _mark; i < _lines.Count; i++)
+                    {
+                        if (!match(_lines[i])) continue;
+                        _mark = i + 1;
+                        return _lines[i];
+                    }
+                    _mark = _lines.Count;
+                    var left = deadline - DateTime.UtcNow;
+                    if (_exited || left <= TimeSpan.Zero)
+                        throw new TimeoutException($"{(_exited ? "the Player exited" : "timed out")} waiting for {what}; the log ends:\n" + Tail(80));
+                    Monitor.Wait(_gate, left);
+                }
+            }
+        }
+
+        /// <summary>Sends `show` and returns the lines it printed: one per shown control or text.</summary>
+        public List<string> Show(int timeoutSeconds = DefaultTimeoutSeconds)
+        {
+            int start;
+            lock (_gate) start = _lines.Count;
+            Send("show");
+            WaitFor(l => ShowLine.IsMatch(l), "the output of show", timeoutSeconds);
+            Thread.Sleep(200);   // show prints its lines in one write; let the reader take them all
+            lock (_gate)
+            {
+                int first = Enumerable.Range(start, _lines.Count - start).First(i => ShowLine.IsMatch(_lines[i]));
+                var shown = _lines.Skip(first).TakeWhile(l => ShowLine.IsMatch(l)).ToList();
+                _mark = Math.Max(_mark, first + shown.Count);
+                return shown;
+            }
+        }
+
+        /// <summary>Shows until a shown line holds <paramref name="text"/> (screens change over frames); returns that show.</summary>
+        public List<string> ShowUntil(string text, int timeoutSeconds = DefaultTimeoutSeconds)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+            while (true)
+            {
+                var shown = Show(timeoutSeconds);
+                if (shown.Any(l => l.Contains(text, StringComparison.Ordinal))) return shown;
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException($"show never held \"{text}\"; last show:\n" + string.Join("\n", shown) + "\nthe log ends:\n" + Tail(40));
+                Thread.Sleep(500);
+            }
+        }
+
+        string Tail(int count)
+        {
+            lock (_gate) return string.Join("\n", _lines.Skip(Math.Max(0, _lines.Count - count)));
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            try
+            {
+                if (!_player.HasExited)
+                {
+                    Send("quit");
+                    if (!_player.WaitForExit(10000)) _player.Kill(true);
+                }
+            }
+            catch (Exception) { try { _player.Kill(true); } catch (Exception) { } }
+            _player.Dispose();
+            await Server.DisposeAsync();
+            try { Directory.Delete(DataPath, true); } catch (Exception) { }
+        }
+    }
+}

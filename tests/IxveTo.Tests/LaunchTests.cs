@@ -1,0 +1,33 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace IxveTo.Tests
+{
+    public class LaunchTests
+    {
+        /// <summary>A1: a first launch loads MainMenuScene, opens GameAssets.db, gets the splash answer, shows
+        /// the welcome screen (after the splash ad), and the welcome's play button brings up the login screen.</summary>
+        [Fact]
+        public async Task First_launch_reaches_welcome_then_login()
+        {
+            await using var game = await GameRun.StartAsync();
+
+            game.WaitFor("[Player] Scene loaded: MainMenuScene");
+            Assert.Contains(game.Show(), l => l.StartsWith("ScreenCanvas/splashScreen/loadingText") && l.Contains("L O A D I N G"));
+
+            game.WaitFor("[DB-Init] Database Ready");
+            Assert.True(File.Exists(Path.Combine(game.DataPath, "GameAssets.db")));
+            game.WaitFor("[SplashAPI] API logical SUCCESS");
+
+            var welcome = game.ShowUntil("ScreenCanvas/welcomeScreen/");
+            Assert.DoesNotContain(welcome, l => l.StartsWith("ScreenCanvas/splashScreen/"));
+
+            game.Send("call WelcomeScreenFadeScript.OnPlayBtnClicked");
+            var login = game.ShowUntil("ScreenCanvas/loginScreen/phoneInput");
+            Assert.DoesNotContain(login, l => l.StartsWith("ScreenCanvas/welcomeScreen/"));
+            Assert.Contains(login, l => l.StartsWith("ScreenCanvas/loginScreen/signInBtn") && l.Contains("interactable=false"));
+        }
+    }
+}
