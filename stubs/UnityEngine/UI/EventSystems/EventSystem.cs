@@ -21,8 +21,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
 
         public virtual bool IsActive() => isActiveAndEnabled;
-
-        public bool IsDestroyed() => this == null;
     }
 
     public class EventSystem : UIBehaviour
@@ -50,17 +48,9 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool sendNavigationEvents = true;
-
-        public int pixelDragThreshold = 10;
-
-        public GameObject firstSelectedGameObject;
-
         public GameObject currentSelectedGameObject => m_CurrentSelected;
 
         public bool alreadySelecting => m_SelectionGuard;
-
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
 
         protected override void OnEnable()
         {
@@ -72,12 +62,6 @@ namespace UnityEngine.EventSystems
         {
             s_Systems.Remove(this);
             base.OnDisable();
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            if (firstSelectedGameObject != null && m_CurrentSelected == null) SetSelectedGameObject(firstSelectedGameObject);
         }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
@@ -119,18 +103,14 @@ namespace UnityEngine.EventSystems
                 return a.distance.CompareTo(b.distance);
             });
         }
-
-        public override string ToString() => "Selected: " + m_CurrentSelected;
     }
 
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected EventSystem eventSystem => GetComponent<EventSystem>();
     }
 
     public abstract class PointerInputModule : BaseInputModule
     {
-        public const int kMouseLeftId = -1;
     }
 
     public class StandaloneInputModule : PointerInputModule
@@ -150,8 +130,6 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 
         public abstract Camera eventCamera { get; }
-
-        public virtual int sortOrderPriority => int.MinValue;
 
         protected override void OnEnable()
         {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler, IConsoleTextInput
+    public class TMP_InputField : Selectable, IPointerClickHandler, IConsoleTextInput
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
@@ -296,12 +296,6 @@ namespace TMPro
             ActivateInputField();
         }
 
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (!isFocused) ActivateInputField();
-        }
-
         protected override void OnDisable()
         {
             DeactivateInputField();
@@ -338,36 +332,24 @@ namespace TMPro
         }
     }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [System.Serializable]
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
 
             public string text { get => m_Text; set => m_Text = value; }
-
-            public Sprite image { get => m_Image; set => m_Image = value; }
 
             public OptionData() { }
 
             public OptionData(string text) { this.text = text; }
-
-            public OptionData(Sprite image) { this.image = image; }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
         }
 
         [System.Serializable]
         public class DropdownEvent : UnityEvent<int> { }
 
         [SerializeField] TMP_Text m_CaptionText;
-        [SerializeField] Image m_CaptionImage;
         [SerializeField] Graphic m_Placeholder;
         [SerializeField] int m_Value;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
@@ -398,8 +380,6 @@ namespace TMPro
 
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        public bool IsExpanded => m_Expanded;
-
         public int value
         {
             get => m_Value;
@@ -419,16 +399,11 @@ namespace TMPro
             if (sendCallback) m_OnValueChanged.Invoke(m_Value);
         }
 
-        /// <summary>Puts the chosen option's text and image in the caption, or shows the placeholder with no choice.</summary>
+        /// <summary>Puts the chosen option's text in the caption, or shows the placeholder with no choice.</summary>
         public void RefreshShownValue()
         {
             OptionData data = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
             if (m_CaptionText != null) m_CaptionText.text = data != null && data.text != null ? data.text : "";
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data?.image;
-                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
-            }
             if (m_Placeholder != null) m_Placeholder.enabled = m_Options.Count == 0 || m_Value == -1;
         }
 
@@ -460,8 +435,6 @@ namespace TMPro
         public void Hide() => m_Expanded = false;
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
-
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
 
         protected override void OnDisable()
         {

@@ -16,13 +16,6 @@ namespace TMPro
         CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
     }
 
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32,
-        Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512,
-    }
-
     public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
 
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
@@ -72,25 +65,15 @@ namespace TMPro
 
     public struct TMP_LinkInfo
     {
-        public TMP_Text textComponent;
-        public int hashCode;
-        public int linkIdFirstCharacterIndex;
-        public int linkIdLength;
         public int linkTextfirstCharacterIndex;
         public int linkTextLength;
         internal string linkId;
-        internal string linkText;
 
         public string GetLinkID() => linkId ?? "";
-
-        public string GetLinkText() => linkText ?? "";
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
-        public int characterCount;
-        public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
     }
 
@@ -102,7 +85,6 @@ namespace TMPro
         [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected Material m_sharedMaterial;
         [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
         [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] protected TextWrappingModes m_TextWrappingMode = TextWrappingModes.Normal;
         [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
@@ -149,8 +131,6 @@ namespace TMPro
             }
         }
 
-        public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
-
         public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
 
         public TextWrappingModes textWrappingMode { get => m_TextWrappingMode; set => m_TextWrappingMode = value; }
@@ -185,8 +165,6 @@ namespace TMPro
 
         /// <summary>Width unwrapped, height wrapped at the current width.</summary>
         public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-
-        public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_text, width, height);
 
         public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
 
@@ -227,10 +205,9 @@ namespace TMPro
 
         void BuildTextInfo()
         {
-            var info = new TMP_TextInfo { textComponent = this };
+            var info = new TMP_TextInfo();
             var sourceIndex = new List<int>();
             string visible = TextMeasure.Visible(m_text, m_isRichText, sourceIndex);
-            info.characterCount = visible.Length;
             var links = new List<TMP_LinkInfo>();
             if (m_isRichText && !string.IsNullOrEmpty(m_text))
             {
@@ -255,20 +232,14 @@ namespace TMPro
                     }
                     links.Add(new TMP_LinkInfo
                     {
-                        textComponent = this,
-                        hashCode = id.GetHashCode(),
                         linkId = id,
-                        linkIdFirstCharacterIndex = open + 5,
-                        linkIdLength = id.Length,
                         linkTextfirstCharacterIndex = Mathf.Max(first, 0),
                         linkTextLength = count,
-                        linkText = first < 0 ? "" : visible.Substring(first, count),
                     });
                     search = close;
                 }
             }
             info.linkInfo = links.ToArray();
-            info.linkCount = links.Count;
             m_TextInfo = info;
             m_TextInfoSource = m_text;
         }

@@ -15,15 +15,12 @@ namespace UnityEngine
     {
         [SerializeField] RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] int m_SortingOrder;
-        [SerializeField] bool m_OverrideSorting;
         [SerializeField] Camera m_Camera;
         [SerializeField] float m_ScaleFactor = 1f;
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
 
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
 
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
 

@@ -25,28 +25,16 @@ namespace UnityEngine.UI
         public Canvas canvas => GetComponentInParent<Canvas>();
 
         public virtual void SetNativeSize() { }
-
-        public virtual void SetAllDirty() { }
-
-        public virtual void SetVerticesDirty() { }
-
-        public virtual void SetLayoutDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] bool m_Maskable = true;
-
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 
     public class Image : MaskableGraphic, ILayoutElement
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         [SerializeField] Sprite m_Sprite;
         [SerializeField] Sprite m_OverrideSprite;
-        [SerializeField] Type m_Type = Type.Simple;
         [SerializeField] bool m_PreserveAspect;
         [SerializeField] float m_FillAmount = 1f;
 
@@ -54,8 +42,6 @@ namespace UnityEngine.UI
 
         /// <summary>Shown instead of sprite while set.</summary>
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
-
-        public Type type { get => m_Type; set => m_Type = value; }
 
         public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
 

@@ -6,7 +6,7 @@ namespace UnityEngine.UI
 {
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         [System.Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -128,12 +128,6 @@ namespace UnityEngine.UI
             if (!m_Horizontal) delta.x = 0f;
             if (!m_Vertical) delta.y = 0f;
             m_Content.anchoredPosition += delta;
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            m_Velocity = Vector2.zero;
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)

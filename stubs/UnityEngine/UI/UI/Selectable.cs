@@ -31,7 +31,7 @@ namespace UnityEngine.UI
     }
 
     [DisallowMultipleComponent]
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
@@ -39,9 +39,7 @@ namespace UnityEngine.UI
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
 
-        protected bool isPointerInside { get; set; }
         protected bool isPointerDown { get; set; }
-        protected bool hasSelection { get; set; }
 
         public Transition transition { get => m_Transition; set => m_Transition = value; }
 
@@ -71,15 +69,11 @@ namespace UnityEngine.UI
         protected override void OnDisable()
         {
             isPointerDown = false;
-            isPointerInside = false;
-            hasSelection = false;
             base.OnDisable();
         }
 
         /// <summary>Interactable itself and not blocked by a CanvasGroup above it.</summary>
         public virtual bool IsInteractable() => m_Interactable && CanvasGroups.AllowInteraction(gameObject);
-
-        protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
 
         public virtual void Select()
         {
@@ -102,16 +96,12 @@ namespace UnityEngine.UI
             isPointerDown = false;
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
+        public virtual void OnSelect(BaseEventData eventData) { }
 
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
-
-        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
-
-        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [System.Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -132,25 +122,16 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             Press();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None, Fade }
-
         [System.Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] ToggleGroup m_Group;
         [SerializeField] bool m_IsOn;
-        [SerializeField] Graphic m_Graphic;
         [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
-
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
-
-        public Graphic graphic { get => m_Graphic; set => m_Graphic = value; }
 
         public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
@@ -215,8 +196,6 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             InternalToggle();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
     [DisallowMultipleComponent]
@@ -224,7 +203,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_AllowSwitchOff;
 
-        protected readonly List<Toggle> m_Toggles = new List<Toggle>();
+        [System.NonSerialized] readonly List<Toggle> m_Toggles = new List<Toggle>();
 
         public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
@@ -263,7 +242,7 @@ namespace UnityEngine.UI
             var active = ActiveToggles().ToList();
             if (active.Count > 1)
             {
-                Toggle first = GetFirstActiveToggle();
+                Toggle first = active[0];
                 foreach (var toggle in active)
                 {
                     if (toggle == first) continue;
@@ -274,109 +253,44 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
 
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
-
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var toggle in m_Toggles.ToArray())
-            {
-                if (sendCallback) toggle.isOn = false;
-                else toggle.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
-        }
+        IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
     }
 
-    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
+    public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [System.Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] RectTransform m_FillRect;
-        [SerializeField] RectTransform m_HandleRect;
-        [SerializeField] Direction m_Direction = Direction.LeftToRight;
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
+        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
 
-        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
 
-        public Direction direction { get => m_Direction; set => m_Direction = value; }
+        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
 
-        public float minValue
-        {
-            get => m_MinValue;
-            set { m_MinValue = value; Set(m_Value, true); }
-        }
-
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set { m_MaxValue = value; Set(m_Value, true); }
-        }
-
-        public bool wholeNumbers
-        {
-            get => m_WholeNumbers;
-            set { m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
+        /// <summary>Kept within min..max (rounded with wholeNumbers); a change tells onValueChanged.</summary>
         public virtual float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
             set => Set(value, true);
         }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-        float ClampValue(float input)
-        {
-            float clamped = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            return m_WholeNumbers ? Mathf.Round(clamped) : clamped;
-        }
-
         protected virtual void Set(float input, bool sendCallback = true)
         {
-            float newValue = ClampValue(input);
+            float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_WholeNumbers) newValue = Mathf.Round(newValue);
             if (m_Value == newValue) return;
             m_Value = newValue;
             if (sendCallback) m_OnValueChanged.Invoke(newValue);
         }
-
-        /// <summary>Moves the value by the drag, across the slider's own rectangle.</summary>
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left) return;
-            RectTransform area = rectTransform();
-            if (area == null) return;
-            bool horizontal = m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
-            bool reverse = m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
-            float length = horizontal ? area.rect.width : area.rect.height;
-            if (length <= 0f) return;
-            float moved = (horizontal ? eventData.delta.x : eventData.delta.y) / length;
-            normalizedValue = Mathf.Clamp01(normalizedValue + (reverse ? -moved : moved));
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
-
-        RectTransform rectTransform() => transform as RectTransform;
     }
 }
