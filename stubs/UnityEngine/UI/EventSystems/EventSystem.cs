@@ -8,7 +8,7 @@ namespace UnityEngine.EventSystems
         static long s_EnableCount;
 
         /// <summary>Grows each time a UI component is enabled; the console prefers the most recently shown of several matches.</summary>
-        internal long enabledStamp;
+        [System.NonSerialized] internal long enabledStamp;
 
         protected virtual void Awake() { }
 

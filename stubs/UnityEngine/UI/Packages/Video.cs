@@ -12,12 +12,12 @@ namespace UnityEngine.Video
 
         public event EventHandler prepareCompleted;
 
-        string m_Url = "";
-        bool m_Preparing;
-        bool m_Prepared;
-        bool m_Playing;
-        double m_Time;
-        float m_PlayedAt;
+        [SerializeField] string m_Url = "";
+        [System.NonSerialized] bool m_Preparing;
+        [System.NonSerialized] bool m_Prepared;
+        [System.NonSerialized] bool m_Playing;
+        [System.NonSerialized] double m_Time;
+        [System.NonSerialized] float m_PlayedAt;
 
         public string url
         {

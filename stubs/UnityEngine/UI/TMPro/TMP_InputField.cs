@@ -46,7 +46,7 @@ namespace TMPro
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] protected string m_Text = "";
 
-        bool m_AllowInput;
+        [System.NonSerialized] bool m_AllowInput;
         int m_StringPosition;
         int m_SelectAnchor;
         int m_SelectFocus;
@@ -355,7 +355,7 @@ namespace TMPro
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        bool m_Expanded;
+        [System.NonSerialized] bool m_Expanded;
 
         /// <summary>Never assigned, it is a new "Label" child, as in Unity's default dropdown.</summary>
         public TMP_Text captionText

@@ -90,8 +90,8 @@ namespace TMPro
         [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] protected bool m_isRichText = true;
 
-        TMP_TextInfo m_TextInfo;
-        string m_TextInfoSource;
+        [NonSerialized] TMP_TextInfo m_TextInfo;
+        [NonSerialized] string m_TextInfoSource;
 
         public virtual string text
         {

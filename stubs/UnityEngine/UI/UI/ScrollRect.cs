@@ -20,10 +20,10 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
-        Vector2 m_Velocity;
-        bool m_Dragging;
-        Vector2 m_PrevPosition;
-        Vector2 m_PrevNormalized;
+        [System.NonSerialized] Vector2 m_Velocity;
+        [System.NonSerialized] bool m_Dragging;
+        [System.NonSerialized] Vector2 m_PrevPosition;
+        [System.NonSerialized] Vector2 m_PrevNormalized;
 
         /// <summary>Never assigned, it is a new top-stretched "Content" child, as in Unity's default scroll view.</summary>
         public RectTransform content
