@@ -199,7 +199,7 @@ namespace TMPro
             s_Changed.Clear();
             foreach (var t in changed)
             {
-                if (t != null && t.isActiveAndEnabled) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(t);
+                if (t != null && t.isActiveAndEnabled && t.gameObject.scene.IsValid()) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(t);
             }
         }
 
