@@ -134,6 +134,30 @@ namespace UnityEngine
         public uint GetIndexCount(int submesh) => (uint)m_SubMeshes[submesh].Length;
         public uint GetIndexStart(int submesh) => (uint)m_SubMeshes.Take(submesh).Sum(s => s.Length);
 
+        static T[] Slice<T>(IList<T> src, int start, int length)
+        {
+            if (src == null) return null;
+            if (start < 0 || length < 0 || start + length > src.Count) throw new ArgumentOutOfRangeException(nameof(start), "Start and length must lie inside the array.");
+            var r = new T[length];
+            for (int i = 0; i < length; i++) r[i] = src[start + i];
+            return r;
+        }
+        public void SetVertices(Vector3[] inVertices, int start, int length) => vertices = Slice(inVertices, start, length);
+        public void SetVertices(List<Vector3> inVertices, int start, int length) => vertices = Slice(inVertices, start, length);
+        public void SetNormals(Vector3[] inNormals, int start, int length) => normals = Slice(inNormals, start, length);
+        public void SetNormals(List<Vector3> inNormals, int start, int length) => normals = Slice(inNormals, start, length);
+        public void SetTangents(Vector4[] inTangents, int start, int length) => tangents = Slice(inTangents, start, length);
+        public void SetTangents(List<Vector4> inTangents, int start, int length) => tangents = Slice(inTangents, start, length);
+        public void SetColors(Color[] inColors, int start, int length) => colors = Slice(inColors, start, length);
+        public void SetColors(List<Color> inColors, int start, int length) => colors = Slice(inColors, start, length);
+        public void SetColors(Color32[] inColors, int start, int length) => colors32 = Slice(inColors, start, length);
+        public void SetColors(List<Color32> inColors, int start, int length) => colors32 = Slice(inColors, start, length);
+        public void SetUVs(int channel, Vector2[] uvs, int start, int length) => SetUVArray(channel, Slice(uvs, start, length));
+        public void SetUVs(int channel, List<Vector2> uvs, int start, int length) => SetUVArray(channel, Slice(uvs, start, length));
+        public void SetTriangles(int[] triangles, int trianglesStart, int trianglesLength, int submesh, bool calculateBounds = true, int baseVertex = 0)
+            => SetTriangles(Slice(triangles, trianglesStart, trianglesLength), submesh, calculateBounds, baseVertex);
+        public void SetTriangles(List<int> triangles, int trianglesStart, int trianglesLength, int submesh, bool calculateBounds = true, int baseVertex = 0)
+            => SetTriangles(Slice(triangles, trianglesStart, trianglesLength), submesh, calculateBounds, baseVertex);
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
         public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(m_Vertices); }
