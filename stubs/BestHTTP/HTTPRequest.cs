@@ -120,7 +120,19 @@ namespace Best.HTTP
                 Complete(HTTPRequestStates.Error, null, e);
                 return this;
             }
-            Task.Run(() => RunAsync(message));
+            // Counted as work in flight so that the host's loop waits for the reply at the end of input.
+            Host.WorkStarted();
+            Task.Run(async () =>
+            {
+                try
+                {
+                    await RunAsync(message);
+                }
+                finally
+                {
+                    Host.WorkFinished();
+                }
+            });
             return this;
         }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 internal static class ImageFileLoader
 {
-    internal static Texture2D Load(string imagePath, int maxSize, bool markTextureNonReadable, bool generateMipmaps)
+    internal static Texture2D Load(string imagePath, int maxSize, bool markTextureNonReadable, bool generateMipmaps, bool linearColorSpace)
     {
         if (string.IsNullOrEmpty(imagePath) || !File.Exists(imagePath))
         {
@@ -25,7 +25,7 @@ internal static class ImageFileLoader
             return null;
         }
 
-        Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, generateMipmaps);
+        Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, generateMipmaps, linearColorSpace);
         if (!texture.LoadImage(bytes))
         {
             Debug.LogError("Couldn't load image at " + imagePath);
@@ -44,7 +44,7 @@ internal static class ImageFileLoader
                 for (int x = 0; x < width; x++)
                     pixels[y * width + x] = texture.GetPixelBilinear((x + 0.5f) / width, (y + 0.5f) / height);
             UnityEngine.Object.Destroy(texture);
-            texture = new Texture2D(width, height, TextureFormat.RGBA32, generateMipmaps);
+            texture = new Texture2D(width, height, TextureFormat.RGBA32, generateMipmaps, linearColorSpace);
             texture.SetPixels(pixels);
         }
 

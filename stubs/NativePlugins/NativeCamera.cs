@@ -6,6 +6,6 @@ public static class NativeCamera
 {
     public static Texture2D LoadImageAtPath(string imagePath, int maxSize = -1, bool markTextureNonReadable = true)
     {
-        return ImageFileLoader.Load(imagePath, maxSize, markTextureNonReadable, true);
+        return ImageFileLoader.Load(imagePath, maxSize, markTextureNonReadable, true, false);
     }
 }

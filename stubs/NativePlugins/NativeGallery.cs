@@ -7,7 +7,6 @@ public static class NativeGallery
     public static Texture2D LoadImageAtPath(string imagePath, int maxSize = -1, bool markTextureNonReadable = true,
         bool generateMipmaps = true, bool linearColorSpace = false)
     {
-        // linearColorSpace only changes how a GPU samples the texture; nothing is drawn here.
-        return ImageFileLoader.Load(imagePath, maxSize, markTextureNonReadable, generateMipmaps);
+        return ImageFileLoader.Load(imagePath, maxSize, markTextureNonReadable, generateMipmaps, linearColorSpace);
     }
 }
