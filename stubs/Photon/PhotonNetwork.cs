@@ -61,7 +61,7 @@ namespace Photon.Pun
 
         /// <summary>The room service's clock: seconds since the first connection, on the stand-in's clock.</summary>
         public static double Time => timeBase < 0 ? 0 : Math.Round(Now - timeBase, 3);
-        static double Now => UnityEngine.Time.realtimeSinceStartup;
+        static double Now => UnityEngine.Time.realtimeSinceStartupAsDouble;
 
         /// <summary>An answer takes one frame to come back from the in-process service.</summary>
         public static int GetPing() => IsConnected ? Mathf.RoundToInt(UnityEngine.Time.unscaledDeltaTime * 1000f) : 0;

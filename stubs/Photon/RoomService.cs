@@ -53,7 +53,7 @@ namespace Photon.Realtime
         static readonly Dictionary<string, ServerRoom> rooms = new Dictionary<string, ServerRoom>();
 
         /// <summary>Milliseconds on the stand-in's clock.</summary>
-        static double Now => UnityEngine.Time.realtimeSinceStartup * 1000.0;
+        static double Now => UnityEngine.Time.realtimeSinceStartupAsDouble * 1000.0;
 
         internal static void Reset() => rooms.Clear();
 
