@@ -6,7 +6,7 @@ namespace UnityEngine.UI
 {
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         [System.Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -20,10 +20,10 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
-        Vector2 m_Velocity;
-        bool m_Dragging;
-        Vector2 m_PrevPosition;
-        Vector2 m_PrevNormalized;
+        [System.NonSerialized] Vector2 m_Velocity;
+        [System.NonSerialized] bool m_Dragging;
+        [System.NonSerialized] Vector2 m_PrevPosition;
+        [System.NonSerialized] Vector2 m_PrevNormalized;
 
         /// <summary>Never assigned, it is a new top-stretched "Content" child, as in Unity's default scroll view.</summary>
         public RectTransform content
@@ -128,12 +128,6 @@ namespace UnityEngine.UI
             if (!m_Horizontal) delta.x = 0f;
             if (!m_Vertical) delta.y = 0f;
             m_Content.anchoredPosition += delta;
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            m_Velocity = Vector2.zero;
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
