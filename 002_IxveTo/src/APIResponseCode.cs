@@ -15,8 +15,8 @@ internal class APIResponseCode
     public static string DB_ERROR = "INVALID";
     public static string NOT_FOUND = "NOT_FOUND";
     public static string ALREADY_EXISTS = "ALREADY_EXISTS";
-    public static string MATCH_LOCKED = "MATCH_LOCKED";
-    public static string USER_NOT_FOUND = "USER_NOT_FOUND";
-    public static string INPUT_VALIDATION_ERROR = "INPUT_VALIDATION_ERROR";
-    public static string INTERNAL_SERVER_ERROR = "INTERNAL_SERVER_ERROR";
+    public const string MATCH_LOCKED = "MATCH_LOCKED";
+    public const string USER_NOT_FOUND = "USER_NOT_FOUND";
+    public const string INPUT_VALIDATION_ERROR = "INPUT_VALIDATION_ERROR";
+    public const string INTERNAL_SERVER_ERROR = "INTERNAL_SERVER_ERROR";
 }

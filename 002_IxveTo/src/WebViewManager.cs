@@ -33,7 +33,6 @@ public class WebViewManager : MonoBehaviour
             _webViewObject = new GameObject("WebViewObject").AddComponent<WebViewObject>();
             _webViewObject.transform.SetParent(transform, false);
             _webViewObject.Init(
-                err: msg => Debug.LogError("[WebViewManager] Error: " + msg),
                 started: msg => OnPageStarted?.Invoke(msg),
                 ld: msg => OnPageFinished?.Invoke(msg));
         }
