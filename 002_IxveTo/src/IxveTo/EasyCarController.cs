@@ -204,6 +204,10 @@ namespace IxveTo
             }
 
             int gear = reversing ? 0 : Mathf.Clamp(Mathf.FloorToInt(currentSpeed / gearSpan), 0, gears - 1);
+            // A downshift waits until the speed is well inside the lower gear, so the speed lost
+            // during an upshift does not shift straight back down.
+            if (gear < currentGear && currentSpeed > currentGear * gearSpan - gearSpan * 0.3f)
+                gear = currentGear;
             if (gear != currentGear && !changingGear)
             {
                 currentGear = gear;
