@@ -237,9 +237,14 @@ namespace UnityEngine.StandIn
                 {
                     if (!IsUserSerialized(f)) continue;
                     Type ft = f.FieldType;
-                    if (!typeof(Object).IsAssignableFrom(ft)) continue;
                     object cur;
                     try { cur = f.GetValue(c); } catch (Exception) { continue; }
+                    if (!typeof(Object).IsAssignableFrom(ft))
+                    {
+                        object data = FillData(c, f.Name, ft, cur, pool, made, 0);
+                        if (!ReferenceEquals(data, cur)) f.SetValue(c, data);
+                        continue;
+                    }
                     if (cur != null) continue;
                     Object v = MakeFor(c, f.Name, ft, pool, made);
                     if (v != null) f.SetValue(c, v);
@@ -248,6 +253,48 @@ namespace UnityEngine.StandIn
             if (depth < 3)
                 foreach (var m in made)
                     if (m is MonoBehaviour && IsUserType(m.GetType())) FillComponent(m, pool, depth + 1);
+        }
+
+        /// <summary>
+        /// Unity's deserializer never leaves a serialized list, array or [Serializable] class field null: a null
+        /// list or array becomes empty, a null class an instance whose own fields are filled the same way (its
+        /// object fields under a child named after the field), to Unity's nesting limit.
+        /// </summary>
+        static object FillData(Component owner, string name, Type ft, object cur, List<Component> pool, List<Component> made, int depth)
+        {
+            if (depth > 7 || ft.IsValueType || ft == typeof(string) || typeof(Delegate).IsAssignableFrom(ft)) return cur;
+            if (ft.IsArray) return cur ?? Array.CreateInstance(ft.GetElementType(), 0);
+            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return cur ?? Activator.CreateInstance(ft);
+            if (ft.IsAbstract || ft.IsInterface || !IsUserType(ft) || !IsSerializableType(ft, false)) return cur;
+            object inst = cur;
+            if (inst == null)
+            {
+                try { inst = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(ft, true) : RuntimeHelpers.GetUninitializedObject(ft); }
+                catch (Exception) { return cur; }
+            }
+            Transform holder = null;
+            for (Type t = ft; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(InstanceFields))
+                {
+                    if (!IsUserSerialized(f)) continue;
+                    object v;
+                    try { v = f.GetValue(inst); } catch (Exception) { continue; }
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType))
+                    {
+                        object data = FillData(owner, f.Name, f.FieldType, v, pool, made, depth + 1);
+                        if (!ReferenceEquals(data, v)) f.SetValue(inst, data);
+                        continue;
+                    }
+                    if (v != null) continue;
+                    if (holder == null)
+                    {
+                        holder = owner.transform.Find(name);
+                        if (holder == null) holder = NewChild(owner, name, false).transform;
+                    }
+                    Object o = MakeFor(holder, f.Name, f.FieldType, pool, made);
+                    if (o != null) f.SetValue(inst, o);
+                }
+            return inst;
         }
 
         static GameObject NewChild(Component owner, string name, bool rect)
