@@ -165,7 +165,13 @@ namespace IxveToPlayer
             Kit.Go("MainUtility", null, false, typeof(MainUtility_Script));
 
             Configure(screens, popups);
-            AfterFill.Then(() => { ControlsAfterFill(overlay.transform); BottomTabs(bottom); });
+            var otp = On<OTPScreenScript>(screens);
+            AfterFill.Then(() =>
+            {
+                ControlsAfterFill(overlay.transform);
+                BottomTabs(bottom);
+                OtpBoxes(otp);
+            });
         }
 
         static GameObject Panel(string name, Transform parent, Type[] controllers)
@@ -189,6 +195,16 @@ namespace IxveToPlayer
             var ads = On<AdsScreenManager>(screens);
             ads.adPrefab = Kit.Prefab("AdItem", true, go => Kit.Go("Image", go.transform, true, typeof(Image)), typeof(CanvasGroup));
             ads.backgroundSprites = new List<Sprite> { Kit.Sprite("AdBackground1"), Kit.Sprite("AdBackground2") };
+        }
+
+        /// <summary>The six one-digit boxes of the OTP screen.</summary>
+        static void OtpBoxes(OTPScreenScript otp)
+        {
+            var row = Kit.Go("OTPBoxes", otp.transform, true);
+            Kit.Set(otp, "otpBoxes", Enumerable.Range(1, 6).Select(i => new OTPScreenScript.OTPBox
+            {
+                inputField = Kit.Go("OTPBox" + i, row.transform, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>(),
+            }).ToArray());
         }
 
         /// <summary>One tab button per bottom-bar tab, with its selected and unselected look.</summary>
