@@ -146,17 +146,11 @@ namespace IxveToPlayer
             navigation.popupDatabase = popups;
             navigation.screenCanvas = screenCanvas;
             navigation.popupCanvas = popupCanvas;
-            hub.AddComponent<UiManager>();
             hub.AddComponent<CarDriverDownloadingUIScript>();
             var bottom = Kit.Go("BottomNavigation", screenCanvas.transform, true, typeof(BottomNavigationController)).GetComponent<BottomNavigationController>();
 
-            // The pop-ups UiManager finds by name in the active scene, and the one the garage and check-in flows use.
-            var overlay = Kit.Go("CanvasOverlay", null, true);
-            foreach (string name in new[] { "NoInternetPopup", "ConnectionTimeoutPopup", "InsufficientStoragePopup", "LowMemoryPopup", "LoadingScreen", "RejoinLoadingBar" })
-                Kit.Go(name, overlay.transform, true, false);
-            Kit.Go("DeleteNotificationPopup", overlay.transform, true, typeof(DeleteNotificationPopup)).SetActive(false);
-            Kit.Go("DeleteAccountPopup", overlay.transform, true, typeof(DeleteAccountPopup)).SetActive(false);
-            Kit.Go("ViewNotificationDetailsPopup", overlay.transform, true, typeof(ViewNotificationDetailsPopup)).SetActive(false);
+            // UiManager and the pop-ups it finds by name in the active scene.
+            var overlay = Overlay.Add();
 
             // Every API singleton the menu's screens call, one object each.
             Apis.Add(Apis.Menu);
@@ -168,7 +162,7 @@ namespace IxveToPlayer
             var otp = On<OTPScreenScript>(screens);
             AfterFill.Then(() =>
             {
-                ControlsAfterFill(overlay.transform);
+                Overlay.AfterFill(overlay);
                 BottomTabs(bottom);
                 OtpBoxes(otp);
             });
@@ -224,24 +218,6 @@ namespace IxveToPlayer
                 });
             }
             Kit.Set(bottom, "navigationItems", items);
-        }
-
-        /// <summary>The controls UiManager reads inside its pop-ups by name and position.</summary>
-        static void ControlsAfterFill(Transform overlay)
-        {
-            Transform noInternet = overlay.Find("NoInternetPopup");
-            Kit.Go("CloseButton", noInternet, true, typeof(Button));
-            Kit.Go("AttemptText", noInternet, true, typeof(TextMeshProUGUI));
-            Kit.Go("RetryTimerText", noInternet, true, typeof(TextMeshProUGUI));
-            // ConnectionTimeoutPopup: its error text is the fourth child of its first child.
-            Transform timeout = overlay.Find("ConnectionTimeoutPopup");
-            var panel = Kit.Go("Panel", timeout, true);
-            Kit.Go("Title", panel.transform, true, typeof(TextMeshProUGUI));
-            Kit.Go("Message", panel.transform, true, typeof(TextMeshProUGUI));
-            Kit.Go("RetryButton", panel.transform, true, typeof(Button));
-            Kit.Go("ErrorText", panel.transform, true, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().enabled = false;
-            Kit.Go("AttemptText", timeout, true, typeof(TextMeshProUGUI));
-            Kit.Go("RetryTimerText", timeout, true, typeof(TextMeshProUGUI));
         }
     }
 }

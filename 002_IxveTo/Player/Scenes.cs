@@ -8,6 +8,8 @@ namespace IxveToPlayer
         public static void RegisterAll()
         {
             Host.RegisterScene("MainMenuScene", MainMenuScene.Build);
+            foreach (var (scene, preset) in TrackScene.Tracks)
+                Host.RegisterScene(scene, () => TrackScene.Build(scene, preset()));
         }
     }
 }
