@@ -39,10 +39,11 @@ namespace IxveToPlayer
             .OrderBy(t => t.Name).ToArray();
 
         /// <summary>One object each under an "APIs" object.</summary>
-        public static void Add(Type[] apis)
+        public static UnityEngine.Transform Add(Type[] apis)
         {
             var root = Kit.Go("APIs");
             foreach (var t in apis) Kit.Go(t.Name, root.transform, false, t);
+            return root.transform;
         }
     }
 }

@@ -153,11 +153,13 @@ namespace IxveToPlayer
             var overlay = Overlay.Add();
 
             // Every API singleton the menu's screens call, one object each.
-            Apis.Add(Apis.Menu);
+            var apis = Apis.Add(Apis.Menu);
 
             Kit.Go("PhotonLobbyManager", null, false, typeof(PhotonLobbyManager));
             Kit.Go("MainUtility", null, false, typeof(MainUtility_Script));
 
+            Parts(screens, popups, popupCanvas.transform);
+            ApiScreens(screens, apis);
             Configure(screens, popups);
             var otp = On<OTPScreenScript>(screens);
             AfterFill.Then(() =>
@@ -175,12 +177,119 @@ namespace IxveToPlayer
             return go;
         }
 
+        static GameObject Screen(List<ScreenMapping> screens, UIScreen id) => screens.First(s => s.screenID == id).screenGameObject;
+        static GameObject Popup(List<PopupMapping> popups, UIPopup id) => popups.First(p => p.popupID == id).popupGameObject;
+
+        /// <summary>A child object of a screen holding one of its helper scripts, which the screen's fields point at.</summary>
+        static T Part<T>(GameObject screen, string name, bool active = true) where T : Component
+        {
+            var go = Kit.Go(name, screen.transform, true, typeof(T));
+            if (!active) go.SetActive(false);
+            return go.GetComponent<T>();
+        }
+
+        /// <summary>
+        /// The scripts that sit on a screen's children: the tabs of the tournament result screen (its own
+        /// instances of the detail, winners, fixtures and standings controllers), the team profile tabs, pickers,
+        /// web views, inner pop-ups and the older sign-in controllers on the login screen.
+        /// </summary>
+        static void Parts(List<ScreenMapping> screens, List<PopupMapping> popups, Transform popupCanvas)
+        {
+            var result = Screen(screens, UIScreen.viewResultScreen);
+            var view = result.GetComponent<ViewResultScript>();
+            view.winnersPanel = Part<TournamentWinnersScreenUIScript>(result, "winnersPanel").gameObject;
+            view.viewInfoPanel = Part<SingleTournamentDetailScreenUIScript>(result, "viewInfoPanel").gameObject;
+            view.fixturesPanel = Part<FixturesListingController>(result, "fixturesPanel").gameObject;
+            view.currentStandingsPanel = Part<ViewCurrentStandingsUIScript>(result, "currentStandingsPanel").gameObject;
+            view.viewCurrentStandingsUIScript = view.currentStandingsPanel.GetComponent<ViewCurrentStandingsUIScript>();
+            foreach (string fitter in new[] { "mainContentFitter", "participantsMainContentFitter", "participantPlayersContentFitter", "participantStageContentFitter",
+                                              "participantGroupContentFitter", "roundSummaryMainContentFitter", "roundSummaryGroupContentFitter" })
+                Kit.Set(view, fitter, Part<CustomContentSizeFitter>(result, fitter));
+
+            var dashboard = Screen(screens, UIScreen.dashBoardScreen);
+            dashboard.GetComponent<DashBoardUIScript>().webViewManager = Part<WebViewManager>(dashboard, "webViewManager");
+            Part<DashboardCheckInPopupUIScript>(dashboard, "CheckInPopup", false);
+            Part<DashboardTournamentRegistrationPopupUIScript>(dashboard, "RegistrationPopup", false);
+            foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
+            {
+                detail.GetComponent<SingleTournamentDetailScreenUIScript>().webViewManager = Part<WebViewManager>(detail, "webViewManager");
+                Part<TournamentRulesPopupUI>(detail, "TournamentRulesPopup", false).webViewManager = Part<WebViewManager>(detail, "rulesWebViewManager");
+            }
+            var faq = Screen(screens, UIScreen.FAQScreen);
+            faq.GetComponent<FAQScreenController>().webViewManager = Part<WebViewManager>(faq, "webViewManager");
+            var register = Popup(popups, UIPopup.tournamentRegisterPopup);
+            register.GetComponent<TournamentRegisterPopup>().webViewManager = Part<WebViewManager>(register, "webViewManager");
+
+            foreach (var (id, type) in new[] { (UIScreen.createProfileScreen, typeof(CreateProfileController)), (UIScreen.editProfileScreen, typeof(EditProfileScreenController)) })
+            {
+                var screen = Screen(screens, id);
+                var controller = screen.GetComponent(type);
+                Kit.Set(controller, "imagePickerScript", Part<ImagePicker>(screen, "imagePickerScript"));
+                Kit.Set(controller, "cameraPickerScript", Part<CameraImagePicker>(screen, "cameraPickerScript"));
+            }
+            Part<KeyboardHandlerForCreateProfile>(Screen(screens, UIScreen.createProfileScreen), "KeyboardHandler");
+            Part<KeyboardHandlerForEditProfile>(Screen(screens, UIScreen.editProfileScreen), "KeyboardHandler");
+            Part<DrivingStyleController>(Screen(screens, UIScreen.createProfileScreen), "DrivingStyle", false);
+            Part<CreateProfileScript>(Screen(screens, UIScreen.createProfileScreen), "CreateProfile", false);
+            var team = Screen(screens, UIScreen.createTeamScreenParent);
+            var createTeam = team.GetComponent<CreateTeamScreenUIScript>();
+            createTeam.logoGalleryPicker = Part<ImagePicker>(team, "logoGalleryPicker");
+            createTeam.logoCameraPicker = Part<CameraImagePicker>(team, "logoCameraPicker");
+            createTeam.bannerGalleryPicker = Part<ImagePicker>(team, "bannerGalleryPicker");
+            createTeam.bannerCameraPicker = Part<CameraImagePicker>(team, "bannerCameraPicker");
+
+            var login = Screen(screens, UIScreen.loginScreen);
+            Part<KeyboardHandler>(login, "KeyboardHandler");
+            foreach (var t in new[] { typeof(AuthEntryController), typeof(SignInMethodsController), typeof(SignUpMethodsController), typeof(EmailSignUpController),
+                                      typeof(PhoneSignUpController), typeof(LoginEmailController), typeof(LoginPhoneController), typeof(PhoneOTPVerification) })
+                Kit.Go(t.Name, login.transform, true, t);
+
+            var summary = Screen(screens, UIScreen.postMatchSummary);
+            summary.GetComponent<PostMatchSheetUI>().postMatchInfoPopupUI = Part<PostMatchInfoPopupUI>(summary, "postMatchInfoPopupUI", false);
+            Part<PostMatchLapDetailsPopupUI>(summary, "postMatchLapDetailsPopupUI", false);
+            foreach (var fixtures in new[] { Screen(screens, UIScreen.fixtureListingScreen), view.fixturesPanel })
+                fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", false);
+            var leaderboard = Screen(screens, UIScreen.leaderBoardScreen);
+            leaderboard.GetComponent<LeaderboardUIScript>().pinnedCardUI = Part<LeaderboardCardUI>(leaderboard, "pinnedCardUI");
+            var settings = Screen(screens, UIScreen.settingScreen);
+            Part<LanguagePopupController>(settings, "LanguagePopup", false);
+            Part<TimeZonePopupController>(settings, "TimeZonePopup", false);
+            var teamProfile = Screen(screens, UIScreen.teamProfileScreen);
+            Part<TeamLastWinsUIScript>(teamProfile, "LastWinsTab", false);
+            Part<TeamPlayerInfoUIScript>(teamProfile, "PlayerInfoTab", false);
+            Part<TeamTopPlayersUIScript>(teamProfile, "TopPlayersTab", false);
+            Part<TeamTopWinningsUIScript>(teamProfile, "TopWinningsTab", false);
+
+            // Pop-ups shown by their own scripts rather than through NavigationDirector.
+            Kit.Go("NotificationPopup", popupCanvas, true, typeof(NotificationPopup)).SetActive(false);
+            Kit.Go("ParticipantListScreen", popupCanvas, true, typeof(ParticipantListScreen)).SetActive(false);
+        }
+
+        /// <summary>The API singletons that feed a screen and the result screen's tab keep one reference each.</summary>
+        static void ApiScreens(List<ScreenMapping> screens, Transform apis)
+        {
+            var result = Screen(screens, UIScreen.viewResultScreen).GetComponent<ViewResultScript>();
+            var detail = apis.Find(nameof(GetSingleTournamentDetailAPI)).GetComponent<GetSingleTournamentDetailAPI>();
+            detail.singleTournamentListUIScript = Screen(screens, UIScreen.SingleTournamentDetailsScreen).GetComponent<SingleTournamentDetailScreenUIScript>();
+            detail.viewResultSingleTournamentListUIScript = result.viewInfoPanel.GetComponent<SingleTournamentDetailScreenUIScript>();
+            var winners = apis.Find(nameof(GetTournamentWinnersAPI)).GetComponent<GetTournamentWinnersAPI>();
+            winners.tournamentWinnersScreenUIScript = Screen(screens, UIScreen.tournamentWinnersListScreen).GetComponent<TournamentWinnersScreenUIScript>();
+            winners.viewResultTournamentWinnersScreenUIScript = result.winnersPanel.GetComponent<TournamentWinnersScreenUIScript>();
+        }
+
         static T On<T>(List<ScreenMapping> screens) where T : Component =>
             screens.Select(s => s.screenGameObject.GetComponent<T>()).FirstOrDefault(c => c != null);
 
         /// <summary>Inspector values: lists, prefabs and numbers the controllers read.</summary>
         static void Configure(List<ScreenMapping> screens, List<PopupMapping> popups)
         {
+            var objects = screens.Select(s => s.screenGameObject).Concat(popups.Select(p => p.popupGameObject)).ToList();
+            MainMenuRows.Configure(t =>
+            {
+                var found = objects.SelectMany(o => o.GetComponentsInChildren(t, true)).ToArray();
+                if (found.Length == 0) throw new InvalidOperationException("MainMenuScene holds no " + t.Name);
+                return found;
+            });
             var welcome = On<WelcomeScreenFadeScript>(screens);
             welcome.pages = Kit.Children(welcome.transform, "Page", 3);
             welcome.pageNumberImages = Kit.Children(welcome.transform, "PageNumber", 3);

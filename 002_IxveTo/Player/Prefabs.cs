@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IxveTo;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
+using UnityEngine.StandIn;
 
 namespace IxveToPlayer
 {
@@ -16,15 +18,38 @@ namespace IxveToPlayer
     {
         public static GameObject RaceCar { get; private set; }
 
+        /// <summary>The car families the game ships (its bot list and the asset bundles' core cars), in the makes' order.</summary>
+        public static readonly string[] CarFamilies = { "F1-75", "F10", "F14 T", "F248" };
+
+        /// <summary>The driver models (bundle names) the race maps every driver name to.</summary>
+        public static readonly string[] DriverModels =
+            { "carlos_lopez", "charles_martin", "danica_reynolds", "jessica_turner", "lando_white", "lewis_king", "lella_ricci", "max_baker", "michele_durand" };
+
+        /// <summary>A family's five liveries, named as the server and the race name cars: "F1-75-V 0.1" … "F1-75-V 0.5".</summary>
+        public static IEnumerable<string> Liveries(string family) => Enumerable.Range(1, 5).Select(i => family + "-V 0." + i);
+
         public static void RegisterAll()
         {
             // The race car: "Cars/Core_<bundle>_Car/<quality>/Core_<bundle>_Car/Game_Car", "Cars/<car name>/Game_Car",
-            // the opponent and spectator variants, and the car bundles' "Game_Car" asset.
+            // the opponent and spectator variants, and the car bundles' "Game_Car" and "Game_<name>" assets.
             RaceCar = Car("Game_Car");
-            // The car shown in the garage and showrooms: "Cars/Core_<bundle>_Car/<quality>/Core_<bundle>_Car/Car".
-            Car("Car");
+            // The car shown in the garage and showrooms: "Cars/Core_<bundle>_Car/<quality>/Core_<bundle>_Car/Car",
+            // "Cars/<family>/<family>_Car/<car name>", and the car bundles' assets named after the car.
+            var showroomCar = Car("Car");
+            foreach (string family in CarFamilies)
+            {
+                Host.RegisterPrefab("Game_" + family, RaceCar);
+                Host.RegisterPrefab(family, showroomCar);
+                foreach (string car in Liveries(family))
+                {
+                    Host.RegisterPrefab("Game_" + car, RaceCar);
+                    Host.RegisterPrefab(car, showroomCar);
+                }
+            }
             // The drivers: "Drivers/Core_<bundle>_Driver/Driver".
-            Kit.Prefab("Driver", false, d => { Kit.Go("Male", d.transform); Kit.Go("Female", d.transform); }, typeof(Animator), typeof(DriverSkinHolder));
+            var driver = Kit.Prefab("Driver", false, d => { Kit.Go("Male", d.transform); Kit.Go("Female", d.transform); }, typeof(Animator), typeof(DriverSkinHolder));
+            // The driver bundles' assets, named after the driver models the race maps driver names to.
+            foreach (string name in DriverModels) Host.RegisterPrefab(name, driver);
         }
 
         /// <summary>A race car: body, wheels, the race scripts and the name tag and minimap icon the race reads.</summary>

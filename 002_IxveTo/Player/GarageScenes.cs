@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace IxveToPlayer
+{
+    /// <summary>
+    /// The garage scenes the desktop host (or the garage screens) open by name: the car showroom where the default
+    /// car is picked (CarShowRoomScene, also loaded under its older name CarCustomization), the player's cars
+    /// (MyCarListScene), car customisation (CarCustomizeScene) and the driver garage of the older create-profile
+    /// flow (DriverCustomize). Each holds its controller, the API singletons it calls, UiManager's pop-ups and a camera;
+    /// the managers kept across scenes come from MainMenuScene, which the Player loads first.
+    /// </summary>
+    internal static class GarageScenes
+    {
+        public static void CarShowRoom()
+        {
+            Common(typeof(GetDefaultCarListAPI), typeof(UpdateCarModelAPI), typeof(AddCarListAPI), typeof(GetUserCarListAPI));
+            var canvas = Canvas();
+            var showroom = Kit.Go("CarShowroom", canvas, true, typeof(CarShowroomUIScript)).GetComponent<CarShowroomUIScript>();
+            // The garage buttons' script, as on the menu hub.
+            Kit.Go("CarDriverDownloading", canvas, true, typeof(CarDriverDownloadingUIScript));
+            MainMenuRows.ConfigureCarShowroom(showroom);
+            Kit.Go("CarSpawnPoint", null, false);
+        }
+
+        public static void MyCarList()
+        {
+            Common(Apis.Garage);
+            var list = Kit.Go("MyCarList", Canvas(), true, typeof(MyCarListUIScript)).GetComponent<MyCarListUIScript>();
+            list.gameDB = Database;
+            var points = Kit.Go("SpawnPoints", null, false).transform;
+            list.spawnPointContainer = points;
+            list.leftSpawnPoint = Point(points, "Left", -6f);
+            list.centerSpawnPoint = Point(points, "Center", 0f);
+            list.rightSpawnPoint = Point(points, "Right", 6f);
+        }
+
+        public static void CarCustomize()
+        {
+            Common(Apis.Garage);
+            var customize = Kit.Go("CarCustomize", Canvas(), true, typeof(CarCustomizeScreenScript)).GetComponent<CarCustomizeScreenScript>();
+            customize.gameDB = Database;
+            customize.spawnPoint = Point(null, "CarSpawnPoint", 0f);
+            // Each customisation tile: its selected mark, thumbnail and label.
+            var button = typeof(UnityEngine.UI.Button);
+            customize.carWheelRingPrefab = Kit.Row("CarCustomizeScreenScript.carWheelRingPrefab", "Selected, Thumb:I, Label:T", button);
+            customize.carTextureItemPrefab = Kit.Row("CarCustomizeScreenScript.carTextureItemPrefab", "Selected, Thumb:R, Label:T", button);
+            customize.carSpoilerPrefab = Kit.Row("CarCustomizeScreenScript.carSpoilerPrefab", "Selected, Thumb:I, Label:T", button);
+            customize.carTyrePrefab = Kit.Row("CarCustomizeScreenScript.carTyrePrefab", "Selected, Thumb:I, Label:T", button);
+            customize.carSponserItemPrefab = Kit.Row("CarCustomizeScreenScript.carSponserItemPrefab", "Selected, Thumb:R, Label:T", button);
+        }
+
+        public static void DriverCustomize()
+        {
+            Common(typeof(GetDriverListAPI), typeof(UpdateDriverAPI));
+            var canvas = Canvas();
+            var drivers = Kit.Go("DriverList", canvas, true, typeof(DriverListUIScript)).GetComponent<DriverListUIScript>();
+            Kit.Go("CarDriverDownloading", canvas, true, typeof(CarDriverDownloadingUIScript));
+            MainMenuRows.ConfigureDriverList(drivers);
+        }
+
+        static void Common(params System.Type[] apis)
+        {
+            var camera = Kit.Go("Main Camera", null, false, typeof(Camera), typeof(AudioListener));
+            camera.tag = "MainCamera";
+            Kit.Go("EventSystem", null, false, typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
+            var overlay = Overlay.Add();
+            Apis.Add(apis);
+            AfterFill.Then(() => Overlay.AfterFill(overlay));
+        }
+
+        static Transform Canvas() => Kit.Add<Canvas>("Canvas", null, true).transform;
+
+        static Transform Point(Transform parent, string name, float x)
+        {
+            var t = Kit.Go(name, parent).transform;
+            t.localPosition = new Vector3(x, 0f, 0f);
+            return t;
+        }
+
+        static GarageDatabase s_Database;
+
+        /// <summary>
+        /// The garage's car catalogue (the GarageDatabase asset the car scenes' Inspector holds): one brand per model
+        /// family the game ships (F1-75, F10, F14 T, F248, in the order the server lists the makes), five liveries
+        /// each, and the rims, spoilers, tyres and sponsor logos offered.
+        /// </summary>
+        internal static GarageDatabase Database
+        {
+            get
+            {
+                if (s_Database != null) return s_Database;
+                var db = ScriptableObject.CreateInstance<GarageDatabase>();
+                db.name = "GameDB";
+                foreach (string family in Prefabs.CarFamilies)
+                {
+                    var brand = ScriptableObject.CreateInstance<ManufacturerData>();
+                    brand.name = brand.brandName = family;
+                    brand.brandLogo = Kit.Sprite(family + "_Logo");
+                    foreach (string car in Prefabs.Liveries(family))
+                    {
+                        var data = ScriptableObject.CreateInstance<CarData>();
+                        data.name = data.carName = car;
+                        data.textureName = car + "_Texture";
+                        data.modelGroupFolder = family;
+                        data.carThumbnail = Kit.Sprite(car);
+                        data.textureNames = new List<string> { data.textureName };
+                        brand.modelsList.Add(data);
+                    }
+                    db.allBrands.Add(brand);
+                }
+                for (int i = 1; i <= 3; i++)
+                {
+                    var ring = ScriptableObject.CreateInstance<WheelRing>();
+                    ring.name = "WheelRing" + i;
+                    ring.wheelRingThumbnail = Kit.Sprite(ring.name);
+                    ring.wheelPrefab = Kit.Prefab(ring.name, false);
+                    db.wheelRingList.Add(ring);
+                    var spoiler = ScriptableObject.CreateInstance<Spoilers>();
+                    spoiler.name = "Spoiler" + i;
+                    spoiler.spoilersThumbnail = Kit.Sprite(spoiler.name);
+                    spoiler.SpoilersPrefab = Kit.Prefab(spoiler.name, false);
+                    db.spoilerList.Add(spoiler);
+                    var tyre = ScriptableObject.CreateInstance<Tyre>();
+                    tyre.name = "Tyre" + i;
+                    tyre.tyreThumbnail = Kit.Sprite(tyre.name);
+                    tyre.tyrePrefab = Kit.Prefab(tyre.name, false);
+                    db.tyreList.Add(tyre);
+                    var logo = ScriptableObject.CreateInstance<SponserLogo>();
+                    logo.name = "Sponsor" + i;
+                    logo.sponserLogoThumbnail = new Texture2D(2, 2) { name = logo.name };
+                    db.sponserLogoList.Add(logo);
+                }
+                return s_Database = db;
+            }
+        }
+    }
+}
