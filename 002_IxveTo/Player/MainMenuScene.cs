@@ -208,8 +208,10 @@ namespace IxveToPlayer
 
             var dashboard = Screen(screens, UIScreen.dashBoardScreen);
             dashboard.GetComponent<DashBoardUIScript>().webViewManager = Part<WebViewManager>(dashboard, "webViewManager");
-            Part<DashboardCheckInPopupUIScript>(dashboard, "CheckInPopup", false);
-            Part<DashboardTournamentRegistrationPopupUIScript>(dashboard, "RegistrationPopup", false);
+            var home = dashboard.GetComponent<DashBoardUIScript>();
+            Kit.Set(home, "dashboardCheckInPopup", Part<DashboardCheckInPopupUIScript>(dashboard, "CheckInPopup", false).gameObject);
+            Kit.Set(home, "dashboardTournamentRegistrationPopup", Part<DashboardTournamentRegistrationPopupUIScript>(dashboard, "RegistrationPopup", false).gameObject);
+            Screen(screens, UIScreen.profileScreen).GetComponent<ProfileScreenController>().topRaceResultsPopup = Popup(popups, UIPopup.topRaceResultPopup);
             foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
             {
                 detail.GetComponent<SingleTournamentDetailScreenUIScript>().webViewManager = Part<WebViewManager>(detail, "webViewManager");
@@ -245,7 +247,9 @@ namespace IxveToPlayer
                 Kit.Go(t.Name, login.transform, true, t);
 
             var summary = Screen(screens, UIScreen.postMatchSummary);
-            summary.GetComponent<PostMatchSheetUI>().postMatchInfoPopupUI = Part<PostMatchInfoPopupUI>(summary, "postMatchInfoPopupUI", false);
+            var sheet = summary.GetComponent<PostMatchSheetUI>();
+            sheet.postMatchInfoPopupUI = Part<PostMatchInfoPopupUI>(summary, "postMatchInfoPopupUI", false);
+            sheet.timeTrialInfoPopup = sheet.postMatchInfoPopupUI.gameObject;
             Part<PostMatchLapDetailsPopupUI>(summary, "postMatchLapDetailsPopupUI", false);
             foreach (var fixtures in new[] { Screen(screens, UIScreen.fixtureListingScreen), view.fixturesPanel })
                 fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", false);
@@ -255,10 +259,11 @@ namespace IxveToPlayer
             Part<LanguagePopupController>(settings, "LanguagePopup", false);
             Part<TimeZonePopupController>(settings, "TimeZonePopup", false);
             var teamProfile = Screen(screens, UIScreen.teamProfileScreen);
+            var teamTabs = teamProfile.GetComponent<TeamProfileUIScript>();
             Part<TeamLastWinsUIScript>(teamProfile, "LastWinsTab", false);
-            Part<TeamPlayerInfoUIScript>(teamProfile, "PlayerInfoTab", false);
-            Part<TeamTopPlayersUIScript>(teamProfile, "TopPlayersTab", false);
-            Part<TeamTopWinningsUIScript>(teamProfile, "TopWinningsTab", false);
+            teamTabs.teamPlayersPopup = Part<TeamPlayerInfoUIScript>(teamProfile, "PlayerInfoTab", false).gameObject;
+            teamTabs.topPlayersPopup = Part<TeamTopPlayersUIScript>(teamProfile, "TopPlayersTab", false).gameObject;
+            teamTabs.topWinsPopup = Part<TeamTopWinningsUIScript>(teamProfile, "TopWinningsTab", false).gameObject;
 
             // Pop-ups shown by their own scripts rather than through NavigationDirector.
             Kit.Go("NotificationPopup", popupCanvas, true, typeof(NotificationPopup)).SetActive(false);

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace IxveToPlayer
+{
+    /// <summary>
+    /// What the code reads inside the objects its serialized fields point at: a component on the object (a
+    /// button's Button, a panel's CanvasGroup), children by index or name, or a parent of its own that it switches
+    /// on and off. Applied after the serialized-field fill, to every scene and prefab the Player builds; a rule adds
+    /// only what is missing.
+    /// </summary>
+    internal static class Shapes
+    {
+        /// <summary>(script, field or field.subfield, rule): "+Type+Type" adds components; "tree:spec" adds children (<see cref="Kit.Tree"/>);
+        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it.</summary>
+        static readonly (string type, string field, string rule)[] Rules =
+        {
+            ("AdsScreenManager", "backgroundImage", "+CanvasGroup"),
+            ("CarShowroomUIScript", "updatedCarModelPopup", "tree:Panel(Message:T)"),
+            ("CarShowroomUIScript", "continueBtn", "+Button"),
+            ("CollegeTournamentBannerCardUI", "bannerImage", "tree:Loader"),
+            ("CollegeTournamentBannerCardUI", "dateImage", "tree:Label:T"),
+            ("ContactUsScreenController", "subjectInput", "+ScrollInputForwarder"),
+            ("ContactUsScreenController", "messageInput", "+ScrollInputForwarder"),
+            ("DashBoardUIScript", "teamIcon", "tree:Loader"),
+            ("DashBoardUIScript", "topPlayerBtn", "+Button"),
+            ("DashboardTournamentCardUI", "viewDetailsTagObject", "+Button"),
+            ("DashboardTournamentCardUI", "checkInObject", "+Button"),
+            ("DashboardTournamentCardUI", "rejoinButtonObject", "+Button"),
+            ("DriverListUIScript", "updatedDriverPopup", "tree:Panel(Message:T)"),
+            ("DriverListUIScript", "backBtn", "+Button"),
+            ("CarShowroomUIScript", "backBtn", "+Button"),
+            ("EditProfileScreenController", "bioInput", "+ScrollInputForwarder"),
+            ("FixturesListingController", "fixturePopupCloseArea", "+Button"),
+            ("FixturesListingController", "noFixturesFoundPanel", "tree:Icon:I, Message:T"),
+            ("ImagePicker", "profileDisplayImage", "group:Placeholder, Loader"),
+            ("CameraImagePicker", "selectedImage", "group:Placeholder, Loader"),
+            ("MenuPopupController", "teamNameText", "group:"),
+            ("MenuPopupController", "unreadNotificationCountText", "group:"),
+            ("MyCarListUIScript", "inUseButton", "+Button;tree:Label:T"),
+            ("NotificationItemUI", "unreadDot", "+Image"),
+            ("NotifyMePopup", "tournamentBannerImage", "tree:Loader"),
+            ("OTPScreenScript", "phoneErrorText", "+TMPro.TextMeshProUGUI"),
+            ("PhoneOTPVerification", "phoneErrorText", "+TMPro.TextMeshProUGUI"),
+            ("PostMatchPlayerItemUI", "totalLapParent", "+Image"),
+            ("RecentTourWinnerCardUI", "avatarImage", "tree:Loader"),
+            ("RoundsRacerListItemUI", "playerProfileImage", "+Image"),
+            ("StageWiseRacerListItemUI", "playerProfileImage", "+Image"),
+            ("SingleTournamentDetailScreenUIScript", "tournamentBannerImage", "tree:Loader"),
+            ("SingleTournamentDetailScreenUIScript", "tournamentLogo", "tree:Loader"),
+            ("SingleTournamentDetailScreenUIScript", "registerBtn", "+Button;tree:Label:T"),
+            ("SingleTournamentDetailScreenUIScript", "StatusTextGameObject", "tree:Label:T"),
+            ("SingleTournamentDetailScreenUIScript", "notifyMeBtn", "+Button"),
+            ("StickyHeaderController", "scrollHeader", "+CanvasGroup"),
+            ("TeamPlayerslistingScript", "closeBtn", "+Button"),
+            ("TeamTopWinningsUIScript", "searchCancelButton", "+Image"),
+            ("TeamProfileUIScript", "playersSection", "group:"),
+            ("TeamProfileUIScript", "topPlayersSection", "group:"),
+            ("TeamProfileUIScript", "topWinsSection", "group:"),
+            ("TeamProfileUIScript", "lastWinsSection", "group:;+ContentSizeFitter"),
+            ("TeamProfileUIScript", "topPlayersContentParent", "+VerticalLayoutGroup"),
+            ("TournamentListingController", "itemContainer", "+VerticalLayoutGroup"),
+            ("TournamentListingController", "searchHistoryContent", "+CanvasGroup"),
+            ("TournamentListingUIScript", "viewResultButtonLeft", "+Button"),
+            ("TournamentListingUIScript", "parentOneFields.favouriteIcon", "+Button"),
+            ("TournamentListingUIScript", "parentOneFields.favouriteHighlightIcon", "+Button"),
+            ("TournamentListingUIScript", "checkInBtnRef", "tree:Label:T"),
+            ("TournamentSearchDropdownHandler", "dropdownPopupPanel", "+ScrollRect"),
+            ("TournamentSearchDropdownHandler", "contentContainerParent", "tree:TournamentPopupSearchInput:In, NoDataAvailable(Message:T)"),
+            ("TournamentSuccessPopup", "tournamentBannerImage", "tree:Loader"),
+            ("UpcomingTournamentCardUI", "bannerImage", "tree:Loader"),
+            ("UpcomingTournamentCardUI", "dateImage", "tree:Label:T"),
+            ("ViewCurrentStandingsUIScript", "roundsTab", "+Image+Button"),
+            ("ViewCurrentStandingsUIScript", "stagesTab", "+Image+Button"),
+            ("ViewResultScript", "finalResultsPanel", "+CanvasGroup"),
+            ("ViewResultScript", "roundSummaryPanel", "+CanvasGroup"),
+            ("ViewResultScript", "pointsBreakdownPanel", "+CanvasGroup"),
+            ("ViewResultScript", "winnersPanel", "+CanvasGroup"),
+            ("ViewResultScript", "viewInfoPanel", "+CanvasGroup"),
+            ("ViewResultScript", "participantsPanel", "+CanvasGroup"),
+            ("ViewResultScript", "fixturesPanel", "+CanvasGroup"),
+            ("ViewResultScript", "groupsParentObj", "+ScrollRect"),
+            ("ViewResultScript", "groupParent", "group:"),
+            ("ViewResultScript", "participantsContentParent", "+HorizontalLayoutGroup"),
+            ("ViewResultScript", "roundSummaryStageParent", "+HorizontalLayoutGroup"),
+            ("Pause_Menu", "pauseMenu", "tree:Panel"),
+            ("AttemptItemUI", "lapContainer", "+ScrollRect"),
+            ("DynamicScrollParentResizer", "content", "+VerticalLayoutGroup"),
+        };
+
+        static Dictionary<string, List<(string field, string rule)>> s_ByType;
+
+        /// <summary>Applies the rules to every script under <paramref name="roots"/>.</summary>
+        public static void Apply(IEnumerable<GameObject> roots)
+        {
+            s_ByType ??= Rules.GroupBy(r => r.type).ToDictionary(g => g.Key, g => g.Select(r => (r.field, r.rule)).ToList());
+            foreach (var root in roots)
+                foreach (var mb in root.GetComponentsInChildren<MonoBehaviour>(true))
+                {
+                    if (mb == null || !s_ByType.TryGetValue(mb.GetType().Name, out var rules)) continue;
+                    foreach (var (field, rule) in rules) Shape(mb, field, rule);
+                }
+        }
+
+        static void Shape(MonoBehaviour owner, string field, string rule)
+        {
+            object value = owner;
+            foreach (string part in field.Split('.')) value = value == null ? null : Kit.Get(value, part);
+            GameObject target = value is GameObject g ? g : value is Component c ? c.gameObject : null;
+            if (target == null) return;
+            foreach (string step in rule.Split(';'))
+            {
+                if (step.StartsWith("+"))
+                {
+                    foreach (string name in step.Substring(1).Split('+'))
+                    {
+                        Type t = Find(name);
+                        if (target.GetComponent(t) == null) target.AddComponent(t);
+                    }
+                }
+                else if (step.StartsWith("tree:"))
+                {
+                    if (target.transform.childCount == 0) Kit.Tree(target.transform, step.Substring(5));
+                }
+                else if (step.StartsWith("group:") && target.transform.parent == owner.transform)
+                {
+                    var group = Kit.Go(field + "Group", owner.transform, true);
+                    Kit.Tree(group.transform, step.Substring(6));
+                    target.transform.SetParent(group.transform, false);
+                }
+            }
+        }
+
+        static Type Find(string name)
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var t = asm.GetType(name, false) ?? asm.GetType("UnityEngine." + name, false) ?? asm.GetType("UnityEngine.UI." + name, false);
+                if (t != null) return t;
+            }
+            throw new ArgumentException("no type " + name);
+        }
+    }
+}
