@@ -61,6 +61,7 @@ namespace UnityEngine.StandIn
                 {
                     rt.m_LocalPosition = st.position;
                     rt.m_LocalRotation = st.rotation;
+                    rt.MarkDirty(true);
                     rt.LocalPositionChanged();
                 }
                 else if (worldStays)
@@ -68,6 +69,7 @@ namespace UnityEngine.StandIn
                     rt.m_LocalPosition = st.position;
                     rt.m_LocalRotation = st.rotation;
                     rt.m_LocalScale = st.lossyScale;
+                    rt.MarkDirty(true);
                     rt.SetParent(parent, true);
                 }
                 else rt.SetParent(parent, false);
@@ -90,6 +92,7 @@ namespace UnityEngine.StandIn
                 go.m_Transform.m_LocalPosition = src.m_Transform.m_LocalPosition;
                 go.m_Transform.m_LocalRotation = src.m_Transform.m_LocalRotation;
                 go.m_Transform.m_LocalScale = src.m_Transform.m_LocalScale;
+                go.m_Transform.MarkDirty(true);
             }
             map[src] = go;
             map[src.m_Transform] = go.m_Transform;
@@ -107,6 +110,7 @@ namespace UnityEngine.StandIn
                 var cg = CloneTree(child.m_GameObject, map);
                 cg.m_Transform.m_Parent = go.m_Transform;
                 go.m_Transform.m_Children.Add(cg.m_Transform);
+                cg.m_Transform.MarkDirty(true);
                 cg.m_SceneHandle = go.m_SceneHandle;
             }
             return go;

@@ -99,7 +99,16 @@ namespace UnityEngine
         public void LogException(Exception exception, Object context)
         {
             if (exception == null) return;
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+            // one line: the exception and the method it was thrown in
+            string where = "";
+            try
+            {
+                var frame = new System.Diagnostics.StackTrace(exception, false).GetFrame(0);
+                var m = frame?.GetMethod();
+                if (m != null) where = " (at " + (m.DeclaringType?.FullName ?? "") + "." + m.Name + ")";
+            }
+            catch (Exception) { }
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message.Replace('\n', ' ') + where, exception.StackTrace ?? "");
         }
     }
 

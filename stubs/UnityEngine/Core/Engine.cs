@@ -374,6 +374,7 @@ namespace UnityEngine.StandIn
             go.m_Components[idx] = rt;
             go.m_Transform = rt;
             old.m_Destroyed = true;
+            rt.MarkDirty(true);
             rt.LocalPositionChanged();
             return rt;
         }
@@ -510,7 +511,7 @@ namespace UnityEngine.StandIn
                 s_DestroyedCount++;
             }
             var p = go.m_Transform.m_Parent;
-            if (p != null) { p.m_Children.Remove(go.m_Transform); go.m_Transform.m_Parent = null; }
+            if (p != null) { p.m_Children.Remove(go.m_Transform); go.m_Transform.m_Parent = null; go.m_Transform.MarkDirty(true); }
             s_SortedDirty = true;
         }
 

@@ -62,10 +62,23 @@ namespace UnityEngine
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
-            Matrix4x4 r = default;
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
+            Matrix4x4 r;
+            r.m00 = a.m00 * b.m00 + a.m01 * b.m10 + a.m02 * b.m20 + a.m03 * b.m30;
+            r.m01 = a.m00 * b.m01 + a.m01 * b.m11 + a.m02 * b.m21 + a.m03 * b.m31;
+            r.m02 = a.m00 * b.m02 + a.m01 * b.m12 + a.m02 * b.m22 + a.m03 * b.m32;
+            r.m03 = a.m00 * b.m03 + a.m01 * b.m13 + a.m02 * b.m23 + a.m03 * b.m33;
+            r.m10 = a.m10 * b.m00 + a.m11 * b.m10 + a.m12 * b.m20 + a.m13 * b.m30;
+            r.m11 = a.m10 * b.m01 + a.m11 * b.m11 + a.m12 * b.m21 + a.m13 * b.m31;
+            r.m12 = a.m10 * b.m02 + a.m11 * b.m12 + a.m12 * b.m22 + a.m13 * b.m32;
+            r.m13 = a.m10 * b.m03 + a.m11 * b.m13 + a.m12 * b.m23 + a.m13 * b.m33;
+            r.m20 = a.m20 * b.m00 + a.m21 * b.m10 + a.m22 * b.m20 + a.m23 * b.m30;
+            r.m21 = a.m20 * b.m01 + a.m21 * b.m11 + a.m22 * b.m21 + a.m23 * b.m31;
+            r.m22 = a.m20 * b.m02 + a.m21 * b.m12 + a.m22 * b.m22 + a.m23 * b.m32;
+            r.m23 = a.m20 * b.m03 + a.m21 * b.m13 + a.m22 * b.m23 + a.m23 * b.m33;
+            r.m30 = a.m30 * b.m00 + a.m31 * b.m10 + a.m32 * b.m20 + a.m33 * b.m30;
+            r.m31 = a.m30 * b.m01 + a.m31 * b.m11 + a.m32 * b.m21 + a.m33 * b.m31;
+            r.m32 = a.m30 * b.m02 + a.m31 * b.m12 + a.m32 * b.m22 + a.m33 * b.m32;
+            r.m33 = a.m30 * b.m03 + a.m31 * b.m13 + a.m32 * b.m23 + a.m33 * b.m33;
             return r;
         }
 
@@ -187,32 +200,36 @@ namespace UnityEngine
 
         public static Matrix4x4 Inverse(Matrix4x4 m)
         {
-            // Gauss-Jordan elimination in double precision
-            double[,] a = new double[4, 8];
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++) a[r, c] = m[r, c];
-                a[r, 4 + r] = 1.0;
-            }
-            for (int col = 0; col < 4; col++)
-            {
-                int pivot = col;
-                for (int r = col + 1; r < 4; r++) if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col])) pivot = r;
-                if (Math.Abs(a[pivot, col]) < 1e-12) return zero;
-                if (pivot != col) for (int c = 0; c < 8; c++) { double t = a[col, c]; a[col, c] = a[pivot, c]; a[pivot, c] = t; }
-                double inv = 1.0 / a[col, col];
-                for (int c = 0; c < 8; c++) a[col, c] *= inv;
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == col) continue;
-                    double f = a[r, col];
-                    if (f == 0) continue;
-                    for (int c = 0; c < 8; c++) a[r, c] -= f * a[col, c];
-                }
-            }
-            Matrix4x4 res = default;
-            for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) res[r, c] = (float)a[r, 4 + c];
-            return res;
+            // cofactor expansion in double precision
+            double a00 = m.m00, a01 = m.m01, a02 = m.m02, a03 = m.m03;
+            double a10 = m.m10, a11 = m.m11, a12 = m.m12, a13 = m.m13;
+            double a20 = m.m20, a21 = m.m21, a22 = m.m22, a23 = m.m23;
+            double a30 = m.m30, a31 = m.m31, a32 = m.m32, a33 = m.m33;
+            double b00 = a00 * a11 - a01 * a10, b01 = a00 * a12 - a02 * a10, b02 = a00 * a13 - a03 * a10;
+            double b03 = a01 * a12 - a02 * a11, b04 = a01 * a13 - a03 * a11, b05 = a02 * a13 - a03 * a12;
+            double b06 = a20 * a31 - a21 * a30, b07 = a20 * a32 - a22 * a30, b08 = a20 * a33 - a23 * a30;
+            double b09 = a21 * a32 - a22 * a31, b10 = a21 * a33 - a23 * a31, b11 = a22 * a33 - a23 * a32;
+            double det = b00 * b11 - b01 * b10 + b02 * b09 + b03 * b08 - b04 * b07 + b05 * b06;
+            if (Math.Abs(det) < 1e-20) return zero;
+            double inv = 1.0 / det;
+            Matrix4x4 r;
+            r.m00 = (float)((a11 * b11 - a12 * b10 + a13 * b09) * inv);
+            r.m01 = (float)((-a01 * b11 + a02 * b10 - a03 * b09) * inv);
+            r.m02 = (float)((a31 * b05 - a32 * b04 + a33 * b03) * inv);
+            r.m03 = (float)((-a21 * b05 + a22 * b04 - a23 * b03) * inv);
+            r.m10 = (float)((-a10 * b11 + a12 * b08 - a13 * b07) * inv);
+            r.m11 = (float)((a00 * b11 - a02 * b08 + a03 * b07) * inv);
+            r.m12 = (float)((-a30 * b05 + a32 * b02 - a33 * b01) * inv);
+            r.m13 = (float)((a20 * b05 - a22 * b02 + a23 * b01) * inv);
+            r.m20 = (float)((a10 * b10 - a11 * b08 + a13 * b06) * inv);
+            r.m21 = (float)((-a00 * b10 + a01 * b08 - a03 * b06) * inv);
+            r.m22 = (float)((a30 * b04 - a31 * b02 + a33 * b00) * inv);
+            r.m23 = (float)((-a20 * b04 + a21 * b02 - a23 * b00) * inv);
+            r.m30 = (float)((-a10 * b09 + a11 * b07 - a12 * b06) * inv);
+            r.m31 = (float)((a00 * b09 - a01 * b07 + a02 * b06) * inv);
+            r.m32 = (float)((-a30 * b03 + a31 * b01 - a32 * b00) * inv);
+            r.m33 = (float)((a20 * b03 - a21 * b01 + a22 * b00) * inv);
+            return r;
         }
 
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);

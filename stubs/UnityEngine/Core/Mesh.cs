@@ -33,6 +33,7 @@ namespace UnityEngine
         List<int[]> m_SubMeshes = new List<int[]> { Array.Empty<int>() };
         List<MeshTopology> m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
         Bounds m_Bounds;
+        internal int m_Version;
 
         public Mesh() { }
 
@@ -50,6 +51,7 @@ namespace UnityEngine
             set
             {
                 m_Vertices = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone();
+                m_Version++;
                 if (m_Vertices.Length > 65535 && indexFormat == IndexFormat.UInt16 && m_SubMeshes.Any(s => s.Length > 0))
                     Debug.LogError("Mesh '" + name + "': vertices are too many for a 16-bit index buffer.");
             }
@@ -75,6 +77,7 @@ namespace UnityEngine
             set
             {
                 m_SubMeshes = new List<int[]> { value == null ? Array.Empty<int>() : (int[])value.Clone() };
+                m_Version++;
                 m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
                 CheckIndices(m_SubMeshes[0]);
                 RecalculateBounds();
@@ -89,6 +92,7 @@ namespace UnityEngine
                 if (value < 0) return;
                 while (m_SubMeshes.Count < value) { m_SubMeshes.Add(Array.Empty<int>()); m_Topology.Add(MeshTopology.Triangles); }
                 while (m_SubMeshes.Count > value) { m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1); m_Topology.RemoveAt(m_Topology.Count - 1); }
+                m_Version++;
             }
         }
 
@@ -111,6 +115,7 @@ namespace UnityEngine
             if (submesh < 0 || submesh >= m_SubMeshes.Count) { Debug.LogError("Failed setting triangles. Submesh index is out of bounds."); return; }
             var t = triangles == null ? Array.Empty<int>() : triangles.Select(i => i + baseVertex).ToArray();
             m_SubMeshes[submesh] = t;
+            m_Version++;
             m_Topology[submesh] = MeshTopology.Triangles;
             CheckIndices(t);
             if (calculateBounds) RecalculateBounds();
@@ -185,6 +190,7 @@ namespace UnityEngine
             m_SubMeshes = new List<int[]> { Array.Empty<int>() };
             m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
             m_Bounds = default;
+            m_Version++;
         }
 
         public void RecalculateBounds() => RecalculateBounds(MeshUpdateFlags.Default);
@@ -265,6 +271,7 @@ namespace UnityEngine
                 if (mergeSubMeshes) merged.AddRange(tri); else subs.Add(tri);
             }
             if (verts.Count > 65535) indexFormat = IndexFormat.UInt32;
+            m_Version++;
             Clear();
             m_Vertices = verts.ToArray();
             m_Normals = norms.ToArray();

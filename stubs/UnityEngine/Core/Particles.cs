@@ -26,6 +26,7 @@ namespace UnityEngine
     public enum ParticleSystemShapeMultiModeValue { Random, Loop, PingPong, BurstSpread }
     public enum ParticleSystemMeshShapeType { Vertex, Edge, Triangle }
 
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
         [Serializable]

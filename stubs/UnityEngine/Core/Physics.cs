@@ -404,45 +404,172 @@ namespace UnityEngine
             hit = default;
             if (sharedMesh == null || convex) return base.RayTest(ray, maxDistance, out hit);
             if (!bounds.IntersectRay(ray, out float enter) || enter > maxDistance) return false;
-            // ray into the mesh's space, triangles tested there, the hit taken back to world space
-            Matrix4x4 l2w = transform.localToWorldMatrix, w2l = l2w.inverse;
+            // ray into the mesh's space, triangles tested there through a bounding-volume tree, the hit taken back to world space
+            Matrix4x4 l2w = transform.localToWorldMatrix, w2l = transform.worldToLocalMatrix;
             Vector3 o = w2l.MultiplyPoint3x4(ray.origin);
-            Vector3 far = w2l.MultiplyPoint3x4(ray.GetPoint(float.IsInfinity(maxDistance) ? 1e5f : maxDistance));
-            Vector3 d = far - o;
-            var v = sharedMesh.RawVertices;
-            float bestT = float.MaxValue; int bestTri = -1; Vector3 bestN = Vector3.up;
-            int triBase = 0;
-            foreach (var tris in sharedMesh.RawSubMeshes)
-            {
-                for (int i = 0; i + 2 < tris.Length; i += 3)
-                {
-                    int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-                    if (a >= v.Length || b >= v.Length || c >= v.Length) continue;
-                    Vector3 e1 = v[b] - v[a], e2 = v[c] - v[a];
-                    Vector3 p = Vector3.Cross(d, e2);
-                    float det = Vector3.Dot(e1, p);
-                    if (Mathf.Abs(det) < 1e-12f) continue;
-                    float inv = 1f / det;
-                    Vector3 s = o - v[a];
-                    float u = Vector3.Dot(s, p) * inv;
-                    if (u < 0f || u > 1f) continue;
-                    Vector3 q = Vector3.Cross(s, e1);
-                    float vv = Vector3.Dot(d, q) * inv;
-                    if (vv < 0f || u + vv > 1f) continue;
-                    float t = Vector3.Dot(e2, q) * inv;
-                    if (t < 0f || t >= bestT) continue;
-                    bestT = t; bestTri = (triBase + i) / 3; bestN = Vector3.Cross(e1, e2);
-                }
-                triBase += tris.Length;
-            }
-            if (bestTri < 0) return false;
-            Vector3 wp = l2w.MultiplyPoint3x4(o + d * bestT);
-            Vector3 wn = l2w.MultiplyVector(bestN).normalized;
+            Vector3 far = w2l.MultiplyPoint3x4(ray.GetPoint(float.IsInfinity(maxDistance) ? 1e6f : maxDistance));
+            var bvh = MeshBvh.For(sharedMesh);
+            if (!bvh.Raycast(o, far - o, out float t, out int tri, out Vector3 n)) return false;
+            Vector3 wp = l2w.MultiplyPoint3x4(o + (far - o) * t);
+            Vector3 wn = l2w.MultiplyVector(n).normalized;
             if (Vector3.Dot(wn, ray.direction) > 0f) wn = -wn;
             float dist = Vector3.Distance(ray.origin, wp);
             if (dist > maxDistance) return false;
-            hit = new RaycastHit { m_Collider = this, point = wp, normal = wn, distance = dist, triangleIndex = bestTri };
+            hit = new RaycastHit { m_Collider = this, point = wp, normal = wn, distance = dist, triangleIndex = tri };
             return true;
+        }
+    }
+
+    // a bounding-volume tree over a mesh's triangles, rebuilt when the mesh's geometry changes
+    internal sealed class MeshBvh
+    {
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Mesh, MeshBvh> s_Cache = new System.Runtime.CompilerServices.ConditionalWeakTable<Mesh, MeshBvh>();
+
+        int m_Version;
+        Vector3[] m_V;
+        int[] m_Tri;            // 3 indices per triangle, in tree order
+        int[] m_TriId;          // original triangle index
+        float[] m_Min, m_Max;   // node bounds, 3 floats per node
+        int[] m_Left, m_Start, m_Count;
+        int m_Nodes;
+
+        internal static MeshBvh For(Mesh mesh)
+        {
+            lock (s_Cache)
+            {
+                if (s_Cache.TryGetValue(mesh, out var b) && b.m_Version == mesh.m_Version) return b;
+                b = new MeshBvh(mesh);
+                s_Cache.AddOrUpdate(mesh, b);
+                return b;
+            }
+        }
+
+        MeshBvh(Mesh mesh)
+        {
+            m_Version = mesh.m_Version;
+            m_V = mesh.RawVertices;
+            var tris = new List<int>();
+            var ids = new List<int>();
+            int baseIdx = 0;
+            foreach (var sub in mesh.RawSubMeshes)
+            {
+                for (int i = 0; i + 2 < sub.Length; i += 3)
+                {
+                    if (sub[i] < m_V.Length && sub[i + 1] < m_V.Length && sub[i + 2] < m_V.Length && sub[i] >= 0 && sub[i + 1] >= 0 && sub[i + 2] >= 0)
+                    { tris.Add(sub[i]); tris.Add(sub[i + 1]); tris.Add(sub[i + 2]); ids.Add((baseIdx + i) / 3); }
+                }
+                baseIdx += sub.Length;
+            }
+            int n = ids.Count;
+            var order = new int[n];
+            var cent = new Vector3[n];
+            for (int i = 0; i < n; i++)
+            {
+                order[i] = i;
+                cent[i] = (m_V[tris[i * 3]] + m_V[tris[i * 3 + 1]] + m_V[tris[i * 3 + 2]]) / 3f;
+            }
+            int cap = Math.Max(1, 2 * n / 4 + 2);
+            m_Min = new float[cap * 3]; m_Max = new float[cap * 3];
+            m_Left = new int[cap]; m_Start = new int[cap]; m_Count = new int[cap];
+            if (n > 0) Build(order, cent, tris, 0, n);
+            m_Tri = new int[n * 3]; m_TriId = new int[n];
+            for (int i = 0; i < n; i++)
+            {
+                int t = order[i];
+                m_Tri[i * 3] = tris[t * 3]; m_Tri[i * 3 + 1] = tris[t * 3 + 1]; m_Tri[i * 3 + 2] = tris[t * 3 + 2];
+                m_TriId[i] = ids[t];
+            }
+        }
+
+        int NewNode()
+        {
+            if (m_Nodes == m_Left.Length)
+            {
+                int c = m_Left.Length * 2;
+                Array.Resize(ref m_Left, c); Array.Resize(ref m_Start, c); Array.Resize(ref m_Count, c);
+                Array.Resize(ref m_Min, c * 3); Array.Resize(ref m_Max, c * 3);
+            }
+            return m_Nodes++;
+        }
+
+        int Build(int[] order, Vector3[] cent, List<int> tris, int start, int count)
+        {
+            int node = NewNode();
+            Vector3 mn = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), mx = -mn;
+            Vector3 cmn = mn, cmx = mx;
+            for (int i = start; i < start + count; i++)
+            {
+                int t = order[i];
+                for (int k = 0; k < 3; k++) { var v = m_V[tris[t * 3 + k]]; mn = Vector3.Min(mn, v); mx = Vector3.Max(mx, v); }
+                cmn = Vector3.Min(cmn, cent[t]); cmx = Vector3.Max(cmx, cent[t]);
+            }
+            m_Min[node * 3] = mn.x; m_Min[node * 3 + 1] = mn.y; m_Min[node * 3 + 2] = mn.z;
+            m_Max[node * 3] = mx.x; m_Max[node * 3 + 1] = mx.y; m_Max[node * 3 + 2] = mx.z;
+            Vector3 ext = cmx - cmn;
+            int axis = ext.x >= ext.y && ext.x >= ext.z ? 0 : ext.y >= ext.z ? 1 : 2;
+            if (count <= 8 || ext[axis] <= 0f)
+            {
+                m_Left[node] = -1; m_Start[node] = start; m_Count[node] = count;
+                return node;
+            }
+            Array.Sort(order, start, count, Comparer<int>.Create((a, b) => cent[a][axis].CompareTo(cent[b][axis])));
+            int half = count / 2;
+            int left = Build(order, cent, tris, start, half);
+            int right = Build(order, cent, tris, start + half, count - half);
+            m_Left[node] = left; m_Start[node] = right; m_Count[node] = 0;
+            return node;
+        }
+
+        bool HitBox(int node, Vector3 o, Vector3 inv, float best, out float tn)
+        {
+            float t0 = 0f, t1 = best;
+            for (int a = 0; a < 3; a++)
+            {
+                float lo = (m_Min[node * 3 + a] - o[a]) * inv[a], hi = (m_Max[node * 3 + a] - o[a]) * inv[a];
+                if (float.IsNaN(lo) || float.IsNaN(hi)) { if (o[a] < m_Min[node * 3 + a] || o[a] > m_Max[node * 3 + a]) { tn = 0f; return false; } continue; }
+                if (lo > hi) { float tmp = lo; lo = hi; hi = tmp; }
+                if (lo > t0) t0 = lo;
+                if (hi < t1) t1 = hi;
+                if (t0 > t1) { tn = 0f; return false; }
+            }
+            tn = t0;
+            return true;
+        }
+
+        // the ray is o + d*t with t in [0, 1]
+        internal bool Raycast(Vector3 o, Vector3 d, out float bestT, out int bestTri, out Vector3 bestN)
+        {
+            bestT = float.MaxValue; bestTri = -1; bestN = Vector3.up;
+            if (m_Nodes == 0) return false;
+            Vector3 inv = new Vector3(1f / d.x, 1f / d.y, 1f / d.z);
+            float limit = 1f;
+            var stack = new Stack<int>();
+            stack.Push(0);
+            while (stack.Count > 0)
+            {
+                int node = stack.Pop();
+                if (!HitBox(node, o, inv, Math.Min(limit, bestT), out _)) continue;
+                if (m_Left[node] >= 0) { stack.Push(m_Start[node]); stack.Push(m_Left[node]); continue; }
+                for (int i = m_Start[node]; i < m_Start[node] + m_Count[node]; i++)
+                {
+                    Vector3 v0 = m_V[m_Tri[i * 3]], v1 = m_V[m_Tri[i * 3 + 1]], v2 = m_V[m_Tri[i * 3 + 2]];
+                    Vector3 e1 = v1 - v0, e2 = v2 - v0;
+                    Vector3 p = Vector3.Cross(d, e2);
+                    float det = Vector3.Dot(e1, p);
+                    if (Math.Abs(det) < 1e-12f) continue;
+                    float invDet = 1f / det;
+                    Vector3 s = o - v0;
+                    float u = Vector3.Dot(s, p) * invDet;
+                    if (u < 0f || u > 1f) continue;
+                    Vector3 q = Vector3.Cross(s, e1);
+                    float v = Vector3.Dot(d, q) * invDet;
+                    if (v < 0f || u + v > 1f) continue;
+                    float t = Vector3.Dot(e2, q) * invDet;
+                    if (t < 0f || t > limit || t >= bestT) continue;
+                    bestT = t; bestTri = m_TriId[i]; bestN = Vector3.Cross(e1, e2);
+                }
+            }
+            return bestTri >= 0;
         }
     }
 
@@ -652,25 +779,25 @@ namespace UnityEngine
 
         static void DetectContacts()
         {
-            var all = Colliders().Where(c => !(c is WheelCollider)).ToList();
-            var bounds = new Dictionary<Collider, Bounds>();
-            Bounds B(Collider c) { if (!bounds.TryGetValue(c, out var b)) bounds[c] = b = c.bounds; return b; }
-            var moving = all.Where(c => c.attachedRigidbody != null).ToList();
+            // each live collider's bounds and body, once per step
+            var all = new List<(Collider c, Bounds b, Rigidbody rb)>();
+            foreach (var c in Colliders())
+                if (!(c is WheelCollider)) all.Add((c, c.bounds, c.attachedRigidbody));
             var now = new Dictionary<(int, int), Contact>();
-            foreach (var a in moving)
+            for (int i = 0; i < all.Count; i++)
             {
-                var rbA = a.attachedRigidbody;
-                if (!rbA.detectCollisions) continue;
-                Bounds ba = B(a);
-                foreach (var b in all)
+                var (a, ba, rbA) = all[i];
+                if (rbA == null || !rbA.detectCollisions) continue;
+                int layerA = a.gameObject.layer;
+                for (int j = 0; j < all.Count; j++)
                 {
-                    if (ReferenceEquals(a, b)) continue;
-                    var rbB = b.attachedRigidbody;
+                    if (i == j) continue;
+                    var (b, bb, rbB) = all[j];
                     if (rbB == rbA) continue;
+                    if (!ba.Intersects(bb)) continue;
                     var key = Key(a, b);
                     if (now.ContainsKey(key) || s_IgnoredPairs.Contains(key)) continue;
-                    if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
-                    if (!ba.Intersects(B(b))) continue;
+                    if (GetIgnoreLayerCollision(layerA, b.gameObject.layer)) continue;
                     if (a is SphereCollider sa && b is SphereCollider sb && (sa.WorldCenter - sb.WorldCenter).magnitude > sa.WorldRadius + sb.WorldRadius) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger)

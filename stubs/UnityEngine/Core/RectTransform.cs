@@ -25,6 +25,7 @@ namespace UnityEngine
             m_LocalPosition = t.m_LocalPosition;
             m_LocalRotation = t.m_LocalRotation;
             m_LocalScale = t.m_LocalScale;
+            MarkDirty(true);
             if (t is RectTransform rt)
             {
                 m_AnchorMin = rt.m_AnchorMin; m_AnchorMax = rt.m_AnchorMax; m_AnchoredPosition = rt.m_AnchoredPosition;
@@ -47,6 +48,7 @@ namespace UnityEngine
         {
             Vector2 r = AnchorReference();
             m_LocalPosition = new Vector3(r.x + m_AnchoredPosition.x, r.y + m_AnchoredPosition.y, m_LocalPosition.z);
+            MarkDirty();
         }
 
         internal override void ParentChangedKeepLocal() => ApplyAnchoredPosition();
@@ -65,7 +67,7 @@ namespace UnityEngine
         public Vector3 anchoredPosition3D
         {
             get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z);
-            set { m_LocalPosition.z = value.z; anchoredPosition = new Vector2(value.x, value.y); }
+            set { m_LocalPosition.z = value.z; MarkDirty(); anchoredPosition = new Vector2(value.x, value.y); }
         }
 
         public Rect rect

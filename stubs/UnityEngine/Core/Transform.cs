@@ -16,24 +16,37 @@ namespace UnityEngine
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
 
+        // cached world matrices: a change marks the transform and its subtree dirty (a dirty node's subtree is dirty too)
+        Matrix4x4 m_WorldCache, m_InverseCache;
+        bool m_WorldDirty = true, m_InverseDirty = true;
+
         internal Transform(GameObject owner) { m_GameObject = owner; }
         protected Transform() { }
+
+        internal void MarkDirty() => MarkDirty(false);
+        internal void MarkDirty(bool force)
+        {
+            if (m_WorldDirty && !force) return;
+            m_WorldDirty = true;
+            m_InverseDirty = true;
+            for (int i = 0; i < m_Children.Count; i++) m_Children[i].MarkDirty(force);
+        }
 
         // ---- local ----
         public Vector3 localPosition
         {
             get => m_LocalPosition;
-            set { m_LocalPosition = value; LocalPositionChanged(); hasChanged = true; }
+            set { m_LocalPosition = value; MarkDirty(); LocalPositionChanged(); hasChanged = true; }
         }
         public Quaternion localRotation
         {
             get => m_LocalRotation;
-            set { m_LocalRotation = Quaternion.Normalize(value); hasChanged = true; }
+            set { m_LocalRotation = Quaternion.Normalize(value); MarkDirty(); hasChanged = true; }
         }
         public Vector3 localScale
         {
             get => m_LocalScale;
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; MarkDirty(); hasChanged = true; }
         }
         public Vector3 localEulerAngles
         {
@@ -71,11 +84,25 @@ namespace UnityEngine
         {
             get
             {
+                if (!m_WorldDirty) return m_WorldCache;
                 var local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
-                return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
+                m_WorldCache = m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
+                m_WorldDirty = false;
+                return m_WorldCache;
             }
         }
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                if (m_InverseDirty || m_WorldDirty)
+                {
+                    m_InverseCache = localToWorldMatrix.inverse;
+                    m_InverseDirty = false;
+                }
+                return m_InverseCache;
+            }
+        }
 
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
@@ -175,6 +202,7 @@ namespace UnityEngine
             m_Parent?.m_Children.Remove(this);
             m_Parent = newParent;
             if (newParent != null) newParent.m_Children.Add(this);
+            MarkDirty(true);
             Engine.ParentChanged(this);
             if (worldPositionStays)
             {
@@ -186,6 +214,7 @@ namespace UnityEngine
                     m_LocalScale = new Vector3(ps.x != 0 ? ws.x / ps.x : ws.x, ps.y != 0 ? ws.y / ps.y : ws.y, ps.z != 0 ? ws.z / ps.z : ws.z);
                 }
                 else m_LocalScale = ws;
+                MarkDirty();
             }
             else ParentChangedKeepLocal();
             hasChanged = true;
