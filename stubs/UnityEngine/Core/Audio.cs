@@ -44,7 +44,7 @@ namespace UnityEngine
             get
             {
                 if (!m_Playing || m_Paused) return false;
-                if (!loop && m_Clip != null && m_Clip.length > 0f && Elapsed >= m_Clip.length) { m_Playing = false; return false; }
+                if (!loop && (m_Clip == null || Elapsed >= m_Clip.length)) { m_Playing = false; return false; }
                 return true;
             }
         }

@@ -15,6 +15,8 @@ namespace UnityEngine.StandIn
     public static class Host
     {
         static readonly ConcurrentQueue<Action> s_Posts = new ConcurrentQueue<Action>();
+        static readonly ConcurrentQueue<Action> s_AsyncContinuations = new ConcurrentQueue<Action>();
+        static readonly MainLoopSynchronizationContext s_SyncContext = new MainLoopSynchronizationContext();
         static readonly Dictionary<string, Action> s_SceneBuilders = new Dictionary<string, Action>();
         static readonly List<string> s_SceneNames = new List<string>();
         static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
@@ -46,8 +48,14 @@ namespace UnityEngine.StandIn
         {
             if (s_InFrame) { Debug.LogError("Host.Frame was called from inside a frame."); return; }
             s_InFrame = true;
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(s_SyncContext);
             try { RunFrame(); }
-            finally { s_InFrame = false; }
+            finally
+            {
+                s_InFrame = false;
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
         }
 
         public static void Frames(int count)
@@ -92,6 +100,8 @@ namespace UnityEngine.StandIn
             }
             bool oldPaced = s_Paced;
             s_Paced = paced;
+            var previousContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(s_SyncContext);
             s_Clock.Restart();
             s_NextFrameAtMs = 0;
             try
@@ -110,6 +120,7 @@ namespace UnityEngine.StandIn
             }
             finally { s_Paced = oldPaced; }
             Shutdown();
+            SynchronizationContext.SetSynchronizationContext(previousContext);
         }
 
         static void RunFramesInFlight()
@@ -122,7 +133,7 @@ namespace UnityEngine.StandIn
             }
         }
 
-        static bool Busy => Volatile.Read(ref s_Work) > 0 || !s_Posts.IsEmpty || SceneManager.HasPendingLoads;
+        static bool Busy => Volatile.Read(ref s_Work) > 0 || !s_Posts.IsEmpty || !s_AsyncContinuations.IsEmpty || SceneManager.HasPendingLoads || Engine.HasInternalPosts;
 
         static void PacedFrame()
         {
@@ -154,6 +165,7 @@ namespace UnityEngine.StandIn
             Time.ResetClock();
             Input.ResetState();
             while (s_Posts.TryDequeue(out _)) { }
+            while (s_AsyncContinuations.TryDequeue(out _)) { }
             Engine.ClearInternalPosts();
             Physics.ResetState();
             QuitRequested = false;
@@ -235,6 +247,14 @@ namespace UnityEngine.StandIn
         public static string Execute(string commandLine)
         {
             if (commandLine == null) return "";
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(s_SyncContext);
+            try { return ExecuteCommand(commandLine); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        static string ExecuteCommand(string commandLine)
+        {
             string line = commandLine.Trim();
             if (line.Length == 0 || line.StartsWith("#")) return "";
             int sp = line.IndexOf(' ');
@@ -319,6 +339,7 @@ namespace UnityEngine.StandIn
 
             int n = s_Posts.Count;
             for (int i = 0; i < n && s_Posts.TryDequeue(out var a); i++) Engine.Safe(a, null);
+            RunAsyncContinuations();
             Engine.RunInternalPosts();
             SceneManager.ProcessPendingLoads();
             AfterFirstScene();
@@ -346,6 +367,7 @@ namespace UnityEngine.StandIn
             Engine.RunPendingStarts();
             Engine.RunUpdate();
             Coroutines.Tick(Coroutines.Wait.NextFrame);
+            RunAsyncContinuations();
             Engine.RunInvokes();
             Engine.RunLateUpdate();
             if (OnGUIPass != null) Engine.Safe(() => OnGUIPass(Engine.RunOnGUI), null);
@@ -354,6 +376,28 @@ namespace UnityEngine.StandIn
             Engine.ProcessDestroys();
 
             if (QuitRequested && !s_QuitHandled) QuitNow();
+        }
+
+        static void RunAsyncContinuations()
+        {
+            int n = s_AsyncContinuations.Count;
+            for (int i = 0; i < n && s_AsyncContinuations.TryDequeue(out var a); i++) Engine.Safe(a, null);
+        }
+
+        // as Unity's player does, await continuations started on the main loop come back to it (between frames' scripts)
+        sealed class MainLoopSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => s_AsyncContinuations.Enqueue(() => d(state));
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (s_InFrame && Thread.CurrentThread.ManagedThreadId == MainThreadId) { d(state); return; }
+                using var done = new ManualResetEventSlim();
+                Exception error = null;
+                s_AsyncContinuations.Enqueue(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
+                done.Wait();
+                if (error != null) throw error;
+            }
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         static void QuitNow()
