@@ -350,11 +350,7 @@ namespace UnityEngine.StandIn
         }
 
         // ---------------- components ----------------
-        internal static Type ConcreteFor(Type t)
-        {
-            if (!t.IsAbstract && !t.IsInterface) return t;
-            return Host.ConcreteTypeFor(t);
-        }
+        internal static Type ConcreteFor(Type t) => Host.ConcreteTypeFor(t);
 
         internal static RectTransform EnsureRectTransform(GameObject go)
         {

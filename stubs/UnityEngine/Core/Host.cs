@@ -220,10 +220,10 @@ namespace UnityEngine.StandIn
         public static Type ConcreteTypeFor(Type type)
         {
             if (type == null) return null;
-            if (!type.IsAbstract && !type.IsInterface) return type;
             lock (s_Concrete)
             {
                 if (s_Concrete.TryGetValue(type, out var c)) return c;
+                if (!type.IsAbstract && !type.IsInterface) return type;
                 foreach (var kv in s_Concrete) if (type.IsAssignableFrom(kv.Value) && !kv.Value.IsAbstract) return kv.Value;
             }
             return null;
