@@ -318,7 +318,7 @@ namespace UnityEngine
         {
             lock (s_Loaded) s_Loaded.Remove(this);
             if (unloadAllLoadedObjects)
-                foreach (var p in m_Placeholders.Values) if (p) Object.DestroyImmediate(p);
+                foreach (var p in m_Placeholders.Values) if (p) Object.DestroyImmediate(p, true);
             MarkUnloaded();
         }
         public AssetBundleUnloadOperation UnloadAsync(bool unloadAllLoadedObjects)

@@ -485,6 +485,7 @@ namespace UnityEngine.StandIn
             c.m_Destroyed = true;
             c.m_GameObject.m_Components.Remove(c);
             s_SortedDirty = true;
+            s_DestroyedCount++;
         }
 
         static void DestroyGameObject(GameObject go)

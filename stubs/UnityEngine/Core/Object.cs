@@ -87,12 +87,20 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             if (!IsAlive(obj)) return;
+            if (IsAssetObject(obj)) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             Engine.QueueDestroy(obj, t);
         }
+
+        static bool IsAssetObject(Object obj) => (obj is GameObject g && g.IsAsset) || (obj is Component c && c.m_GameObject != null && c.m_GameObject.IsAsset);
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             if (!IsAlive(obj)) return;
+            if (!allowDestroyingAssets && IsAssetObject(obj))
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss.\nIf you really want to remove an asset use DestroyImmediate (theObject, true);");
+                return;
+            }
             Engine.DestroyNow(obj);
         }
         public static void DestroyObject(Object obj) => Destroy(obj);

@@ -10,8 +10,8 @@ namespace UnityEngine
         static float s_TimeScale = 1f;
         static float s_FixedDeltaTime = Step;
 
-        public static float time => (float)s_Time;
-        public static double timeAsDouble => s_Time;
+        public static float time => (float)(s_InFixedStep ? s_FixedTime : s_Time);
+        public static double timeAsDouble => s_InFixedStep ? s_FixedTime : s_Time;
         public static float unscaledTime => (float)s_UnscaledTime;
         public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float realtimeSinceStartup => (float)s_RealTime;
