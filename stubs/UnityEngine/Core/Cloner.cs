@@ -177,7 +177,7 @@ namespace UnityEngine.StandIn
             var t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || value is string || value is decimal || value is Delegate || value is Type) return value;
             if (depth > 10) return value;
-            if (t.IsValueType) return value;
+            if (t.IsValueType && (IsEngineType(t) || !t.IsSerializable)) return value;
             if (value is Array arr)
             {
                 var copy = Array.CreateInstance(t.GetElementType(), arr.Length);
@@ -192,11 +192,11 @@ namespace UnityEngine.StandIn
             }
             if (t.IsSerializable || IsEngineType(t))
             {
-                if (map.TryGetValue(value, out var done)) return done;
+                if (!t.IsValueType && map.TryGetValue(value, out var done)) return done;
                 object copy;
                 try { copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t); }
                 catch (Exception) { return value; }
-                map[value] = copy;
+                if (!t.IsValueType) map[value] = copy;
                 for (Type cur = t; cur != null && cur != typeof(object); cur = cur.BaseType)
                 {
                     bool engine = IsEngineType(cur);

@@ -201,6 +201,9 @@ namespace UnityEngine.StandIn
                 }
             }
             co.m_Done = true;
+            // a coroutine that yielded this one goes on at once, as in Unity
+            foreach (var waiter in s_All.ToArray())
+                if (!waiter.m_Done && waiter.m_Wait == Wait.Coroutine && ReferenceEquals(waiter.m_WaitObj, co) && !OwnerGone(waiter)) Step(waiter);
         }
 
         static bool OwnerGone(Coroutine co)
