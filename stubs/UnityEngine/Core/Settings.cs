@@ -178,16 +178,44 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
+        // a stretched (bilinear) copy of the source's pixels into the render texture; materials are not run
+        public static void Blit(Texture source, RenderTexture dest) => Blit(source, dest, Vector2.one, Vector2.zero);
+        public static void Blit(Texture source, RenderTexture dest, Material mat) => Blit(source, dest, Vector2.one, Vector2.zero);
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) => Blit(source, dest, Vector2.one, Vector2.zero);
         public static void Blit(Texture source, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
+        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset)
+        {
+            if (dest == null || source == null) return;
+            var px = dest.Pixels;
+            int w = dest.width, h = dest.height;
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    float u = (x + 0.5f) / w * scale.x + offset.x, v = (y + 0.5f) / h * scale.y + offset.y;
+                    px[y * w + x] = source is Texture2D t2 ? t2.Sample(u, v) : source is RenderTexture rt ? rt.Sample(u, v) : new Color32(0, 0, 0, 255);
+                }
+            dest.IncrementUpdateCount();
+        }
         public static void CopyTexture(Texture src, Texture dst)
         {
-            if (src is Texture2D s && dst is Texture2D d && s.width == d.width && s.height == d.height) d.SetPixels32(s.GetPixels32());
+            if (src == null || dst == null || src.width != dst.width || src.height != dst.height) return;
+            if (src is Texture2D s && dst is Texture2D d) Array.Copy(s.m_Pixels, d.m_Pixels, d.m_Pixels.Length);
+            else if (src is Texture2D s2 && dst is RenderTexture r) Array.Copy(s2.m_Pixels, r.Pixels, r.Pixels.Length);
+            else if (src is RenderTexture r2 && dst is Texture2D d2) Array.Copy(r2.Pixels, d2.m_Pixels, d2.m_Pixels.Length);
         }
-        public static bool ConvertTexture(Texture src, Texture dst) { CopyTexture(src, dst); return true; }
+        public static bool ConvertTexture(Texture src, Texture dst)
+        {
+            if (src == null || dst == null) return false;
+            if (dst is RenderTexture rt) { Blit(src, rt); return true; }
+            if (dst is Texture2D d)
+            {
+                var tmp = new RenderTexture(d.width, d.height, 0);
+                Blit(src, tmp);
+                Array.Copy(tmp.Pixels, d.m_Pixels, d.m_Pixels.Length);
+                return true;
+            }
+            return false;
+        }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }

@@ -225,14 +225,27 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
-            // nothing is rendered: the read gives the active render texture's clear colour (black)
+            // from the active render texture (what a Blit put there); the screen is never drawn, so it reads black
+            var rt = RenderTexture.active;
             var black = new Color32(0, 0, 0, 255);
             for (int y = 0; y < (int)source.height; y++)
                 for (int x = 0; x < (int)source.width; x++)
                 {
                     int px = destX + x, py = destY + y;
-                    if (px >= 0 && py >= 0 && px < m_Width && py < m_Height) m_Pixels[py * m_Width + px] = black;
+                    if (px < 0 || py < 0 || px >= m_Width || py >= m_Height) continue;
+                    int sx = (int)source.x + x, sy = (int)source.y + y;
+                    m_Pixels[py * m_Width + px] = rt != null && sx >= 0 && sy >= 0 && sx < rt.width && sy < rt.height ? rt.Pixels[sy * rt.width + sx] : black;
                 }
+        }
+
+        // bilinear sample at normalised coordinates, for Blit
+        internal Color32 Sample(float u, float v)
+        {
+            var saveU = wrapModeU; var saveV = wrapModeV;
+            wrapModeU = TextureWrapMode.Clamp; wrapModeV = TextureWrapMode.Clamp;
+            bool readable = m_Readable; m_Readable = true;
+            try { return GetPixelBilinear(u, v); }
+            finally { wrapModeU = saveU; wrapModeV = saveV; m_Readable = readable; }
         }
 
         // ---- image files ----
@@ -359,6 +372,27 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         bool m_Created;
+        Color32[] m_Pixels;
+        internal Color32[] Pixels
+        {
+            get
+            {
+                int n = Math.Max(1, width) * Math.Max(1, height);
+                if (m_Pixels == null || m_Pixels.Length != n) m_Pixels = new Color32[n];
+                return m_Pixels;
+            }
+        }
+
+        // bilinear sample at normalised coordinates, for Blit
+        internal Color32 Sample(float u, float v)
+        {
+            var px = Pixels;
+            float fx = Mathf.Clamp(u * width - 0.5f, 0f, width - 1), fy = Mathf.Clamp(v * height - 0.5f, 0f, height - 1);
+            int x0 = (int)fx, y0 = (int)fy, x1 = Math.Min(x0 + 1, width - 1), y1 = Math.Min(y0 + 1, height - 1);
+            float tx = fx - x0, ty = fy - y0;
+            Color a = px[y0 * width + x0], b = px[y0 * width + x1], c = px[y1 * width + x0], d = px[y1 * width + x1];
+            return Color.Lerp(Color.Lerp(a, b, tx), Color.Lerp(c, d, tx), ty);
+        }
         public static RenderTexture active { get; set; }
 
         internal RenderTexture() : this(256, 256, 24) { }
