@@ -51,6 +51,7 @@ namespace UnityEngine.StandIn
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_SyncContext);
             try { RunFrame(); }
+            catch (Exception e) { Debug.LogException(e); }
             finally
             {
                 s_InFrame = false;

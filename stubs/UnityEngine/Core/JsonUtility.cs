@@ -37,7 +37,12 @@ namespace UnityEngine
                 p.Readable = true;
                 p.Writable = true;
                 p.PropertyName = member.Name;
+                p.Ignored = false;
                 var ft = ((FieldInfo)member).FieldType;
+                // a UnityEngine.Object reference is written as its instance id, as Unity does
+                if (typeof(Object).IsAssignableFrom(ft)) p.Converter = new ObjectRefConverter();
+                else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType())) p.ItemConverter = new ObjectRefConverter();
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(ft.GetGenericArguments()[0])) p.ItemConverter = new ObjectRefConverter();
                 if (ft == typeof(string)) p.ValueProvider = new EmptyWhenNull(p.ValueProvider, () => "");
                 else if (ft.IsArray) p.ValueProvider = new EmptyWhenNull(p.ValueProvider, () => Array.CreateInstance(ft.GetElementType(), 0));
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) p.ValueProvider = new EmptyWhenNull(p.ValueProvider, () => Activator.CreateInstance(ft));
@@ -50,19 +55,6 @@ namespace UnityEngine
                 var c = base.CreateObjectContract(objectType);
                 c.MemberSerialization = MemberSerialization.Fields;
                 return c;
-            }
-
-            protected override JsonContract CreateContract(Type objectType)
-            {
-                // a UnityEngine.Object reference is written as its instance id, as Unity does
-                if (typeof(Object).IsAssignableFrom(objectType))
-                {
-                    var c = base.CreatePrimitiveContract(typeof(int));
-                    var oc = base.CreateObjectContract(objectType);
-                    oc.Converter = new ObjectRefConverter();
-                    return oc;
-                }
-                return base.CreateContract(objectType);
             }
 
             static bool Serializable(Type t)
