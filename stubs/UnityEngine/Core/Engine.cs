@@ -124,7 +124,21 @@ namespace UnityEngine.StandIn
 
         static readonly Dictionary<Type, TypeCallbacks> s_TypeCallbacks = new Dictionary<Type, TypeCallbacks>();
 
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_MethodCache = new Dictionary<(Type, string, int), MethodInfo>();
+
         internal static MethodInfo FindMethod(Type type, string name, int argCount)
+        {
+            var key = (type, name, argCount);
+            lock (s_MethodCache)
+            {
+                if (s_MethodCache.TryGetValue(key, out var cached)) return cached;
+                var found = FindMethodUncached(type, name, argCount);
+                s_MethodCache[key] = found;
+                return found;
+            }
+        }
+
+        static MethodInfo FindMethodUncached(Type type, string name, int argCount)
         {
             MethodInfo fallback = null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
@@ -375,12 +389,31 @@ namespace UnityEngine.StandIn
             return rt;
         }
 
+        static readonly Dictionary<Type, RequireComponent[]> s_Required = new Dictionary<Type, RequireComponent[]>();
+        static readonly Dictionary<Type, bool> s_DisallowMultiple = new Dictionary<Type, bool>();
+        static RequireComponent[] Required(Type type)
+        {
+            lock (s_Required)
+            {
+                if (!s_Required.TryGetValue(type, out var r)) s_Required[type] = r = type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>().ToArray();
+                return r;
+            }
+        }
+        static bool DisallowMultiple(Type type)
+        {
+            lock (s_DisallowMultiple)
+            {
+                if (!s_DisallowMultiple.TryGetValue(type, out var d)) s_DisallowMultiple[type] = d = type.GetCustomAttributes(typeof(DisallowMultipleComponent), true).Length > 0;
+                return d;
+            }
+        }
+
         internal static Component AddComponentRaw(GameObject go, Type type, bool requirements = true)
         {
             if (type == typeof(Transform)) return go.m_Transform;
             if (type == typeof(RectTransform)) return EnsureRectTransform(go);
             if (requirements)
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+            foreach (RequireComponent req in Required(type))
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (rt != null && go.GetComponent(rt) == null)
                     {
@@ -411,7 +444,7 @@ namespace UnityEngine.StandIn
                 Debug.LogError("Cannot add component of type '" + type.Name + "' because it is abstract. Add component of type that is derived from '" + type.Name + "' instead.");
                 return null;
             }
-            if (type.GetCustomAttributes(typeof(DisallowMultipleComponent), true).Length > 0 && go.GetComponent(type) != null)
+            if (DisallowMultiple(type) && go.GetComponent(type) != null)
             {
                 Debug.LogWarning("The component " + type.Name + " can't be added because " + go.name + " already contains the same component.");
                 return null;
