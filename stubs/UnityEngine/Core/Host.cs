@@ -207,7 +207,6 @@ namespace UnityEngine.StandIn
         /// <summary>An asset object: in no scene, gets no Awake/Update; children and components added to it are asset too.</summary>
         public static GameObject NewPrefab(string name)
         {
-            int prevLoading = Engine.s_LoadingSceneHandle;
             var go = new GameObject(name);
             go.m_SceneHandle = 0;
             return go;
@@ -285,7 +284,8 @@ namespace UnityEngine.StandIn
                         break;
                     }
                 default:
-                    printed = ControlCommand != null ? ControlCommand(verb, rest) ?? "" : "unknown command: " + verb;
+                    try { printed = ControlCommand != null ? ControlCommand(verb, rest) ?? "" : "unknown command: " + verb; }
+                    catch (Exception e) { Debug.LogException(e); printed = verb + ": failed (" + e.Message + ")"; }
                     break;
             }
             if (printed.Length > 0)
