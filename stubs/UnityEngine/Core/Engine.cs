@@ -350,11 +350,7 @@ namespace UnityEngine.StandIn
         }
 
         // ---------------- components ----------------
-        internal static Type ConcreteFor(Type t)
-        {
-            if (!t.IsAbstract && !t.IsInterface) return t;
-            return Host.ConcreteTypeFor(t);
-        }
+        internal static Type ConcreteFor(Type t) => Host.ConcreteTypeFor(t);
 
         internal static RectTransform EnsureRectTransform(GameObject go)
         {
@@ -374,6 +370,7 @@ namespace UnityEngine.StandIn
             go.m_Components[idx] = rt;
             go.m_Transform = rt;
             old.m_Destroyed = true;
+            rt.MarkDirty(true);
             rt.LocalPositionChanged();
             return rt;
         }
@@ -510,7 +507,7 @@ namespace UnityEngine.StandIn
                 s_DestroyedCount++;
             }
             var p = go.m_Transform.m_Parent;
-            if (p != null) { p.m_Children.Remove(go.m_Transform); go.m_Transform.m_Parent = null; }
+            if (p != null) { p.m_Children.Remove(go.m_Transform); go.m_Transform.m_Parent = null; go.m_Transform.MarkDirty(true); }
             s_SortedDirty = true;
         }
 

@@ -33,6 +33,7 @@ namespace UnityEngine
         List<int[]> m_SubMeshes = new List<int[]> { Array.Empty<int>() };
         List<MeshTopology> m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
         Bounds m_Bounds;
+        internal int m_Version;
 
         public Mesh() { }
 
@@ -50,6 +51,7 @@ namespace UnityEngine
             set
             {
                 m_Vertices = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone();
+                m_Version++;
                 if (m_Vertices.Length > 65535 && indexFormat == IndexFormat.UInt16 && m_SubMeshes.Any(s => s.Length > 0))
                     Debug.LogError("Mesh '" + name + "': vertices are too many for a 16-bit index buffer.");
             }
@@ -75,6 +77,7 @@ namespace UnityEngine
             set
             {
                 m_SubMeshes = new List<int[]> { value == null ? Array.Empty<int>() : (int[])value.Clone() };
+                m_Version++;
                 m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
                 CheckIndices(m_SubMeshes[0]);
                 RecalculateBounds();
@@ -89,6 +92,7 @@ namespace UnityEngine
                 if (value < 0) return;
                 while (m_SubMeshes.Count < value) { m_SubMeshes.Add(Array.Empty<int>()); m_Topology.Add(MeshTopology.Triangles); }
                 while (m_SubMeshes.Count > value) { m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1); m_Topology.RemoveAt(m_Topology.Count - 1); }
+                m_Version++;
             }
         }
 
@@ -111,6 +115,7 @@ namespace UnityEngine
             if (submesh < 0 || submesh >= m_SubMeshes.Count) { Debug.LogError("Failed setting triangles. Submesh index is out of bounds."); return; }
             var t = triangles == null ? Array.Empty<int>() : triangles.Select(i => i + baseVertex).ToArray();
             m_SubMeshes[submesh] = t;
+            m_Version++;
             m_Topology[submesh] = MeshTopology.Triangles;
             CheckIndices(t);
             if (calculateBounds) RecalculateBounds();
@@ -134,6 +139,30 @@ namespace UnityEngine
         public uint GetIndexCount(int submesh) => (uint)m_SubMeshes[submesh].Length;
         public uint GetIndexStart(int submesh) => (uint)m_SubMeshes.Take(submesh).Sum(s => s.Length);
 
+        static T[] Slice<T>(IList<T> src, int start, int length)
+        {
+            if (src == null) return null;
+            if (start < 0 || length < 0 || start + length > src.Count) throw new ArgumentOutOfRangeException(nameof(start), "Start and length must lie inside the array.");
+            var r = new T[length];
+            for (int i = 0; i < length; i++) r[i] = src[start + i];
+            return r;
+        }
+        public void SetVertices(Vector3[] inVertices, int start, int length) => vertices = Slice(inVertices, start, length);
+        public void SetVertices(List<Vector3> inVertices, int start, int length) => vertices = Slice(inVertices, start, length);
+        public void SetNormals(Vector3[] inNormals, int start, int length) => normals = Slice(inNormals, start, length);
+        public void SetNormals(List<Vector3> inNormals, int start, int length) => normals = Slice(inNormals, start, length);
+        public void SetTangents(Vector4[] inTangents, int start, int length) => tangents = Slice(inTangents, start, length);
+        public void SetTangents(List<Vector4> inTangents, int start, int length) => tangents = Slice(inTangents, start, length);
+        public void SetColors(Color[] inColors, int start, int length) => colors = Slice(inColors, start, length);
+        public void SetColors(List<Color> inColors, int start, int length) => colors = Slice(inColors, start, length);
+        public void SetColors(Color32[] inColors, int start, int length) => colors32 = Slice(inColors, start, length);
+        public void SetColors(List<Color32> inColors, int start, int length) => colors32 = Slice(inColors, start, length);
+        public void SetUVs(int channel, Vector2[] uvs, int start, int length) => SetUVArray(channel, Slice(uvs, start, length));
+        public void SetUVs(int channel, List<Vector2> uvs, int start, int length) => SetUVArray(channel, Slice(uvs, start, length));
+        public void SetTriangles(int[] triangles, int trianglesStart, int trianglesLength, int submesh, bool calculateBounds = true, int baseVertex = 0)
+            => SetTriangles(Slice(triangles, trianglesStart, trianglesLength), submesh, calculateBounds, baseVertex);
+        public void SetTriangles(List<int> triangles, int trianglesStart, int trianglesLength, int submesh, bool calculateBounds = true, int baseVertex = 0)
+            => SetTriangles(Slice(triangles, trianglesStart, trianglesLength), submesh, calculateBounds, baseVertex);
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
         public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(m_Vertices); }
@@ -161,6 +190,7 @@ namespace UnityEngine
             m_SubMeshes = new List<int[]> { Array.Empty<int>() };
             m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
             m_Bounds = default;
+            m_Version++;
         }
 
         public void RecalculateBounds() => RecalculateBounds(MeshUpdateFlags.Default);
@@ -241,6 +271,7 @@ namespace UnityEngine
                 if (mergeSubMeshes) merged.AddRange(tri); else subs.Add(tri);
             }
             if (verts.Count > 65535) indexFormat = IndexFormat.UInt32;
+            m_Version++;
             Clear();
             m_Vertices = verts.ToArray();
             m_Normals = norms.ToArray();

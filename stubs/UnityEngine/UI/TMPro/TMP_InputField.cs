@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler, IConsoleTextInput
+    public class TMP_InputField : Selectable, IPointerClickHandler, IConsoleTextInput
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
@@ -46,16 +46,45 @@ namespace TMPro
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] protected string m_Text = "";
 
-        bool m_AllowInput;
+        [System.NonSerialized] bool m_AllowInput;
         int m_StringPosition;
         int m_SelectAnchor;
         int m_SelectFocus;
 
         public OnValidateInput onValidateInput;
 
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
+        /// <summary>Never assigned, it is a new "Text" child, as in Unity's default input field; likewise the placeholder.</summary>
+        public TMP_Text textComponent
+        {
+            get
+            {
+                if (m_TextComponent == null)
+                {
+                    m_TextComponent = DefaultChildren.Text<TextMeshProUGUI>(this, "Text");
+                    UpdateLabel();
+                }
+                return m_TextComponent;
+            }
+            set { m_TextComponent = value; UpdateLabel(); }
+        }
 
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
+        public Graphic placeholder
+        {
+            get
+            {
+                if (m_Placeholder == null)
+                {
+                    m_Placeholder = DefaultChildren.Text<TextMeshProUGUI>(this, "Placeholder");
+                    UpdateLabel();
+                }
+                return m_Placeholder;
+            }
+            set { m_Placeholder = value; UpdateLabel(); }
+        }
+
+        internal TMP_Text assignedTextComponent => m_TextComponent;
+
+        internal Graphic assignedPlaceholder => m_Placeholder;
 
         /// <summary>Setting it sets the matching validation, line type, input type and keyboard, as in TextMeshPro.</summary>
         public ContentType contentType
@@ -267,12 +296,6 @@ namespace TMPro
             ActivateInputField();
         }
 
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (!isFocused) ActivateInputField();
-        }
-
         protected override void OnDisable()
         {
             DeactivateInputField();
@@ -309,52 +332,53 @@ namespace TMPro
         }
     }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [System.Serializable]
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
 
             public string text { get => m_Text; set => m_Text = value; }
-
-            public Sprite image { get => m_Image; set => m_Image = value; }
 
             public OptionData() { }
 
             public OptionData(string text) { this.text = text; }
-
-            public OptionData(Sprite image) { this.image = image; }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
         }
 
         [System.Serializable]
         public class DropdownEvent : UnityEvent<int> { }
 
         [SerializeField] TMP_Text m_CaptionText;
-        [SerializeField] Image m_CaptionImage;
         [SerializeField] Graphic m_Placeholder;
         [SerializeField] int m_Value;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        bool m_Expanded;
+        [System.NonSerialized] bool m_Expanded;
 
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        /// <summary>Never assigned, it is a new "Label" child, as in Unity's default dropdown.</summary>
+        public TMP_Text captionText
+        {
+            get
+            {
+                if (m_CaptionText == null)
+                {
+                    m_CaptionText = DefaultChildren.Text<TextMeshProUGUI>(this, "Label");
+                    RefreshShownValue();
+                }
+                return m_CaptionText;
+            }
+            set { m_CaptionText = value; RefreshShownValue(); }
+        }
+
+        internal TMP_Text assignedCaptionText => m_CaptionText;
 
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; RefreshShownValue(); } }
 
         public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
 
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        public bool IsExpanded => m_Expanded;
 
         public int value
         {
@@ -375,16 +399,11 @@ namespace TMPro
             if (sendCallback) m_OnValueChanged.Invoke(m_Value);
         }
 
-        /// <summary>Puts the chosen option's text and image in the caption, or shows the placeholder with no choice.</summary>
+        /// <summary>Puts the chosen option's text in the caption, or shows the placeholder with no choice.</summary>
         public void RefreshShownValue()
         {
             OptionData data = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
             if (m_CaptionText != null) m_CaptionText.text = data != null && data.text != null ? data.text : "";
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data?.image;
-                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
-            }
             if (m_Placeholder != null) m_Placeholder.enabled = m_Options.Count == 0 || m_Value == -1;
         }
 
@@ -416,8 +435,6 @@ namespace TMPro
         public void Hide() => m_Expanded = false;
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
-
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
 
         protected override void OnDisable()
         {
