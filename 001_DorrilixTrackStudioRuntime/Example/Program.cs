@@ -47,8 +47,23 @@ internal static class Program
             ? $"{Time.time,7:0.00}s  lap line crossed: lap 1 begins"
             : $"{Time.time,7:0.00}s  lap {lap - 1} done in {checkpoints.lastLapTime:0.00}s");
         checkpoints.OnWrongWayChanged += wrong => Console.WriteLine($"{Time.time,7:0.00}s  {(wrong ? "WRONG WAY" : "right way again")}");
+        new GameObject("SwitchReporter").AddComponent<SwitchReporter>().weather = result.weatherManager;
 
         Host.Run(Console.In);
         return 0;
+    }
+}
+
+/// <summary>Prints the weather and time of day whenever they change (the control panel's buttons).</summary>
+internal sealed class SwitchReporter : MonoBehaviour
+{
+    public DorrilixWeatherManager weather;
+    private string _last;
+
+    private void Update()
+    {
+        string now = $"weather {weather.weather}, time of day {weather.timeOfDay}";
+        if (now != _last) Console.WriteLine($"{Time.time,7:0.00}s  {now}");
+        _last = now;
     }
 }
