@@ -65,14 +65,14 @@ namespace Dorrilix.TrackStudio.Runtime
         public static Mesh BuildRibbon(IList<Vector3> left, IList<Vector3> right, bool closed, float uvTilingPerMeter, string meshName)
         {
             int n = Mathf.Min(left.Count, right.Count);
-            int count = closed ? n + 1 : n;
+            int count = n == 0 ? 0 : closed ? n + 1 : n;
             var verts = new Vector3[count * 2];
             var uvs = new Vector2[count * 2];
             float v = 0f;
             float repeat = uvTilingPerMeter > 0.0001f ? uvTilingPerMeter : 1f;
             for (int i = 0; i < count; i++)
             {
-                int k = i % Mathf.Max(n, 1);
+                int k = i % n;
                 if (i > 0)
                 {
                     int p = (i - 1) % n;
