@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
-using GameData;
+using static GameData;
 using Photon.Pun;
 using Photon.Realtime;
 using TMPro;
@@ -640,7 +640,7 @@ namespace IxveTo
 
             string myID = GameSessionManager.Instance.userID;
 
-            if (GameSessionManager.Instance.currentGameMode == GameType.Race)
+            if (GameSessionManager.Instance.currentGameMode == GameMode.Compete)
             {
                 string key = $"Sync_{myID}_L{carPos.currentLap}";
 
