@@ -5,14 +5,21 @@ using UnityEngine.UI;
 namespace IxveTo
 {
     /// <summary>
-    /// The menu's screen fade: Do_Fade darkens fadeImage over fadeTime and clears it again over
-    /// the same time, so a panel switched on or off in between (MainUtility waits its fadeDelay)
-    /// changes behind the dark screen. Realtime, so it also runs while the game is paused.
+    /// The menu's screen fade, on the full-screen image it darkens: Do_Fade darkens that image
+    /// over fadeTime and clears it again over the same time, so a panel switched on or off in
+    /// between (MainUtility waits its fadeDelay) changes behind the dark screen. Realtime, so it
+    /// also runs while the game is paused.
     /// </summary>
     public class FadeMode : MonoBehaviour
     {
-        public Image fadeImage;
         public float fadeTime = 0.25f;
+
+        Image fadeImage;
+
+        void Awake()
+        {
+            fadeImage = GetComponentInChildren<Image>(true);
+        }
 
         public void Do_Fade()
         {
@@ -23,10 +30,8 @@ namespace IxveTo
 
         IEnumerator Fade()
         {
-            fadeImage.gameObject.SetActive(true);
             yield return FadeTo(1f);
             yield return FadeTo(0f);
-            fadeImage.gameObject.SetActive(false);
         }
 
         IEnumerator FadeTo(float alpha)

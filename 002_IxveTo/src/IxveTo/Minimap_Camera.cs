@@ -9,7 +9,7 @@ namespace IxveTo
     /// </summary>
     public class Minimap_Camera : MonoBehaviour
     {
-        public Transform target;
+        Transform target;
         public float height = 120f;
         public bool rotateWithTarget = true;
 

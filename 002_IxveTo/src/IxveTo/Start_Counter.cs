@@ -5,10 +5,11 @@ using UnityEngine;
 namespace IxveTo
 {
     /// <summary>
-    /// The start countdown: after one step it counts countFrom down to 1, one step each, and then
-    /// shows GO, so with the defaults GO comes 11 steps after StartCounter, when Race_Manager
-    /// lets the clutches go. Steps are stepSeconds long times timeScale, which Race_Manager sets to
-    /// the race's time scale so the countdown keeps its real length when the race runs slowed.
+    /// The start countdown, shown in the text under this object: after one step it counts
+    /// countFrom down to 1, one step each, and then shows GO, so with the defaults GO comes 11
+    /// steps after StartCounter, when Race_Manager lets the clutches go. Steps are stepSeconds
+    /// long times timeScale, which Race_Manager sets to the race's time scale so the countdown
+    /// keeps its real length when the race runs slowed.
     /// </summary>
     public class Start_Counter : MonoBehaviour
     {
@@ -17,9 +18,12 @@ namespace IxveTo
         public float stepSeconds = 1f;
         public float goShownSeconds = 1f;
 
-        public TextMeshProUGUI counterText;
-        public AudioSource countSound;
-        public AudioSource goSound;
+        TextMeshProUGUI counterText;
+
+        void Awake()
+        {
+            counterText = GetComponentInChildren<TextMeshProUGUI>(true);
+        }
 
         public void StartCounter()
         {
@@ -36,12 +40,10 @@ namespace IxveTo
             for (int count = countFrom; count >= 1; count--)
             {
                 Show(count.ToString());
-                if (countSound != null) countSound.Play();
                 yield return step;
             }
 
             Show("GO");
-            if (goSound != null) goSound.Play();
             yield return new WaitForSeconds(goShownSeconds * timeScale);
             Show("");
         }

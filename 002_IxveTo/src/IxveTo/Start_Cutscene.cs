@@ -5,28 +5,41 @@ using UnityEngine.UI;
 namespace IxveTo
 {
     /// <summary>
-    /// The pre-race camera. StartPreMatchTransitionCamera fades in from black and keeps the
-    /// cutscene camera gliding from one of cameraPoints to the next, looking at the local car (or
-    /// the first grid slot), until the race starts. The starting-grid panel hides the cutscene
-    /// camera while it is open. Start_Race ends the cutscene: the cutscene camera goes off, the
-    /// race camera comes on and the local car's CameraSwitch puts the chase camera on it.
+    /// The pre-race camera, on the cutscene camera's object. StartPreMatchTransitionCamera fades
+    /// in from black and keeps the cutscene camera gliding from one of cameraPoints to the next,
+    /// looking at the local car (or the first grid slot), until the race starts; the chase camera
+    /// is off meanwhile. The starting-grid panel hides the cutscene camera while it is open.
+    /// Start_Race ends the cutscene: the cutscene camera goes off, the chase camera comes back on
+    /// and the local car's CameraSwitch points it at the car.
     /// </summary>
     public class Start_Cutscene : MonoBehaviour
     {
         public Image fadeImage;
-        public Camera cutsceneCamera;
-        public GameObject raceCamera;
         public Transform[] cameraPoints;
         public float pointSeconds = 4f;
         public float fadeSeconds = 1f;
 
+        Camera cutsceneCamera;
         bool running;
         bool gridOpen;
+
+        void Awake()
+        {
+            cutsceneCamera = GetComponent<Camera>();
+        }
+
+        /// <summary>The chase camera (SpectatorCameraFollow) that takes over when the race starts.</summary>
+        static Camera ChaseCamera()
+        {
+            SpectatorCameraFollow follow = FindFirstObjectByType<SpectatorCameraFollow>();
+            return follow != null ? follow.GetComponent<Camera>() : null;
+        }
 
         public IEnumerator StartPreMatchTransitionCamera()
         {
             running = true;
-            if (raceCamera != null) raceCamera.SetActive(false);
+            Camera chase = ChaseCamera();
+            if (chase != null && chase != cutsceneCamera) chase.enabled = false;
             if (cutsceneCamera != null) cutsceneCamera.enabled = !gridOpen;
 
             if (fadeImage != null)
@@ -46,13 +59,13 @@ namespace IxveTo
             float t = 0f;
             while (running)
             {
-                if (cutsceneCamera != null && !gridOpen && cameraPoints != null && cameraPoints.Length > 0)
+                if (!gridOpen && cameraPoints != null && cameraPoints.Length > 0)
                 {
                     Transform from = cameraPoints[point % cameraPoints.Length];
                     Transform to = cameraPoints[(point + 1) % cameraPoints.Length];
                     t += Time.unscaledDeltaTime / Mathf.Max(0.1f, pointSeconds);
                     if (from != null && to != null)
-                        cutsceneCamera.transform.position = Vector3.Lerp(from.position, to.position, Mathf.Clamp01(t));
+                        transform.position = Vector3.Lerp(from.position, to.position, Mathf.Clamp01(t));
                     if (t >= 1f)
                     {
                         t = 0f;
@@ -60,7 +73,7 @@ namespace IxveTo
                     }
 
                     Vector3? focus = Focus();
-                    if (focus.HasValue) cutsceneCamera.transform.LookAt(focus.Value);
+                    if (focus.HasValue) transform.LookAt(focus.Value);
                 }
                 yield return null;
             }
@@ -106,7 +119,8 @@ namespace IxveTo
                 fadeImage.gameObject.SetActive(false);
             }
             if (cutsceneCamera != null) cutsceneCamera.enabled = false;
-            if (raceCamera != null) raceCamera.SetActive(true);
+            Camera chase = ChaseCamera();
+            if (chase != null) chase.enabled = true;
 
             GameObject myCar = CarFinder.GetMyCar();
             CameraSwitch cameraSwitch = myCar != null ? myCar.GetComponent<CameraSwitch>() : null;

@@ -11,7 +11,7 @@ namespace IxveTo
     public class TrackCamera_Manager : MonoBehaviour
     {
         public List<TrackCamera> trackCameras = new List<TrackCamera>();
-        public Transform target;
+        Transform target;
         public Transform currentCamera;
 
         void Awake()
