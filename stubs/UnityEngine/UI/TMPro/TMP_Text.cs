@@ -90,8 +90,8 @@ namespace TMPro
         [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] protected bool m_isRichText = true;
 
-        TMP_TextInfo m_TextInfo;
-        string m_TextInfoSource;
+        [NonSerialized] TMP_TextInfo m_TextInfo;
+        [NonSerialized] string m_TextInfoSource;
 
         public virtual string text
         {
@@ -199,7 +199,7 @@ namespace TMPro
             s_Changed.Clear();
             foreach (var t in changed)
             {
-                if (t != null && t.isActiveAndEnabled) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(t);
+                if (t != null && t.isActiveAndEnabled && t.gameObject.scene.IsValid()) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(t);
             }
         }
 
