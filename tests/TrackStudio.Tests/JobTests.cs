@@ -78,7 +78,7 @@ namespace TrackStudio.Tests
         {
             var r = Track.Generate(Track.Settings(car: true));
             var car = r.root.GetComponentInChildren<DorrilixKeyboardCarController>();
-            Host.Frame();
+            Host.Frames(30); // the car first drops from its spawn height onto the road
             Vector3 start = car.transform.position;
             Host.SetKey("W", true);
             Host.Frames(40);

@@ -1,5 +1,7 @@
 // Stands in for Unity's 3D physics, plainly: Rigidbody moves by its velocity each FixedUpdate (no solver, no gravity),
-// colliders have world bounds, overlaps send trigger/collision messages, raycasts test the bounds (and mesh triangles).
+// a moving body is pushed out of static solid colliders (no friction, no bounce), colliders are oriented boxes (spheres
+// exact, capsules and meshes by their box), overlaps send trigger/collision messages, raycasts test those boxes (and
+// mesh triangles) and skip a collider that holds the ray's start.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -316,33 +318,117 @@ namespace UnityEngine
 
         internal bool Live => m_Enabled && !m_Destroyed && gameObject != null && !gameObject.IsAsset && gameObject.activeInHierarchy;
 
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+        public Vector3 ClosestPoint(Vector3 position) => Shape().ClosestPoint(position);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
             => Physics.RaycastCollider(this, ray, maxDistance, out hitInfo);
 
-        // the shape's world-space test against a ray; colliders refine the bounds test
+        // the shape in world space: the local shape bounds in the transform's rotation and scale
+        internal virtual WorldShape Shape()
+        {
+            Matrix4x4 m = transform.localToWorldMatrix;
+            Bounds local = LocalShapeBounds();
+            var s = new WorldShape { c = m.MultiplyPoint3x4(local.center) };
+            Vector3 e = local.extents;
+            for (int i = 0; i < 3; i++)
+            {
+                Vector3 col = new Vector3(m[0, i], m[1, i], m[2, i]);
+                float len = col.magnitude;
+                Vector3 axis = Vector3.zero; axis[i] = 1f;
+                s.SetAxis(i, len > 1e-9f ? col / len : axis, Mathf.Abs(e[i]) * len);
+            }
+            return s;
+        }
+
+        // the shape's world-space test against a ray; a ray that starts inside the shape does not detect it, as in Unity
         internal virtual bool RayTest(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
-            var b = bounds;
-            if (!b.IntersectRay(ray, out float d) || d > maxDistance) return false;
-            Vector3 p = ray.GetPoint(d);
-            hit = new RaycastHit { m_Collider = this, point = p, distance = d, normal = BoxNormal(b, p, ray.direction) };
-            return true;
-        }
-
-        internal static Vector3 BoxNormal(Bounds b, Vector3 p, Vector3 dir)
-        {
-            Vector3 local = p - b.center, e = b.extents;
-            float best = float.MaxValue; Vector3 n = -dir;
+            if (!bounds.IntersectRay(ray, out float enter) || enter > maxDistance) return false;
+            var s = Shape();
+            Vector3 o = ray.origin - s.c;
+            float tmin = 0f, tmax = maxDistance;
+            int face = -1;
+            bool inside = true;
             for (int i = 0; i < 3; i++)
             {
-                if (e[i] <= 0f) continue;
-                float diff = Mathf.Abs(Mathf.Abs(local[i]) - e[i]);
-                if (diff < best) { best = diff; n = Vector3.zero; n[i] = Mathf.Sign(local[i]); }
+                Vector3 axis = s.Axis(i);
+                float oi = Vector3.Dot(o, axis), di = Vector3.Dot(ray.direction, axis), ei = s.e[i];
+                if (oi < -ei || oi > ei) inside = false;
+                if (Math.Abs(di) < 1e-9f)
+                {
+                    if (oi < -ei || oi > ei) return false;
+                    continue;
+                }
+                float t1 = (-ei - oi) / di, t2 = (ei - oi) / di;
+                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+                if (t1 > tmin) { tmin = t1; face = i; }
+                if (t2 < tmax) tmax = t2;
+                if (tmin > tmax) return false;
             }
-            return n;
+            if (inside || face < 0) return false;
+            Vector3 n = s.Axis(face) * -Mathf.Sign(Vector3.Dot(ray.direction, s.Axis(face)));
+            hit = new RaycastHit { m_Collider = this, point = ray.GetPoint(tmin), distance = tmin, normal = n };
+            return true;
+        }
+    }
+
+    // a collider's shape in world space: an oriented box (centre, unit axes, half extents), or a sphere when radius > 0
+    internal struct WorldShape
+    {
+        public Vector3 c, ax, ay, az, e;
+        public float radius;
+
+        public Vector3 Axis(int i) => i == 0 ? ax : i == 1 ? ay : az;
+        public void SetAxis(int i, Vector3 axis, float extent)
+        {
+            if (i == 0) ax = axis; else if (i == 1) ay = axis; else az = axis;
+            e[i] = extent;
+        }
+        // half the box's size along a unit direction
+        public float Reach(Vector3 n) => e.x * Mathf.Abs(Vector3.Dot(ax, n)) + e.y * Mathf.Abs(Vector3.Dot(ay, n)) + e.z * Mathf.Abs(Vector3.Dot(az, n));
+        public Vector3 ClosestPoint(Vector3 p)
+        {
+            Vector3 d = p - c;
+            if (radius > 0f) return d.magnitude <= radius ? p : c + d.normalized * radius;
+            Vector3 q = c;
+            for (int i = 0; i < 3; i++) q += Axis(i) * Mathf.Clamp(Vector3.Dot(d, Axis(i)), -e[i], e[i]);
+            return q;
+        }
+
+        // whether two shapes overlap (closer than margin); a sphere against a box by the box's closest point
+        public static bool Overlap(in WorldShape a, in WorldShape b, float margin)
+        {
+            if (a.radius > 0f && b.radius > 0f) return (a.c - b.c).magnitude <= a.radius + b.radius + margin;
+            if (a.radius > 0f) return (b.ClosestPoint(a.c) - a.c).magnitude <= a.radius + margin;
+            if (b.radius > 0f) return (a.ClosestPoint(b.c) - b.c).magnitude <= b.radius + margin;
+            return Separation(a, b, margin, out _, out _);
+        }
+
+        // separating-axis test of two boxes (faces and edge pairs); on overlap gives the face axis of least
+        // penetration as the direction that moves a out of b, and the depth along it (negative within the margin)
+        public static bool Separation(in WorldShape a, in WorldShape b, float margin, out Vector3 normal, out float depth)
+        {
+            normal = Vector3.up; depth = float.MaxValue;
+            Vector3 d = b.c - a.c;
+            for (int k = 0; k < 15; k++)
+            {
+                Vector3 l;
+                if (k < 3) l = a.Axis(k);
+                else if (k < 6) l = b.Axis(k - 3);
+                else
+                {
+                    l = Vector3.Cross(a.Axis((k - 6) / 3), b.Axis((k - 6) % 3));
+                    float len = l.magnitude;
+                    if (len < 1e-5f) continue;
+                    l /= len;
+                }
+                float dist = Vector3.Dot(d, l);
+                float overlap = a.Reach(l) + b.Reach(l) - Mathf.Abs(dist);
+                if (overlap < -margin) return false;
+                if (k < 6 && overlap < depth) { depth = overlap; normal = dist > 0f ? -l : l; }
+            }
+            return true;
         }
     }
 
@@ -360,17 +446,24 @@ namespace UnityEngine
         internal override Bounds LocalShapeBounds() => new Bounds(center, Vector3.one * radius * 2f);
         internal Vector3 WorldCenter => transform.TransformPoint(center);
         internal float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)); } }
+        internal override WorldShape Shape()
+        {
+            var s = base.Shape();
+            s.c = WorldCenter;
+            s.radius = WorldRadius;
+            s.e = new Vector3(s.radius, s.radius, s.radius);
+            return s;
+        }
         internal override bool RayTest(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
             Vector3 c = WorldCenter; float r = WorldRadius;
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, ray.direction), cc = oc.sqrMagnitude - r * r;
+            if (cc <= 0f) return false;
             float disc = b * b - cc;
             if (disc < 0f) return false;
-            float sq = Mathf.Sqrt(disc);
-            float t = -b - sq;
-            if (t < 0f) t = cc <= 0f ? 0f : -b + sq;
+            float t = -b - Mathf.Sqrt(disc);
             if (t < 0f || t > maxDistance) return false;
             Vector3 p = ray.GetPoint(t);
             hit = new RaycastHit { m_Collider = this, point = p, distance = t, normal = (p - c).sqrMagnitude > 0f ? (p - c).normalized : -ray.direction };
@@ -398,6 +491,19 @@ namespace UnityEngine
         public bool convex { get; set; }
         public MeshColliderCookingOptions cookingOptions { get; set; } = MeshColliderCookingOptions.UseFastMidphase;
         internal override Bounds LocalShapeBounds() => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
+        internal bool IsSurface => sharedMesh != null && !convex;
+
+        // a shape against the triangles: the surface under the shape's centre (a ray down through it) taken as a plane;
+        // gives the surface normal and how deep the shape reaches below the surface
+        internal bool SurfaceContact(in WorldShape shape, float margin, out Vector3 normal, out float depth)
+        {
+            normal = Vector3.up; depth = 0f;
+            float h = shape.Reach(Vector3.up);
+            if (!RayTest(new Ray(shape.c + Vector3.up * h, Vector3.down), 2f * h + margin, out var hit)) return false;
+            normal = hit.normal;
+            depth = Vector3.Dot(hit.point - shape.c, normal) + shape.Reach(normal);
+            return depth > -margin;
+        }
 
         internal override bool RayTest(Ray ray, float maxDistance, out RaycastHit hit)
         {
@@ -771,40 +877,105 @@ namespace UnityEngine
                 if (rb.m_Destroyed || rb.gameObject == null || rb.gameObject.IsAsset || !rb.gameObject.activeInHierarchy) continue;
                 rb.Integrate(dt);
             }
+            // each live collider's bounds and body, once per step
+            var all = new List<LiveCollider>();
+            foreach (var c in Colliders())
+                if (!(c is WheelCollider)) all.Add(new LiveCollider { c = c, b = c.bounds, rb = c.attachedRigidbody });
+            Depenetrate(all);
             foreach (var c in Colliders().OfType<WheelCollider>().ToArray()) c.Spin(dt);
-            DetectContacts();
+            DetectContacts(all);
         }
+
+        struct LiveCollider { public Collider c; public Bounds b; public Rigidbody rb; }
 
         static (int, int) Key(Collider a, Collider b) => a.m_InstanceId < b.m_InstanceId ? (a.m_InstanceId, b.m_InstanceId) : (b.m_InstanceId, a.m_InstanceId);
 
-        static void DetectContacts()
+        static bool Ignored(Collider a, Collider b) => s_IgnoredPairs.Contains(Key(a, b)) || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer);
+
+        // whether a and b touch (within margin); a triangle mesh by its surface under the other shape
+        static bool Touching(Collider a, Collider b, float margin)
         {
-            // each live collider's bounds and body, once per step
-            var all = new List<(Collider c, Bounds b, Rigidbody rb)>();
-            foreach (var c in Colliders())
-                if (!(c is WheelCollider)) all.Add((c, c.bounds, c.attachedRigidbody));
+            if (a is MeshCollider ma && ma.IsSurface && !(b is MeshCollider mb0 && mb0.IsSurface)) return ma.SurfaceContact(b.Shape(), margin, out _, out _);
+            if (b is MeshCollider mb && mb.IsSurface && !(a is MeshCollider ma0 && ma0.IsSurface)) return mb.SurfaceContact(a.Shape(), margin, out _, out _);
+            return WorldShape.Overlap(a.Shape(), b.Shape(), margin);
+        }
+
+        // the plain contact response: after moving, each dynamic body is pushed out of the static solid colliders (no
+        // body, or a kinematic one) that its solid colliders reach into, along the contact normal, and loses the part
+        // of its velocity that goes into them; no friction, no bounce, nothing between two dynamic bodies
+        static void Depenetrate(List<LiveCollider> all)
+        {
+            var statics = new List<int>();
+            var own = new Dictionary<Rigidbody, List<int>>();
+            for (int i = 0; i < all.Count; i++)
+            {
+                var e = all[i];
+                if (e.c.isTrigger || e.b.size == Vector3.zero) continue;
+                if (e.rb == null || e.rb.isKinematic) statics.Add(i);
+                else if (e.rb.detectCollisions && !e.rb.IsSleeping())
+                {
+                    if (!own.TryGetValue(e.rb, out var list)) own[e.rb] = list = new List<int>();
+                    list.Add(i);
+                }
+            }
+            foreach (var kv in own)
+            {
+                Rigidbody rb = kv.Key;
+                Vector3 shift = Vector3.zero;
+                foreach (int i in kv.Value)
+                {
+                    Collider body = all[i].c;
+                    foreach (int j in statics)
+                    {
+                        Bounds b = all[i].b;
+                        b.center += shift;
+                        Collider other = all[j].c;
+                        if (!b.Intersects(all[j].b) || Ignored(body, other)) continue;
+                        WorldShape shape = body.Shape();
+                        shape.c += shift;
+                        Vector3 n; float depth;
+                        if (other is MeshCollider mesh && mesh.IsSurface) { if (!mesh.SurfaceContact(shape, 0f, out n, out depth)) continue; }
+                        else if (!WorldShape.Separation(shape, other.Shape(), 0f, out n, out depth)) continue;
+                        if (depth <= 0f) continue;
+                        shift += n * depth;
+                        float into = Vector3.Dot(rb.m_Velocity, n);
+                        if (into < 0f) rb.m_Velocity -= n * into;
+                    }
+                }
+                if (shift == Vector3.zero) continue;
+                rb.transform.position += shift;
+                for (int i = 0; i < all.Count; i++)
+                    if (all[i].rb == rb) { var e = all[i]; e.b.center += shift; all[i] = e; }
+            }
+        }
+
+        static void DetectContacts(List<LiveCollider> all)
+        {
             var now = new Dictionary<(int, int), Contact>();
             for (int i = 0; i < all.Count; i++)
             {
-                var (a, ba, rbA) = all[i];
+                var a = all[i].c;
+                var rbA = all[i].rb;
                 if (rbA == null || !rbA.detectCollisions) continue;
-                int layerA = a.gameObject.layer;
+                Bounds ba = all[i].b;
+                ba.Expand(4f * a.contactOffset);
                 for (int j = 0; j < all.Count; j++)
                 {
                     if (i == j) continue;
-                    var (b, bb, rbB) = all[j];
+                    var b = all[j].c;
+                    var rbB = all[j].rb;
                     if (rbB == rbA) continue;
-                    if (!ba.Intersects(bb)) continue;
+                    if (!ba.Intersects(all[j].b)) continue;
                     var key = Key(a, b);
-                    if (now.ContainsKey(key) || s_IgnoredPairs.Contains(key)) continue;
-                    if (GetIgnoreLayerCollision(layerA, b.gameObject.layer)) continue;
-                    if (a is SphereCollider sa && b is SphereCollider sb && (sa.WorldCenter - sb.WorldCenter).magnitude > sa.WorldRadius + sb.WorldRadius) continue;
+                    if (now.ContainsKey(key) || Ignored(a, b)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger)
                     {
                         bool dynamicA = !rbA.isKinematic, dynamicB = rbB != null && !rbB.isKinematic;
                         if (!dynamicA && !dynamicB) continue;
                     }
+                    // solid colliders touch within their contact offsets, triggers only when they overlap
+                    if (!Touching(a, b, trigger ? 0f : a.contactOffset + b.contactOffset)) continue;
                     now[key] = new Contact { a = a, b = b, trigger = trigger };
                 }
             }
@@ -837,9 +1008,9 @@ namespace UnityEngine
 
         static Collision MakeCollision(Collider self, Collider other)
         {
-            Bounds bs = self.bounds, bo = other.bounds;
-            Vector3 p = bo.ClosestPoint(bs.center);
-            Vector3 n = (bs.center - p);
+            Vector3 centre = self.Shape().c;
+            Vector3 p = other.Shape().ClosestPoint(centre);
+            Vector3 n = (centre - p);
             n = n.sqrMagnitude > 1e-8f ? n.normalized : Vector3.up;
             Vector3 vs = self.attachedRigidbody != null ? self.attachedRigidbody.linearVelocity : Vector3.zero;
             Vector3 vo = other.attachedRigidbody != null ? other.attachedRigidbody.linearVelocity : Vector3.zero;
@@ -988,8 +1159,7 @@ namespace UnityEngine
 
         static bool SphereOverlaps(Collider c, Vector3 position, float radius)
         {
-            if (c is SphereCollider s) return (s.WorldCenter - position).magnitude <= s.WorldRadius + radius;
-            return c.bounds.SqrDistance(position) <= radius * radius;
+            return WorldShape.Overlap(c.Shape(), new WorldShape { c = position, radius = radius }, 0f);
         }
         public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers, QueryTriggerInteraction.UseGlobal);
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => OverlapSphere(position, radius, layerMask, QueryTriggerInteraction.UseGlobal);
@@ -1011,8 +1181,9 @@ namespace UnityEngine
             => Colliders().Any(c => Accept(c, layerMask, q) && SphereOverlaps(c, position, radius));
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
-            var box = TransformBounds(Matrix4x4.TRS(center, orientation == default ? Quaternion.identity : orientation, Vector3.one), new Bounds(Vector3.zero, halfExtents * 2f));
-            return Colliders().Where(c => Accept(c, layerMask, q) && c.bounds.Intersects(box)).ToArray();
+            Quaternion r = orientation == default ? Quaternion.identity : orientation;
+            var box = new WorldShape { c = center, ax = r * Vector3.right, ay = r * Vector3.up, az = r * Vector3.forward, e = halfExtents };
+            return Colliders().Where(c => Accept(c, layerMask, q) && WorldShape.Overlap(c.Shape(), box, 0f)).ToArray();
         }
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
