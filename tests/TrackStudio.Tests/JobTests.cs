@@ -260,7 +260,8 @@ namespace TrackStudio.Tests
         {
             var r = Track.Generate();
             var streamer = r.root.GetComponentInChildren<DorrilixDetailStreamer>();
-            QualitySettings.SetQualityLevel(Array.IndexOf(QualitySettings.names, "Low"));
+            int level = QualitySettings.GetQualityLevel();
+            QualitySettings.SetQualityLevel(Array.IndexOf(QualitySettings.names, "Mobile_Low"));
             try
             {
                 var quality = r.root.GetComponentInChildren<DorrilixAdaptiveQuality>();
@@ -270,7 +271,7 @@ namespace TrackStudio.Tests
                 Assert.Equal(180f, streamer.gameplayRadius);
                 Assert.True(streamer.ManagedCount > 0);
             }
-            finally { QualitySettings.SetQualityLevel(QualitySettings.names.Length - 1); }
+            finally { QualitySettings.SetQualityLevel(level); }
             Assert.Equal(40f, QualitySettings.shadowDistance);
             Assert.NotEmpty(r.root.transform.Find("12_FormulaProps").GetComponentsInChildren<LODGroup>());
         }

@@ -157,12 +157,11 @@ namespace TrackStudio.Tests
         }
 
         [Theory]
-        [InlineData("Very Low", GraphicsQualityBand.Low, LightShadows.None)]
-        [InlineData("Low", GraphicsQualityBand.Low, LightShadows.None)]
-        [InlineData("Medium", GraphicsQualityBand.Medium, LightShadows.Soft)]
-        [InlineData("High", GraphicsQualityBand.High, LightShadows.Soft)]
-        [InlineData("Very High", GraphicsQualityBand.High, LightShadows.Soft)]
-        [InlineData("Ultra", GraphicsQualityBand.Ultra, LightShadows.Soft)]
+        [InlineData("Mobile_VeryLow", GraphicsQualityBand.VeryLow, LightShadows.None)]
+        [InlineData("Mobile_Low", GraphicsQualityBand.Low, LightShadows.None)]
+        [InlineData("Mobile_Medium", GraphicsQualityBand.Medium, LightShadows.Soft)]
+        [InlineData("Mobile_High", GraphicsQualityBand.High, LightShadows.Soft)]
+        [InlineData("Mobile_Ultra", GraphicsQualityBand.Ultra, LightShadows.Soft)]
         [InlineData(null, GraphicsQualityBand.Low, LightShadows.None)]
         public void Quality_band_comes_from_the_level_name_and_gates_sun_shadows(string level, GraphicsQualityBand band, LightShadows shadows)
         {
@@ -172,9 +171,10 @@ namespace TrackStudio.Tests
 
             Host.Reset();
             var sun = new GameObject("Sun").AddComponent<Light>();
+            int before = QualitySettings.GetQualityLevel();
             QualitySettings.SetQualityLevel(index);
             try { DorrilixAmbientLighting.ApplySunShadows(sun); }
-            finally { QualitySettings.SetQualityLevel(QualitySettings.names.Length - 1); }
+            finally { QualitySettings.SetQualityLevel(before); }
             Assert.Equal(shadows, sun.shadows);
         }
     }

@@ -45,8 +45,10 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static readonly string[] s_Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        static int s_Level = 5;
+        // the game's quality levels, as its callers index and name them (the settings dropdowns map Very Low..Ultra to
+        // levels 4, 0, 1, 2, 3; DeviceQualityAdvisor looks the levels up by these names); the highest is the default
+        static readonly string[] s_Names = { "Mobile_Low", "Mobile_Medium", "Mobile_High", "Mobile_Ultra", "Mobile_VeryLow" };
+        static int s_Level = 3;
 
         public static string[] names => (string[])s_Names.Clone();
         public static int count => s_Names.Length;
