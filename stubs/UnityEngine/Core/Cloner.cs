@@ -61,6 +61,7 @@ namespace UnityEngine.StandIn
                 {
                     rt.m_LocalPosition = st.position;
                     rt.m_LocalRotation = st.rotation;
+                    rt.MarkDirty(true);
                     rt.LocalPositionChanged();
                 }
                 else if (worldStays)
@@ -68,6 +69,7 @@ namespace UnityEngine.StandIn
                     rt.m_LocalPosition = st.position;
                     rt.m_LocalRotation = st.rotation;
                     rt.m_LocalScale = st.lossyScale;
+                    rt.MarkDirty(true);
                     rt.SetParent(parent, true);
                 }
                 else rt.SetParent(parent, false);
@@ -90,6 +92,7 @@ namespace UnityEngine.StandIn
                 go.m_Transform.m_LocalPosition = src.m_Transform.m_LocalPosition;
                 go.m_Transform.m_LocalRotation = src.m_Transform.m_LocalRotation;
                 go.m_Transform.m_LocalScale = src.m_Transform.m_LocalScale;
+                go.m_Transform.MarkDirty(true);
             }
             map[src] = go;
             map[src.m_Transform] = go.m_Transform;
@@ -107,6 +110,7 @@ namespace UnityEngine.StandIn
                 var cg = CloneTree(child.m_GameObject, map);
                 cg.m_Transform.m_Parent = go.m_Transform;
                 go.m_Transform.m_Children.Add(cg.m_Transform);
+                cg.m_Transform.MarkDirty(true);
                 cg.m_SceneHandle = go.m_SceneHandle;
             }
             return go;
@@ -173,7 +177,7 @@ namespace UnityEngine.StandIn
             var t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || value is string || value is decimal || value is Delegate || value is Type) return value;
             if (depth > 10) return value;
-            if (t.IsValueType) return value;
+            if (t.IsValueType && (IsEngineType(t) || !t.IsSerializable)) return value;
             if (value is Array arr)
             {
                 var copy = Array.CreateInstance(t.GetElementType(), arr.Length);
@@ -188,11 +192,11 @@ namespace UnityEngine.StandIn
             }
             if (t.IsSerializable || IsEngineType(t))
             {
-                if (map.TryGetValue(value, out var done)) return done;
+                if (!t.IsValueType && map.TryGetValue(value, out var done)) return done;
                 object copy;
                 try { copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t); }
                 catch (Exception) { return value; }
-                map[value] = copy;
+                if (!t.IsValueType) map[value] = copy;
                 for (Type cur = t; cur != null && cur != typeof(object); cur = cur.BaseType)
                 {
                     bool engine = IsEngineType(cur);
