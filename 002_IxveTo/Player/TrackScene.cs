@@ -77,8 +77,7 @@ namespace IxveToPlayer
             // Race-time objects the race and the cars look up.
             // The race reads the input from its own children; on the Windows build the keyboard drives.
             Kit.Go("InputSystem", race.transform, false, typeof(InputSystem)).GetComponent<InputSystem>().controlType = InputType.Keyboard;
-            var cutscene = Kit.Go("StartCutscene", null, false, typeof(Start_Cutscene)).GetComponent<Start_Cutscene>();
-            cutscene.raceCamera = camera;
+            var cutscene = Kit.Go("StartCutscene", null, false, typeof(Camera), typeof(Start_Cutscene)).GetComponent<Start_Cutscene>();
             cutscene.cameraPoints = CameraPoints(lapLine, cutscene.transform);
             Kit.Go("TrackCameras", null, false, typeof(TrackCamera_Manager));
             Kit.Go("MinimapCamera", null, false, typeof(Camera), typeof(Minimap_Camera));
@@ -177,6 +176,9 @@ namespace IxveToPlayer
         /// </summary>
         static void RaceAfterFill(Race_Manager race)
         {
+            // The countdown and the fade draw on their own objects' text and image.
+            Kit.Go("CounterText", race.startCounter.transform, true, typeof(TextMeshProUGUI));
+            Kit.Go("FadeImage", Object.FindFirstObjectByType<FadeMode>(FindObjectsInactive.Include).transform, true, typeof(Image));
             race.bigmapPopup.AddComponent<CanvasGroup>();
             var board = race.leaderboardManager;
             board.scrollRect.content = (RectTransform)board.contentParent;
