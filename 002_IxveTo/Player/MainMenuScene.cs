@@ -146,7 +146,7 @@ namespace IxveToPlayer
             navigation.popupDatabase = popups;
             navigation.screenCanvas = screenCanvas;
             navigation.popupCanvas = popupCanvas;
-            hub.AddComponent<CarDriverDownloadingUIScript>();
+            DownloadButtons(hub.AddComponent<CarDriverDownloadingUIScript>(), screens);
             var bottom = Kit.Go("BottomNavigation", screenCanvas.transform, true, typeof(BottomNavigationController)).GetComponent<BottomNavigationController>();
 
             // UiManager and the pop-ups it finds by name in the active scene.
@@ -164,8 +164,14 @@ namespace IxveToPlayer
             var otp = On<OTPScreenScript>(screens);
             AfterFill.Then(() =>
             {
+                // DatabaseManager's loading read-outs belong to the desktop host's download screen, which this scene
+                // does not show.
+                var db = UnityEngine.Object.FindFirstObjectByType<DatabaseManager>();
+                foreach (var text in new[] { db.loadingTextForCar, db.errorTextForCar, db.loadingTextForDriver, db.errorTextForDriver, db.loadingTextForTrack, db.errorTextforTrack })
+                    text.gameObject.SetActive(false);
                 Overlay.AfterFill(overlay);
                 BottomTabs(bottom);
+                DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
             });
         }
@@ -242,9 +248,12 @@ namespace IxveToPlayer
 
             var login = Screen(screens, UIScreen.loginScreen);
             Part<KeyboardHandler>(login, "KeyboardHandler");
+            // The older sign-in panels (e-mail and password, phone OTP, guest): no screen of the current flow shows
+            // them, so they sit in a hidden panel of their own and are reached with `call`.
+            var older = Kit.Go("OtherSignIn", login.transform.parent, true, false);
             foreach (var t in new[] { typeof(AuthEntryController), typeof(SignInMethodsController), typeof(SignUpMethodsController), typeof(EmailSignUpController),
                                       typeof(PhoneSignUpController), typeof(LoginEmailController), typeof(LoginPhoneController), typeof(PhoneOTPVerification) })
-                Kit.Go(t.Name, login.transform, true, t);
+                Kit.Go(t.Name, older.transform, true, t);
 
             var summary = Screen(screens, UIScreen.postMatchSummary);
             var sheet = summary.GetComponent<PostMatchSheetUI>();
@@ -303,6 +312,45 @@ namespace IxveToPlayer
             var ads = On<AdsScreenManager>(screens);
             ads.adPrefab = Kit.Prefab("AdItem", true, go => Kit.Go("Image", go.transform, true, typeof(Image)), typeof(CanvasGroup));
             ads.backgroundSprites = new List<Sprite> { Kit.Sprite("AdBackground1"), Kit.Sprite("AdBackground2") };
+        }
+
+        /// <summary>
+        /// CarDriverDownloadingUIScript drives the buttons of the car and driver download, garage and selection
+        /// screens from the hub; its objects sit on those screens.
+        /// </summary>
+        static void DownloadButtons(CarDriverDownloadingUIScript d, List<ScreenMapping> screens)
+        {
+            Transform On(UIScreen id) => Screen(screens, id).transform;
+            GameObject Child(UIScreen id, string name) => Kit.Go(name, On(id), true);
+            d.carGarageCylinder = Child(UIScreen.carGaragescreen, "carGarageCylinder");
+            d.garageScreenLoadingBar = Child(UIScreen.carGaragescreen, "garageScreenLoadingBar");
+            d.lightingForCarScreen = Child(UIScreen.carGaragescreen, "lightingForCarScreen");
+            d.driverSpawnObject = Child(UIScreen.driverSelectionScreen, "driverSpawnObject");
+            d.driverSelectionScreenLoadingBar = Child(UIScreen.driverSelectionScreen, "driverSelectionScreenLoadingBar");
+            d.lightingForDriverScreen = Child(UIScreen.driverSelectionScreen, "lightingForDriverScreen");
+            d.backButtonForCarDownloadScreen_1 = Child(UIScreen.carDownloadingScreen, "backButtonForCarDownloadScreen_1");
+            d.skipNowButtonforCarDownloadScreen_1 = Child(UIScreen.carDownloadingScreen, "skipNowButtonforCarDownloadScreen_1");
+            d.skipNowLoadingBar_CarScreen_1 = Child(UIScreen.carDownloadingScreen, "skipNowLoadingBar_CarScreen_1");
+            d.skipNowLoadingBar_CarScreen_2 = Child(UIScreen.carAssetDownloadCompleteScreen, "skipNowLoadingBar_CarScreen_2");
+            d.backButtonForDriverDownloadScreen_1 = Child(UIScreen.driverDownloadingScreen, "backButtonForDriverDownloadScreen_1");
+            d.skipNowButtonforDriverDownloadScreen_1 = Child(UIScreen.driverDownloadingScreen, "skipNowButtonforDriverDownloadScreen_1");
+            d.skipNowLoadingBar_DriverScreen_1 = Child(UIScreen.driverDownloadingScreen, "skipNowLoadingBar_DriverScreen_1");
+            d.skipNowLoadingBar_DriverScreen_2 = Child(UIScreen.driverAssetDownloadCompleteScreen, "skipNowLoadingBar_DriverScreen_2");
+            d.cancelDownloadButton = Child(UIScreen.carAssetDownloadScreen, "cancelDownloadButton");
+            d.cancelDriverDownloadButton = Child(UIScreen.driverAssetDownloadScreen, "cancelDriverDownloadButton");
+        }
+
+        static void DownloadButtonsAfterFill(CarDriverDownloadingUIScript d, List<ScreenMapping> screens)
+        {
+            Destroy(d.goToGarageButton);
+            Destroy(d.driverSelectionButton);
+            d.goToGarageButton = Kit.Go("goToGarageButton", Screen(screens, UIScreen.carAssetDownloadCompleteScreen).transform, true, typeof(Button)).GetComponent<Button>();
+            d.driverSelectionButton = Kit.Go("driverSelectionButton", Screen(screens, UIScreen.driverAssetDownloadCompleteScreen).transform, true, typeof(Button)).GetComponent<Button>();
+        }
+
+        static void Destroy(Component fillChild)
+        {
+            if (fillChild != null) UnityEngine.Object.DestroyImmediate(fillChild.gameObject);
         }
 
         /// <summary>The six one-digit boxes of the OTP screen.</summary>
