@@ -47,7 +47,8 @@ namespace IxveTo.Tests
             var server = await GameServerHost.StartAsync(0, null, seed);
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
-            var info = new ProcessStartInfo("dotnet")
+            // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
+            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
