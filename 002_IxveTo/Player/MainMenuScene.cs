@@ -173,6 +173,7 @@ namespace IxveToPlayer
                 BottomTabs(bottom);
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
+                Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
             });
         }
 
@@ -351,6 +352,31 @@ namespace IxveToPlayer
         static void Destroy(Component fillChild)
         {
             if (fillChild != null) UnityEngine.Object.DestroyImmediate(fillChild.gameObject);
+        }
+
+        /// <summary>The tab buttons of the tournament list and the free-play list, one per category.</summary>
+        static void Tabs(TournamentListingController listing, FreePlayController freePlay)
+        {
+            var row = Kit.Go("Tabs", listing.transform, true);
+            Kit.Set(listing, "tabs", Enum.GetValues(typeof(TournamentListingController.TournamentCategory)).Cast<TournamentListingController.TournamentCategory>()
+                .Select(c =>
+                {
+                    var tab = Kit.Go(c + "Tab", row.transform, true, typeof(Button));
+                    return new TournamentListingController.TabUI
+                    {
+                        category = c,
+                        tabButton = tab.GetComponent<Button>(),
+                        selectedObject = Kit.Go("Selected", tab.transform, true),
+                        unselectedObject = Kit.Go("Unselected", tab.transform, true),
+                    };
+                }).ToList());
+            var freeRow = Kit.Go("Tabs", freePlay.transform, true);
+            Kit.Set(freePlay, "tabs", Enum.GetValues(typeof(FreePlayCategory)).Cast<FreePlayCategory>().Distinct()
+                .Select(c =>
+                {
+                    var tab = Kit.Go(c + "Tab", freeRow.transform, true, typeof(Button));
+                    return new FreePlayController.TabUI { category = c, tabButton = tab.GetComponent<Button>(), orangeHighlight = Kit.Go("Highlight", tab.transform, true) };
+                }).ToList());
         }
 
         /// <summary>The six one-digit boxes of the OTP screen.</summary>
