@@ -2101,6 +2101,7 @@ public class GameData : MonoBehaviour
         public int? user_level;
         public string user_type;
         public string player_display_id;
+        public string team_id;
         public string team_name;
         public string team_logo;
         public string best_time;

@@ -781,11 +781,11 @@ public class OtherPlayerProfileController : MonoBehaviour
         if (NavigationDirector.Instance == null)
             return;
 
-        GameSessionManager.Instance.isTeamProfileClicked = "";
+        // The shown player's team, fetched and then pushed as a leaderboard team row does.
+        GameSessionManager.Instance.otherPlayerProfileTeamID = GameData.Instance.getPlayerProfileDetails.data.team_id;
+        GameSessionManager.Instance.isTeamProfileClicked = "IsTeamProfileClickedFromLeaderboard";
 
-        NavigationDirector.Instance.PushScreen(
-            NavigationDirector.UIScreen.teamProfileScreen
-        );
+        TeamProfileAPIController.Instance.APITeamProfile(GameSessionManager.Instance.otherPlayerProfileTeamID);
     }
 
 
