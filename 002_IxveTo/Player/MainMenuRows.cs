@@ -45,19 +45,19 @@ namespace IxveToPlayer
 
             var dashboard = F<DashBoardUIScript>();
             dashboard.premiumSeasonListPrefab = Row("DashBoardUIScript.premiumSeasonListPrefab", "Frame(Banner:I)", B, G);
-            dashboard.dotPrefabForPremiumSeasonList = Row("DashBoardUIScript.dotPrefabForPremiumSeasonList", "", I);
+            dashboard.dotPrefabForPremiumSeasonList = Row("DashBoardUIScript.dotPrefabForPremiumSeasonList", "Active", I);
             dashboard.dotPrefabForPremiumSeasonContent = (RectTransform)Row("DashBoardUIScript.dotPrefabForPremiumSeasonContent", "", I).transform;
-            dashboard.adsLandscapeBannerListPrefab = Row("DashBoardUIScript.adsLandscapeBannerListPrefab", "Frame(Logo:I)", B);
-            dashboard.dotPrefabForLandscapeAds = Row("DashBoardUIScript.dotPrefabForLandscapeAds", "", I);
+            dashboard.adsLandscapeBannerListPrefab = Row("DashBoardUIScript.adsLandscapeBannerListPrefab", "Frame(Logo:I(Border))", B);
+            dashboard.dotPrefabForLandscapeAds = Row("DashBoardUIScript.dotPrefabForLandscapeAds", "Active", I);
             dashboard.collegeTournament1BannerPrefab = Cards("DashBoardUIScript.collegeTournament1BannerPrefab", typeof(CollegeTournamentBannerCardUI));
-            dashboard.adsBannerListPrefab = Row("DashBoardUIScript.adsBannerListPrefab", "Frame(Logo:I)", B);
-            dashboard.dotPrefabForAds = Row("DashBoardUIScript.dotPrefabForAds", "", I);
-            dashboard.collegePartnersListPrefab = Row("DashBoardUIScript.collegePartnersListPrefab", "Frame(Logo:I)", B);
+            dashboard.adsBannerListPrefab = Row("DashBoardUIScript.adsBannerListPrefab", "Frame(Logo:I(Border))", B);
+            dashboard.dotPrefabForAds = Row("DashBoardUIScript.dotPrefabForAds", "Active", I);
+            dashboard.collegePartnersListPrefab = Row("DashBoardUIScript.collegePartnersListPrefab", "Frame(Logo:I(Border))", B);
             dashboard.newTournamentListPrefab = Cards("DashBoardUIScript.newTournamentListPrefab", typeof(DashboardTournamentCardUI));
             dashboard.updateTournamentListPrefab = Cards("DashBoardUIScript.updateTournamentListPrefab", typeof(UpcomingTournamentCardUI));
             dashboard.recentTournamentWinnerListPrefab = Cards("DashBoardUIScript.recentTournamentWinnerListPrefab", typeof(RecentTourWinnerCardUI));
             dashboard.newsAndUpdateListPrefab = Row("DashBoardUIScript.newsAndUpdateListPrefab",
-                "Thumb:I, Texts(Title:T, SubTitle:T), Time(Icon:I, Lag:T), RowType:I(Label:T), Arrow, Unread", B);
+                "Thumb(Icon:I(Border)), Texts(Title:T, SubTitle:T), Time(Icon:I, Lag:T), RowType:I(Label:T), Arrow, Unread", B);
 
             F<DashboardCheckInPopupUIScript>().checkInFlowMatchListPrefab = Cards("DashboardCheckInPopupUIScript.checkInFlowMatchListPrefab", typeof(CheckInFlowMatchListItemUI));
             F<DashboardTournamentRegistrationPopupUIScript>().registerFlowTournamentListPrefab = Cards("DashboardTournamentRegistrationPopupUIScript.registerFlowTournamentListPrefab", typeof(RegisterFlowTournamentListItemUI));
@@ -85,6 +85,8 @@ namespace IxveToPlayer
 
             var leaderboard = F<LeaderboardUIScript>();
             leaderboard.leaderboardPrefab = Prefabs.Row("LeaderboardUIScript.leaderboardPrefab", new[] { typeof(LeaderboardCardUI) }, new[] { B });
+            var card = leaderboard.leaderboardPrefab.GetComponent<LeaderboardCardUI>();
+            InspectorClick.Wire(card.playerButton, card, nameof(LeaderboardCardUI.OnClickPlayerCard));
             leaderboard.loadingPrefab = Plain("LeaderboardUIScript.loadingPrefab");
 
             Kit.Set(F<NewsAndUpdateScreenController>(), "newsItemPrefab", Row("NewsAndUpdateScreenController.newsItemPrefab", "Thumb:I, Title:T, Body:T, Time:T", B));
@@ -104,7 +106,7 @@ namespace IxveToPlayer
             profile.recentRaceHistoryPrefab = Cards("ProfileScreenController.recentRaceHistoryPrefab", typeof(RecentRaceHistoryItem));
 
             F<RecentRacersListingUIScript>().recentRacerListPrefab = Row("RecentRacersListingUIScript.recentRacerListPrefab",
-                "Bg, Rank:T, Avatar:I, Logo(Mask(Image:I)), Info(Title:T, Date(Icon:I, Text:T), Stats(Position(Label:T, Value:T), Sep1, Laps(Label:T, Value:T), Sep2, Points(Label:T, Value:T)))", B);
+                "Bg, Rank:T, Avatar:I, Logo(Mask(Image:I)), Info(Title:T, Date(Icon:I, Text:T), Stats(Rank(Label:T, Value:T), Sep1, Points(Label:T, Value:T), Sep2, FastestLap(Label:T, Value:T)))", B);
             var winners = F<RecentWinnersUIScripts>();
             winners.recentWinnerCardForPlayerPrefab = Cards("RecentWinnersUIScripts.recentWinnerCardForPlayerPrefab", typeof(RecentWinnerItemUI));
             winners.recentWinnerCardForTeamPrefab = Cards("RecentWinnersUIScripts.recentWinnerCardForTeamPrefab", typeof(RecentWinnerItemUI));

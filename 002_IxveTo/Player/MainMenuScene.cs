@@ -174,6 +174,8 @@ namespace IxveToPlayer
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
+                Leaderboard(On<LeaderboardUIScript>(screens));
+                AssetDownloadPopup(On<DashBoardUIScript>(screens));
             });
         }
 
@@ -219,6 +221,7 @@ namespace IxveToPlayer
             Kit.Set(home, "dashboardCheckInPopup", Part<DashboardCheckInPopupUIScript>(dashboard, "CheckInPopup", false).gameObject);
             Kit.Set(home, "dashboardTournamentRegistrationPopup", Part<DashboardTournamentRegistrationPopupUIScript>(dashboard, "RegistrationPopup", false).gameObject);
             Screen(screens, UIScreen.profileScreen).GetComponent<ProfileScreenController>().topRaceResultsPopup = Popup(popups, UIPopup.topRaceResultPopup);
+            Popup(popups, UIPopup.topRaceResultPopup).GetComponent<TopRaceResultsUIScript>().listingPopupParent = Popup(popups, UIPopup.topRaceResultPopup);
             foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
             {
                 detail.GetComponent<SingleTournamentDetailScreenUIScript>().webViewManager = Part<WebViewManager>(detail, "webViewManager");
@@ -377,6 +380,23 @@ namespace IxveToPlayer
                     var tab = Kit.Go(c + "Tab", freeRow.transform, true, typeof(Button));
                     return new FreePlayController.TabUI { category = c, tabButton = tab.GetComponent<Button>(), orangeHighlight = Kit.Go("Highlight", tab.transform, true) };
                 }).ToList());
+        }
+
+        /// <summary>The leaderboard's list view (the pinned rank card measures its rows against it) and its date filter's options.</summary>
+        static void Leaderboard(LeaderboardUIScript board)
+        {
+            board.scrollRect.viewport = Kit.Go("Viewport", board.scrollRect.transform, true).GetComponent<RectTransform>();
+            InspectorClick.Wire(board.pinnedCardUI.playerButton, board.pinnedCardUI, nameof(LeaderboardCardUI.OnClickPlayerCard));
+            board.leaderboardDropdown.options = new[] { "Overall", "Weekly", "Monthly" }.Select(t => new TMP_Dropdown.OptionData(t)).ToList();
+        }
+
+        /// <summary>The dashboard's asset-download pop-up holds its title, message and buttons, and is hidden until the dashboard shows it.</summary>
+        static void AssetDownloadPopup(DashBoardUIScript home)
+        {
+            var popup = (GameObject)Kit.Get(home, "assetDownloadPopup");
+            foreach (string part in new[] { "assetDownloadPopupTitle", "assetDownloadPopupMessage", "assetDownloadPopupDownloadButton", "assetDownloadPopupDownloadButtonText", "assetDownloadPopupCancelButton" })
+                ((Component)Kit.Get(home, part)).transform.SetParent(popup.transform, false);
+            popup.SetActive(false);
         }
 
         /// <summary>The six one-digit boxes of the OTP screen.</summary>

@@ -27,6 +27,7 @@ namespace IxveToPlayer
             ("ContactUsScreenController", "messageInput", "+ScrollInputForwarder"),
             ("DashBoardUIScript", "teamIcon", "tree:Loader"),
             ("DashBoardUIScript", "topPlayerBtn", "+Button"),
+            ("DashBoardUIScript", "topPlayerProfileIcon", "tree:Loader"),
             ("DashboardTournamentCardUI", "viewDetailsTagObject", "+Button"),
             ("DashboardTournamentCardUI", "checkInObject", "+Button"),
             ("DashboardTournamentCardUI", "rejoinButtonObject", "+Button"),
