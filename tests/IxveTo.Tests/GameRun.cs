@@ -42,11 +42,35 @@ namespace IxveTo.Tests
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static async Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs)
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) => StartAsync(seed, null, playerArgs);
+
+        /// <summary>
+        /// As <see cref="StartAsync(Action{Seed}, string[])"/>, on a device where <paramref name="userId"/> (a seeded
+        /// player) signed in before: the data folder holds the PlayerPrefs that the welcome, OTP and profile steps
+        /// leave (user and team ids, e-mail, phone, WELCOME_DONE, PROFILE_DONE), so the game opens on the dashboard.
+        /// </summary>
+        public static Task<GameRun> StartSignedInAsync(string userId = "usr-ava", Action<Seed> seed = null, params string[] playerArgs) =>
+            StartAsync(seed, state =>
+            {
+                lock (state.Gate)
+                {
+                    var p = state.User(userId) ?? throw new ArgumentException("no seeded player " + userId);
+                    return new Dictionary<string, object>
+                    {
+                        ["user_id"] = p.id, ["team_id"] = p.team_id ?? "", ["user_email"] = p.email ?? "", ["user_phone"] = p.phone ?? "",
+                        ["WELCOME_DONE"] = 1, ["PROFILE_DONE"] = 1,
+                    };
+                }
+            }, playerArgs);
+
+        static async Task<GameRun> StartAsync(Action<Seed> seed, Func<State, Dictionary<string, object>> prefs, string[] playerArgs)
         {
             var server = await GameServerHost.StartAsync(0, null, seed);
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            if (prefs != null)   // PlayerPrefs' file: {"key": {"type": "int"|"string", "value": ...}}
+                File.WriteAllText(Path.Combine(data, "playerprefs.json"), Newtonsoft.Json.JsonConvert.SerializeObject(
+                    prefs(server.State).ToDictionary(kv => kv.Key, kv => new { type = kv.Value is int ? "int" : "string", value = kv.Value })));
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
