@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using GameServer;
+using Xunit;
+
+namespace IxveTo.Tests
+{
+    /// <summary>
+    /// B1–B2 and C1–C6, run as Ava Rossi (usr-ava), who signed in on this device before: the profile screens, the
+    /// dashboard, news, recent winners, the leaderboard and the menu, against the game server stand-in.
+    /// </summary>
+    public class DashboardTests
+    {
+        const string Home = "ScreenCanvas/dashBoardScreen/";
+
+        /// <summary>Starts the game as Ava and waits for the dashboard to show her name.</summary>
+        static async Task<GameRun> OnDashboard(Action<Seed> seed = null)
+        {
+            var game = await GameRun.StartSignedInAsync("usr-ava", seed);
+            game.ShowUntil(Home + "playerName [TextMeshProUGUI] \"Ava Rossi\"", 90);
+            return game;
+        }
+
+        /// <summary>The screen on top of NavigationDirector's history.</summary>
+        static string CurrentScreen(GameRun game)
+        {
+            game.Send("call NavigationDirector.GetCurrentScreen");
+            return game.WaitFor("called NavigationDirector.GetCurrentScreen: ").Split(": ").Last();
+        }
+
+        static string Text(List<string> shown, string path) =>
+            shown.FirstOrDefault(l => l.StartsWith(path + " [", StringComparison.Ordinal)) is string line && line.IndexOf('"') is int q && q > 0
+                ? line.Substring(q + 1, line.LastIndexOf('"') - q - 1) : null;
+
+        /// <summary>
+        /// C1: the dashboard shows what `player/{id}/dashboard` says — stats, player card, banners, tournaments,
+        /// the three latest news with their age, winners and the top player; its check-in pop-up comes once per
+        /// launch; its buttons open the screens they name.
+        /// </summary>
+        [Fact]
+        public async Task Dashboard_shows_the_server_data_once_per_launch_popup_and_buttons()
+        {
+            await using var game = await OnDashboard(seed =>
+            {
+                // News ages in each unit the dashboard's age text knows.
+                DateTime now = DateTime.UtcNow;
+                seed.news[0].created_at = State.Iso(now.AddHours(-26));
+                seed.news[1].created_at = State.Iso(now.AddMinutes(-90));
+                seed.news[2].created_at = State.Iso(now.AddMinutes(-5));
+            });
+            var home = game.ShowUntil(Home + "topPlayerName");
+
+            Assert.Equal("5", Text(home, Home + "driverLevel"));      // tournaments registered
+            Assert.Equal("3", Text(home, Home + "garageValue"));      // matches
+            Assert.Equal("2", Text(home, Home + "raceWon"));
+            Assert.Equal("66.7%", Text(home, Home + "winRate"));
+            Assert.Equal("Apex Racing", Text(home, Home + "teamName"));
+            Assert.Equal("LEVEL 5", Text(home, Home + "playerCount"));
+            Assert.Contains(home, l => l.StartsWith(Home + "adsLandscapeBannerListContent/") && l.Contains("[Button]"));
+            Assert.Contains(home, l => l.StartsWith(Home + "premiumSeasonListContent/") && l.Contains("[Button]"));
+            Assert.Contains(home, l => l.StartsWith(Home + "newTournamentListContent/") && l.EndsWith("\"Live Cup\""));
+            Assert.Contains(home, l => l.StartsWith(Home + "updateTournamentListContent/") && l.EndsWith("\"Spring Open\""));
+            Assert.Contains(home, l => l.StartsWith(Home + "recentTournamentWinnerListContent/") && l.EndsWith("\"Dev Patel\""));
+            Assert.Equal("Dev Patel", Text(home, Home + "topPlayerName"));
+
+            // Newest first, each with its age in the largest whole unit.
+            var news = home.Where(l => l.StartsWith(Home + "newsAndUpdateListContent/")).ToList();
+            Assert.Equal(new[] { "\"5m ago\"", "\"1h ago\"", "\"1d ago\"" },
+                news.Where(l => l.Contains("/Time/Lag ")).Select(l => l.Substring(l.IndexOf('"'))).ToArray());
+            Assert.Equal(3, news.Count(l => l.Contains("[Button]")));
+
+            // The check-in pop-up lists Ava's live matches on the first visit only.
+            Assert.Contains(home, l => l.StartsWith(Home + "CheckInPopup/") && l.EndsWith("\"Live Cup\""));
+            game.Send("tap " + Home + "CheckInPopup/closeButton");
+            game.Send("call DashBoardUIScript.LeaderboardButton");
+            Assert.Equal("leaderBoardScreen", CurrentScreen(game));
+            game.Send("call NavigationDirector.GoBack");
+            game.WaitFor("[GetDashboardListingAPI] ?? API SUCCESS");
+            Assert.DoesNotContain(game.ShowUntil(Home + "topPlayerName"), l => l.StartsWith(Home + "CheckInPopup/"));
+
+            foreach (var (button, screen) in new[]
+            {
+                ("NewsAndUpdateButton", "newsAndUpdateScreen"), ("TournamentListButton", "tournamentListingScreen"),
+                ("RecentTournamentwinnersListButton", "recentWinnersScreen"), ("TopPlayerViewProfileClicked", "otherPlayerProfileScreen"),
+                ("FreePlayClicked", "freePlayHomeScreen"), ("UpcomingTournamentButton", "tournamentListingScreen"),
+            })
+            {
+                game.Send("call DashBoardUIScript." + button);
+                Assert.Equal(screen, CurrentScreen(game));
+                game.Send("call NavigationDirector.GoBack");
+                Assert.Equal("dashBoardScreen", CurrentScreen(game));
+            }
+            game.Send("call DashBoardUIScript.MenuButton");
+            game.Send("call NavigationDirector.IsPopupActive menuPopup");
+            game.WaitFor("called NavigationDirector.IsPopupActive: true");
+        }
+
+        /// <summary>B1: my profile from the bottom bar — details, my cars and drivers, top race results (and their
+        /// full list), recent races and the recent racers' history.</summary>
+        [Fact]
+        public async Task My_profile_shows_cars_drivers_top_results_and_recent_racers()
+        {
+            await using var game = await OnDashboard();
+            const string P = "ScreenCanvas/profileScreen/";
+            game.Send("tap ProfileTab");
+            var profile = game.ShowUntil(P + "recentRaceHistoryContent/");
+
+            Assert.Equal("Ava Rossi", Text(profile, P + "playerNameText"));
+            Assert.Equal("IX100001", Text(profile, P + "playerDisplayIdText"));
+            Assert.Equal("Apex Racing", Text(profile, P + "teamNameText"));
+            Assert.Equal(new[] { "F1-75-V 0.1", "F1-75-V 0.2", "F10-V 0.1" }, Rows(profile, P + "carListContent/"));
+            Assert.Equal(new[] { "Lando White", "Mia Stone" }, Rows(profile, P + "driverListContent/"));
+            Assert.Equal(new[] { "Autumn Grand Prix", "Team Clash" },
+                profile.Where(l => l.StartsWith(P + "topRaceResultsContent/") && l.Contains("/tournamentNameText ")).Select(Quoted).ToArray());
+            Assert.Contains(profile, l => l.StartsWith(P + "recentRaceHistoryContent/") && l.Contains("/positionText ") && l.EndsWith("\"2ND\""));
+
+            // Top race results: POST v2 player/recent-player-tournaments, one card per tournament with rank and points.
+            game.Send("tap " + P + "topRaceResultsViewAllButton");
+            const string Top = "Popups/topRaceResultPopup/contentParent/TopRaceResultsUIScript.topRaceResultPrefab(Clone)/BG/";
+            var top = game.ShowUntil(Top + "Rank/Value");
+            Assert.Equal(new[] { "\"#1\"", "\"#2\"" }, top.Where(l => l.StartsWith(Top + "Rank/Value ")).Select(l => l.Substring(l.IndexOf('"'))).ToArray());
+            Assert.Equal(new[] { "\"56\"", "\"20\"" }, top.Where(l => l.StartsWith(Top + "Points/Value ")).Select(l => l.Substring(l.IndexOf('"'))).ToArray());
+            game.Send("tap Popups/topRaceResultPopup/closeButton");
+
+            // Recent racers: POST v21 player/recent-player-matches, one row per match.
+            game.Send("call ProfileScreenController.OnRecentRacersHistoryViewAllBtnClick");
+            const string Racers = "Popups/recentRacersHistoryScreen/recentRacerRectTransform/";
+            var racers = game.ShowUntil(Racers);
+            Assert.DoesNotContain(racers, l => l.StartsWith("Popups/topRaceResultPopup/"));
+            Assert.Equal(new[] { "Autumn Grand Prix", "Autumn Grand Prix", "Team Clash" }, Rows(racers, Racers));
+        }
+
+        /// <summary>B2: a leaderboard row opens that player's profile, and its team button their team.</summary>
+        [Fact]
+        public async Task Leaderboard_row_opens_another_players_profile_and_their_team()
+        {
+            await using var game = await OnDashboard();
+            game.Send("call DashBoardUIScript.LeaderboardButton");
+            const string L = "ScreenCanvas/leaderBoardScreen/contentParent/";
+            var board = game.ShowUntil(L);
+            // The newest row (the one the console taps) is the last: its name is its label, or under a numbered rank badge its name text.
+            string last = board.Where(l => l.StartsWith(L) && (l.Contains("/playerNameText ") || (l.IndexOf('/', L.Length) < 0 && l.Contains(" [Button] \"") && !Quoted(l).All(char.IsDigit))))
+                .Select(Quoted).Last();
+
+            game.Send("tap LeaderboardUIScript.leaderboardPrefab(Clone)/playerButton");
+            const string O = "ScreenCanvas/otherPlayerProfileScreen/";
+            var other = game.ShowUntil(O + "playerNameText");
+            Assert.Equal(last, Text(other, O + "playerNameText"), ignoreCase: true);
+            Assert.NotEqual("Ava Rossi", Text(other, O + "playerNameText"));
+            string team = Text(other, O + "teamNameText");
+            Assert.NotEqual("Apex Racing", team);
+
+            game.Send("call OtherPlayerProfileController.OnClickTeamProfile");
+            var teamScreen = game.ShowUntil("ScreenCanvas/teamProfileScreen/teamNameText");
+            Assert.Equal(team, Text(teamScreen, "ScreenCanvas/teamProfileScreen/teamNameText"));
+            Assert.Contains(Text(other, O + "playerNameText"), Rows(teamScreen, "ScreenCanvas/teamProfileScreen/playerContentParent/"));
+        }
+
+        /// <summary>C2: a dashboard news row marks that news read on the server and opens its page.</summary>
+        [Fact]
+        public async Task Dashboard_news_row_is_marked_read_and_its_link_opens()
+        {
+            await using var game = await OnDashboard();
+            var home = game.ShowUntil(Home + "newsAndUpdateListContent/");
+            string title = Rows(home, Home + "newsAndUpdateListContent/").Last();   // the newest row: the one tapped
+            News news;
+            lock (game.Server.State.Gate) news = game.Server.State.Data.news.Single(n => n.title == title);
+            Assert.DoesNotContain("usr-ava", news.read_by);
+
+            game.Send("tap DashBoardUIScript.newsAndUpdateListPrefab(Clone)");
+            Assert.EndsWith(news.news_html_url, game.WaitFor("[OpenURL] "));
+            game.WaitFor("News Read Status Updated Successfully");
+            lock (game.Server.State.Gate) Assert.Contains("usr-ava", news.read_by);
+        }
+
+        /// <summary>C3: the news screen lists the news GetNewsListAPI brings (type "news" only); a row opens its page
+        /// and is marked read.</summary>
+        [Fact]
+        public async Task News_screen_lists_the_servers_news()
+        {
+            await using var game = await OnDashboard();
+            game.Send("call DashBoardUIScript.NewsAndUpdateButton");
+            const string N = "ScreenCanvas/newsAndUpdateScreen/contentParent/";
+            var list = game.ShowUntil(N + "NewsAndUpdateScreenController.newsItemPrefab(Clone)");
+            List<News> expected;
+            lock (game.Server.State.Gate) expected = game.Server.State.Data.news.Where(n => n.type == "news").OrderByDescending(n => State.ParseTime(n.created_at)).ToList();
+            Assert.Equal(expected.Select(n => n.title), Rows(list, N + "NewsAndUpdateScreenController.newsItemPrefab(Clone)"));
+
+            game.Send("tap NewsAndUpdateScreenController.newsItemPrefab(Clone)");
+            Assert.EndsWith(expected.Last().news_html_url, game.WaitFor("[OpenURL] "));
+            game.WaitFor("News Read Status Updated Successfully");
+            lock (game.Server.State.Gate) Assert.Contains("usr-ava", expected.Last().read_by);
+        }
+
+        /// <summary>C4: recent winners from `organizer/tournament/latest-winners`: player cards and team groups; a
+        /// player's card opens their profile.</summary>
+        [Fact]
+        public async Task Recent_winners_list_the_servers_winners_and_open_a_profile()
+        {
+            await using var game = await OnDashboard();
+            game.Send("call DashBoardUIScript.RecentTournamentwinnersListButton");
+            const string W = "ScreenCanvas/recentWinnersScreen/contentParent/";
+            var winners = game.ShowUntil(W + "RecentWinnersUIScripts.recentWinnerGroupPrefab(Clone)");
+            Assert.Equal(new[] { "Player Name : Ava Rossi", "Player Name : Dev Patel", "Player Name : Eli Novak" },
+                winners.Where(l => l.StartsWith(W + "RecentWinnersUIScripts.recentWinnerCardForPlayerPrefab(Clone)/playerNameText ")).Select(Quoted).ToArray());
+            Assert.Equal(new[] { "Champion", "Runner-up", "Third" },
+                winners.Where(l => l.StartsWith(W + "RecentWinnersUIScripts.recentWinnerCardForPlayerPrefab(Clone)/titleText ")).Select(Quoted).ToArray());
+            Assert.Contains(winners, l => l.Contains(".recentWinnerCardForTeamPrefab(Clone)/teamNameText ") && l.EndsWith("\"Team Name : Bolt Motorsport\""));
+
+            game.Send("tap RecentWinnersUIScripts.recentWinnerCardForPlayerPrefab(Clone)/profileButton");
+            var other = game.ShowUntil("ScreenCanvas/otherPlayerProfileScreen/playerNameText");
+            Assert.Equal("Eli Novak", Text(other, "ScreenCanvas/otherPlayerProfileScreen/playerNameText"));
+        }
+
+        /// <summary>Rows under a list: the text each row's root shows (its button label).</summary>
+        static List<string> Rows(List<string> shown, string list) =>
+            shown.Where(l => l.StartsWith(list, StringComparison.Ordinal) && l.IndexOf('/', list.Length) < 0 && l.Contains(" [Button] \"")).Select(Quoted).ToList();
+
+        static string Quoted(string line)
+        {
+            int q = line.IndexOf('"');
+            return line.Substring(q + 1, line.LastIndexOf('"') - q - 1);
+        }
+    }
+}
