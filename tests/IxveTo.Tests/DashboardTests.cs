@@ -214,6 +214,113 @@ namespace IxveTo.Tests
             Assert.Equal("Eli Novak", Text(other, "ScreenCanvas/otherPlayerProfileScreen/playerNameText"));
         }
 
+        /// <summary>
+        /// C5: the leaderboard asks `game-play/leaderboard` page by page (15 rows) until the server has no more,
+        /// switches to teams, and filters by period and by Ava's country.
+        /// </summary>
+        [Fact]
+        public async Task Leaderboard_pages_through_players_and_switches_tabs_and_filters()
+        {
+            // Sixteen more racers with a result in one finished group match: 22 ranked players, two pages.
+            await using var game = await OnDashboard(seed =>
+            {
+                var group = seed.tournaments.SelectMany(t => t.stages).SelectMany(st => st.matches).Single(m => m.id == "m-aut-gb");
+                Player fay = seed.players.Single(p => p.id == "usr-fay");
+                Entry result = group.entries.Single(e => e.player_id == fay.id);
+                for (int i = 1; i <= 16; i++)
+                {
+                    Player p = Copy(fay);
+                    p.id = "usr-extra-" + i;
+                    p.display_id = "IX2000" + i.ToString("00");
+                    p.email = $"extra{i}@example.com";
+                    p.phone = "91000000" + i.ToString("00");
+                    p.player_name = "Extra Racer " + i;
+                    p.team_id = null;
+                    seed.players.Add(p);
+                    Entry e = Copy(result);
+                    e.player_id = p.id;
+                    e.total_time_ms += 1000 * i;
+                    group.entries.Add(e);
+                }
+            });
+            game.Send("call DashBoardUIScript.LeaderboardButton");
+            const string L = "ScreenCanvas/leaderBoardScreen/contentParent/";
+            game.WaitFor("\"start_index\": 15");
+            var board = game.ShowUntil("\"Extra racer 16\"");
+            Assert.Equal(22, board.Count(l => l.StartsWith(L) && l.IndexOf('/', L.Length) < 0 && l.Contains(" [Button]")));
+            Assert.Equal("3", Text(board, "ScreenCanvas/leaderBoardScreen/myRankText"));
+            Assert.DoesNotContain("\"start_index\": 30", game.Log);
+
+            game.Send("call LeaderboardUIScript.OnTeamClick");
+            var teams = game.ShowUntil("ScreenCanvas/leaderBoardScreen/myPlayerNameText [TextMeshProUGUI] \"Apex racing\"");
+            Assert.Equal(new[] { "Bolt motorsport", "Apex racing" }, Rows(teams, L));
+
+            game.Send("call LeaderboardUIScript.OnPlayerClick");
+            game.Send("type leaderboardDropdown Weekly");   // only this week's races: Window Challenge's rounds
+            game.WaitFor("\"date_filter\": \"weekly\"");
+            game.WaitFor("Leaderboard Load");
+            var weekly = game.ShowUntil(L);
+            Assert.DoesNotContain(weekly, l => l.Contains("Extra racer"));
+
+            game.Send("type leaderboardDropdown Overall");
+            game.Send("call LeaderboardUIScript.OnCountryClick");   // India: Ava and Dev
+            game.WaitFor("\"filter\": \"country\"");
+            game.WaitFor("Leaderboard Load");
+            var country = game.ShowUntil(L);
+            Assert.Equal(new[] { "Dev patel", "Ava rossi" }, Rows(country, L));
+        }
+
+        /// <summary>C6: each menu entry opens its screen, pop-up or link.</summary>
+        [Fact]
+        public async Task Menu_entries_open_their_screens_popups_and_links()
+        {
+            await using var game = await OnDashboard();
+            foreach (var (entry, screen) in new[]
+            {
+                ("OnClickProfile", "profileScreen"), ("OnClickNewsAndUpdates", "newsAndUpdateScreen"), ("OnClickSettings", "settingScreen"),
+                ("GotoTournamentClick", "tournamentListingScreen"), ("GotoLeaderboardClick", "leaderBoardScreen"),
+                ("GotoNotificationClick", "notificationListingScreen"), ("GotoFixturesClick", "fixtureListingScreen"),
+                ("OnCarViewAllClick", "carDownloadingScreen"), ("OnDriverViewAllClick", "driverDownloadingScreen"),
+            })
+            {
+                game.Send("wait 0.4");   // a closed pop-up opens again after 0.3 s
+                game.Send("call DashBoardUIScript.MenuButton");
+                game.Send("call MenuPopupController." + entry);
+                game.Send("wait 0.5");   // the menu slides out first
+                Assert.Equal(screen, CurrentScreen(game));
+                game.Send("tap HomeTab");
+                Assert.Equal("dashBoardScreen", CurrentScreen(game));
+            }
+            foreach (var (entry, popup) in new[]
+            {
+                ("OnClickContacSupport", "contactusPopup"), ("OnClickFollowUs", "followUsPopup"), ("OnClickCommunityPopUpOpen", "CommunityPopUp"),
+                ("OnClickSwitchOrganizer", "switchOrganizerPopup"), ("OnClickLogout", "logoutPopup"),
+            })
+            {
+                game.Send("wait 0.4");
+                game.Send("call DashBoardUIScript.MenuButton");
+                game.Send("call MenuPopupController." + entry);
+                game.Send("wait 0.5");
+                game.Send("call NavigationDirector.IsPopupActive " + popup);
+                game.WaitFor("called NavigationDirector.IsPopupActive: true");
+                game.Send("call NavigationDirector.CloseAllPopups");
+            }
+            foreach (var (entry, url) in new[]
+            {
+                ("MenuPopupController.OnClickFAQ", "FAQ/Faq.html"), ("MenuPopupController.OnClickRateUsBtn", "game.example"),
+                ("MenuPopupController.OnClickAboutUsBtn", "about-us"), ("FollowUsController.OnClickInstagram", "instagram.com"),
+                ("CommunityController.OnClickDiscord", "discord"),
+            })
+            {
+                game.Send("wait 0.4");
+                game.Send("call DashBoardUIScript.MenuButton");   // the follow-us and community links sit in their pop-ups, reached from the menu
+                game.Send("call " + entry);
+                Assert.Contains(url, game.WaitFor("[OpenURL] "));
+            }
+        }
+
+        static T Copy<T>(T value) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+
         /// <summary>Rows under a list: the text each row's root shows (its button label).</summary>
         static List<string> Rows(List<string> shown, string list) =>
             shown.Where(l => l.StartsWith(list, StringComparison.Ordinal) && l.IndexOf('/', list.Length) < 0 && l.Contains(" [Button] \"")).Select(Quoted).ToList();
