@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using GameServer;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
+using static NavigationDirector;
 
 namespace IxveTo.Tests
 {
@@ -329,6 +333,95 @@ namespace IxveTo.Tests
         {
             int q = line.IndexOf('"');
             return line.Substring(q + 1, line.LastIndexOf('"') - q - 1);
+        }
+    }
+
+    /// <summary>The rules the dashboard and the leaderboard rest on, run on the game's own classes in this process.</summary>
+    [Collection("Engine")]
+    public class DashboardRuleTests
+    {
+        /// <summary>
+        /// The dashboard's check of the "windows" version entry and the player's status: a newer server version opens
+        /// the soft or force update pop-up (parts compared as numbers, "2" read as "2.0", unreadable ones ignored);
+        /// an inactive account gets the delete-account alert unless a force update is due; no entry for the
+        /// platform, no check. Application.version is "1.0".
+        /// </summary>
+        [Theory]
+        [InlineData("windows", "0.0.1", "soft", "active", null)]
+        [InlineData("windows", "0.0.1", "soft", "inactive", UIPopup.deleteAccountAlertPopup)]
+        [InlineData("windows", "1.0.0", "force", "active", null)]
+        [InlineData("windows", "1", "force", "active", null)]
+        [InlineData("windows", "2", "force", "active", UIPopup.forceUpdatePopupForForce)]
+        [InlineData("windows", "1.0.1", "soft", "active", UIPopup.forceUpdatePopupForSoft)]
+        [InlineData("Windows", "1.10", "soft", "active", UIPopup.forceUpdatePopupForSoft)]
+        [InlineData("windows", "1.1", "soft", "Inactive", UIPopup.deleteAccountAlertPopup)]
+        [InlineData("windows", "1.1", "FORCE", "inactive", UIPopup.forceUpdatePopupForForce)]
+        [InlineData("windows", "beta", "force", "inactive", UIPopup.deleteAccountAlertPopup)]
+        [InlineData("android", "9.0", "force", "inactive", null)]
+        public void Dashboard_version_and_account_checks_open_the_right_popup(string platform, string serverVersion, string releaseMode, string status, UIPopup? expected)
+        {
+            Host.Reset();
+            typeof(NavigationDirector).GetProperty(nameof(SoftUpdatePopupShownThisSession)).GetSetMethod(true).Invoke(null, new object[] { false });
+            var popups = new[] { UIPopup.forceUpdatePopupForSoft, UIPopup.forceUpdatePopupForForce, UIPopup.deleteAccountAlertPopup }
+                .ToDictionary(id => id, id => new GameObject(id.ToString()));
+            var hub = new GameObject("NavigationDirector");
+            hub.SetActive(false);
+            var navigation = hub.AddComponent<NavigationDirector>();
+            navigation.screenDatabase = new List<ScreenMapping>();
+            navigation.popupDatabase = popups.Select(kv => new PopupMapping { popupID = kv.Key, popupGameObject = kv.Value }).ToList();
+            hub.SetActive(true);
+            new GameObject("GameData").AddComponent<GameData>();
+            GameData.Instance.getDashboardListingDetails = new GameData.GetDashboardListingDetails();
+            GameData.Instance.getDashboardListingDetails.data.player.status = status;
+            GameData.Instance.getDashboardListingDetails.data.version = new List<GameData.VersionModeDataList>
+            {
+                new GameData.VersionModeDataList { platform = platform, version_number = serverVersion, app_release_mode = releaseMode },
+            };
+            var api = new GameObject("GetDashboardListingAPI").AddComponent<GetDashboardListingAPI>();
+
+            typeof(GetDashboardListingAPI).GetMethod("CheckPlayerStatus", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(api, null);
+
+            Assert.Equal(expected == null ? new UIPopup[0] : new[] { expected.Value }, popups.Where(kv => kv.Value.activeSelf).Select(kv => kv.Key).ToArray());
+        }
+
+        /// <summary>
+        /// The leaderboard's paging guard: after a page it asks for the next one from the server's next_index only
+        /// while the page was full, the index moves on and stays below total_count; an empty first page shows the
+        /// no-data panel, an empty later page ends paging.
+        /// </summary>
+        [Theory]
+        [InlineData(0, 15, 15, 40, 15, true)]
+        [InlineData(15, 15, 30, 40, 30, true)]
+        [InlineData(30, 10, null, 40, 30, false)]
+        [InlineData(0, 10, 10, 40, 0, false)]
+        [InlineData(15, 15, 15, 40, 15, false)]
+        [InlineData(15, 15, 30, 30, 15, false)]
+        [InlineData(15, 0, null, 15, 15, false)]
+        [InlineData(0, 0, null, 0, 0, true)]
+        public void Leaderboard_asks_for_the_next_page_only_while_there_is_one(int startIndex, int rows, int? nextIndex, int total, int nextStart, bool more)
+        {
+            Host.Reset();
+            new GameObject("GameSessionManager").AddComponent<GameSessionManager>();
+            new GameObject("GameData").AddComponent<GameData>();
+            GameData.Instance.getLeaderboardResponse = new GameData.GetLeaderboardResponse
+            {
+                total_count = total, start_index = startIndex, length = 15, next_index = nextIndex,
+                data = Enumerable.Range(startIndex + 1, rows).Select(rank => new GameData.LeaderboardPlayerData { rank = rank, user_id = "usr-" + rank }).ToList(),
+            };
+            var screen = new GameObject("leaderBoardScreen");
+            screen.SetActive(false);
+            var board = screen.AddComponent<LeaderboardUIScript>();
+            board.contentParent = new GameObject("contentParent").transform;
+            board.leaderboardPrefab = new GameObject("row");
+            board.noDataObj = new GameObject("noData");
+            board.currentStartIndex = startIndex;
+
+            board.LoadLeaderboardData();
+
+            Assert.Equal(nextStart, board.currentStartIndex);
+            Assert.Equal(more, (bool)typeof(LeaderboardUIScript).GetField("hasMoreItemsToLoad", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board));
+            Assert.Equal(rows, board.contentParent.childCount);
+            Assert.Equal(rows == 0 && startIndex == 0, board.noDataObj.activeSelf);
         }
     }
 }
