@@ -89,6 +89,7 @@ namespace IxveTo.Tests
                 ("NewsAndUpdateButton", "newsAndUpdateScreen"), ("TournamentListButton", "tournamentListingScreen"),
                 ("RecentTournamentwinnersListButton", "recentWinnersScreen"), ("TopPlayerViewProfileClicked", "otherPlayerProfileScreen"),
                 ("FreePlayClicked", "freePlayHomeScreen"), ("UpcomingTournamentButton", "tournamentListingScreen"),
+                ("TournamentListLiveButton", "tournamentListingScreen"), ("LeaderboardButton", "leaderBoardScreen"),
             })
             {
                 game.Send("call DashBoardUIScript." + button);
