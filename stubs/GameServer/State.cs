@@ -57,7 +57,9 @@ namespace GameServer
             DateTime now = DateTime.UtcNow;
             JToken root = Wire.Parse(File.ReadAllText(path));
             ResolveRelativeTimes(root, now);
-            Seed seed = root.ToObject<Seed>() ?? new Seed();
+            // The seed's lists replace the models' default lists instead of adding to them.
+            var serializer = JsonSerializer.Create(new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+            Seed seed = root.ToObject<Seed>(serializer) ?? new Seed();
             configure?.Invoke(seed);
             return new State(seed, now);
         }
