@@ -439,7 +439,8 @@ namespace GameServer
 
         private static Reply Logout(Call c)
         {
-            Player p = c.S.User(c.Str("user_id"));
+            // A deleted account still ends its session: the game logs out right after deleting.
+            Player p = c.S.AnyPlayer(c.Str("user_id"));
             if (p == null) return Reply.UserNotFound();
             p.logged_in = false;
             p.device_token = null;
