@@ -193,6 +193,14 @@ public class DesktopPushNotificationManager : MonoBehaviour
         StartCoroutine(RouteTapWhenReady(data));
     }
 
+    public void OnWindowsNotificationReceived(string payloadJson)
+    {
+        Dictionary<string, string> data = ParseJsonPayload(payloadJson, out _);
+        data.TryGetValue("title", out string title);
+        data.TryGetValue("body", out string body);
+        ShowForegroundPopup(title, body, data);
+    }
+
     /// <summary>
     /// Every property value is turned into a string, so nested objects arrive as JSON text. A parse
     /// failure is logged and returns an empty dictionary with a null messageId, which
