@@ -89,7 +89,9 @@ namespace IxveToPlayer
 
             Kit.Set(F<NewsAndUpdateScreenController>(), "newsItemPrefab", Row("NewsAndUpdateScreenController.newsItemPrefab", "Thumb:I, Title:T, Body:T, Time:T", B));
             Kit.Set(F<NewsListManager>(), "newsItemPrefab", Row("NewsListManager.newsItemPrefab", "Thumb:I, Title:T, Body:T, Time:T", B));
-            Kit.Set(F<NotificationListingScreenController>(), "notificationItemPrefab", Cards("NotificationListingScreenController.notificationItemPrefab", typeof(NotificationItemUI)));
+            var notificationCard = Cards("NotificationListingScreenController.notificationItemPrefab", typeof(NotificationItemUI), typeof(LayoutElement));
+            notificationCard.GetComponent<LayoutElement>().preferredHeight = 200f;
+            Kit.Set(F<NotificationListingScreenController>(), "notificationItemPrefab", notificationCard);
 
             var attempt = Cards("PostMatchInfoPopupUI.attemptsItemPrefab", typeof(AttemptItemUI));
             attempt.GetComponent<AttemptItemUI>().lapItemPrefab = Cards("AttemptItemUI.lapItemPrefab", typeof(LapItemUI));
@@ -213,16 +215,17 @@ namespace IxveToPlayer
             window.roundObjectPrefab = Row("WindowPopUpController.roundObjectPrefab", "Icon:I, Label:T, Lock", I, B);
             window.playerPrefab = Row("WindowPopUpController.playerPrefab", "Avatar(Mask(Image:I)), Name:T, Lap(Label:T, Value:T), Total(Label:T, Value:T), Points(Label:T, Value:T)");
 
-            F<LanguagePopupController>().languagePrefab = Cards("LanguagePopupController.languagePrefab", typeof(LanguageItem));
-            F<TimeZonePopupController>().timeZonePrefab = Cards("TimeZonePopupController.timeZonePrefab", typeof(TimeZoneItem));
+            // A picker row: its highlight (child 0) and its name (child 1).
+            F<LanguagePopupController>().languagePrefab = Row("LanguagePopupController.languagePrefab", "Highlight, Name:T", typeof(LanguageItem), B);
+            F<TimeZonePopupController>().timeZonePrefab = Row("TimeZonePopupController.timeZonePrefab", "Highlight, Name:T", typeof(TimeZoneItem), B);
 
             // Lists the Inspector fills.
             var leaderboardRegions = F<LeaderboardUIScript>();
             leaderboardRegions.selectedRegionImages = Kit.Children(leaderboardRegions.transform, "SelectedRegion", 3).ToArray();
             leaderboardRegions.unSelectedRegionImages = Kit.Children(leaderboardRegions.transform, "UnselectedRegion", 3).ToArray();
             var myTeam = F<MyTeamInfoListScreenUIScript>();
-            myTeam.selectedRegionImages = Kit.Children(myTeam.transform, "SelectedRegion", 3).ToArray();
-            myTeam.unSelectedRegionImages = Kit.Children(myTeam.transform, "UnselectedRegion", 3).ToArray();
+            myTeam.selectedRegionImages = Kit.Children(myTeam.transform, "SelectedRegion", 5).ToArray();
+            myTeam.unSelectedRegionImages = Kit.Children(myTeam.transform, "UnselectedRegion", 5).ToArray();
         }
 
         /// <summary>The car garage (MainMenuScene's carGaragescreen and CarShowRoomScene): its brand and model rows.</summary>

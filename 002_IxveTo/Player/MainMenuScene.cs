@@ -174,6 +174,7 @@ namespace IxveToPlayer
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
+                ChannelToggles(On<SettingScreenController>(screens), On<EditProfileScreenController>(screens));
             });
         }
 
@@ -246,6 +247,8 @@ namespace IxveToPlayer
             createTeam.logoCameraPicker = Part<CameraImagePicker>(team, "logoCameraPicker");
             createTeam.bannerGalleryPicker = Part<ImagePicker>(team, "bannerGalleryPicker");
             createTeam.bannerCameraPicker = Part<CameraImagePicker>(team, "bannerCameraPicker");
+            createTeam.logoGalleryPicker.uploadType = createTeam.logoCameraPicker.uploadType = ImageUploadType.CompanyLogo;
+            createTeam.bannerGalleryPicker.uploadType = createTeam.bannerCameraPicker.uploadType = ImageUploadType.CompanyBanner;
 
             var login = Screen(screens, UIScreen.loginScreen);
             Part<KeyboardHandler>(login, "KeyboardHandler");
@@ -265,18 +268,32 @@ namespace IxveToPlayer
                 fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", false);
             var leaderboard = Screen(screens, UIScreen.leaderBoardScreen);
             leaderboard.GetComponent<LeaderboardUIScript>().pinnedCardUI = Part<LeaderboardCardUI>(leaderboard, "pinnedCardUI");
-            var settings = Screen(screens, UIScreen.settingScreen);
-            Part<LanguagePopupController>(settings, "LanguagePopup", false);
-            Part<TimeZonePopupController>(settings, "TimeZonePopup", false);
+            // The language and time-zone pickers open from the edit-profile screen.
+            var edit = Screen(screens, UIScreen.editProfileScreen).GetComponent<EditProfileScreenController>();
+            edit.languagePopup = Part<LanguagePopupController>(edit.gameObject, "LanguagePopup", false).gameObject;
+            edit.timeZonePopup = Part<TimeZonePopupController>(edit.gameObject, "TimeZonePopup", false).gameObject;
+            // The notification list's cards go into the content of its scroll view, which grows with them.
+            var notifications = Screen(screens, UIScreen.notificationListingScreen).GetComponent<NotificationListingScreenController>();
+            var scroll = Kit.Go("scrollRect", notifications.transform, true, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(1000f, 1600f);
+            var cards = (RectTransform)Kit.Go("contentParent", scroll.transform, true, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
+            cards.anchorMin = cards.anchorMax = cards.pivot = new Vector2(0.5f, 1f);
+            cards.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            scroll.content = cards;
+            scroll.viewport = (RectTransform)scroll.transform;
+            scroll.horizontal = false;
+            Kit.Set(notifications, "scrollRect", scroll);
+            Kit.Set(notifications, "contentParent", cards);
             var teamProfile = Screen(screens, UIScreen.teamProfileScreen);
             var teamTabs = teamProfile.GetComponent<TeamProfileUIScript>();
-            Part<TeamLastWinsUIScript>(teamProfile, "LastWinsTab", false);
+            teamTabs.lastWinsPopup = Part<TeamLastWinsUIScript>(teamProfile, "LastWinsTab", false).gameObject;
             teamTabs.teamPlayersPopup = Part<TeamPlayerInfoUIScript>(teamProfile, "PlayerInfoTab", false).gameObject;
             teamTabs.topPlayersPopup = Part<TeamTopPlayersUIScript>(teamProfile, "TopPlayersTab", false).gameObject;
             teamTabs.topWinsPopup = Part<TeamTopWinningsUIScript>(teamProfile, "TopWinningsTab", false).gameObject;
 
             // Pop-ups shown by their own scripts rather than through NavigationDirector.
-            Kit.Go("NotificationPopup", popupCanvas, true, typeof(NotificationPopup)).SetActive(false);
+            // The foreground-notification pop-up stays active: its Awake makes it the Instance the push managers show, and hides its panel.
+            Kit.Go("NotificationPopup", popupCanvas, true, typeof(NotificationPopup));
             Kit.Go("ParticipantListScreen", popupCanvas, true, typeof(ParticipantListScreen)).SetActive(false);
         }
 
@@ -377,6 +394,17 @@ namespace IxveToPlayer
                     var tab = Kit.Go(c + "Tab", freeRow.transform, true, typeof(Button));
                     return new FreePlayController.TabUI { category = c, tabButton = tab.GetComponent<Button>(), orangeHighlight = Kit.Go("Highlight", tab.transform, true) };
                 }).ToList());
+        }
+
+        /// <summary>The notification channel toggles of the settings and edit-profile screens, wired to their handlers as in the Inspector.</summary>
+        static void ChannelToggles(SettingScreenController settings, EditProfileScreenController edit)
+        {
+            settings.pushNotificationToggle.onValueChanged.AddListener(settings.OnPushToggleChanged);
+            settings.smsNotificationToggle.onValueChanged.AddListener(settings.OnSmsToggleChanged);
+            settings.emailNotificationToggle.onValueChanged.AddListener(settings.OnEmailToggleChanged);
+            edit.pushNotificationToggle.onValueChanged.AddListener(edit.OnPushToggleChanged);
+            edit.smsNotificationToggle.onValueChanged.AddListener(edit.OnSmsToggleChanged);
+            edit.emailNotificationToggle.onValueChanged.AddListener(edit.OnEmailToggleChanged);
         }
 
         /// <summary>The six one-digit boxes of the OTP screen.</summary>

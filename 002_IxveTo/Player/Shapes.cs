@@ -15,7 +15,8 @@ namespace IxveToPlayer
     internal static class Shapes
     {
         /// <summary>(script, field or field.subfield, rule): "+Type+Type" adds components; "tree:spec" adds children (<see cref="Kit.Tree"/>);
-        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it.</summary>
+        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it; "in:field" moves it into the object of
+        /// the owner's other field (a pop-up's control into the panel it shows and hides).</summary>
         static readonly (string type, string field, string rule)[] Rules =
         {
             ("AdsScreenManager", "backgroundImage", "+CanvasGroup"),
@@ -25,6 +26,7 @@ namespace IxveToPlayer
             ("CollegeTournamentBannerCardUI", "dateImage", "tree:Label:T"),
             ("ContactUsScreenController", "subjectInput", "+ScrollInputForwarder"),
             ("ContactUsScreenController", "messageInput", "+ScrollInputForwarder"),
+            ("ContactUsScreenController", "confirmMessagePopup", "tree:OkButton:B"),
             ("DashBoardUIScript", "teamIcon", "tree:Loader"),
             ("DashBoardUIScript", "topPlayerBtn", "+Button"),
             ("DashboardTournamentCardUI", "viewDetailsTagObject", "+Button"),
@@ -89,6 +91,20 @@ namespace IxveToPlayer
             ("Pause_Menu", "pauseMenu", "tree:Panel"),
             ("AttemptItemUI", "lapContainer", "+ScrollRect"),
             ("DynamicScrollParentResizer", "content", "+VerticalLayoutGroup"),
+            ("NotificationPopup", "titleText", "in:panel"),
+            ("NotificationPopup", "messageText", "in:panel"),
+            ("NotificationPopup", "openButton", "in:panel"),
+            ("NotificationPopup", "closeButton", "in:panel"),
+            ("DeleteNotificationPopup", "title", "in:panel"),
+            ("DeleteNotificationPopup", "description", "in:panel"),
+            ("DeleteNotificationPopup", "deleteButton", "in:panel"),
+            ("DeleteNotificationPopup", "closeButton", "in:panel"),
+            ("ViewNotificationDetailsPopup", "title", "in:panel"),
+            ("ViewNotificationDetailsPopup", "description", "in:panel"),
+            ("ViewNotificationDetailsPopup", "openButton", "in:panel"),
+            ("ViewNotificationDetailsPopup", "closeButton", "in:panel"),
+            ("DeleteAccountPopup", "deleteButton", "in:panel"),
+            ("DeleteAccountPopup", "closeButton", "in:panel"),
         };
 
         static Dictionary<string, List<(string field, string rule)>> s_ByType;
@@ -130,6 +146,10 @@ namespace IxveToPlayer
                     var group = Kit.Go(field + "Group", owner.transform, true);
                     Kit.Tree(group.transform, step.Substring(6));
                     target.transform.SetParent(group.transform, false);
+                }
+                else if (step.StartsWith("in:") && target.transform.parent == owner.transform && Kit.Get(owner, step.Substring(3)) is GameObject holder)
+                {
+                    target.transform.SetParent(holder.transform, false);
                 }
             }
         }
