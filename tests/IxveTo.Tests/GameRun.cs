@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
+using Newtonsoft.Json.Linq;
 
 namespace IxveTo.Tests
 {
@@ -26,6 +27,7 @@ namespace IxveTo.Tests
         static readonly Regex ShowLine = new Regex(@"^(\(nothing shown\)|[^\[\s{}""][^\n]*? \[[A-Za-z_0-9]+\]( .*)?)$");
 
         readonly Process _player;
+        readonly bool _keepData;
         readonly List<string> _lines = new List<string>();
         readonly object _gate = new object();
         bool _exited;
@@ -34,19 +36,53 @@ namespace IxveTo.Tests
         public GameServerHost Server { get; }
         public string DataPath { get; }
 
-        GameRun(GameServerHost server, string dataPath, Process player)
+        GameRun(GameServerHost server, string dataPath, Process player, bool keepData)
         {
             Server = server;
             DataPath = dataPath;
             _player = player;
+            _keepData = keepData;
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static async Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs)
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) =>
+            Launch(seed, NewDataFolder(), false, playerArgs);
+
+        /// <summary>As <see cref="StartAsync"/>, on a data folder the test prepared (<see cref="SignedInData"/>) or an earlier
+        /// run left: a device the game ran on before. The folder is kept when the run ends.</summary>
+        public static Task<GameRun> StartOnAsync(string dataPath, Action<Seed> seed = null, params string[] playerArgs) =>
+            Launch(seed, dataPath, true, playerArgs);
+
+        static string NewDataFolder()
         {
-            var server = await GameServerHost.StartAsync(0, null, seed);
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            return data;
+        }
+
+        /// <summary>
+        /// A new data folder holding the PlayerPrefs of a returning user signed in on this device: Ava Rossi (usr-ava,
+        /// team-apex) of the default seed, past the welcome and profile steps, so the Player opens on her dashboard.
+        /// </summary>
+        public static string SignedInData()
+        {
+            string data = NewDataFolder();
+            var prefs = new JObject();
+            void Put(string key, object value) =>
+                prefs[key] = new JObject { ["type"] = value is int ? "int" : "string", ["value"] = JToken.FromObject(value) };
+            Put("WELCOME_DONE", 1);
+            Put("PROFILE_DONE", 1);
+            Put("user_id", "usr-ava");
+            Put("team_id", "team-apex");
+            Put("user_email", "ava@example.com");
+            Put("user_phone", "9000000001");
+            File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs.ToString());
+            return data;
+        }
+
+        static async Task<GameRun> Launch(Action<Seed> seed, string data, bool keepData, string[] playerArgs)
+        {
+            var server = await GameServerHost.StartAsync(0, null, seed);
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -60,7 +96,7 @@ namespace IxveTo.Tests
             foreach (string a in playerArgs) info.ArgumentList.Add(a);
             info.Environment["IXVETO_API_ROOT"] = server.ApiRoot;
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
-            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true });
+            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true }, keepData);
             run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
             run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
             run._player.Exited += (_, _) => { lock (run._gate) { run._exited = true; Monitor.PulseAll(run._gate); } };
@@ -176,7 +212,8 @@ namespace IxveTo.Tests
             catch (Exception) { try { _player.Kill(true); } catch (Exception) { } }
             _player.Dispose();
             await Server.DisposeAsync();
-            try { Directory.Delete(DataPath, true); } catch (Exception) { }
+            if (!_keepData)
+                try { Directory.Delete(DataPath, true); } catch (Exception) { }
         }
     }
 }
