@@ -104,6 +104,12 @@ namespace IxveToPlayer
             ("ViewNotificationDetailsPopup", "openButton", "in:panel"),
             ("ViewNotificationDetailsPopup", "closeButton", "in:panel"),
             ("DeleteAccountPopup", "deleteButton", "in:panel"),
+            ("CreateTeamScreenUIScript", "closePopupBtn", "in:imageSelectionPopup"),
+            ("CreateTeamScreenUIScript", "cameraBtn", "in:imageSelectionPopup"),
+            ("CreateTeamScreenUIScript", "galleryBtn", "in:imageSelectionPopup"),
+            ("EditProfileScreenController", "closePopupBtn", "in:imageSelectionPopup"),
+            ("EditProfileScreenController", "cameraBtn", "in:imageSelectionPopup"),
+            ("EditProfileScreenController", "galleryBtn", "in:imageSelectionPopup"),
             ("DeleteAccountPopup", "closeButton", "in:panel"),
         };
 
