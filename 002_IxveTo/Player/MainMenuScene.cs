@@ -156,6 +156,7 @@ namespace IxveToPlayer
             var apis = Apis.Add(Apis.Menu);
 
             Kit.Go("PhotonLobbyManager", null, false, typeof(PhotonLobbyManager));
+            Kit.Go("AutoQualityByDevice", null, false, typeof(AutoQualityByDevice));   // applies the stored graphics quality at launch
             Kit.Go("MainUtility", null, false, typeof(MainUtility_Script));
 
             Parts(screens, popups, popupCanvas.transform);

@@ -384,7 +384,8 @@ namespace IxveTo.Tests
             finally { try { Directory.Delete(data, true); } catch (Exception) { } }
         }
 
-        /// <summary>I4: the app settings (graphics quality, FPS, sound, music, display toggles) are kept across a restart.</summary>
+        /// <summary>I4: the app settings (graphics quality, FPS, sound, music, display toggles) are kept across a restart, and the
+        /// graphics quality picked is the one applied at the next launch.</summary>
         [Fact]
         public async Task App_settings_are_kept_across_a_restart()
         {
@@ -407,6 +408,8 @@ namespace IxveTo.Tests
 
                 await using (var game = await GameRun.StartOnAsync(data))
                 {
+                    game.WaitFor("[GraphicsSettings] Using manual override -> QualityLevel=2, TargetFPS=30");
+                    game.WaitFor("[GraphicsSettings] Applied QualitySettings level = 2");
                     WaitForDashboard(game);
                     game.Send("call DashBoardUIScript.MenuButton");
                     game.Send("call MenuPopupController.OnClickSettings");
