@@ -8,6 +8,7 @@ using GameServer;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace IxveTo.Tests
@@ -428,10 +429,11 @@ namespace IxveTo.Tests
         }
     }
 
-    /// <summary>The edit-profile screen's own checks before it saves (EditProfileScreenController.OnClickSave), on a screen built in this process.</summary>
+    /// <summary>The edit-profile screen's own checks before it saves (EditProfileScreenController.OnClickSave), on a screen built in
+    /// this process (so with the other tests of the engine stand-in, one at a time).</summary>
+    [Collection("Engine")]
     public class EditProfileRulesTests
     {
-        static readonly object Gate = new object();
 
         [Theory]
         [InlineData("playerNameInput", "   ", "Display Name is required")]
@@ -446,37 +448,35 @@ namespace IxveTo.Tests
         [InlineData("instagramInput", "ava.races", "Enter a valid Instagram URL")]
         public void Save_refuses_a_bad_field_on_screen(string field, string value, string error)
         {
-            lock (Gate)
+            Host.Reset();
+            new GameObject("GameData").AddComponent<GameData>();
+            var root = new GameObject("editProfileScreen");
+            root.SetActive(false);
+            var screen = root.AddComponent<EditProfileScreenController>();
+            TMP_InputField Input(string name, string text)
             {
-                if (GameData.Instance == null) new GameObject("GameData").AddComponent<GameData>();
-                var root = new GameObject("editProfileScreen");
-                root.SetActive(false);
-                var screen = root.AddComponent<EditProfileScreenController>();
-                TMP_InputField Input(string name, string text)
-                {
-                    var input = new GameObject(name).AddComponent<TMP_InputField>();
-                    input.text = text;
-                    return input;
-                }
-                screen.playerNameInput = Input("playerNameInput", "Ava Rossi");
-                screen.nickNameInput = Input("nickNameInput", "AvaR");
-                screen.emailInput = Input("emailInput", "ava@example.com");
-                screen.phoneInput = Input("phoneInput", "9000000001");
-                screen.bioInput = Input("bioInput", "");
-                screen.discordInput = Input("discordInput", "https://discord.gg/apexracing");
-                screen.twitchInput = Input("twitchInput", "twitch.tv/ava_races");
-                screen.youtubeInput = Input("youtubeInput", "https://youtube.com/@avarossi");
-                screen.instagramInput = Input("instagramInput", "https://instagram.com/ava.races");
-                screen.errorMessageObject = new GameObject("errorMessageObject");
-                screen.errorMessageObject.SetActive(false);
-                screen.errorMessageText = new GameObject("errorMessageText").AddComponent<TextMeshProUGUI>();
-                ((TMP_InputField)typeof(EditProfileScreenController).GetField(field).GetValue(screen)).text = value;
-
-                screen.OnClickSave();
-
-                Assert.Equal(error, screen.errorMessageText.text);
-                Assert.True(screen.errorMessageObject.activeSelf);
+                var input = new GameObject(name).AddComponent<TMP_InputField>();
+                input.text = text;
+                return input;
             }
+            screen.playerNameInput = Input("playerNameInput", "Ava Rossi");
+            screen.nickNameInput = Input("nickNameInput", "AvaR");
+            screen.emailInput = Input("emailInput", "ava@example.com");
+            screen.phoneInput = Input("phoneInput", "9000000001");
+            screen.bioInput = Input("bioInput", "");
+            screen.discordInput = Input("discordInput", "https://discord.gg/apexracing");
+            screen.twitchInput = Input("twitchInput", "twitch.tv/ava_races");
+            screen.youtubeInput = Input("youtubeInput", "https://youtube.com/@avarossi");
+            screen.instagramInput = Input("instagramInput", "https://instagram.com/ava.races");
+            screen.errorMessageObject = new GameObject("errorMessageObject");
+            screen.errorMessageObject.SetActive(false);
+            screen.errorMessageText = new GameObject("errorMessageText").AddComponent<TextMeshProUGUI>();
+            ((TMP_InputField)typeof(EditProfileScreenController).GetField(field).GetValue(screen)).text = value;
+
+            screen.OnClickSave();
+
+            Assert.Equal(error, screen.errorMessageText.text);
+            Assert.True(screen.errorMessageObject.activeSelf);
         }
     }
 }
