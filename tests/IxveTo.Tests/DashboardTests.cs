@@ -22,7 +22,7 @@ namespace IxveTo.Tests
         /// <summary>Starts the game as Ava and waits for the dashboard to show her name.</summary>
         static async Task<GameRun> OnDashboard(Action<Seed> seed = null)
         {
-            var game = await GameRun.StartSignedInAsync("usr-ava", seed);
+            var game = await GameRun.StartOnAsync(GameRun.SignedInData(), seed);
             game.ShowUntil(Home + "playerName [TextMeshProUGUI] \"Ava Rossi\"", 90);
             return game;
         }

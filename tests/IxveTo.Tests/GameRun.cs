@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
+using Newtonsoft.Json.Linq;
 
 namespace IxveTo.Tests
 {
@@ -26,6 +27,7 @@ namespace IxveTo.Tests
         static readonly Regex ShowLine = new Regex(@"^(\(nothing shown\)|[^\[\s{}""][^\n]*? \[[A-Za-z_0-9]+\]( .*)?)$");
 
         readonly Process _player;
+        readonly bool _keepData;
         readonly List<string> _lines = new List<string>();
         readonly object _gate = new object();
         bool _exited;
@@ -34,43 +36,53 @@ namespace IxveTo.Tests
         public GameServerHost Server { get; }
         public string DataPath { get; }
 
-        GameRun(GameServerHost server, string dataPath, Process player)
+        GameRun(GameServerHost server, string dataPath, Process player, bool keepData)
         {
             Server = server;
             DataPath = dataPath;
             _player = player;
+            _keepData = keepData;
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) => StartAsync(seed, null, playerArgs);
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) =>
+            Launch(seed, NewDataFolder(), false, playerArgs);
 
-        /// <summary>
-        /// As <see cref="StartAsync(Action{Seed}, string[])"/>, on a device where <paramref name="userId"/> (a seeded
-        /// player) signed in before: the data folder holds the PlayerPrefs that the welcome, OTP and profile steps
-        /// leave (user and team ids, e-mail, phone, WELCOME_DONE, PROFILE_DONE), so the game opens on the dashboard.
-        /// </summary>
-        public static Task<GameRun> StartSignedInAsync(string userId = "usr-ava", Action<Seed> seed = null, params string[] playerArgs) =>
-            StartAsync(seed, state =>
-            {
-                lock (state.Gate)
-                {
-                    var p = state.User(userId) ?? throw new ArgumentException("no seeded player " + userId);
-                    return new Dictionary<string, object>
-                    {
-                        ["user_id"] = p.id, ["team_id"] = p.team_id ?? "", ["user_email"] = p.email ?? "", ["user_phone"] = p.phone ?? "",
-                        ["WELCOME_DONE"] = 1, ["PROFILE_DONE"] = 1,
-                    };
-                }
-            }, playerArgs);
+        /// <summary>As <see cref="StartAsync"/>, on a data folder the test prepared (<see cref="SignedInData"/>) or an earlier
+        /// run left: a device the game ran on before. The folder is kept when the run ends.</summary>
+        public static Task<GameRun> StartOnAsync(string dataPath, Action<Seed> seed = null, params string[] playerArgs) =>
+            Launch(seed, dataPath, true, playerArgs);
 
-        static async Task<GameRun> StartAsync(Action<Seed> seed, Func<State, Dictionary<string, object>> prefs, string[] playerArgs)
+        static string NewDataFolder()
         {
-            var server = await GameServerHost.StartAsync(0, null, seed);
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
-            if (prefs != null)   // PlayerPrefs' file: {"key": {"type": "int"|"string", "value": ...}}
-                File.WriteAllText(Path.Combine(data, "playerprefs.json"), Newtonsoft.Json.JsonConvert.SerializeObject(
-                    prefs(server.State).ToDictionary(kv => kv.Key, kv => new { type = kv.Value is int ? "int" : "string", value = kv.Value })));
+            return data;
+        }
+
+        /// <summary>
+        /// A new data folder holding the PlayerPrefs of a returning user signed in on this device: Ava Rossi (usr-ava,
+        /// team-apex) of the default seed, past the welcome and profile steps, so the Player opens on her dashboard.
+        /// </summary>
+        public static string SignedInData()
+        {
+            string data = NewDataFolder();
+            var prefs = new JObject();
+            void Put(string key, object value) =>
+                prefs[key] = new JObject { ["type"] = value is int ? "int" : "string", ["value"] = JToken.FromObject(value) };
+            Put("WELCOME_DONE", 1);
+            Put("PROFILE_DONE", 1);
+            Put("user_id", "usr-ava");
+            Put("team_id", "team-apex");
+            Put("user_email", "ava@example.com");
+            Put("user_phone", "9000000001");
+            File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs.ToString());
+            return data;
+        }
+
+        static async Task<GameRun> Launch(Action<Seed> seed, string data, bool keepData, string[] playerArgs)
+        {
+            var server = await GameServerHost.StartAsync(0, null, seed);
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -84,7 +96,7 @@ namespace IxveTo.Tests
             foreach (string a in playerArgs) info.ArgumentList.Add(a);
             info.Environment["IXVETO_API_ROOT"] = server.ApiRoot;
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
-            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true });
+            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true }, keepData);
             run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
             run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
             run._player.Exited += (_, _) => { lock (run._gate) { run._exited = true; Monitor.PulseAll(run._gate); } };
@@ -200,7 +212,8 @@ namespace IxveTo.Tests
             catch (Exception) { try { _player.Kill(true); } catch (Exception) { } }
             _player.Dispose();
             await Server.DisposeAsync();
-            try { Directory.Delete(DataPath, true); } catch (Exception) { }
+            if (!_keepData)
+                try { Directory.Delete(DataPath, true); } catch (Exception) { }
         }
     }
 }
