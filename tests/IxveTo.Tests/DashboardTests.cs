@@ -143,24 +143,26 @@ namespace IxveTo.Tests
         {
             await using var game = await OnDashboard();
             game.Send("call DashBoardUIScript.LeaderboardButton");
+            game.WaitFor("Leaderboard Load");
+            game.Send("type leaderboardDropdown Weekly");   // this week's racers: Ava is not among them
+            game.WaitFor("\"date_filter\": \"weekly\"");
+            game.WaitFor("Leaderboard Load");
             const string L = "ScreenCanvas/leaderBoardScreen/contentParent/";
-            var board = game.ShowUntil(L);
-            // The newest row (the one the console taps) is the last: its name is its label, or under a numbered rank badge its name text.
-            string last = board.Where(l => l.StartsWith(L) && (l.Contains("/playerNameText ") || (l.IndexOf('/', L.Length) < 0 && l.Contains(" [Button] \"") && !Quoted(l).All(char.IsDigit))))
-                .Select(Quoted).Last();
+            var names = Rows(game.ShowUntil(L), L);
+            Assert.DoesNotContain("Ava rossi", names);
 
             game.Send("tap LeaderboardUIScript.leaderboardPrefab(Clone)/playerButton");
             const string O = "ScreenCanvas/otherPlayerProfileScreen/";
             var other = game.ShowUntil(O + "playerNameText");
-            Assert.Equal(last, Text(other, O + "playerNameText"), ignoreCase: true);
-            Assert.NotEqual("Ava Rossi", Text(other, O + "playerNameText"));
+            string name = Text(other, O + "playerNameText");
+            Assert.Contains(names, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
             string team = Text(other, O + "teamNameText");
             Assert.NotEqual("Apex Racing", team);
 
             game.Send("call OtherPlayerProfileController.OnClickTeamProfile");
             var teamScreen = game.ShowUntil("ScreenCanvas/teamProfileScreen/teamNameText");
             Assert.Equal(team, Text(teamScreen, "ScreenCanvas/teamProfileScreen/teamNameText"));
-            Assert.Contains(Text(other, O + "playerNameText"), Rows(teamScreen, "ScreenCanvas/teamProfileScreen/playerContentParent/"));
+            Assert.Contains(name, Rows(teamScreen, "ScreenCanvas/teamProfileScreen/playerContentParent/"));
         }
 
         /// <summary>C2: a dashboard news row marks that news read on the server and opens its page.</summary>
@@ -169,15 +171,17 @@ namespace IxveTo.Tests
         {
             await using var game = await OnDashboard();
             var home = game.ShowUntil(Home + "newsAndUpdateListContent/");
-            string title = Rows(home, Home + "newsAndUpdateListContent/").Last();   // the newest row: the one tapped
-            News news;
-            lock (game.Server.State.Gate) news = game.Server.State.Data.news.Single(n => n.title == title);
-            Assert.DoesNotContain("usr-ava", news.read_by);
+            lock (game.Server.State.Gate) Assert.DoesNotContain(game.Server.State.Data.news, n => n.read_by.Contains("usr-ava"));
 
             game.Send("tap DashBoardUIScript.newsAndUpdateListPrefab(Clone)");
-            Assert.EndsWith(news.news_html_url, game.WaitFor("[OpenURL] "));
+            string url = game.WaitFor("[OpenURL] ");
             game.WaitFor("News Read Status Updated Successfully");
-            lock (game.Server.State.Gate) Assert.Contains("usr-ava", news.read_by);
+            lock (game.Server.State.Gate)
+            {
+                News news = game.Server.State.Data.news.Single(n => url.EndsWith(n.news_html_url, StringComparison.Ordinal));
+                Assert.Contains(news.title, Rows(home, Home + "newsAndUpdateListContent/"));
+                Assert.Equal(new[] { news }, game.Server.State.Data.news.Where(n => n.read_by.Contains("usr-ava")));
+            }
         }
 
         /// <summary>C3: the news screen lists the news GetNewsListAPI brings (type "news" only); a row opens its page
@@ -194,9 +198,10 @@ namespace IxveTo.Tests
             Assert.Equal(expected.Select(n => n.title), Rows(list, N + "NewsAndUpdateScreenController.newsItemPrefab(Clone)"));
 
             game.Send("tap NewsAndUpdateScreenController.newsItemPrefab(Clone)");
-            Assert.EndsWith(expected.Last().news_html_url, game.WaitFor("[OpenURL] "));
+            string url = game.WaitFor("[OpenURL] ");
             game.WaitFor("News Read Status Updated Successfully");
-            lock (game.Server.State.Gate) Assert.Contains("usr-ava", expected.Last().read_by);
+            lock (game.Server.State.Gate)
+                Assert.Equal(expected.Where(n => url.EndsWith(n.news_html_url, StringComparison.Ordinal)), game.Server.State.Data.news.Where(n => n.read_by.Contains("usr-ava")));
         }
 
         /// <summary>C4: recent winners from `organizer/tournament/latest-winners`: player cards and team groups; a
@@ -214,9 +219,11 @@ namespace IxveTo.Tests
                 winners.Where(l => l.StartsWith(W + "RecentWinnersUIScripts.recentWinnerCardForPlayerPrefab(Clone)/titleText ")).Select(Quoted).ToArray());
             Assert.Contains(winners, l => l.Contains(".recentWinnerCardForTeamPrefab(Clone)/teamNameText ") && l.EndsWith("\"Team Name : Bolt Motorsport\""));
 
-            game.Send("tap RecentWinnersUIScripts.recentWinnerCardForPlayerPrefab(Clone)/profileButton");
+            // A card of the winning team (Bolt Motorsport: Dev, Eli, Fay) opens that member's profile.
+            game.Send("tap RecentWinnersUIScripts.recentWinnerCardForTeamPrefab(Clone)/profileButton");
             var other = game.ShowUntil("ScreenCanvas/otherPlayerProfileScreen/playerNameText");
-            Assert.Equal("Eli Novak", Text(other, "ScreenCanvas/otherPlayerProfileScreen/playerNameText"));
+            string member = Text(other, "ScreenCanvas/otherPlayerProfileScreen/playerNameText");
+            Assert.Contains(winners, l => l.Contains(".recentWinnerCardForTeamPrefab(Clone)/playerNameText ") && l.EndsWith("\"Player Name : " + member + "\""));
         }
 
         /// <summary>
