@@ -198,6 +198,8 @@ namespace UnityEngine.StandIn
             string n = name.Replace('\\', '/');
             int slash = n.LastIndexOf('/');
             if (slash >= 0) n = n.Substring(slash + 1);
+            // the last part as it is (Resources paths have no extension, names may hold dots: "F1-75-V 0.2"), then without an extension
+            if (s_Prefabs.TryGetValue(n, out p) && p) return p;
             int dot = n.LastIndexOf('.');
             if (dot > 0) n = n.Substring(0, dot);
             return s_Prefabs.TryGetValue(n, out p) && p ? p : null;
