@@ -34,6 +34,9 @@ namespace IxveToPlayer
             list.leftSpawnPoint = Point(points, "Left", -6f);
             list.centerSpawnPoint = Point(points, "Center", 0f);
             list.rightSpawnPoint = Point(points, "Right", 6f);
+            // The use button shows "Use" or "Using" on its first child.
+            list.inUseButton = Kit.Go("inUseButton", list.transform, true, typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+            Kit.Go("Label", list.inUseButton.transform, true, typeof(TMPro.TextMeshProUGUI));
         }
 
         public static void CarCustomize()
@@ -79,12 +82,44 @@ namespace IxveToPlayer
             return t;
         }
 
+        /// <summary>
+        /// The car the garages and showrooms display ("Car" in the car folders and bundles): a body with its livery
+        /// slot and main texture, four wheels with rims, a spoiler, and the garage scripts that dress it from the
+        /// catalogue (UpdateCarModelScript, SponsorLogoPlacer, CarSkinHolder, DragRotatorScript); its Rigidbody is
+        /// removed by the garages. No race scripts: it is not driven.
+        /// </summary>
+        internal static GameObject ShowroomCar() => Kit.Prefab("Car", false, car =>
+        {
+            var mesh = new[] { typeof(MeshFilter), typeof(MeshRenderer) };
+            var body = Kit.Go("Body", car.transform, false, mesh).GetComponent<MeshRenderer>();
+            body.sharedMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "Body", mainTexture = new Texture2D(64, 64) { name = "Body" } };
+            var update = car.GetComponent<UpdateCarModelScript>();
+            update.garbageDatabase = Database;
+            update.carBodyRenderer = new List<Renderer> { body };
+            update.tyreList = new List<GameObject>();
+            update.wheelRing = new List<Renderer>();
+            foreach (string w in new[] { "FR", "FL", "RR", "RL" })
+            {
+                var wheel = Kit.Go("Wheel_" + w, car.transform, false, mesh);
+                update.tyreList.Add(wheel);
+                update.wheelRing.Add(Kit.Go("Rim_" + w, wheel.transform, false, mesh).GetComponent<MeshRenderer>());
+            }
+            update.spoiler = Kit.Go("Spoiler", car.transform, false, mesh);
+            var sponsor = car.GetComponent<SponsorLogoPlacer>();
+            sponsor.garageDatabase = Database;
+            sponsor.targetRenderer = body;
+            car.GetComponent<CarSkinHolder>().textureSlots.Add(new CarTextureSlot { partName = "Body", type = SlotType.Texture, targetRenderer = body });
+        }, typeof(Rigidbody), typeof(BoxCollider), typeof(UpdateCarModelScript), typeof(SponsorLogoPlacer), typeof(CarSkinHolder), typeof(DragRotatorScript));
+
+        /// <summary>The make each family is sold under (the server's make names, which the car lists match brands by).</summary>
+        static readonly Dictionary<string, string> MakeNames = new Dictionary<string, string> { ["F1-75"] = "Rosso", ["F10"] = "Verde" };
+
         static GarageDatabase s_Database;
 
         /// <summary>
         /// The garage's car catalogue (the GarageDatabase asset the car scenes' Inspector holds): one brand per model
-        /// family the game ships (F1-75, F10, F14 T, F248, in the order the server lists the makes), five liveries
-        /// each, and the rims, spoilers, tyres and sponsor logos offered.
+        /// family the game ships (F1-75, F10, F14 T, F248, in the order the server lists the makes, named as the makes),
+        /// five models each with four liveries, and the rims, spoilers, tyres and sponsor logos offered.
         /// </summary>
         internal static GarageDatabase Database
         {
@@ -96,7 +131,7 @@ namespace IxveToPlayer
                 foreach (string family in Prefabs.CarFamilies)
                 {
                     var brand = ScriptableObject.CreateInstance<ManufacturerData>();
-                    brand.name = brand.brandName = family;
+                    brand.name = brand.brandName = MakeNames.TryGetValue(family, out string make) ? make : family;
                     brand.brandLogo = Kit.Sprite(family + "_Logo");
                     foreach (string car in Prefabs.Liveries(family))
                     {
@@ -105,27 +140,34 @@ namespace IxveToPlayer
                         data.textureName = car + "_Texture";
                         data.modelGroupFolder = family;
                         data.carThumbnail = Kit.Sprite(car);
-                        data.textureNames = new List<string> { data.textureName };
+                        data.textureNames = Enumerable.Range(1, 4).Select(i => i == 1 ? data.textureName : data.textureName + "_" + i).ToList();
                         brand.modelsList.Add(data);
                     }
                     db.allBrands.Add(brand);
                 }
+                var mesh = new[] { typeof(MeshFilter), typeof(MeshRenderer) };
                 for (int i = 1; i <= 3; i++)
                 {
                     var ring = ScriptableObject.CreateInstance<WheelRing>();
                     ring.name = "WheelRing" + i;
                     ring.wheelRingThumbnail = Kit.Sprite(ring.name);
-                    ring.wheelPrefab = Kit.Prefab(ring.name, false);
+                    ring.wheelPrefab = Kit.Prefab(ring.name, false, mesh);
                     db.wheelRingList.Add(ring);
                     var spoiler = ScriptableObject.CreateInstance<Spoilers>();
                     spoiler.name = "Spoiler" + i;
                     spoiler.spoilersThumbnail = Kit.Sprite(spoiler.name);
-                    spoiler.SpoilersPrefab = Kit.Prefab(spoiler.name, false);
+                    spoiler.SpoilersPrefab = Kit.Prefab(spoiler.name, false, mesh);
                     db.spoilerList.Add(spoiler);
                     var tyre = ScriptableObject.CreateInstance<Tyre>();
                     tyre.name = "Tyre" + i;
                     tyre.tyreThumbnail = Kit.Sprite(tyre.name);
-                    tyre.tyrePrefab = Kit.Prefab(tyre.name, false);
+                    // UpdateCarModelScript reads the tyre's mesh four levels down: wheel/rim/hub/tyre/mesh.
+                    tyre.tyrePrefab = Kit.Prefab(tyre.name, false, go =>
+                    {
+                        var t = go.transform;
+                        foreach (string level in new[] { "Wheel", "Hub", "Tyre" }) t = Kit.Go(level, t).transform;
+                        Kit.Go("Mesh", t, false, mesh);
+                    });
                     db.tyreList.Add(tyre);
                     var logo = ScriptableObject.CreateInstance<SponserLogo>();
                     logo.name = "Sponsor" + i;

@@ -35,7 +35,7 @@ namespace IxveToPlayer
             RaceCar = Car("Game_Car");
             // The car shown in the garage and showrooms: "Cars/Core_<bundle>_Car/<quality>/Core_<bundle>_Car/Car",
             // "Cars/<family>/<family>_Car/<car name>", and the car bundles' assets named after the car.
-            var showroomCar = Car("Car");
+            var showroomCar = GarageScenes.ShowroomCar();
             foreach (string family in CarFamilies)
             {
                 Host.RegisterPrefab("Game_" + family, RaceCar);
