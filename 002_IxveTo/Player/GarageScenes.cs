@@ -34,9 +34,6 @@ namespace IxveToPlayer
             list.leftSpawnPoint = Point(points, "Left", -6f);
             list.centerSpawnPoint = Point(points, "Center", 0f);
             list.rightSpawnPoint = Point(points, "Right", 6f);
-            // The use button shows "Use" or "Using" on its first child.
-            list.inUseButton = Kit.Go("inUseButton", list.transform, true, typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
-            Kit.Go("Label", list.inUseButton.transform, true, typeof(TMPro.TextMeshProUGUI));
         }
 
         public static void CarCustomize()
@@ -45,6 +42,18 @@ namespace IxveToPlayer
             var customize = Kit.Go("CarCustomize", Canvas(), true, typeof(CarCustomizeScreenScript)).GetComponent<CarCustomizeScreenScript>();
             customize.gameDB = Database;
             customize.spawnPoint = Point(null, "CarSpawnPoint", 0f);
+            // Each list sits in its panel, the tool buttons in the tool panel.
+            RectTransform Panel(string panel, string content, out GameObject holder)
+            {
+                holder = Kit.Go(panel, customize.transform, true);
+                return (RectTransform)Kit.Go(content, holder.transform, true).transform;
+            }
+            customize.carToolSelectionContent = Panel("carToolSelectionPanel", "carToolSelectionContent", out customize.carToolSelectionPanel);
+            customize.carTextureContent = Panel("carTextureListPanel", "carTextureContent", out customize.carTextureListPanel);
+            customize.carWheelRingcontent = Panel("carWheelRingListPanel", "carWheelRingcontent", out customize.carWheelRingListPanel);
+            customize.carSpoilercontent = Panel("carSpoilerListPanel", "carSpoilercontent", out customize.carSpoilerListPanel);
+            customize.carTyreContent = Panel("carTyreListPanel", "carTyreContent", out customize.carTyreListPanel);
+            customize.carSponserContent = Panel("carSponserListPanel", "carSponserContent", out customize.carSponserListPanel);
             // Each customisation tile: its selected mark, thumbnail and label.
             var button = typeof(UnityEngine.UI.Button);
             customize.carWheelRingPrefab = Kit.Row("CarCustomizeScreenScript.carWheelRingPrefab", "Selected, Thumb:I, Label:T", button);
@@ -52,6 +61,22 @@ namespace IxveToPlayer
             customize.carSpoilerPrefab = Kit.Row("CarCustomizeScreenScript.carSpoilerPrefab", "Selected, Thumb:I, Label:T", button);
             customize.carTyrePrefab = Kit.Row("CarCustomizeScreenScript.carTyrePrefab", "Selected, Thumb:I, Label:T", button);
             customize.carSponserItemPrefab = Kit.Row("CarCustomizeScreenScript.carSponserItemPrefab", "Selected, Thumb:R, Label:T", button);
+            // The tool buttons (texture, rims, spoiler, tyres, sponsor), each with its highlight as child 0, wired as the
+            // Inspector does: each passes itself to its tool's method.
+            AfterFill.Then(() =>
+            {
+                var tools = new (string name, System.Action<GameObject> open)[]
+                {
+                    ("TextureTool", customize.CarTextureSelectionBtn), ("RimTool", customize.CarWheelRimSelectionBtn),
+                    ("SpoilerTool", customize.CarSpoilerSelectionBtn), ("TyreTool", customize.CarTyreSelectionBtn), ("SponsorTool", customize.CarSponserBtn),
+                };
+                foreach (var (name, open) in tools)
+                {
+                    var tool = Kit.Go(name, customize.carToolSelectionContent, true, typeof(UnityEngine.UI.Image), button);
+                    Kit.Go("Selected", tool.transform, true);
+                    tool.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => open(tool));
+                }
+            });
         }
 
         public static void DriverCustomize()
