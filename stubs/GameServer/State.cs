@@ -296,6 +296,7 @@ namespace GameServer
                 if (CarCoreUrl(c) == path)
                 {
                     Add("asset", "Game_Car");
+                    Add("asset", "Car");   // the car the garage and showrooms display
                     Add("asset", c.bundle_name);
                     Add("asset", "Game_" + c.bundle_name);
                     Add("asset", c.name);
