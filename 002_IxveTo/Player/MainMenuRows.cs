@@ -237,6 +237,9 @@ namespace IxveToPlayer
         public static void ConfigureDriverList(DriverListUIScript drivers)
         {
             drivers.driverModelPrefab = Row("DriverListUIScript.driverModelPrefab", "Thumb:I, Name:T, Bg, Spec:T, SpecIcon:I, Selected", B);
+            // The specs the driver tiles cycle through.
+            drivers.allSpecs = new[] { ("Sector 1", Color.red), ("Sector 2", Color.yellow), ("Sector 3", Color.green) }
+                .Select(s => new DriverSpec { specName = s.Item1, icon = Kit.Sprite(s.Item1), textColor = s.Item2 }).ToList();
         }
     }
 }
