@@ -29,6 +29,7 @@ namespace IxveTo.Tests
         readonly List<string> _lines = new List<string>();
         readonly object _gate = new object();
         bool _exited;
+        bool _handedOver;
         int _mark;
 
         public GameServerHost Server { get; }
@@ -42,11 +43,39 @@ namespace IxveTo.Tests
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static async Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs)
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) => StartAsync(seed, null, playerArgs);
+
+        /// <summary>As above; <paramref name="prepare"/> fills the new data folder before the Player starts
+        /// (e.g. <see cref="SignedIn"/>: a returning user's PlayerPrefs).</summary>
+        public static async Task<GameRun> StartAsync(Action<Seed> seed, Action<string> prepare, params string[] playerArgs)
         {
             var server = await GameServerHost.StartAsync(0, null, seed);
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            prepare?.Invoke(data);
+            return Launch(server, data, playerArgs);
+        }
+
+        /// <summary>A returning user's PlayerPrefs, as the device keeps them after sign-up and onboarding: signed
+        /// in as <paramref name="userId"/> with welcome, profile, car, driver and onboarding done.</summary>
+        public static Action<string> SignedIn(string userId) => data => File.WriteAllText(Path.Combine(data, "playerprefs.json"),
+            "{\"user_id\":{\"type\":\"string\",\"value\":\"" + userId + "\"}" +
+            string.Concat(new[] { "WELCOME_DONE", "PROFILE_DONE", "CAR_SELECTED", "DRIVER_SELECTED", "ONBOARDING_COMPLETED" }
+                .Select(k => ",\"" + k + "\":{\"type\":\"int\",\"value\":1}")) + "}");
+
+        /// <summary>Quits this Player, as a user closes the game, and starts it again on the same server and data
+        /// folder; the new run owns them.</summary>
+        public GameRun Relaunch(params string[] playerArgs)
+        {
+            Send("quit");
+            if (!_player.WaitForExit(20000)) _player.Kill(true);
+            _player.Dispose();
+            _handedOver = true;
+            return Launch(Server, DataPath, playerArgs);
+        }
+
+        static GameRun Launch(GameServerHost server, string data, string[] playerArgs)
+        {
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -165,6 +194,7 @@ namespace IxveTo.Tests
 
         public async ValueTask DisposeAsync()
         {
+            if (_handedOver) return;
             try
             {
                 if (!_player.HasExited)
