@@ -22,6 +22,125 @@ namespace IxveToPlayer
             Kit.Go("CarDriverDownloading", canvas, true, typeof(CarDriverDownloadingUIScript));
             MainMenuRows.ConfigureCarShowroom(showroom);
             Kit.Go("CarSpawnPoint", null, false);
+            Showroom(canvas.gameObject);
+        }
+
+        /// <summary>
+        /// CarShowRoomScene's showroom sequence ("the showroom scene" of CONTROLLER.isInShowroom): ShowroomManager fills
+        /// its three platforms with the participants' cars and drivers (its fallback cars and drivers when there are none)
+        /// and hands them to ShowroomCameraController's spline dolly tour; the tour ends on the garage, where the mechanics
+        /// walk (MechanicCutsceneController) and GarageIntroManager lines cars up, reveals them, drives the first three
+        /// out along Path_1 and then shows the garage's UI (its gameplay). SpacircuitIntroManager runs its Spa intro (a
+        /// row of cars, a camera tour, the cars driven along Path_1) in a room of its own. The track (trackObj) holds Path_1.
+        /// </summary>
+        static void Showroom(GameObject gameplay)
+        {
+            Transform At(Transform parent, string name, Vector3 position, float yaw = 0f)
+            {
+                var t = Kit.Go(name, parent).transform;
+                t.localPosition = position;
+                t.localRotation = Quaternion.Euler(0f, yaw, 0f);
+                return t;
+            }
+            Transform[] Row(Transform parent, string name, Vector3 first, Vector3 step, int count, float yaw = 0f) =>
+                Enumerable.Range(0, count).Select(i => At(parent, name + i, first + step * i, yaw)).ToArray();
+            string[] families = Prefabs.CarFamilies.Take(3).ToArray();
+
+            var track = Kit.Go("Track");
+            var path = Kit.Go("Path_1", track.transform);
+            for (int i = 0; i < 8; i++)
+                At(path.transform, "Way " + i, new Vector3(60f * Mathf.Sin(i * Mathf.PI / 4f), 0f, 80f + 60f * Mathf.Cos(i * Mathf.PI / 4f)));
+
+            var root = Kit.Go("Showroom");
+            var fader = Kit.Go("ScreenFader", Kit.Add<Canvas>("FadeCanvas", root.transform, true).transform, true, typeof(ScreenFader)).GetComponent<ScreenFader>();
+            var loading = Kit.Go("Loading", root.transform);
+
+            var manager = Kit.Go("ShowroomManager", root.transform, false, typeof(ShowroomManager)).GetComponent<ShowroomManager>();
+            manager.trackObj = track;
+            manager.gameplayObj = gameplay;
+            manager.screenFader = fader;
+            manager.loadingObj = loading;
+            manager.dwellTimePerSlot = 1.5f;
+            manager.cameraTravelTime = 1f;
+            manager.fallbackCars = families.Select(f => new ShowroomManager.FallbackCarEntry { carName = f + "-V 0.1", bundleName = f }).ToList();
+            manager.fallbackDrivers = new List<ShowroomManager.FallbackDriverEntry>
+            {
+                new ShowroomManager.FallbackDriverEntry { driverName = "Lando White", bundleName = "Lando_White", gender = "male" },
+                new ShowroomManager.FallbackDriverEntry { driverName = "Mia Stone", bundleName = "Mia_Stone", gender = "female" },
+            };
+            for (int i = 0; i < 3; i++)
+            {
+                var slot = Kit.Go("ShowroomSlot_" + i, root.transform, false, typeof(ShowroomSlot)).GetComponent<ShowroomSlot>();
+                slot.transform.localPosition = new Vector3(8f * (i - 1), 0f, 0f);
+                slot.carSpawnPoint = At(slot.transform, "CarSpawnPoint", Vector3.zero);
+                slot.driverSpawnPoint = At(slot.transform, "DriverSpawnPoint", new Vector3(2.5f, 0f, 0f));
+                slot.cameraAnchor = At(slot.transform, "CameraAnchor", new Vector3(0f, 1.5f, -6f));
+                slot.wheelBoneName = "Wheel_FR";
+                slot.doWheelSequence = i == 0;
+                if (slot.doWheelSequence) slot.wheelCameraAnchor = At(slot.transform, "WheelCameraAnchor", new Vector3(3f, 0.5f, 1.5f), -90f);
+                manager.slots.Add(slot);
+            }
+
+            var tour = Kit.Go("ShowroomCamera", root.transform, false, typeof(ShowroomCameraController)).GetComponent<ShowroomCameraController>();
+            manager.cameraController = tour;
+            tour.dollyCamera = Kit.Go("DollyCamera", tour.transform, false, typeof(Camera), typeof(Unity.Cinemachine.CinemachineCamera), typeof(Unity.Cinemachine.CinemachineSplineDolly))
+                .GetComponent<Unity.Cinemachine.CinemachineCamera>();
+            tour.splineContainer = Kit.Go("DollyTrack", tour.transform, false, typeof(UnityEngine.Splines.SplineContainer)).GetComponent<UnityEngine.Splines.SplineContainer>();
+            tour.introStartTransform = At(tour.transform, "IntroStart", new Vector3(0f, 12f, -14f));
+            tour.screenFader = fader;
+            // The tyre that rolls across the screen between the tour and the garage.
+            tour.tyreTransition = Kit.Go("TyreTransition", root.transform);
+            var tyre = Kit.Go("Tyre", tour.tyreTransition.transform, false, typeof(Animator)).GetComponent<Animator>();
+            tyre.runtimeAnimatorController = new RuntimeAnimatorController { name = "TyreTransition", animationClips = new[] { new AnimationClip { name = "TyreRoll" } } };
+            tour.tyreTransition.SetActive(false);
+
+            var garage = Kit.Go("Garage", root.transform);
+            tour.garageShowRoom = garage;
+            var mechanics = Kit.Go("Mechanics", garage.transform, false, typeof(MechanicCutsceneController)).GetComponent<MechanicCutsceneController>();
+            Animator[] Mechanics(string name) => Row(mechanics.transform, name, new Vector3(-6f, 0f, 6f), new Vector3(3f, 0f, 0f), 2)
+                .Select(t => t.gameObject.AddComponent<Animator>()).ToArray();
+            mechanics.mechanicAnimator1 = Mechanics("MechanicA");
+            mechanics.mechanicAnimator2 = Mechanics("MechanicB");
+
+            var intro = Kit.Go("GarageIntro", root.transform, false, typeof(GarageIntroManager)).GetComponent<GarageIntroManager>();
+            manager.garageIntroManager = intro;
+            intro.carSpawnPoints = Row(garage.transform, "GarageSpawn", new Vector3(-6f, 0f, 0f), new Vector3(6f, 0f, 0f), 3);
+            intro.fallbackCars = families.Select(f => new GarageIntroManager.FallbackCarEntry { carName = f + "-V 0.2", bundleName = f }).ToList();
+            intro.introCamera = Kit.Go("GarageCamera", root.transform, false, typeof(Camera)).GetComponent<Camera>();
+            intro.introCamera.enabled = false;
+            intro.showroomVirtualCamera = tour.dollyCamera.gameObject;
+            intro.cameraRevealAnchors = Row(garage.transform, "RevealAnchor", new Vector3(-8f, 3f, -10f), new Vector3(16f, 0f, 0f), 2);
+            intro.CarRunwayPositions = Row(track.transform, "RunwayCamera", new Vector3(0f, 4f, 10f), new Vector3(0f, 0f, 30f), 2);
+            intro.lights1 = Kit.Go("GarageLights1", garage.transform, false, typeof(Light));
+            intro.lights2 = Kit.Go("GarageLights2", garage.transform, false, typeof(Light));
+            intro.lights1.SetActive(false);
+            intro.lights2.SetActive(false);
+            intro.trackObj = track;
+            intro.showroomObject = root;
+            intro.gameplayObj = gameplay;
+            intro.screenFader = fader;
+            intro.tyreTransition = tour.tyreTransition;
+
+            var room = Kit.Go("SpacircuitRoom");
+            var spa = Kit.Go("SpacircuitIntro", room.transform, false, typeof(SpacircuitIntroManager)).GetComponent<SpacircuitIntroManager>();
+            spa.carSpawnPoints = Row(room.transform, "SpaSpawn", new Vector3(-6f, 0f, -40f), new Vector3(6f, 0f, 0f), 3);
+            spa.fallbackCars = families.Select(f => new SpacircuitIntroManager.FallbackCarEntry { carName = f + "-V 0.1", bundleName = f }).ToList();
+            spa.introCamera = Kit.Go("SpaCamera", room.transform, false, typeof(Camera)).GetComponent<Camera>();
+            spa.overviewPoint = At(room.transform, "Overview", new Vector3(0f, 6f, -52f));
+            spa.cameraAnchors = Row(room.transform, "SpaAnchor", new Vector3(-6f, 1.5f, -46f), new Vector3(6f, 0f, 0f), 3);
+            spa.trackStartPositions = Row(room.transform, "SpaStart", new Vector3(-2f, 0f, 16f), new Vector3(0f, 0f, 6f), 3);
+
+            // The platforms' name labels and the fader's image, after the fill (which would hand them to the garage's
+            // own text and image fields).
+            AfterFill.Then(() =>
+            {
+                foreach (var slot in manager.slots)
+                {
+                    slot.playerNameText = Kit.Go("PlayerName", slot.transform, true, typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+                    slot.carNameText = Kit.Go("CarName", slot.transform, true, typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+                }
+                Kit.Set(fader, "fadeImage", fader.gameObject.AddComponent<UnityEngine.UI.Image>());
+            });
         }
 
         public static void MyCarList()
