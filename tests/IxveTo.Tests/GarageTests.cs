@@ -166,6 +166,26 @@ namespace IxveTo.Tests
             Assert.Equal("drv-lando-white", Server(game, s => AvaOn(s).driver_id));
         }
 
+        /// <summary>F6: back from my cars the game opens the showroom scene, whose sequence runs: the platforms filled
+        /// (with the fallback cars and drivers: no race participants), the camera tour, the garage intro's reveal and
+        /// drive-out ending on the garage's UI; the Spa intro lines its cars up and tours them.</summary>
+        [Fact]
+        public async Task Showroom_and_intro_sequences_run()
+        {
+            await using var game = await Start();
+            OpenMyCars(game);
+            game.Send("call MyCarListUIScript.BackBtnClick");
+            game.WaitFor("[Player] Scene loaded: CarShowRoomScene");
+            game.WaitFor("[SpacircuitIntroManager] 3 cars spawned. Starting camera sequence.");
+            game.WaitFor("[ShowroomManager] 3 slots populated (0 real, 3 fallback). Starting tour.");
+            game.WaitFor("Show Room Tour complete");
+            game.WaitFor("[GarageIntroManager] 3 cars spawned. Starting reveal.");
+            game.WaitFor("[GarageIntroManager] Moving camera to anchor 1: RunwayCamera1");
+            game.WaitFor("Starting Game");
+            Assert.DoesNotContain(game.Log.Split('\n').SkipWhile(l => !l.Contains("Scene loaded: CarShowRoomScene")),
+                l => l.StartsWith("[Error]") || l.StartsWith("[Exception]"));
+        }
+
         /// <summary>F7: the garage's car download checks the versions, saves each car and car livery bundle under
         /// GameAssets and records it in GameAssets.db; on the next launch the garage opens on them with no download.</summary>
         [Fact]
