@@ -28,6 +28,7 @@ namespace IxveTo.Tests
 
         readonly Process _player;
         readonly bool _keepData;
+        bool _handedOver;
         readonly List<string> _lines = new List<string>();
         readonly object _gate = new object();
         bool _exited;
@@ -45,8 +46,16 @@ namespace IxveTo.Tests
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) =>
-            Launch(seed, NewDataFolder(), false, playerArgs);
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) => StartAsync(seed, null, playerArgs);
+
+        /// <summary>As above; <paramref name="prepare"/> fills the new data folder before the Player starts
+        /// (e.g. <see cref="SignedIn"/>: a returning user's PlayerPrefs).</summary>
+        public static Task<GameRun> StartAsync(Action<Seed> seed, Action<string> prepare, params string[] playerArgs)
+        {
+            string data = NewDataFolder();
+            prepare?.Invoke(data);
+            return Launch(seed, data, false, playerArgs);
+        }
 
         /// <summary>As <see cref="StartAsync"/>, on a data folder the test prepared (<see cref="SignedInData"/>) or an earlier
         /// run left: a device the game ran on before. The folder is kept when the run ends.</summary>
@@ -62,27 +71,45 @@ namespace IxveTo.Tests
 
         /// <summary>
         /// A new data folder holding the PlayerPrefs of a returning user signed in on this device: Ava Rossi (usr-ava,
-        /// team-apex) of the default seed, past the welcome and profile steps, so the Player opens on her dashboard.
+        /// team-apex) of the default seed, so the Player opens on her dashboard.
         /// </summary>
         public static string SignedInData()
         {
             string data = NewDataFolder();
-            var prefs = new JObject();
-            void Put(string key, object value) =>
-                prefs[key] = new JObject { ["type"] = value is int ? "int" : "string", ["value"] = JToken.FromObject(value) };
-            Put("WELCOME_DONE", 1);
-            Put("PROFILE_DONE", 1);
-            Put("user_id", "usr-ava");
-            Put("team_id", "team-apex");
-            Put("user_email", "ava@example.com");
-            Put("user_phone", "9000000001");
-            File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs.ToString());
+            SignedIn("usr-ava", ("team_id", "team-apex"), ("user_email", "ava@example.com"), ("user_phone", "9000000001"))(data);
             return data;
         }
 
-        static async Task<GameRun> Launch(Action<Seed> seed, string data, bool keepData, string[] playerArgs)
+        /// <summary>A returning user's PlayerPrefs, as the device keeps them after sign-up and onboarding: signed
+        /// in as <paramref name="userId"/> with welcome, profile, car, driver and onboarding done.</summary>
+        public static Action<string> SignedIn(string userId, params (string Key, string Value)[] more) => data =>
         {
-            var server = await GameServerHost.StartAsync(0, null, seed);
+            var prefs = new JObject();
+            void Put(string key, object value) =>
+                prefs[key] = new JObject { ["type"] = value is int ? "int" : "string", ["value"] = JToken.FromObject(value) };
+            Put("user_id", userId);
+            foreach (string flag in new[] { "WELCOME_DONE", "PROFILE_DONE", "CAR_SELECTED", "DRIVER_SELECTED", "ONBOARDING_COMPLETED" })
+                Put(flag, 1);
+            foreach (var (key, value) in more) Put(key, value);
+            File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs.ToString());
+        };
+
+        /// <summary>Quits this Player, as a user closes the game, and starts it again on the same server and data
+        /// folder; the new run owns them.</summary>
+        public GameRun Relaunch(params string[] playerArgs)
+        {
+            Send("quit");
+            if (!_player.WaitForExit(20000)) _player.Kill(true);
+            _player.Dispose();
+            _handedOver = true;
+            return Launch(Server, DataPath, _keepData, playerArgs);
+        }
+
+        static async Task<GameRun> Launch(Action<Seed> seed, string data, bool keepData, string[] playerArgs) =>
+            Launch(await GameServerHost.StartAsync(0, null, seed), data, keepData, playerArgs);
+
+        static GameRun Launch(GameServerHost server, string data, bool keepData, string[] playerArgs)
+        {
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -201,6 +228,7 @@ namespace IxveTo.Tests
 
         public async ValueTask DisposeAsync()
         {
+            if (_handedOver) return;
             try
             {
                 if (!_player.HasExited)
