@@ -32,13 +32,13 @@ namespace IxveToPlayer
 
             var carTips = F<CarAssetDownloadAndLoadingUIScript>();
             carTips.tipPrefab = Row("CarAssetDownloadAndLoadingUIScript.tipPrefab", Tip, G);
-            carTips.dotPrefab = Row("CarAssetDownloadAndLoadingUIScript.dotPrefab", "", I);
+            carTips.dotPrefab = Row("CarAssetDownloadAndLoadingUIScript.dotPrefab", "Active", I);
             var driverTips = F<DriverAssetDownloadAndLoadingUIScript>();
             driverTips.tipPrefab = Row("DriverAssetDownloadAndLoadingUIScript.tipPrefab", "Count(Bg:I, Number:T), Icon(Mask(Frame(Logo:I))), Body(Header(Title:T), Description:T)", G);
-            driverTips.dotPrefab = Row("DriverAssetDownloadAndLoadingUIScript.dotPrefab", "", I);
+            driverTips.dotPrefab = Row("DriverAssetDownloadAndLoadingUIScript.dotPrefab", "Active", I);
             var downloadTips = F<DownloadAssetsLoadingScreenController>();
             downloadTips.tipPrefab = Row("DownloadAssetsLoadingScreenController.tipPrefab", Tip, G);
-            downloadTips.dotPrefab = Row("DownloadAssetsLoadingScreenController.dotPrefab", "", I);
+            downloadTips.dotPrefab = Row("DownloadAssetsLoadingScreenController.dotPrefab", "Active", I);
 
             ConfigureCarShowroom(F<CarShowroomUIScript>());
             ConfigureDriverList(F<DriverListUIScript>());
@@ -242,6 +242,9 @@ namespace IxveToPlayer
         public static void ConfigureDriverList(DriverListUIScript drivers)
         {
             drivers.driverModelPrefab = Row("DriverListUIScript.driverModelPrefab", "Thumb:I, Name:T, Bg, Spec:T, SpecIcon:I, Selected", B);
+            // The specs the driver tiles cycle through.
+            drivers.allSpecs = new[] { ("Sector 1", Color.red), ("Sector 2", Color.yellow), ("Sector 3", Color.green) }
+                .Select(s => new DriverSpec { specName = s.Item1, icon = Kit.Sprite(s.Item1), textColor = s.Item2 }).ToList();
         }
     }
 }
