@@ -29,6 +29,7 @@ namespace UnityEngine.StandIn
 
         internal static IReadOnlyDictionary<string, Action> SceneBuilders => s_SceneBuilders;
         internal static List<string> SceneNames => s_SceneNames;
+        internal static bool InFrame => s_InFrame;
         internal static int MainThreadId = Thread.CurrentThread.ManagedThreadId;
 
         static Host()

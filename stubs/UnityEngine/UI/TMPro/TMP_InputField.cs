@@ -315,7 +315,7 @@ namespace TMPro
 
         string IConsoleTextInput.shownText => m_InputType == InputType.Password ? new string('*', m_Text.Length) : m_Text;
 
-        /// <summary>Selects the field, types each character through onValidateInput or the content type, then presses Enter: a single-line field sends onSubmit, and the edit ends with onEndEdit.</summary>
+        /// <summary>Selects the field, types each character through onValidateInput or the content type, lets a frame pass, then presses Enter: a single-line field sends onSubmit, and the edit ends with onEndEdit.</summary>
         string IConsoleTextInput.TypeText(string typed)
         {
             if (!IsActive() || !IsInteractable()) return "not interactable";
@@ -326,6 +326,8 @@ namespace TMPro
             System.Func<string, int, char, char> validator = onValidateInput != null ? (t, i, c) => onValidateInput(t, i, c) : null;
             text = TypedCharacters.Type(typed, m_CharacterLimit, validator, validation, m_LineType != LineType.MultiLineNewline);
             m_StringPosition = m_SelectAnchor = m_SelectFocus = m_Text.Length;
+            // Typing takes frames on a device: the field is seen focused with the typed text before Enter.
+            if (!UnityEngine.StandIn.Host.InFrame) UnityEngine.StandIn.Host.Frame();
             if (m_LineType != LineType.MultiLineNewline) m_OnSubmit.Invoke(m_Text);
             DeactivateInputField();
             return null;
