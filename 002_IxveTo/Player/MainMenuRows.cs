@@ -32,10 +32,10 @@ namespace IxveToPlayer
 
             var carTips = F<CarAssetDownloadAndLoadingUIScript>();
             carTips.tipPrefab = Row("CarAssetDownloadAndLoadingUIScript.tipPrefab", Tip, G);
-            carTips.dotPrefab = Row("CarAssetDownloadAndLoadingUIScript.dotPrefab", "", I);
+            carTips.dotPrefab = Row("CarAssetDownloadAndLoadingUIScript.dotPrefab", "Active", I);
             var driverTips = F<DriverAssetDownloadAndLoadingUIScript>();
             driverTips.tipPrefab = Row("DriverAssetDownloadAndLoadingUIScript.tipPrefab", "Count(Bg:I, Number:T), Icon(Mask(Frame(Logo:I))), Body(Header(Title:T), Description:T)", G);
-            driverTips.dotPrefab = Row("DriverAssetDownloadAndLoadingUIScript.dotPrefab", "", I);
+            driverTips.dotPrefab = Row("DriverAssetDownloadAndLoadingUIScript.dotPrefab", "Active", I);
             var downloadTips = F<DownloadAssetsLoadingScreenController>();
             downloadTips.tipPrefab = Row("DownloadAssetsLoadingScreenController.tipPrefab", Tip, G);
             downloadTips.dotPrefab = Row("DownloadAssetsLoadingScreenController.dotPrefab", "", I);

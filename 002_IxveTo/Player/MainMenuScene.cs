@@ -173,6 +173,7 @@ namespace IxveToPlayer
                 BottomTabs(bottom);
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
+                DrivingStyles(On<CreateProfileController>(screens));
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
             });
         }
@@ -387,6 +388,15 @@ namespace IxveToPlayer
             {
                 inputField = Kit.Go("OTPBox" + i, row.transform, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>(),
             }).ToArray());
+        }
+
+        /// <summary>The driving-style labels; the create-profile screen sends the chosen one's text.</summary>
+        static void DrivingStyles(CreateProfileController profile)
+        {
+            profile.rookieText.text = "Rookie";
+            profile.skilledText.text = "Skilled";
+            profile.expertText.text = "Expert";
+            profile.legendText.text = "Legend";
         }
 
         /// <summary>One tab button per bottom-bar tab, with its selected and unselected look.</summary>

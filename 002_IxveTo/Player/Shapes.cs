@@ -15,13 +15,19 @@ namespace IxveToPlayer
     internal static class Shapes
     {
         /// <summary>(script, field or field.subfield, rule): "+Type+Type" adds components; "tree:spec" adds children (<see cref="Kit.Tree"/>);
-        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it.</summary>
+        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it; "in:field" puts it
+        /// inside the object of another field of the script (a message inside the panel that shows it).</summary>
         static readonly (string type, string field, string rule)[] Rules =
         {
             ("AdsScreenManager", "backgroundImage", "+CanvasGroup"),
             ("CarShowroomUIScript", "updatedCarModelPopup", "tree:Panel(Message:T)"),
             ("CarShowroomUIScript", "continueBtn", "+Button"),
             ("CollegeTournamentBannerCardUI", "bannerImage", "tree:Loader"),
+            ("CreateProfileController", "errorText", "in:errorTextObject"),
+            ("CreateProfileController", "nicknameErrorText", "in:nicknameErrorImage"),
+            ("CreateProfileController", "closePopupBtn", "in:imageSelectionPopup"),
+            ("CreateProfileController", "cameraBtn", "in:imageSelectionPopup"),
+            ("CreateProfileController", "galleryBtn", "in:imageSelectionPopup"),
             ("CollegeTournamentBannerCardUI", "dateImage", "tree:Label:T"),
             ("ContactUsScreenController", "subjectInput", "+ScrollInputForwarder"),
             ("ContactUsScreenController", "messageInput", "+ScrollInputForwarder"),
@@ -38,6 +44,7 @@ namespace IxveToPlayer
             ("FixturesListingController", "noFixturesFoundPanel", "tree:Icon:I, Message:T"),
             ("ImagePicker", "profileDisplayImage", "group:Placeholder, Loader"),
             ("CameraImagePicker", "selectedImage", "group:Placeholder, Loader"),
+            ("LoginScreenScript", "errorText", "in:errorTextObject"),
             ("MenuPopupController", "teamNameText", "group:"),
             ("MenuPopupController", "unreadNotificationCountText", "group:"),
             ("MyCarListUIScript", "inUseButton", "+Button;tree:Label:T"),
@@ -130,6 +137,12 @@ namespace IxveToPlayer
                     var group = Kit.Go(field + "Group", owner.transform, true);
                     Kit.Tree(group.transform, step.Substring(6));
                     target.transform.SetParent(group.transform, false);
+                }
+                else if (step.StartsWith("in:") && target.transform.parent == owner.transform)
+                {
+                    object holder = Kit.Get(owner, step.Substring(3));
+                    GameObject panel = holder is GameObject hg ? hg : holder is Component hc ? hc.gameObject : null;
+                    if (panel != null && panel != target) target.transform.SetParent(panel.transform, false);
                 }
             }
         }
