@@ -256,11 +256,13 @@ namespace UnityEngine.UI
             var ev = NewPointer(go);
             Press(go, ev);
             GameObject pressed = ev.pointerPress;
-            Release(go, ev);
-            var sb = new StringBuilder("tapped " + PathOf(go));
             GameObject handler = pressed != null ? pressed : go;
             var selectable = handler.GetComponent<Selectable>();
-            if (selectable != null && !selectable.IsInteractable()) sb.Append(" (" + selectable.GetType().Name + " not interactable: ignored)");
+            // Read before the release: a click handler may turn its own button off.
+            bool ignored = selectable != null && !selectable.IsInteractable();
+            Release(go, ev);
+            var sb = new StringBuilder("tapped " + PathOf(go));
+            if (ignored) sb.Append(" (" + selectable.GetType().Name + " not interactable: ignored)");
             else if (handler.GetComponent<Toggle>() is Toggle toggle) sb.Append(" (Toggle isOn=" + Bool(toggle.isOn) + ")");
             else if (handler.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown)
             {
