@@ -145,9 +145,26 @@ namespace Best.HTTP
                 state = HTTPRequestStates.Aborted;
         }
 
+        /// <summary>
+        /// The setting BESTHTTP_HOST_MAP ("host=http://127.0.0.1:PORT/prefix,host2=...") sends the requests for an
+        /// outside host to this machine instead, the path and query kept after the prefix.
+        /// </summary>
+        private static Uri HostMap(Uri uri)
+        {
+            string map = Environment.GetEnvironmentVariable("BESTHTTP_HOST_MAP");
+            if (string.IsNullOrWhiteSpace(map)) return uri;
+            foreach (string entry in map.Split(','))
+            {
+                int eq = entry.IndexOf('=');
+                if (eq > 0 && string.Equals(entry.Substring(0, eq).Trim(), uri.Host, StringComparison.OrdinalIgnoreCase))
+                    return new Uri(entry.Substring(eq + 1).Trim().TrimEnd('/') + uri.PathAndQuery);
+            }
+            return uri;
+        }
+
         private HttpRequestMessage BuildMessage()
         {
-            var message = new HttpRequestMessage(ToHttpMethod(MethodType), Uri);
+            var message = new HttpRequestMessage(ToHttpMethod(MethodType), HostMap(Uri));
             byte[] body = null;
             string bodyType = null;
             Stream upload = UploadSettings.UploadStream;
