@@ -39,6 +39,10 @@ namespace GameServer
         public string photon_server_mode = "pun";
         public string photon_server_name = "local";
         public string photon_server_value = "local";
+        /// <summary>Where the geo-IP lookup places the player's device (/geo/json).</summary>
+        public string geo_country_code = "IN";
+        public string geo_country_name = "India";
+        public string geo_region = "Karnataka";
     }
 
     public class AssetVersions

@@ -123,6 +123,15 @@ namespace GameServer
                 return text == null ? Results.NotFound() : Results.Text(text, "application/octet-stream");
             });
 
+            // The geo-IP lookup the create-profile screen makes (ipinfo.io/json, ipapi.co/json/), sent here by the
+            // client's BESTHTTP_HOST_MAP: the device's country and region from the seed's settings.
+            app.MapGet("/geo/json", () =>
+            {
+                Settings set = state.Data.settings;
+                return Results.Json(new { ip = "127.0.0.1", region = set.geo_region, country = set.geo_country_code,
+                                          country_code = set.geo_country_code, country_name = set.geo_country_name });
+            });
+
             app.MapGet("/files/pages/{*name}", (string name) =>
                 Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(name)}</h1></body></html>", "text/html"));
         }
