@@ -25,7 +25,7 @@ namespace IxveTo.Tests
         /// <summary>A line `show` prints: "path [Kind] ..." (or "(nothing shown)", "IMGUI [Kind] ...").</summary>
         static readonly Regex ShowLine = new Regex(@"^(\(nothing shown\)|[^\[\s{}""][^\n]*? \[[A-Za-z_0-9]+\]( .*)?)$");
 
-        readonly Process _player;
+        Process _player;
         readonly List<string> _lines = new List<string>();
         readonly object _gate = new object();
         bool _exited;
@@ -60,14 +60,41 @@ namespace IxveTo.Tests
             foreach (string a in playerArgs) info.ArgumentList.Add(a);
             info.Environment["IXVETO_API_ROOT"] = server.ApiRoot;
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
+            // The outside geo-IP lookups answered by the server; the device's user folder (where a picker opens) is the data folder.
+            info.Environment["BESTHTTP_HOST_MAP"] = $"ipinfo.io=http://127.0.0.1:{server.Port}/geo,ipapi.co=http://127.0.0.1:{server.Port}/geo";
+            info.Environment["HOME"] = data;
             var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true });
-            run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
-            run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
-            run._player.Exited += (_, _) => { lock (run._gate) { run._exited = true; Monitor.PulseAll(run._gate); } };
-            run._player.Start();
-            run._player.BeginOutputReadLine();
-            run._player.BeginErrorReadLine();
+            run.Launch();
             return run;
+        }
+
+        void Launch()
+        {
+            var player = _player;
+            player.OutputDataReceived += (_, e) => Add(e.Data);
+            player.ErrorDataReceived += (_, e) => Add(e.Data);
+            player.Exited += (_, _) => { lock (_gate) { if (player != _player) return; _exited = true; Monitor.PulseAll(_gate); } };
+            player.Start();
+            player.BeginOutputReadLine();
+            player.BeginErrorReadLine();
+        }
+
+        /// <summary>Quits the Player and starts it again on the same data folder and server, as a second launch
+        /// on the same device; later waits see only what the new Player prints.</summary>
+        public void Relaunch()
+        {
+            Send("quit");
+            if (!_player.WaitForExit(20000)) throw new TimeoutException("the Player did not quit; the log ends:\n" + Tail(40));
+            _player.WaitForExit();
+            var info = _player.StartInfo;
+            _player.Dispose();
+            lock (_gate)
+            {
+                _player = new Process { StartInfo = info, EnableRaisingEvents = true };
+                _exited = false;
+                _mark = _lines.Count;
+            }
+            Launch();
         }
 
         /// <summary>The Player built beside the tests (the test project references it).</summary>
