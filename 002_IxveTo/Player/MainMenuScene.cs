@@ -174,6 +174,10 @@ namespace IxveToPlayer
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
                 DrivingStyles(On<CreateProfileController>(screens));
+                PopupButtons(popups);
+                // The garage's and driver list's failure pop-ups are hidden until a change is refused.
+                On<CarShowroomUIScript>(screens).updatedCarModelPopup.SetActive(false);
+                On<DriverListUIScript>(screens).updatedDriverPopup.SetActive(false);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
             });
         }
@@ -251,8 +255,8 @@ namespace IxveToPlayer
             var login = Screen(screens, UIScreen.loginScreen);
             Part<KeyboardHandler>(login, "KeyboardHandler");
             // The older sign-in panels (e-mail and password, phone OTP, guest): no screen of the current flow shows
-            // them, so they sit in a hidden panel of their own and are reached with `call`.
-            var older = Kit.Go("OtherSignIn", login.transform.parent, true, false);
+            // them, so they sit in a panel of their own, hidden unless the Player's --older-sign-in option shows it.
+            var older = Kit.Go("OtherSignIn", login.transform.parent, true, GamePlayer.Options.OlderSignIn);
             foreach (var t in new[] { typeof(AuthEntryController), typeof(SignInMethodsController), typeof(SignUpMethodsController), typeof(EmailSignUpController),
                                       typeof(PhoneSignUpController), typeof(LoginEmailController), typeof(LoginPhoneController), typeof(PhoneOTPVerification) })
                 Kit.Go(t.Name, older.transform, true, t);
@@ -388,6 +392,20 @@ namespace IxveToPlayer
             {
                 inputField = Kit.Go("OTPBox" + i, row.transform, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>(),
             }).ToArray());
+        }
+
+        /// <summary>The buttons of the update and account-alert popups, wired to their scripts as the Inspector wires them
+        /// (added after the fill, which would hand a scene's Button to every unset Button field).</summary>
+        static void PopupButtons(List<PopupMapping> popups)
+        {
+            Button Add(Component popup, string name) => Kit.Go(name, popup.transform, true, typeof(Button)).GetComponent<Button>();
+            var soft = Popup(popups, UIPopup.forceUpdatePopupForSoft).GetComponent<ForceUpdatePopupUIScript>();
+            Add(soft, "UpdateButton").onClick.AddListener(soft.UpdateButtonClick);
+            Add(soft, "SkipButton").onClick.AddListener(soft.CancelButtonClick);
+            var force = Popup(popups, UIPopup.forceUpdatePopupForForce).GetComponent<ForceUpdatePopupUIScript>();
+            Add(force, "UpdateButton").onClick.AddListener(force.UpdateButtonClick);
+            var alert = Popup(popups, UIPopup.deleteAccountAlertPopup).GetComponent<DeleteAccountAlertPopupUIScript>();
+            Add(alert, "CloseButton").onClick.AddListener(alert.CloseBtnClick);
         }
 
         /// <summary>The driving-style labels; the create-profile screen sends the chosen one's text.</summary>

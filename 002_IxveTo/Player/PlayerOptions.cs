@@ -15,6 +15,7 @@ namespace IxveToPlayer
             "usage: Player [--desktop-host] [--asset-bundles]\n" +
             "  --desktop-host   CommunicationManager.isCommunicate: the game is hosted by the desktop app over the FlutterUnityPipe pipe\n" +
             "  --asset-bundles  GameSessionManager.isAssetBundleMode: cars, drivers and tracks come from downloaded asset bundles\n" +
+            "  --older-sign-in  the older sign-in panels (e-mail and password, phone OTP, guest) are shown\n" +
             "setting: " + ApiRootVariable + "=http://127.0.0.1:3006/api/ points the game at that server (Local environment)";
 
         /// <summary>CommunicationManager.isCommunicate (desktop-host mode, job A9).</summary>
@@ -22,6 +23,9 @@ namespace IxveToPlayer
 
         /// <summary>GameSessionManager.isAssetBundleMode.</summary>
         public bool AssetBundleMode;
+
+        /// <summary>The older sign-in panels' objects are active in MainMenuScene (job A8).</summary>
+        public bool OlderSignIn;
 
         /// <summary>The game server's API root (IXVETO_API_ROOT); null keeps the code's own environment.</summary>
         public string ApiRoot;
@@ -38,6 +42,7 @@ namespace IxveToPlayer
                 {
                     case "--desktop-host": o.DesktopHost = true; break;
                     case "--asset-bundles": o.AssetBundleMode = true; break;
+                    case "--older-sign-in": o.OlderSignIn = true; break;
                     case "-h":
                     case "--help": o.Help = true; break;
                     default: throw new ArgumentException("unknown option: " + a);

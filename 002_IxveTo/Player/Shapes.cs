@@ -44,6 +44,8 @@ namespace IxveToPlayer
             ("FixturesListingController", "noFixturesFoundPanel", "tree:Icon:I, Message:T"),
             ("ImagePicker", "profileDisplayImage", "group:Placeholder, Loader"),
             ("CameraImagePicker", "selectedImage", "group:Placeholder, Loader"),
+            ("LoginEmailController", "errorText", "in:errorTextObject"),
+            ("LoginPhoneController", "errorText", "in:errorTextObject"),
             ("LoginScreenScript", "errorText", "in:errorTextObject"),
             ("MenuPopupController", "teamNameText", "group:"),
             ("MenuPopupController", "unreadNotificationCountText", "group:"),
