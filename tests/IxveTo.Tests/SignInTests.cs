@@ -216,9 +216,9 @@ namespace IxveTo.Tests
             game.Send("call OnboardingCompletedController.OnFinishClicked");
             game.ShowUntil("ScreenCanvas/dashBoardScreen/playerName [TextMeshProUGUI] \"Zed Tester\"");
 
-            game.Relaunch();
-            game.WaitFor("Going directly to Dashboard");
-            var second = game.ShowUntil("ScreenCanvas/dashBoardScreen/playerName [TextMeshProUGUI] \"Zed Tester\"");
+            await using var again = game.Relaunch();
+            again.WaitFor("Going directly to Dashboard");
+            var second = again.ShowUntil("ScreenCanvas/dashBoardScreen/playerName [TextMeshProUGUI] \"Zed Tester\"");
             Assert.DoesNotContain(second, l => l.StartsWith("ScreenCanvas/welcomeScreen/") || l.StartsWith("ScreenCanvas/loginScreen/"));
         }
 
