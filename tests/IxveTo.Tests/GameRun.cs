@@ -123,6 +123,9 @@ namespace IxveTo.Tests
             foreach (string a in playerArgs) info.ArgumentList.Add(a);
             info.Environment["IXVETO_API_ROOT"] = server.ApiRoot;
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
+            // The outside geo-IP lookups answered by the server; the device's user folder (where a picker opens) is the data folder.
+            info.Environment["BESTHTTP_HOST_MAP"] = $"ipinfo.io=http://127.0.0.1:{server.Port}/geo,ipapi.co=http://127.0.0.1:{server.Port}/geo";
+            info.Environment["HOME"] = data;
             var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true }, keepData);
             run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
             run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
