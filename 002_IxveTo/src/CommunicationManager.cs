@@ -217,6 +217,8 @@ public class CommunicationManager : MonoBehaviour
                  // 🔥 DIRECTLY INIT DOWNLOAD
             Debug.Log("🚀 [CommManager] Initializing Database Download...");
             DatabaseManager.Instance.InitDownload();
+            // Outside asset-bundle mode there is nothing to download, so the chosen scene loads now.
+            DatabaseManager.Instance.DelayLoadScene();
        }
         else
         {
