@@ -124,6 +124,7 @@ namespace IxveToPlayer
                 var c = Kit.Go(t.Name, null, false, t).GetComponent(t);
                 if (c is CommunicationManager cm) cm.isCommunicate = options.DesktopHost;
                 if (c is GameSessionManager gsm) gsm.isAssetBundleMode = options.AssetBundleMode;
+                if (c is GameSessionManager session) { session.isOfflineMode = options.OfflineMode; session.isSpectatorLocal = options.SpectatorLocal; }
             }
 
             var camera = Kit.Go("Main Camera", null, false, typeof(Camera), typeof(AudioListener));

@@ -12,9 +12,11 @@ namespace IxveToPlayer
         public const string ApiRootVariable = "IXVETO_API_ROOT";
 
         public const string Usage =
-            "usage: Player [--desktop-host] [--asset-bundles]\n" +
+            "usage: Player [--desktop-host] [--asset-bundles] [--offline-mode] [--spectator-local]\n" +
             "  --desktop-host   CommunicationManager.isCommunicate: the game is hosted by the desktop app over the FlutterUnityPipe pipe\n" +
             "  --asset-bundles  GameSessionManager.isAssetBundleMode: cars, drivers and tracks come from downloaded asset bundles\n" +
+            "  --offline-mode   GameSessionManager.isOfflineMode: the Launcher asks for a match code and a player display id (quick mode)\n" +
+            "  --spectator-local GameSessionManager.isSpectatorLocal: the Launcher asks for the match code to spectate\n" +
             "setting: " + ApiRootVariable + "=http://127.0.0.1:3006/api/ points the game at that server (Local environment)";
 
         /// <summary>CommunicationManager.isCommunicate (desktop-host mode, job A9).</summary>
@@ -22,6 +24,12 @@ namespace IxveToPlayer
 
         /// <summary>GameSessionManager.isAssetBundleMode.</summary>
         public bool AssetBundleMode;
+
+        /// <summary>GameSessionManager.isOfflineMode (the Launcher's quick mode, job E7).</summary>
+        public bool OfflineMode;
+
+        /// <summary>GameSessionManager.isSpectatorLocal (the Launcher's match-code spectator pop-up, job E6).</summary>
+        public bool SpectatorLocal;
 
         /// <summary>The game server's API root (IXVETO_API_ROOT); null keeps the code's own environment.</summary>
         public string ApiRoot;
@@ -38,6 +46,8 @@ namespace IxveToPlayer
                 {
                     case "--desktop-host": o.DesktopHost = true; break;
                     case "--asset-bundles": o.AssetBundleMode = true; break;
+                    case "--offline-mode": o.OfflineMode = true; break;
+                    case "--spectator-local": o.SpectatorLocal = true; break;
                     case "-h":
                     case "--help": o.Help = true; break;
                     default: throw new ArgumentException("unknown option: " + a);

@@ -44,6 +44,7 @@ namespace IxveToPlayer
             ("NotificationItemUI", "unreadDot", "+Image"),
             ("NotifyMePopup", "tournamentBannerImage", "tree:Loader"),
             ("OTPScreenScript", "phoneErrorText", "+TMPro.TextMeshProUGUI"),
+            ("ParticipantListScreen", "trackIcon", "tree:Loader"),
             ("PhoneOTPVerification", "phoneErrorText", "+TMPro.TextMeshProUGUI"),
             ("PostMatchPlayerItemUI", "totalLapParent", "+Image"),
             ("RecentTourWinnerCardUI", "avatarImage", "tree:Loader"),
