@@ -57,6 +57,7 @@ namespace IxveToPlayer
             race.sponsorsLogoPreTransitionScreenBG = Kit.Go("SponsorsLogo", hud, true, typeof(SponsorsLogoScreenUIScript));
             race.tournamentWeatherBG = Kit.Go("TournamentWeatherCast", hud, true, typeof(TournamentAndWeatherCastUI));
             race.trackingSpectatorCameras = Kit.Go("SpectatorCameras", null, false, typeof(TrackingCameraSwitch));
+            TrackCameras(track, race.trackingSpectatorCameras.GetComponent<TrackingCameraSwitch>());
             foreach (var ui in new[] { race.startUI, race.winnerUI })
             {
                 var sfu = ui.GetComponent<Start_Finish_UI>();
@@ -72,7 +73,12 @@ namespace IxveToPlayer
             Kit.Go("GameSettingsMenu", hud, true, typeof(GameSettingsMenu));
             Kit.Go("PauseMenu", hud, true, typeof(Pause_Menu));
             Kit.Go("Fade", hud, true, typeof(FadeMode));
-            Kit.Go("Spectator", hud, true, typeof(SpectatorManager), typeof(SpectatorCameraSwitch));
+            // The spectator's chase camera holds its camera switch; off until SpectatorManager turns it on for a spectator.
+            var spectator = Kit.Go("Spectator", hud, true, typeof(SpectatorManager)).GetComponent<SpectatorManager>();
+            spectator.spectatorCameraObject = Kit.Go("SpectatorCamera", null, false, typeof(Camera), typeof(SpectatorCameraFollow), typeof(SpectatorCameraSwitch));
+            spectator.spectatorCameraObject.SetActive(false);
+            spectator.specFollowScript = spectator.spectatorCameraObject.GetComponent<SpectatorCameraFollow>();
+            spectator.mainCam = camera;
 
             // Race-time objects the race and the cars look up.
             // The race reads the input from its own children; on the Windows build the keyboard drives.
@@ -156,6 +162,20 @@ namespace IxveToPlayer
             }
         }
 
+        /// <summary>The trackside cameras a spectator switches between (track_cam_1..10), evenly along the racing line.</summary>
+        static void TrackCameras(DorrilixGenerationResult track, TrackingCameraSwitch cameras)
+        {
+            var line = track.root.GetComponentInChildren<DorrilixAIRacingLine>(true).points;
+            for (int i = 0; i < 10; i++)
+            {
+                Vector3 p = line[i * line.Count / 10];
+                var cam = Kit.Go("track_cam_" + (i + 1), cameras.transform, false, typeof(Camera));
+                cam.transform.position = p + new Vector3(15f, 8f, 0f);
+                cam.transform.LookAt(p);
+                cameras.fovOnlyCameras.Add(new TrackingCameraSwitch.FOVOnlyCamera { cameraName = cam.name, cameraObject = cam });
+            }
+        }
+
         static Transform[] CameraPoints(Transform lapLine, Transform parent)
         {
             var points = new List<Transform>();
@@ -180,6 +200,9 @@ namespace IxveToPlayer
             Kit.Go("CounterText", race.startCounter.transform, true, typeof(TextMeshProUGUI));
             Kit.Go("FadeImage", Object.FindFirstObjectByType<FadeMode>(FindObjectsInactive.Include).transform, true, typeof(Image));
             race.bigmapPopup.AddComponent<CanvasGroup>();
+            // The pop-ups the race opens on an event start hidden (an open one holds the spectator's camera keys).
+            foreach (var popup in new[] { race.winnerUI, race.reconnectingPanel, race.noInternetPanel, race.commonPanel, race.quitGameNoInternetPanel, race.spectatorMatchSummaryPopup, race.spectatorQualifierPopup, race.spectatorFinalResultsPopup })
+                popup.SetActive(false);
             var board = race.leaderboardManager;
             board.scrollRect.content = (RectTransform)board.contentParent;
             board.scrollRect.viewport = board.viewport;
