@@ -60,6 +60,8 @@ namespace IxveTo.Tests
             foreach (string a in playerArgs) info.ArgumentList.Add(a);
             info.Environment["IXVETO_API_ROOT"] = server.ApiRoot;
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
+            // The run's temporary files stay in its own folder: the desktop-host mode's pipe (a Unix socket) is made there.
+            info.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(data, "tmp")).FullName;
             var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true });
             run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
             run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
@@ -87,6 +89,12 @@ namespace IxveTo.Tests
                 Monitor.PulseAll(_gate);
             }
         }
+
+        /// <summary>The Player's temporary folder (TMPDIR), where .NET makes its named pipes' sockets.</summary>
+        public string TempPath => Path.Combine(DataPath, "tmp");
+
+        /// <summary>Waits for the Player to end by itself; true if it did.</summary>
+        public bool WaitForExit(int timeoutSeconds = DefaultTimeoutSeconds) => _player.WaitForExit(timeoutSeconds * 1000);
 
         /// <summary>Everything the Player printed so far.</summary>
         public string Log { get { lock (_gate) return string.Join("\n", _lines); } }
