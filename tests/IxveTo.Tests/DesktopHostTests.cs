@@ -71,7 +71,7 @@ namespace IxveTo.Tests
         }
 
         /// <summary>E7 offline quick mode: a wrong match code and a player who is not in the match are refused on the
-        /// pop-ups; the right code shows the match's tournament and stage, the player's display id finds the player and
+        /// pop-ups; the right code shows the match's tournament and stage, the player's display id (in any case) finds the player and
         /// the waiting screen asks the server whether the organizer has started the match.</summary>
         [Fact]
         public async Task Offline_quick_mode_finds_the_match_and_the_player_then_waits_for_the_organizer()
@@ -96,7 +96,7 @@ namespace IxveTo.Tests
             game.Send("call MainUtility.OfflinePlayerDisplayIDContinueBtn");
             game.ShowUntil("Incorrect Player Id");
 
-            game.Send("type offlinePlayerDisplayId IX100001");
+            game.Send("type offlinePlayerDisplayId ix100001");   // the launcher matches display ids whatever their case
             game.Send("call MainUtility.OfflinePlayerDisplayIDContinueBtn");
             game.WaitFor("ParticipantUSeIdusr-ava");
             game.ShowUntil("Waiting for Organizer to start the game");
