@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
+using Newtonsoft.Json.Linq;
 
 namespace IxveTo.Tests
 {
@@ -26,6 +27,8 @@ namespace IxveTo.Tests
         static readonly Regex ShowLine = new Regex(@"^(\(nothing shown\)|[^\[\s{}""][^\n]*? \[[A-Za-z_0-9]+\]( .*)?)$");
 
         readonly Process _player;
+        readonly bool _keepData;
+        bool _handedOver;
         readonly List<string> _lines = new List<string>();
         readonly object _gate = new object();
         bool _exited;
@@ -34,19 +37,79 @@ namespace IxveTo.Tests
         public GameServerHost Server { get; }
         public string DataPath { get; }
 
-        GameRun(GameServerHost server, string dataPath, Process player)
+        GameRun(GameServerHost server, string dataPath, Process player, bool keepData)
         {
             Server = server;
             DataPath = dataPath;
             _player = player;
+            _keepData = keepData;
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static async Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs)
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) => StartAsync(seed, null, playerArgs);
+
+        /// <summary>As above; <paramref name="prepare"/> fills the new data folder before the Player starts
+        /// (e.g. <see cref="SignedIn"/>: a returning user's PlayerPrefs).</summary>
+        public static Task<GameRun> StartAsync(Action<Seed> seed, Action<string> prepare, params string[] playerArgs)
         {
-            var server = await GameServerHost.StartAsync(0, null, seed);
+            string data = NewDataFolder();
+            prepare?.Invoke(data);
+            return Launch(seed, data, false, playerArgs);
+        }
+
+        /// <summary>As <see cref="StartAsync"/>, on a data folder the test prepared (<see cref="SignedInData"/>) or an earlier
+        /// run left: a device the game ran on before. The folder is kept when the run ends.</summary>
+        public static Task<GameRun> StartOnAsync(string dataPath, Action<Seed> seed = null, params string[] playerArgs) =>
+            Launch(seed, dataPath, true, playerArgs);
+
+        static string NewDataFolder()
+        {
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            return data;
+        }
+
+        /// <summary>
+        /// A new data folder holding the PlayerPrefs of a returning user signed in on this device: Ava Rossi (usr-ava,
+        /// team-apex) of the default seed, so the Player opens on her dashboard.
+        /// </summary>
+        public static string SignedInData()
+        {
+            string data = NewDataFolder();
+            SignedIn("usr-ava", ("team_id", "team-apex"), ("user_email", "ava@example.com"), ("user_phone", "9000000001"))(data);
+            return data;
+        }
+
+        /// <summary>A returning user's PlayerPrefs, as the device keeps them after sign-up and onboarding: signed
+        /// in as <paramref name="userId"/> with welcome, profile, car, driver and onboarding done.</summary>
+        public static Action<string> SignedIn(string userId, params (string Key, string Value)[] more) => data =>
+        {
+            var prefs = new JObject();
+            void Put(string key, object value) =>
+                prefs[key] = new JObject { ["type"] = value is int ? "int" : "string", ["value"] = JToken.FromObject(value) };
+            Put("user_id", userId);
+            foreach (string flag in new[] { "WELCOME_DONE", "PROFILE_DONE", "CAR_SELECTED", "DRIVER_SELECTED", "ONBOARDING_COMPLETED" })
+                Put(flag, 1);
+            foreach (var (key, value) in more) Put(key, value);
+            File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs.ToString());
+        };
+
+        /// <summary>Quits this Player, as a user closes the game, and starts it again on the same server and data
+        /// folder; the new run owns them.</summary>
+        public GameRun Relaunch(params string[] playerArgs)
+        {
+            Send("quit");
+            if (!_player.WaitForExit(20000)) _player.Kill(true);
+            _player.Dispose();
+            _handedOver = true;
+            return Launch(Server, DataPath, _keepData, playerArgs);
+        }
+
+        static async Task<GameRun> Launch(Action<Seed> seed, string data, bool keepData, string[] playerArgs) =>
+            Launch(await GameServerHost.StartAsync(0, null, seed), data, keepData, playerArgs);
+
+        static GameRun Launch(GameServerHost server, string data, bool keepData, string[] playerArgs)
+        {
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -62,7 +125,7 @@ namespace IxveTo.Tests
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
             // The run's temporary files stay in its own folder: the desktop-host mode's pipe (a Unix socket) is made there.
             info.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(data, "tmp")).FullName;
-            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true });
+            var run = new GameRun(server, data, new Process { StartInfo = info, EnableRaisingEvents = true }, keepData);
             run._player.OutputDataReceived += (_, e) => run.Add(e.Data);
             run._player.ErrorDataReceived += (_, e) => run.Add(e.Data);
             run._player.Exited += (_, _) => { lock (run._gate) { run._exited = true; Monitor.PulseAll(run._gate); } };
@@ -173,6 +236,7 @@ namespace IxveTo.Tests
 
         public async ValueTask DisposeAsync()
         {
+            if (_handedOver) return;
             try
             {
                 if (!_player.HasExited)
@@ -184,7 +248,8 @@ namespace IxveTo.Tests
             catch (Exception) { try { _player.Kill(true); } catch (Exception) { } }
             _player.Dispose();
             await Server.DisposeAsync();
-            try { Directory.Delete(DataPath, true); } catch (Exception) { }
+            if (!_keepData)
+                try { Directory.Delete(DataPath, true); } catch (Exception) { }
         }
     }
 }
