@@ -6,7 +6,7 @@
 //
 // Start (the game started first with --desktop-host):
 //   dotnet run --project stubs/DesktopHost -- --user-id usr-ava --scene Launcher --mode Compete --match-id m-live-1
-// Options: --user-id --team-id --match-id --tournament-id --category-id --name --language (the user details),
+// Options: --user-id --team-id --match-id --tournament-id --category-id --name --language, --sound --music ... 0/1 (the user details),
 // --scene --from --mode (the scene choice), --pipe NAME (default FlutterUnityPipe). Console: `exit` sends exit,
 // `send TEXT` sends TEXT as it is, `quit` closes the pipe. It ends when the game closes the pipe.
 using System;
@@ -121,14 +121,12 @@ namespace DesktopHost
     {
         private static int Main(string[] args)
         {
+            const string usage = "usage: DesktopHost [--user-id ID] [--team-id ID] [--match-id ID] [--tournament-id ID] [--category-id ID] [--name NAME] [--language L] " +
+                "[--sound|--music|--rear-camera|--player-name|--minimap|--fullmap|--speedometer|--leaderboard 0|1] [--scene NAME] [--from SCREEN] [--mode MODE] [--pipe NAME]";
             var fields = new Dictionary<string, string>();
             for (int i = 0; i < args.Length; i++)
             {
-                if (!args[i].StartsWith("--") || i + 1 >= args.Length)
-                {
-                    Console.Error.WriteLine("usage: DesktopHost [--user-id ID] [--team-id ID] [--match-id ID] [--tournament-id ID] [--category-id ID] [--name NAME] [--language L] [--scene NAME] [--from SCREEN] [--mode MODE] [--pipe NAME]");
-                    return 2;
-                }
+                if (!args[i].StartsWith("--") || i + 1 >= args.Length) { Console.Error.WriteLine(usage); return 2; }
                 fields[args[i].Substring(2)] = args[++i];
             }
             string pipe = fields.TryGetValue("pipe", out var p) ? p : DesktopHostClient.PipeName;
@@ -136,10 +134,12 @@ namespace DesktopHost
             foreach (var (option, value) in fields)
             {
                 string key = option.Replace('-', '_');
-                if (host.User.ContainsKey(key)) host.User[key] = value;
+                if (host.User.ContainsKey(key) && host.User[key].Type == JTokenType.Integer && int.TryParse(value, out int number)) host.User[key] = number;
+                else if (host.User.ContainsKey(key) && host.User[key].Type == JTokenType.String) host.User[key] = value;
                 else if (option == "scene") host.Scene["scene_name"] = value;
                 else if (option == "from") host.Scene["from_flutter_screen"] = value;
                 else if (option == "mode") host.Scene["game_mode"] = value;
+                else if (option != "pipe") { Console.Error.WriteLine(usage); return 2; }
             }
             host.Received += m => Console.WriteLine("game: " + m);
 
