@@ -72,7 +72,10 @@ namespace IxveTo.Tests
             Assert.Contains("\"F1-75-V 0.2\"", models[1]);
             Assert.Contains("\"F1-75-V 0.1\"", Shown(garage, "ScreenCanvas/carGaragescreen/carModelNameTxt"));
 
-            game.Send("tap CarShowroomUIScript.carModelListPrefab(Clone)");
+            // The right arrow moves to the next model (the two rows share a name, so a tap could land on either).
+            game.Send("key RightArrow down");
+            game.Send("wait 0.1");
+            game.Send("key RightArrow up");
             game.ShowUntil("carModelNameTxt [TextMeshProUGUI] \"F1-75-V 0.2\"");
             game.Send("call CarShowroomUIScript.ContinueBtnClick");
             WaitFor(game, "[UpdateCarModelAPI]", "API SUCCESS");
