@@ -153,7 +153,8 @@ namespace IxveToPlayer
             register.driverListPrefab = Row("TournamentRegisterPopup.driverListPrefab", Tile, B);
             register.driverSelectionPrefabBtn = Row("TournamentRegisterPopup.driverSelectionPrefabBtn", "Label:T", B);
 
-            F<TournamentSearchDropdownHandler>().tournamentItemPrefab = Cards("TournamentSearchDropdownHandler.tournamentItemPrefab", typeof(CustomTournamentItemUI));
+            var dropdownRow = Cards("TournamentSearchDropdownHandler.tournamentItemPrefab", typeof(CustomTournamentItemUI));
+            Each<TournamentSearchDropdownHandler>(dropdown => dropdown.tournamentItemPrefab = dropdownRow);
 
             var winnerRows = new[] { "titleTeamPrefab", "titlePlayerPrefab", "winnerTeamPrefab", "winnerPlayerPrefab" }
                 .ToDictionary(f => f, f => Cards("TournamentWinnersScreenUIScript." + f, typeof(TournamentWinnerItemUI)));
@@ -170,8 +171,9 @@ namespace IxveToPlayer
 
             Kit.Set(F<TrackDetailController>(), "traitItemPrefab", Row("TrackDetailController.traitItemPrefab", "Icon:I, Label:T"));
 
-            var stageName = Prefabs.Row("ViewCurrentStandingsUIScript.stageNamePrefab", new[] { typeof(StageItem) }, new[] { I, B }, null);
-            var roundsCount = Row("ViewCurrentStandingsUIScript.roundsCountPrefab", "Label:T", I, B);
+            // A stage tab: background, highlight and name (children 0, 1, 2); a round tab: its label inside a frame.
+            var stageName = Prefabs.Row("ViewCurrentStandingsUIScript.stageNamePrefab", new[] { typeof(StageItem) }, new[] { I, B }, go => Kit.Tree(go.transform, "Bg:I, Highlight:I, Name:T"));
+            var roundsCount = Row("ViewCurrentStandingsUIScript.roundsCountPrefab", "Frame(Label:T)", I, B);
             var standingsGroup = Row("ViewCurrentStandingsUIScript.groupPrefab", "Label:T", I, B);
             var racerList = Prefabs.Row("ViewCurrentStandingsUIScript.racerListPrefab", new[] { typeof(RoundsRacerListItemUI) }, new[] { B });
             var stageGroup = Row("ViewCurrentStandingsUIScript.groupPrefabForStageWise", "Label:T", I, B);
@@ -187,8 +189,8 @@ namespace IxveToPlayer
             });
 
             var results = F<ViewResultScript>();
-            results.leaderboardEntryPrefab = Cards("ViewResultScript.leaderboardEntryPrefab", typeof(LeaderboardEntryUI));
-            results.teamLeaderboardPrefab = Cards("ViewResultScript.teamLeaderboardPrefab", typeof(LeaderboardEntryUI), typeof(LeaderboardTeamEntryUI));
+            results.leaderboardEntryPrefab = Prefabs.Row("ViewResultScript.leaderboardEntryPrefab", new[] { typeof(LeaderboardEntryUI) }, new[] { B });
+            results.teamLeaderboardPrefab = Prefabs.Row("ViewResultScript.teamLeaderboardPrefab", new[] { typeof(LeaderboardEntryUI), typeof(LeaderboardTeamEntryUI) }, new[] { B });
             Kit.Set(results, "loadingPrefab", Plain("ViewResultScript.loadingPrefab"));
             results.leftPointsPrefab = Cards("ViewResultScript.leftPointsPrefab", typeof(PointsBreakdownLeftUI));
             results.roundsPrefab = Cards("ViewResultScript.roundsPrefab", typeof(RoundItemUI));

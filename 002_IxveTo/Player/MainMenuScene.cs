@@ -174,6 +174,9 @@ namespace IxveToPlayer
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
+                // The winners' search field filters the rows as it is typed in (its Inspector event).
+                foreach (var winners in screens.SelectMany(s => s.screenGameObject.GetComponentsInChildren<TournamentWinnersScreenUIScript>(true)))
+                    winners.searchInputField.onValueChanged.AddListener(winners.SearchPlayer);
             });
         }
 
@@ -261,8 +264,11 @@ namespace IxveToPlayer
             sheet.postMatchInfoPopupUI = Part<PostMatchInfoPopupUI>(summary, "postMatchInfoPopupUI", false);
             sheet.timeTrialInfoPopup = sheet.postMatchInfoPopupUI.gameObject;
             Part<PostMatchLapDetailsPopupUI>(summary, "postMatchLapDetailsPopupUI", false);
+            // The fixtures screen picks its tournament in the dropdown; the result screen's fixtures tab shows the
+            // tournament on screen (the small fixtures screen).
             foreach (var fixtures in new[] { Screen(screens, UIScreen.fixtureListingScreen), view.fixturesPanel })
-                fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", false);
+                fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", fixtures != view.fixturesPanel);
+            view.fixturesPanel.GetComponent<FixturesListingController>().isSmallFixturesScreen = true;
             var leaderboard = Screen(screens, UIScreen.leaderBoardScreen);
             leaderboard.GetComponent<LeaderboardUIScript>().pinnedCardUI = Part<LeaderboardCardUI>(leaderboard, "pinnedCardUI");
             var settings = Screen(screens, UIScreen.settingScreen);

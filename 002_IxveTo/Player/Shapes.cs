@@ -15,7 +15,8 @@ namespace IxveToPlayer
     internal static class Shapes
     {
         /// <summary>(script, field or field.subfield, rule): "+Type+Type" adds components; "tree:spec" adds children (<see cref="Kit.Tree"/>);
-        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it.</summary>
+        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it; "in:field" puts the
+        /// object inside the object of another field of the same script (a button inside the panel that shows it).</summary>
         static readonly (string type, string field, string rule)[] Rules =
         {
             ("AdsScreenManager", "backgroundImage", "+CanvasGroup"),
@@ -38,6 +39,10 @@ namespace IxveToPlayer
             ("FixturesListingController", "noFixturesFoundPanel", "tree:Icon:I, Message:T"),
             ("ImagePicker", "profileDisplayImage", "group:Placeholder, Loader"),
             ("CameraImagePicker", "selectedImage", "group:Placeholder, Loader"),
+            ("LeaderboardEntryUI", "rankText", "in:rankTextObject"),
+            ("LeaderboardEntryUI", "rankImage", "in:rankImageObject"),
+            ("LeaderboardEntryUI", "playerNameText", "in:playerNameObject"),
+            ("LeaderboardEntryUI", "teamNameText", "in:teamNameObject"),
             ("MenuPopupController", "teamNameText", "group:"),
             ("MenuPopupController", "unreadNotificationCountText", "group:"),
             ("MyCarListUIScript", "inUseButton", "+Button;tree:Label:T"),
@@ -67,9 +72,26 @@ namespace IxveToPlayer
             ("TournamentListingUIScript", "viewResultButtonLeft", "+Button"),
             ("TournamentListingUIScript", "parentOneFields.favouriteIcon", "+Button"),
             ("TournamentListingUIScript", "parentOneFields.favouriteHighlightIcon", "+Button"),
-            ("TournamentListingUIScript", "checkInBtnRef", "tree:Label:T"),
+            ("TournamentListingUIScript", "checkInBtnRef", "tree:Label:T;in:checkInObject"),
+            ("TournamentListingUIScript", "registerBtnRef", "in:registerButton"),
+            ("TournamentListingUIScript", "notifyMeBtnRef", "in:notifyMeButton"),
+            ("TournamentListingUIScript", "rejoinBtnRef", "in:rejoinButtonObject"),
+            ("TournamentListingController", "itemContainer", "in:scrollRect"),
+            ("TournamentListingController", "searchListingContent", "in:searchListingscrollRect"),
+            ("TournamentListingController", "searchListingscrollRect", "in:searchListingParent"),
+            ("TournamentListingController", "searchInputField", "in:searchInputFieldParent"),
+            ("TournamentListingController", "searchButton", "in:searchInputFieldParent"),
+            ("TournamentListingController", "searchHistoryContent", "in:searchTextContentParent"),
+            ("TournamentListingController", "clearHistoryButtonObject", "in:searchTextContentParent"),
+            ("TournamentListingController", "recentHistoryTitleObject", "in:searchTextContentParent"),
+            ("TournamentListingController", "searchInputFieldParent", "in:searchPanelParentRect"),
+            ("TournamentListingController", "searchListingParent", "in:searchPanelParentRect"),
+            ("TournamentListingController", "searchTextContentParent", "in:searchPanelParentRect"),
+            ("TournamentListingController", "searchPanelCloseButton", "in:searchPanelParentRect"),
+            ("TournamentListingController", "noDataAvailableText", "in:noDataAvailableObject"),
             ("TournamentSearchDropdownHandler", "dropdownPopupPanel", "+ScrollRect"),
-            ("TournamentSearchDropdownHandler", "contentContainerParent", "tree:TournamentPopupSearchInput:In, NoDataAvailable(Message:T)"),
+            ("TournamentSearchDropdownHandler", "contentContainerParent", "tree:TournamentPopupSearchInput:In(Text Area(Placeholder:T), CloseTouchArea:B), NoDataAvailable(Message:T);in:dropdownPopupPanel"),
+            ("TournamentSearchDropdownHandler", "chooseTournamentButtonText", "in:chooseTournamentButton"),
             ("TournamentSuccessPopup", "tournamentBannerImage", "tree:Loader"),
             ("UpcomingTournamentCardUI", "bannerImage", "tree:Loader"),
             ("UpcomingTournamentCardUI", "dateImage", "tree:Label:T"),
@@ -124,6 +146,12 @@ namespace IxveToPlayer
                 else if (step.StartsWith("tree:"))
                 {
                     if (target.transform.childCount == 0) Kit.Tree(target.transform, step.Substring(5));
+                }
+                else if (step.StartsWith("in:") && target.transform.parent == owner.transform)
+                {
+                    object parent = Kit.Get(owner, step.Substring(3));
+                    var into = parent is GameObject pg ? pg.transform : parent is Component pc ? pc.transform : null;
+                    if (into != null && into != target.transform) target.transform.SetParent(into, false);
                 }
                 else if (step.StartsWith("group:") && target.transform.parent == owner.transform)
                 {

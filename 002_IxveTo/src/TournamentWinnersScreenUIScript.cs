@@ -245,6 +245,7 @@ public class TournamentWinnersScreenUIScript : MonoBehaviour
                 var user = d.udata[j];
                 GameObject row = Instantiate(prefabToUse, parentTransform);
                 var ui = row.GetComponent<TournamentWinnerItemUI>();
+                playerList.Add(new PlayerWinnerItem { gameObject = row, playerName = ui.playerNameText, playerID = ui.teamNameText != null ? ui.teamNameText : ui.playerNameText });
 
                 ui.SetProfileData(user.uid, d.tmid);
 
@@ -422,6 +423,7 @@ public class TournamentWinnersScreenUIScript : MonoBehaviour
 
                 GameObject titleRow = Instantiate(titlePrefabToUse, parent);
                 var tui = titleRow.GetComponent<TournamentWinnerItemUI>();
+                playerList.Add(new PlayerWinnerItem { gameObject = titleRow, playerName = tui.playerNameText, playerID = tui.teamNameText != null ? tui.teamNameText : tui.playerNameText });
                 tui.SetProfileData(user.uid, d.tmid);
 
                 // Description

@@ -543,7 +543,8 @@ namespace GameServer
                 ["rank"] = has ? e.position : (int?)null,
                 ["position"] = has ? e.position : (int?)null,
                 ["points"] = has ? e.position_points : (int?)null,
-                ["fastest_lap"] = e.fastest_lap > 0 ? Ms(e.fastest_lap) : (int?)null,
+                // the breakdown shows it as bonus points ("+1")
+                ["fastest_lap"] = e.best_lap_bonus > 0 ? e.best_lap_bonus : (int?)null,
                 ["finish_time"] = e.finish_time,
                 ["total_time"] = Standings.SecondsFromMs(e.total_time_ms),
                 ["status"] = has ? e.status : e.game_play_status,
