@@ -216,6 +216,10 @@ namespace IxveToPlayer
                                               "participantGroupContentFitter", "roundSummaryMainContentFitter", "roundSummaryGroupContentFitter" })
                 Kit.Set(view, fitter, Part<CustomContentSizeFitter>(result, fitter));
 
+            // The team pop-up of the participants tab lists the team's players.
+            view.teamPlayersPopup = Popup(popups, UIPopup.teamPlayerListPopup);
+            view.activePlayersParent = Kit.Go("activePlayersParent", view.teamPlayersPopup.transform, true).transform;
+
             var dashboard = Screen(screens, UIScreen.dashBoardScreen);
             dashboard.GetComponent<DashBoardUIScript>().webViewManager = Part<WebViewManager>(dashboard, "webViewManager");
             var home = dashboard.GetComponent<DashBoardUIScript>();
@@ -225,6 +229,7 @@ namespace IxveToPlayer
             foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
             {
                 detail.GetComponent<SingleTournamentDetailScreenUIScript>().webViewManager = Part<WebViewManager>(detail, "webViewManager");
+                detail.GetComponent<SingleTournamentDetailScreenUIScript>().viewStagesScreenParent = Popup(popups, UIPopup.viewStagePopup);
                 Part<TournamentRulesPopupUI>(detail, "TournamentRulesPopup", false).webViewManager = Part<WebViewManager>(detail, "rulesWebViewManager");
             }
             var faq = Screen(screens, UIScreen.FAQScreen);

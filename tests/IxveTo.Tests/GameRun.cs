@@ -42,11 +42,32 @@ namespace IxveTo.Tests
         }
 
         /// <summary>Starts a server (the seed may be changed first) and the Player with these options.</summary>
-        public static async Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs)
+        public static Task<GameRun> StartAsync(Action<Seed> seed = null, params string[] playerArgs) => StartAsync(seed, null, playerArgs);
+
+        /// <summary>
+        /// As <see cref="StartAsync(Action{Seed}, string[])"/>, for a user of the seed who signed in on this device before:
+        /// the data folder holds the PlayerPrefs that sign-in and onboarding leave (flags done, user and team ids, e-mail
+        /// and phone), so the game opens on the dashboard.
+        /// </summary>
+        public static Task<GameRun> StartSignedInAsync(string userId, Action<Seed> seed = null, params string[] playerArgs) =>
+            StartAsync(seed, (server, data) =>
+            {
+                Player p;
+                lock (server.State.Gate) p = server.State.User(userId) ?? throw new ArgumentException("no player " + userId + " in the seed");
+                var prefs = new Newtonsoft.Json.Linq.JObject();
+                foreach (string flag in new[] { "WELCOME_DONE", "PROFILE_DONE", "CAR_SELECTED", "DRIVER_SELECTED", "ONBOARDING_COMPLETED" })
+                    prefs[flag] = new Newtonsoft.Json.Linq.JObject { ["type"] = "int", ["value"] = 1 };
+                foreach (var (key, value) in new[] { ("user_id", p.id), ("team_id", p.team_id ?? ""), ("user_email", p.email ?? ""), ("user_phone", p.phone ?? "") })
+                    prefs[key] = new Newtonsoft.Json.Linq.JObject { ["type"] = "string", ["value"] = value };
+                File.WriteAllText(Path.Combine(data, "playerprefs.json"), prefs.ToString());
+            }, playerArgs);
+
+        static async Task<GameRun> StartAsync(Action<Seed> seed, Action<GameServerHost, string> prepareData, string[] playerArgs)
         {
             var server = await GameServerHost.StartAsync(0, null, seed);
             string data = Path.Combine(Path.GetTempPath(), "ixveto-run-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            prepareData?.Invoke(server, data);
             // The dotnet that runs the tests (the SDK names it in DOTNET_HOST_PATH), else the one on the path.
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
