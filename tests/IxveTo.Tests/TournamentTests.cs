@@ -413,3 +413,294 @@ namespace IxveTo.Tests
         }
     }
 }
+
+namespace IxveTo.Tests
+{
+    /// <summary>
+    /// The rules the tournament jobs rest on: the server's status strings read into states, a card's state from its
+    /// registration, dates and live match, the fixtures' check-in window and lifecycle, and the clocks they print.
+    /// </summary>
+    public class TournamentRuleTests
+    {
+        static readonly DateTime Now = new DateTime(2025, 3, 21, 12, 0, 0, DateTimeKind.Utc);
+
+        [Theory]
+        [InlineData("approved", RegistrationStatus.Approved)]
+        [InlineData("  Pending ", RegistrationStatus.Pending)]
+        [InlineData("DECLINED", RegistrationStatus.Rejected)]
+        [InlineData("rejected", RegistrationStatus.Rejected)]
+        [InlineData("", RegistrationStatus.None)]
+        [InlineData(null, RegistrationStatus.None)]
+        [InlineData("waitlisted", RegistrationStatus.None)]
+        public void Registration_status_is_read_whatever_its_case_and_spelling(string raw, RegistrationStatus expected) =>
+            Assert.Equal(expected, TournamentStatusParser.ParseRegistrationStatus(raw));
+
+        [Theory]
+        [InlineData("scheduled", "pending", "not_started", MatchStatus.Scheduled, ReadyStatus.Pending, GamePlayStatus.NotStarted)]
+        [InlineData("Live", "checked_in", "started", MatchStatus.Live, ReadyStatus.CheckedIn, GamePlayStatus.Started)]
+        [InlineData("canceled", "late", "disqualified", MatchStatus.Cancelled, ReadyStatus.Late, GamePlayStatus.Disqualified)]
+        [InlineData("cancelled", "", "incompleted", MatchStatus.Cancelled, ReadyStatus.None, GamePlayStatus.Incompleted)]
+        [InlineData("postponed", "ready", "paused", MatchStatus.Unknown, ReadyStatus.None, GamePlayStatus.Unknown)]
+        public void Match_ready_and_play_states_are_read(string match, string ready, string play, MatchStatus m, ReadyStatus r, GamePlayStatus g)
+        {
+            Assert.Equal(m, TournamentStatusParser.ParseMatchStatus(match));
+            Assert.Equal(r, TournamentStatusParser.ParseReadyStatus(ready));
+            Assert.Equal(g, TournamentStatusParser.ParseGamePlayStatus(play));
+        }
+
+        [Theory]
+        [InlineData("knockout", true, true, StageType.Knockout)]     // a named stage wins over the flags
+        [InlineData(" Group ", false, true, StageType.Group)]
+        [InlineData("time_trial", false, false, StageType.TimeTrial)]
+        [InlineData("", true, true, StageType.Window)]               // the window flag before the time-trial flag
+        [InlineData(null, true, false, StageType.TimeTrial)]
+        [InlineData("relay", false, false, StageType.Unknown)]
+        public void Stage_type_comes_from_the_name_then_the_flags(string raw, bool timeTrial, bool window, StageType expected) =>
+            Assert.Equal(expected, TournamentStatusParser.ParseStageType(raw, timeTrial, window));
+
+        [Theory]
+        [InlineData("offline", true)]
+        [InlineData(" Offline ", true)]
+        [InlineData("online", false)]
+        [InlineData(null, false)]
+        public void Offline_mode_is_recognised(string mode, bool offline) => Assert.Equal(offline, TournamentStatusParser.IsOffline(mode));
+
+        static TournamentFeatureContext Card(RegistrationStatus registration, double registrationStartHours = -48, double registrationEndHours = -24, double tournamentEndHours = 48) =>
+            new TournamentFeatureContext
+            {
+                RegistrationStatus = registration,
+                RegistrationStartUtc = Now.AddHours(registrationStartHours),
+                RegistrationEndUtc = Now.AddHours(registrationEndHours),
+                TournamentStartUtc = Now.AddHours(-24),
+                TournamentEndUtc = Now.AddHours(tournamentEndHours),
+                NowUtc = Now,
+            };
+
+        static TournamentFeatureContext Live(StageType stage, double startMinutes, MatchStatus match = MatchStatus.Scheduled,
+            ReadyStatus ready = ReadyStatus.Pending, GamePlayStatus play = GamePlayStatus.Pending, double endMinutes = 60)
+        {
+            var ctx = Card(RegistrationStatus.Approved);
+            ctx.HasLiveMatch = true;
+            ctx.StageType = stage;
+            ctx.MatchStatus = match;
+            ctx.ReadyStatus = ready;
+            ctx.GamePlayStatus = play;
+            ctx.MatchStartUtc = Now.AddMinutes(startMinutes);
+            ctx.MatchEndUtc = Now.AddMinutes(endMinutes);
+            ctx.CountdownMinutes = 10;
+            ctx.BufferMinutes = 5;
+            return ctx;
+        }
+
+        /// <summary>A knockout card's check-in: shown for a scheduled match, usable from the countdown (10 min before)
+        /// to the end of the buffer (5 min after the start), then "match started".</summary>
+        [Theory]
+        [InlineData(20, MatchStatus.Scheduled, true, false, false, TimerTextKind.MatchCountdown, 1200)]
+        [InlineData(20, MatchStatus.Live, false, false, false, TimerTextKind.MatchCountdown, 1200)]
+        [InlineData(5, MatchStatus.Live, true, true, false, TimerTextKind.MatchCountdown, 300)]
+        [InlineData(-2, MatchStatus.Live, true, true, false, TimerTextKind.GracePeriodCountdown, 180)]
+        [InlineData(-5, MatchStatus.Live, false, false, true, TimerTextKind.MatchCountdown, 0)]
+        public void Knockout_check_in_opens_with_the_countdown_and_closes_after_the_buffer(double startMinutes, MatchStatus match,
+            bool shown, bool usable, bool started, TimerTextKind timer, int secondsLeft)
+        {
+            var state = TournamentFeatureLogic.Evaluate(Live(StageType.Knockout, startMinutes, match));
+            Assert.Equal((shown, usable, started, !started, timer), (state.ShowCheckIn, state.CheckInInteractable, state.ShowMatchStartedText, state.ShowTimerText, state.TimerKind));
+            Assert.Equal(secondsLeft, state.TimerRemaining.TotalSeconds, 3);
+            Assert.False(state.ShowRejoin);
+        }
+
+        [Theory]
+        [InlineData(ReadyStatus.CheckedIn, GamePlayStatus.Started, true, false)]
+        [InlineData(ReadyStatus.Late, GamePlayStatus.Started, true, false)]
+        [InlineData(ReadyStatus.CheckedIn, GamePlayStatus.Pending, false, false)]
+        [InlineData(ReadyStatus.Pending, GamePlayStatus.Started, false, false)]
+        [InlineData(ReadyStatus.CheckedIn, GamePlayStatus.Completed, false, true)]
+        [InlineData(ReadyStatus.Late, GamePlayStatus.Disqualified, false, true)]
+        [InlineData(ReadyStatus.CheckedIn, GamePlayStatus.Incompleted, false, true)]
+        public void Group_card_offers_rejoin_while_playing_and_details_once_done(ReadyStatus ready, GamePlayStatus play, bool rejoin, bool done)
+        {
+            var state = TournamentFeatureLogic.Evaluate(Live(StageType.Group, -2, MatchStatus.Live, ready, play));
+            Assert.Equal(rejoin, state.ShowRejoin && state.RejoinInteractable);
+            Assert.Equal(done, state.PrimaryAction == TournamentPrimaryAction.ViewDetails);
+            if (rejoin || done) Assert.False(state.ShowCheckIn);
+        }
+
+        /// <summary>A time-trial or window card: check-in shows before the start and is usable from it; once checked in
+        /// or past the match's end only the details are left.</summary>
+        [Theory]
+        [InlineData(StageType.TimeTrial, 30, ReadyStatus.Pending, 60, true, false, 1800)]
+        [InlineData(StageType.Window, -30, ReadyStatus.Pending, 60, true, true, 0)]
+        [InlineData(StageType.TimeTrial, -30, ReadyStatus.CheckedIn, 60, false, false, 0)]
+        [InlineData(StageType.Window, -90, ReadyStatus.Pending, -1, false, false, 0)]
+        public void Threshold_card_check_in_follows_the_start_and_end(StageType stage, double startMinutes, ReadyStatus ready, double endMinutes,
+            bool shown, bool usable, int secondsLeft)
+        {
+            var state = TournamentFeatureLogic.Evaluate(Live(stage, startMinutes, MatchStatus.Live, ready, GamePlayStatus.Pending, endMinutes));
+            Assert.Equal((shown, usable), (state.ShowCheckIn, state.CheckInInteractable));
+            Assert.Equal(secondsLeft, state.TimerRemaining.TotalSeconds, 3);
+            if (shown) Assert.Equal(TimerTextKind.ThresholdCountdown, state.TimerKind);
+            else Assert.Equal((TournamentChip.Approved, TournamentPrimaryAction.ViewDetails), (state.Chip, state.PrimaryAction));
+        }
+
+        /// <summary>Without a live match (or without an approved signup) a card walks the registration: notify me before it
+        /// opens, register with a countdown while open, closed after; a submitted registration shows its chip; an
+        /// ended tournament is completed whatever else holds.</summary>
+        [Theory]
+        [InlineData(RegistrationStatus.None, 2, 24, 48, false, TournamentChip.None, TournamentPrimaryAction.NotifyMe, 0)]
+        [InlineData(RegistrationStatus.None, -2, 3, 48, false, TournamentChip.RegOpen, TournamentPrimaryAction.Register, 10800)]
+        [InlineData(RegistrationStatus.None, -48, -1, 48, false, TournamentChip.RegClosed, TournamentPrimaryAction.ViewDetails, 0)]
+        [InlineData(RegistrationStatus.Pending, -2, 3, 48, false, TournamentChip.Pending, TournamentPrimaryAction.ViewDetails, 0)]
+        [InlineData(RegistrationStatus.Rejected, -2, 3, 48, false, TournamentChip.Rejected, TournamentPrimaryAction.ViewDetails, 0)]
+        [InlineData(RegistrationStatus.Approved, -48, -24, 48, false, TournamentChip.Approved, TournamentPrimaryAction.ViewDetails, 0)]
+        [InlineData(RegistrationStatus.None, -2, 3, -1, true, TournamentChip.Completed, TournamentPrimaryAction.ViewDetails, 0)]
+        public void Registration_ladder(RegistrationStatus registration, double startHours, double endHours, double tournamentEndHours,
+            bool completed, TournamentChip chip, TournamentPrimaryAction action, int secondsLeft)
+        {
+            var state = TournamentFeatureLogic.Evaluate(Card(registration, startHours, endHours, tournamentEndHours));
+            Assert.Equal((completed, chip, action), (state.IsTournamentCompleted, state.Chip, state.PrimaryAction));
+            Assert.Equal(chip == TournamentChip.RegClosed, state.ShowRegClosedChip);
+            Assert.Equal(secondsLeft, state.TimerRemaining.TotalSeconds, 3);
+            Assert.False(state.ShowCheckIn);
+        }
+
+        [Fact]
+        public void A_live_match_of_an_unapproved_signup_keeps_the_registration_chip()
+        {
+            var ctx = Live(StageType.Knockout, 5, MatchStatus.Live);
+            ctx.RegistrationStatus = RegistrationStatus.Pending;
+            var state = TournamentFeatureLogic.Evaluate(ctx);
+            Assert.Equal(TournamentChip.Pending, state.Chip);
+            Assert.False(state.ShowCheckIn);
+        }
+
+        /// <summary>A fixture's check-in window: open after (countdown before the start) and before the end, both bounds
+        /// exclusive; closed for cancelled fixtures, used-up attempts (unless unlimited), a reported window round and
+        /// knockout or group fixtures.</summary>
+        [Theory]
+        [InlineData(9, 60, true, false, 3, 1, false, false, true)]
+        [InlineData(10, 60, true, false, 3, 1, false, false, false)]
+        [InlineData(-30, 0, true, false, 3, 1, false, false, false)]
+        [InlineData(-30, 60, true, false, 3, 3, false, false, false)]
+        [InlineData(-30, 60, true, false, 3, 3, true, false, true)]
+        [InlineData(-30, 60, true, false, 3, 1, false, true, false)]
+        [InlineData(-30, 60, false, true, 1, 0, false, false, true)]
+        [InlineData(-30, 60, false, true, 1, 1, false, false, false)]
+        [InlineData(-30, 60, false, false, 1, 0, false, false, false)]
+        public void Fixture_check_in_window(double startMinutes, double endMinutes, bool timeTrial, bool window,
+            int attempts, int done, bool unlimited, bool cancelled, bool open) =>
+            Assert.Equal(open, TournamentFeatureLogic.CanCheckInFixture(Now, Now.AddMinutes(startMinutes), 10, Now.AddMinutes(endMinutes), timeTrial, window, attempts, done, unlimited, cancelled));
+
+        [Fact]
+        public void Fixture_check_in_needs_an_end_for_time_trials_and_windows()
+        {
+            Assert.False(TournamentFeatureLogic.CanCheckInFixture(Now, Now.AddMinutes(-5), 10, null, true, false, 3, 0, false, false));
+            Assert.False(TournamentFeatureLogic.CanCheckInFixture(Now, Now.AddMinutes(-5), 10, null, false, true, 1, 0, false, false));
+        }
+
+        [Theory]
+        [InlineData(10, 60, true, false, 3, 0, false, FixtureLifecycleStatus.Countdown, 600)]
+        [InlineData(-10, -1, true, false, 3, 0, false, FixtureLifecycleStatus.Completed, 0)]
+        [InlineData(-10, 60, true, false, 3, 3, true, FixtureLifecycleStatus.Unlimited, 0)]
+        [InlineData(-10, 60, true, false, 3, 3, false, FixtureLifecycleStatus.Completed, 0)]
+        [InlineData(-10, 60, true, false, 3, 1, false, FixtureLifecycleStatus.AttemptsRemaining, 0)]
+        [InlineData(-10, 60, false, true, 1, 1, false, FixtureLifecycleStatus.Completed, 0)]
+        [InlineData(-10, 60, false, true, 1, 0, false, FixtureLifecycleStatus.WindowLive, 3600)]
+        [InlineData(-2, 60, false, false, 1, 0, false, FixtureLifecycleStatus.FinalizeGrace, 180)]
+        [InlineData(-6, 60, false, false, 1, 0, false, FixtureLifecycleStatus.Completed, 0)]
+        public void Fixture_lifecycle(double startMinutes, double endMinutes, bool timeTrial, bool window, int attempts, int done, bool unlimited,
+            FixtureLifecycleStatus expected, int secondsLeft)
+        {
+            var (status, left) = TournamentFeatureLogic.EvaluateFixtureLifecycle(Now, Now.AddMinutes(startMinutes), Now.AddMinutes(endMinutes), 10, 5,
+                timeTrial, window, attempts, done, unlimited);
+            Assert.Equal(expected, status);
+            Assert.Equal(secondsLeft, left.TotalSeconds, 3);
+        }
+
+        [Theory]
+        [InlineData(new bool[0], -1)]
+        [InlineData(new[] { false, false }, 0)]
+        [InlineData(new[] { true, true, false }, 2)]
+        [InlineData(new[] { true, true }, -1)]
+        public void Next_window_round_is_the_first_unplayed(bool[] played, int next) =>
+            Assert.Equal(next, TournamentFeatureLogic.FindEarliestPendingWindowRoundIndex(played));
+
+        [Theory]
+        [InlineData("2025-03-21T11:00:00Z", 11, 0)]
+        [InlineData("2025-03-21T16:30:00+05:30", 11, 0)]
+        [InlineData("2025-03-21 11:00:00", 11, 0)]
+        [InlineData("2025-03-21T11:00:00.250Z", 11, 0)]
+        public void Server_times_are_read_as_utc(string iso, int hour, int minute)
+        {
+            DateTime t = TournamentTimeFormatter.ParseIsoToUtc(iso);
+            Assert.Equal(DateTimeKind.Utc, t.Kind);
+            Assert.Equal((2025, 3, 21, hour, minute), (t.Year, t.Month, t.Day, t.Hour, t.Minute));
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData(null)]
+        [InlineData("next tuesday")]
+        public void An_unreadable_time_is_min_value(string iso) => Assert.Equal(DateTime.MinValue, TournamentTimeFormatter.ParseIsoToUtc(iso));
+
+        [Fact]
+        public void Clocks_and_countdowns_are_formatted()
+        {
+            var span = new TimeSpan(1, 2, 5, 9);
+            Assert.Equal("26:05:09", TournamentTimeFormatter.FormatClock(span));
+            Assert.Equal("00:04:59", TournamentTimeFormatter.FormatClock(TimeSpan.FromSeconds(299)));
+            Assert.Equal("01d 02h 05m", TournamentTimeFormatter.FormatDaysHoursMinutes(span));
+        }
+
+        [Theory]
+        [InlineData(2025, 3, 20, 23, 0, "21st MAR 2025 04:30 AM")]   // the +05:30 offset moves it to the next day
+        [InlineData(2025, 3, 2, 6, 30, "2nd MAR 2025 12:00 PM")]
+        [InlineData(2025, 3, 23, 10, 0, "23rd MAR 2025 03:30 PM")]
+        [InlineData(2025, 3, 11, 0, 0, "11th MAR 2025 05:30 AM")]
+        [InlineData(2025, 3, 12, 0, 0, "12th MAR 2025 05:30 AM")]
+        [InlineData(2025, 12, 31, 12, 0, "31st DEC 2025 05:30 PM")]
+        public void Absolute_times_are_shown_in_ist_with_ordinals(int y, int mo, int d, int h, int mi, string expected) =>
+            Assert.Equal(expected, TournamentTimeFormatter.FormatAbsoluteIst(new DateTime(y, mo, d, h, mi, 0, DateTimeKind.Utc)));
+
+        [Theory]
+        [InlineData("83.5", 83.5)]
+        [InlineData(" 1:23.456 ", 83.456)]
+        [InlineData("1:75", 135)]
+        [InlineData("1:02:03.5", 3723.5)]
+        [InlineData("0", 0)]
+        public void Race_times_are_read_from_seconds_or_clock_text(string raw, double seconds)
+        {
+            Assert.True(RaceTimeFormatter.TryParse(raw, out TimeSpan t));
+            Assert.Equal(seconds, t.TotalSeconds, 3);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData(null)]
+        [InlineData("fast")]
+        [InlineData("1:2:3:4")]
+        [InlineData("1.5:20")]
+        public void Unreadable_race_times_give_the_fallback(string raw)
+        {
+            Assert.False(RaceTimeFormatter.TryParse(raw, out _));
+            Assert.Equal("--", RaceTimeFormatter.ToHHmmss(raw));
+            Assert.Equal("n/a", RaceTimeFormatter.ToMmSsFff(raw, "n/a"));
+        }
+
+        [Theory]
+        [InlineData("90000", "25:00:00", "1500:00.000")]
+        [InlineData("3725.5", "01:02:05", "62:05.500")]
+        [InlineData("1:23.456", "00:01:23", "01:23.456")]
+        public void Race_times_are_printed_as_clocks_and_lap_times(string raw, string clock, string lap)
+        {
+            Assert.Equal(clock, RaceTimeFormatter.ToHHmmss(raw));
+            Assert.Equal(lap, RaceTimeFormatter.ToMmSsFff(raw));
+        }
+
+        [Theory]
+        [InlineData(61.4, "01:01.400")]
+        [InlineData(-3, "00:00.000")]
+        [InlineData(double.NaN, "--")]
+        [InlineData(double.PositiveInfinity, "--")]
+        public void Lap_seconds_are_printed_clamped(double seconds, string expected) => Assert.Equal(expected, RaceTimeFormatter.ToMmSsFff(seconds));
+    }
+}
