@@ -15,8 +15,8 @@ namespace IxveToPlayer
     internal static class Shapes
     {
         /// <summary>(script, field or field.subfield, rule): "+Type+Type" adds components; "tree:spec" adds children (<see cref="Kit.Tree"/>);
-        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it; "in:field" puts the
-        /// object inside the object of another field of the same script (a button inside the panel that shows it).</summary>
+        /// "group:spec" gives the object a parent of its own, with the siblings named in spec before it; "in:field" moves it into the object of
+        /// the owner's other field (a pop-up's control into the panel it shows and hides).</summary>
         static readonly (string type, string field, string rule)[] Rules =
         {
             ("AdsScreenManager", "backgroundImage", "+CanvasGroup"),
@@ -26,6 +26,7 @@ namespace IxveToPlayer
             ("CollegeTournamentBannerCardUI", "dateImage", "tree:Label:T"),
             ("ContactUsScreenController", "subjectInput", "+ScrollInputForwarder"),
             ("ContactUsScreenController", "messageInput", "+ScrollInputForwarder"),
+            ("ContactUsScreenController", "confirmMessagePopup", "tree:OkButton:B"),
             ("DashBoardUIScript", "teamIcon", "tree:Loader"),
             ("DashBoardUIScript", "topPlayerBtn", "+Button"),
             ("DashboardTournamentCardUI", "viewDetailsTagObject", "+Button"),
@@ -111,6 +112,26 @@ namespace IxveToPlayer
             ("Pause_Menu", "pauseMenu", "tree:Panel"),
             ("AttemptItemUI", "lapContainer", "+ScrollRect"),
             ("DynamicScrollParentResizer", "content", "+VerticalLayoutGroup"),
+            ("NotificationPopup", "titleText", "in:panel"),
+            ("NotificationPopup", "messageText", "in:panel"),
+            ("NotificationPopup", "openButton", "in:panel"),
+            ("NotificationPopup", "closeButton", "in:panel"),
+            ("DeleteNotificationPopup", "title", "in:panel"),
+            ("DeleteNotificationPopup", "description", "in:panel"),
+            ("DeleteNotificationPopup", "deleteButton", "in:panel"),
+            ("DeleteNotificationPopup", "closeButton", "in:panel"),
+            ("ViewNotificationDetailsPopup", "title", "in:panel"),
+            ("ViewNotificationDetailsPopup", "description", "in:panel"),
+            ("ViewNotificationDetailsPopup", "openButton", "in:panel"),
+            ("ViewNotificationDetailsPopup", "closeButton", "in:panel"),
+            ("DeleteAccountPopup", "deleteButton", "in:panel"),
+            ("CreateTeamScreenUIScript", "closePopupBtn", "in:imageSelectionPopup"),
+            ("CreateTeamScreenUIScript", "cameraBtn", "in:imageSelectionPopup"),
+            ("CreateTeamScreenUIScript", "galleryBtn", "in:imageSelectionPopup"),
+            ("EditProfileScreenController", "closePopupBtn", "in:imageSelectionPopup"),
+            ("EditProfileScreenController", "cameraBtn", "in:imageSelectionPopup"),
+            ("EditProfileScreenController", "galleryBtn", "in:imageSelectionPopup"),
+            ("DeleteAccountPopup", "closeButton", "in:panel"),
         };
 
         static Dictionary<string, List<(string field, string rule)>> s_ByType;

@@ -20,7 +20,7 @@ namespace IxveTo.Tests
 
         static async Task<GameRun> SignedIn(Action<Seed> seed = null)
         {
-            var game = await GameRun.StartSignedInAsync(Ava, seed);
+            var game = await GameRun.StartOnAsync(GameRun.SignedInData(), seed);
             game.WaitFor("FLOW : Opening Dashboard Screen");
             return game;
         }
