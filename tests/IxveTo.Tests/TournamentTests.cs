@@ -14,15 +14,22 @@ namespace IxveTo.Tests
     /// D1–D11: the tournament jobs, run from the Player signed in as Ava (a returning user of the seed) against the
     /// server stand-in, through the list, detail, registration, check-in, fixtures and result screens.
     /// </summary>
-    public class TournamentTests
+    public class TournamentTests : IDisposable
     {
         const string Ava = "usr-ava";
+        string _data;
 
-        static async Task<GameRun> SignedIn(Action<Seed> seed = null)
+        async Task<GameRun> SignedIn(Action<Seed> seed = null)
         {
-            var game = await GameRun.StartOnAsync(GameRun.SignedInData(), seed);
+            _data = GameRun.SignedInData();
+            var game = await GameRun.StartOnAsync(_data, seed);
             game.WaitFor("FLOW : Opening Dashboard Screen");
             return game;
+        }
+
+        public void Dispose()
+        {
+            try { if (_data != null) System.IO.Directory.Delete(_data, true); } catch (Exception) { }
         }
 
         static readonly Regex Quoted = new Regex("\"(.*)\"");
@@ -42,7 +49,7 @@ namespace IxveTo.Tests
                 var shown = game.Show();
                 if (ok(shown)) return shown;
                 if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("show never had " + what + "; last show:\n" + string.Join("\n", shown) + "\nlog:\n" + string.Join("\n", game.Log.Split('\n').TakeLast(40)));
+                    throw new TimeoutException("show never had " + what + "; last show:\n" + string.Join("\n", shown) + "\nlog:\n" + LogTail(game));
                 Thread.Sleep(400);
             }
         }
@@ -53,10 +60,12 @@ namespace IxveTo.Tests
             while (true)
             {
                 lock (game.Server.State.Gate) if (ok(game.Server.State)) return;
-                if (DateTime.UtcNow > deadline) throw new TimeoutException("the server never had " + what + "; log:\n" + string.Join("\n", game.Log.Split('\n').TakeLast(40)));
+                if (DateTime.UtcNow > deadline) throw new TimeoutException("the server never had " + what + "; log:\n" + LogTail(game));
                 Thread.Sleep(200);
             }
         }
+
+        static string LogTail(GameRun game) => string.Join("\n", game.Log.Split('\n').Where(l => l.StartsWith("[")).TakeLast(60).Select(l => l.Length > 400 ? l.Substring(0, 400) : l));
 
         static List<string> Tab(GameRun game, string tab, Func<List<string>, bool> ok, string what)
         {
@@ -227,6 +236,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "TIME TRIAL" }, Texts(first, "/fixtureContentParent/", "/stageText"));
 
             game.Send("tap chooseTournamentButton");
+            ShowWhen(game, s => Texts(s, "dropdownPopupPanel/", "/tournamentNameText").Count == 5, "the dropdown's list");
             game.Send("type TournamentPopupSearchInput autumn");
             var rows = ShowWhen(game, s => Texts(s, "dropdownPopupPanel/", "/tournamentNameText").SequenceEqual(new[] { "Autumn Grand Prix" }), "the dropdown's search result");
             game.Send("tap itemButton");
@@ -268,6 +278,7 @@ namespace IxveTo.Tests
                 game.Send("tap MyFixtureTab");
                 ShowWhen(game, s => s.Any(l => l.Contains("/chooseTournamentButton [Button]")), "the fixtures screen");
                 game.Send("tap chooseTournamentButton");
+                ShowWhen(game, s => Texts(s, "dropdownPopupPanel/", "/tournamentNameText").Count == 5, "the dropdown's list");
                 game.Send("type TournamentPopupSearchInput " + search);
                 ShowWhen(game, s => Texts(s, "dropdownPopupPanel/", "/tournamentNameText").Count == 1, "one tournament in the dropdown");
                 game.Send("tap itemButton");
