@@ -175,6 +175,7 @@ namespace IxveToPlayer
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
+                NotificationList(On<NotificationListingScreenController>(screens));
                 // The winners' search field filters the rows as it is typed in (its Inspector event).
                 foreach (var winners in screens.SelectMany(s => s.screenGameObject.GetComponentsInChildren<TournamentWinnersScreenUIScript>(true)))
                     winners.searchInputField.onValueChanged.AddListener(winners.SearchPlayer);
@@ -284,18 +285,6 @@ namespace IxveToPlayer
             var edit = Screen(screens, UIScreen.editProfileScreen).GetComponent<EditProfileScreenController>();
             edit.languagePopup = Part<LanguagePopupController>(edit.gameObject, "LanguagePopup", false).gameObject;
             edit.timeZonePopup = Part<TimeZonePopupController>(edit.gameObject, "TimeZonePopup", false).gameObject;
-            // The notification list's cards go into the content of its scroll view, which grows with them.
-            var notifications = Screen(screens, UIScreen.notificationListingScreen).GetComponent<NotificationListingScreenController>();
-            var scroll = Kit.Go("scrollRect", notifications.transform, true, typeof(ScrollRect)).GetComponent<ScrollRect>();
-            ((RectTransform)scroll.transform).sizeDelta = new Vector2(1000f, 1600f);
-            var cards = (RectTransform)Kit.Go("contentParent", scroll.transform, true, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
-            cards.anchorMin = cards.anchorMax = cards.pivot = new Vector2(0.5f, 1f);
-            cards.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-            scroll.content = cards;
-            scroll.viewport = (RectTransform)scroll.transform;
-            scroll.horizontal = false;
-            Kit.Set(notifications, "scrollRect", scroll);
-            Kit.Set(notifications, "contentParent", cards);
             var teamProfile = Screen(screens, UIScreen.teamProfileScreen);
             var teamTabs = teamProfile.GetComponent<TeamProfileUIScript>();
             teamTabs.lastWinsPopup = Part<TeamLastWinsUIScript>(teamProfile, "LastWinsTab", false).gameObject;
@@ -381,6 +370,27 @@ namespace IxveToPlayer
         static void Destroy(Component fillChild)
         {
             if (fillChild != null) UnityEngine.Object.DestroyImmediate(fillChild.gameObject);
+        }
+
+        /// <summary>
+        /// The notification list's cards go into the content of its scroll view, which grows with them. Made after the
+        /// fill (which gave the screen a plain scroll view and content), so the fill hands this scroll view to no other
+        /// screen's field.
+        /// </summary>
+        static void NotificationList(NotificationListingScreenController notifications)
+        {
+            foreach (string field in new[] { "scrollRect", "contentParent" })
+                if (Kit.Get(notifications, field) is Component filled && filled.transform.parent == notifications.transform) Destroy(filled);
+            var scroll = Kit.Go("scrollRect", notifications.transform, true, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(1000f, 1600f);
+            var cards = (RectTransform)Kit.Go("contentParent", scroll.transform, true, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
+            cards.anchorMin = cards.anchorMax = cards.pivot = new Vector2(0.5f, 1f);
+            cards.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            scroll.content = cards;
+            scroll.viewport = (RectTransform)scroll.transform;
+            scroll.horizontal = false;
+            Kit.Set(notifications, "scrollRect", scroll);
+            Kit.Set(notifications, "contentParent", cards);
         }
 
         /// <summary>The tab buttons of the tournament list and the free-play list, one per category.</summary>
