@@ -338,6 +338,9 @@ namespace UnityEngine.StandIn
             Time.s_RealTime += Time.Step;
             Input.BeginFrame();
 
+            // Scripts enabled before this frame (by a console command or last frame) start before the work other
+            // threads hand back runs: in Unity such replies come in from an Update, after the frame's Start calls.
+            Engine.RunPendingStarts();
             int n = s_Posts.Count;
             for (int i = 0; i < n && s_Posts.TryDequeue(out var a); i++) Engine.Safe(a, null);
             RunAsyncContinuations();
