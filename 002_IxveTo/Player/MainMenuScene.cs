@@ -174,11 +174,18 @@ namespace IxveToPlayer
                 BottomTabs(bottom);
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
                 OtpBoxes(otp);
+                DrivingStyles(On<CreateProfileController>(screens));
+                PopupButtons(popups);
+                // The garage's and driver list's failure pop-ups are hidden until a change is refused.
+                On<CarShowroomUIScript>(screens).updatedCarModelPopup.SetActive(false);
+                On<DriverListUIScript>(screens).updatedDriverPopup.SetActive(false);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
                 NotificationList(On<NotificationListingScreenController>(screens));
                 // The winners' search field filters the rows as it is typed in (its Inspector event).
                 foreach (var winners in screens.SelectMany(s => s.screenGameObject.GetComponentsInChildren<TournamentWinnersScreenUIScript>(true)))
                     winners.searchInputField.onValueChanged.AddListener(winners.SearchPlayer);
+                Leaderboard(On<LeaderboardUIScript>(screens));
+                AssetDownloadPopup(On<DashBoardUIScript>(screens));
                 ChannelToggles(On<SettingScreenController>(screens), On<EditProfileScreenController>(screens));
             });
         }
@@ -229,6 +236,7 @@ namespace IxveToPlayer
             Kit.Set(home, "dashboardCheckInPopup", Part<DashboardCheckInPopupUIScript>(dashboard, "CheckInPopup", false).gameObject);
             Kit.Set(home, "dashboardTournamentRegistrationPopup", Part<DashboardTournamentRegistrationPopupUIScript>(dashboard, "RegistrationPopup", false).gameObject);
             Screen(screens, UIScreen.profileScreen).GetComponent<ProfileScreenController>().topRaceResultsPopup = Popup(popups, UIPopup.topRaceResultPopup);
+            Popup(popups, UIPopup.topRaceResultPopup).GetComponent<TopRaceResultsUIScript>().listingPopupParent = Popup(popups, UIPopup.topRaceResultPopup);
             foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
             {
                 detail.GetComponent<SingleTournamentDetailScreenUIScript>().webViewManager = Part<WebViewManager>(detail, "webViewManager");
@@ -263,8 +271,8 @@ namespace IxveToPlayer
             var login = Screen(screens, UIScreen.loginScreen);
             Part<KeyboardHandler>(login, "KeyboardHandler");
             // The older sign-in panels (e-mail and password, phone OTP, guest): no screen of the current flow shows
-            // them, so they sit in a hidden panel of their own and are reached with `call`.
-            var older = Kit.Go("OtherSignIn", login.transform.parent, true, false);
+            // them, so they sit in a panel of their own, hidden unless the Player's --older-sign-in option shows it.
+            var older = Kit.Go("OtherSignIn", login.transform.parent, true, GamePlayer.Options.OlderSignIn);
             foreach (var t in new[] { typeof(AuthEntryController), typeof(SignInMethodsController), typeof(SignUpMethodsController), typeof(EmailSignUpController),
                                       typeof(PhoneSignUpController), typeof(LoginEmailController), typeof(LoginPhoneController), typeof(PhoneOTPVerification) })
                 Kit.Go(t.Name, older.transform, true, t);
@@ -418,6 +426,23 @@ namespace IxveToPlayer
                 }).ToList());
         }
 
+        /// <summary>The leaderboard's list view (the pinned rank card measures its rows against it) and its date filter's options.</summary>
+        static void Leaderboard(LeaderboardUIScript board)
+        {
+            board.scrollRect.viewport = Kit.Go("Viewport", board.scrollRect.transform, true).GetComponent<RectTransform>();
+            InspectorClick.Wire(board.pinnedCardUI.playerButton, board.pinnedCardUI, nameof(LeaderboardCardUI.OnClickPlayerCard));
+            board.leaderboardDropdown.options = new[] { "Overall", "Weekly", "Monthly" }.Select(t => new TMP_Dropdown.OptionData(t)).ToList();
+        }
+
+        /// <summary>The dashboard's asset-download pop-up holds its title, message and buttons, and is hidden until the dashboard shows it.</summary>
+        static void AssetDownloadPopup(DashBoardUIScript home)
+        {
+            var popup = (GameObject)Kit.Get(home, "assetDownloadPopup");
+            foreach (string part in new[] { "assetDownloadPopupTitle", "assetDownloadPopupMessage", "assetDownloadPopupDownloadButton", "assetDownloadPopupDownloadButtonText", "assetDownloadPopupCancelButton" })
+                ((Component)Kit.Get(home, part)).transform.SetParent(popup.transform, false);
+            popup.SetActive(false);
+        }
+
         /// <summary>The notification channel toggles of the settings and edit-profile screens, wired to their handlers as in the Inspector.</summary>
         static void ChannelToggles(SettingScreenController settings, EditProfileScreenController edit)
         {
@@ -437,6 +462,29 @@ namespace IxveToPlayer
             {
                 inputField = Kit.Go("OTPBox" + i, row.transform, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>(),
             }).ToArray());
+        }
+
+        /// <summary>The buttons of the update and account-alert popups, wired to their scripts as the Inspector wires them
+        /// (added after the fill, which would hand a scene's Button to every unset Button field).</summary>
+        static void PopupButtons(List<PopupMapping> popups)
+        {
+            Button Add(Component popup, string name) => Kit.Go(name, popup.transform, true, typeof(Button)).GetComponent<Button>();
+            var soft = Popup(popups, UIPopup.forceUpdatePopupForSoft).GetComponent<ForceUpdatePopupUIScript>();
+            Add(soft, "UpdateButton").onClick.AddListener(soft.UpdateButtonClick);
+            Add(soft, "SkipButton").onClick.AddListener(soft.CancelButtonClick);
+            var force = Popup(popups, UIPopup.forceUpdatePopupForForce).GetComponent<ForceUpdatePopupUIScript>();
+            Add(force, "UpdateButton").onClick.AddListener(force.UpdateButtonClick);
+            var alert = Popup(popups, UIPopup.deleteAccountAlertPopup).GetComponent<DeleteAccountAlertPopupUIScript>();
+            Add(alert, "CloseButton").onClick.AddListener(alert.CloseBtnClick);
+        }
+
+        /// <summary>The driving-style labels; the create-profile screen sends the chosen one's text.</summary>
+        static void DrivingStyles(CreateProfileController profile)
+        {
+            profile.rookieText.text = "Rookie";
+            profile.skilledText.text = "Skilled";
+            profile.expertText.text = "Expert";
+            profile.legendText.text = "Legend";
         }
 
         /// <summary>One tab button per bottom-bar tab, with its selected and unselected look.</summary>
