@@ -181,6 +181,10 @@ namespace IxveToPlayer
                 On<CarShowroomUIScript>(screens).updatedCarModelPopup.SetActive(false);
                 On<DriverListUIScript>(screens).updatedDriverPopup.SetActive(false);
                 Tabs(On<TournamentListingController>(screens), On<FreePlayController>(screens));
+                NotificationList(On<NotificationListingScreenController>(screens));
+                // The winners' search field filters the rows as it is typed in (its Inspector event).
+                foreach (var winners in screens.SelectMany(s => s.screenGameObject.GetComponentsInChildren<TournamentWinnersScreenUIScript>(true)))
+                    winners.searchInputField.onValueChanged.AddListener(winners.SearchPlayer);
                 Leaderboard(On<LeaderboardUIScript>(screens));
                 AssetDownloadPopup(On<DashBoardUIScript>(screens));
                 ChannelToggles(On<SettingScreenController>(screens), On<EditProfileScreenController>(screens));
@@ -223,6 +227,10 @@ namespace IxveToPlayer
                                               "participantGroupContentFitter", "roundSummaryMainContentFitter", "roundSummaryGroupContentFitter" })
                 Kit.Set(view, fitter, Part<CustomContentSizeFitter>(result, fitter));
 
+            // The team pop-up of the participants tab lists the team's players.
+            view.teamPlayersPopup = Popup(popups, UIPopup.teamPlayerListPopup);
+            view.activePlayersParent = Kit.Go("activePlayersParent", view.teamPlayersPopup.transform, true).transform;
+
             var dashboard = Screen(screens, UIScreen.dashBoardScreen);
             dashboard.GetComponent<DashBoardUIScript>().webViewManager = Part<WebViewManager>(dashboard, "webViewManager");
             var home = dashboard.GetComponent<DashBoardUIScript>();
@@ -233,6 +241,7 @@ namespace IxveToPlayer
             foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
             {
                 detail.GetComponent<SingleTournamentDetailScreenUIScript>().webViewManager = Part<WebViewManager>(detail, "webViewManager");
+                detail.GetComponent<SingleTournamentDetailScreenUIScript>().viewStagesScreenParent = Popup(popups, UIPopup.viewStagePopup);
                 Part<TournamentRulesPopupUI>(detail, "TournamentRulesPopup", false).webViewManager = Part<WebViewManager>(detail, "rulesWebViewManager");
             }
             var faq = Screen(screens, UIScreen.FAQScreen);
@@ -274,26 +283,17 @@ namespace IxveToPlayer
             sheet.postMatchInfoPopupUI = Part<PostMatchInfoPopupUI>(summary, "postMatchInfoPopupUI", false);
             sheet.timeTrialInfoPopup = sheet.postMatchInfoPopupUI.gameObject;
             Part<PostMatchLapDetailsPopupUI>(summary, "postMatchLapDetailsPopupUI", false);
+            // The fixtures screen picks its tournament in the dropdown; the result screen's fixtures tab shows the
+            // tournament on screen (the small fixtures screen).
             foreach (var fixtures in new[] { Screen(screens, UIScreen.fixtureListingScreen), view.fixturesPanel })
-                fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", false);
+                fixtures.GetComponent<FixturesListingController>().searchDropdownHandler = Part<TournamentSearchDropdownHandler>(fixtures, "searchDropdownHandler", fixtures != view.fixturesPanel);
+            view.fixturesPanel.GetComponent<FixturesListingController>().isSmallFixturesScreen = true;
             var leaderboard = Screen(screens, UIScreen.leaderBoardScreen);
             leaderboard.GetComponent<LeaderboardUIScript>().pinnedCardUI = Part<LeaderboardCardUI>(leaderboard, "pinnedCardUI");
             // The language and time-zone pickers open from the edit-profile screen.
             var edit = Screen(screens, UIScreen.editProfileScreen).GetComponent<EditProfileScreenController>();
             edit.languagePopup = Part<LanguagePopupController>(edit.gameObject, "LanguagePopup", false).gameObject;
             edit.timeZonePopup = Part<TimeZonePopupController>(edit.gameObject, "TimeZonePopup", false).gameObject;
-            // The notification list's cards go into the content of its scroll view, which grows with them.
-            var notifications = Screen(screens, UIScreen.notificationListingScreen).GetComponent<NotificationListingScreenController>();
-            var scroll = Kit.Go("scrollRect", notifications.transform, true, typeof(ScrollRect)).GetComponent<ScrollRect>();
-            ((RectTransform)scroll.transform).sizeDelta = new Vector2(1000f, 1600f);
-            var cards = (RectTransform)Kit.Go("contentParent", scroll.transform, true, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
-            cards.anchorMin = cards.anchorMax = cards.pivot = new Vector2(0.5f, 1f);
-            cards.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-            scroll.content = cards;
-            scroll.viewport = (RectTransform)scroll.transform;
-            scroll.horizontal = false;
-            Kit.Set(notifications, "scrollRect", scroll);
-            Kit.Set(notifications, "contentParent", cards);
             var teamProfile = Screen(screens, UIScreen.teamProfileScreen);
             var teamTabs = teamProfile.GetComponent<TeamProfileUIScript>();
             teamTabs.lastWinsPopup = Part<TeamLastWinsUIScript>(teamProfile, "LastWinsTab", false).gameObject;
@@ -379,6 +379,27 @@ namespace IxveToPlayer
         static void Destroy(Component fillChild)
         {
             if (fillChild != null) UnityEngine.Object.DestroyImmediate(fillChild.gameObject);
+        }
+
+        /// <summary>
+        /// The notification list's cards go into the content of its scroll view, which grows with them. Made after the
+        /// fill (which gave the screen a plain scroll view and content), so the fill hands this scroll view to no other
+        /// screen's field.
+        /// </summary>
+        static void NotificationList(NotificationListingScreenController notifications)
+        {
+            foreach (string field in new[] { "scrollRect", "contentParent" })
+                if (Kit.Get(notifications, field) is Component filled && filled.transform.parent == notifications.transform) Destroy(filled);
+            var scroll = Kit.Go("scrollRect", notifications.transform, true, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(1000f, 1600f);
+            var cards = (RectTransform)Kit.Go("contentParent", scroll.transform, true, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
+            cards.anchorMin = cards.anchorMax = cards.pivot = new Vector2(0.5f, 1f);
+            cards.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            scroll.content = cards;
+            scroll.viewport = (RectTransform)scroll.transform;
+            scroll.horizontal = false;
+            Kit.Set(notifications, "scrollRect", scroll);
+            Kit.Set(notifications, "contentParent", cards);
         }
 
         /// <summary>The tab buttons of the tournament list and the free-play list, one per category.</summary>

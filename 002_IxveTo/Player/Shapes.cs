@@ -46,6 +46,10 @@ namespace IxveToPlayer
             ("FixturesListingController", "noFixturesFoundPanel", "tree:Icon:I, Message:T"),
             ("ImagePicker", "profileDisplayImage", "group:Placeholder, Loader"),
             ("CameraImagePicker", "selectedImage", "group:Placeholder, Loader"),
+            ("LeaderboardEntryUI", "rankText", "in:rankTextObject"),
+            ("LeaderboardEntryUI", "rankImage", "in:rankImageObject"),
+            ("LeaderboardEntryUI", "playerNameText", "in:playerNameObject"),
+            ("LeaderboardEntryUI", "teamNameText", "in:teamNameObject"),
             ("LoginEmailController", "errorText", "in:errorTextObject"),
             ("LoginPhoneController", "errorText", "in:errorTextObject"),
             ("LoginScreenScript", "errorText", "in:errorTextObject"),
@@ -79,9 +83,26 @@ namespace IxveToPlayer
             ("TournamentListingUIScript", "viewResultButtonLeft", "+Button"),
             ("TournamentListingUIScript", "parentOneFields.favouriteIcon", "+Button"),
             ("TournamentListingUIScript", "parentOneFields.favouriteHighlightIcon", "+Button"),
-            ("TournamentListingUIScript", "checkInBtnRef", "tree:Label:T"),
+            ("TournamentListingUIScript", "checkInBtnRef", "tree:Label:T;in:checkInObject"),
+            ("TournamentListingUIScript", "registerBtnRef", "in:registerButton"),
+            ("TournamentListingUIScript", "notifyMeBtnRef", "in:notifyMeButton"),
+            ("TournamentListingUIScript", "rejoinBtnRef", "in:rejoinButtonObject"),
+            ("TournamentListingController", "itemContainer", "in:scrollRect"),
+            ("TournamentListingController", "searchListingContent", "in:searchListingscrollRect"),
+            ("TournamentListingController", "searchListingscrollRect", "in:searchListingParent"),
+            ("TournamentListingController", "searchInputField", "in:searchInputFieldParent"),
+            ("TournamentListingController", "searchButton", "in:searchInputFieldParent"),
+            ("TournamentListingController", "searchHistoryContent", "in:searchTextContentParent"),
+            ("TournamentListingController", "clearHistoryButtonObject", "in:searchTextContentParent"),
+            ("TournamentListingController", "recentHistoryTitleObject", "in:searchTextContentParent"),
+            ("TournamentListingController", "searchInputFieldParent", "in:searchPanelParentRect"),
+            ("TournamentListingController", "searchListingParent", "in:searchPanelParentRect"),
+            ("TournamentListingController", "searchTextContentParent", "in:searchPanelParentRect"),
+            ("TournamentListingController", "searchPanelCloseButton", "in:searchPanelParentRect"),
+            ("TournamentListingController", "noDataAvailableText", "in:noDataAvailableObject"),
             ("TournamentSearchDropdownHandler", "dropdownPopupPanel", "+ScrollRect"),
-            ("TournamentSearchDropdownHandler", "contentContainerParent", "tree:TournamentPopupSearchInput:In, NoDataAvailable(Message:T)"),
+            ("TournamentSearchDropdownHandler", "contentContainerParent", "tree:TournamentPopupSearchInput:In(Text Area(Placeholder:T), CloseTouchArea:B), NoDataAvailable(Message:T);in:dropdownPopupPanel"),
+            ("TournamentSearchDropdownHandler", "chooseTournamentButtonText", "in:chooseTournamentButton"),
             ("TournamentSuccessPopup", "tournamentBannerImage", "tree:Loader"),
             ("UpcomingTournamentCardUI", "bannerImage", "tree:Loader"),
             ("UpcomingTournamentCardUI", "dateImage", "tree:Label:T"),
@@ -157,15 +178,17 @@ namespace IxveToPlayer
                 {
                     if (target.transform.childCount == 0) Kit.Tree(target.transform, step.Substring(5));
                 }
+                else if (step.StartsWith("in:") && target.transform.parent == owner.transform)
+                {
+                    object parent = Kit.Get(owner, step.Substring(3));
+                    var into = parent is GameObject pg ? pg.transform : parent is Component pc ? pc.transform : null;
+                    if (into != null && into != target.transform) target.transform.SetParent(into, false);
+                }
                 else if (step.StartsWith("group:") && target.transform.parent == owner.transform)
                 {
                     var group = Kit.Go(field + "Group", owner.transform, true);
                     Kit.Tree(group.transform, step.Substring(6));
                     target.transform.SetParent(group.transform, false);
-                }
-                else if (step.StartsWith("in:") && target.transform.parent == owner.transform && Kit.Get(owner, step.Substring(3)) is GameObject holder)
-                {
-                    target.transform.SetParent(holder.transform, false);
                 }
             }
         }
