@@ -204,8 +204,8 @@ namespace IxveTo.Tests
         /// <summary>Sends `show` and returns the lines it printed: one per shown control or text.</summary>
         public List<string> Show(int timeoutSeconds = DefaultTimeoutSeconds)
         {
-            int start;
-            lock (_gate) start = _lines.Count;
+            int start, mark;
+            lock (_gate) { start = _lines.Count; mark = _mark; _mark = start; }
             Send("show");
             WaitFor(l => ShowLine.IsMatch(l), "the output of show", timeoutSeconds);
             Thread.Sleep(200);   // show prints its lines in one write; let the reader take them all
@@ -213,7 +213,7 @@ namespace IxveTo.Tests
             {
                 int first = Enumerable.Range(start, _lines.Count - start).First(i => ShowLine.IsMatch(_lines[i]));
                 var shown = _lines.Skip(first).TakeWhile(l => ShowLine.IsMatch(l)).ToList();
-                _mark = Math.Max(_mark, first + shown.Count);
+                _mark = mark;   // the log lines printed while show ran are still to be waited for
                 return shown;
             }
         }
