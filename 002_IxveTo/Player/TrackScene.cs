@@ -33,6 +33,7 @@ namespace IxveToPlayer
             settings.trackName = scene;
             settings.generateDrivableTestCar = false;   // the race spawns the cars
             settings.generateTestCamera = false;        // and has its own cameras
+            if (GamePlayer.Options.TrackLength > 0f) settings.trackLengthMeters = GamePlayer.Options.TrackLength;
             DorrilixGenerationResult track = DorrilixFormulaTrackGenerator.Generate(settings);
             Debug.Log($"[Player] Track '{scene}' generated: {track.info.checkpointCount} checkpoints, {track.measuredLength:0} m");
 
@@ -91,6 +92,7 @@ namespace IxveToPlayer
             Kit.Go("Skidmarks_Manager", null, false, typeof(MeshFilter), typeof(MeshRenderer), typeof(Skidmarks_Manager));
             Kit.Go("OffRoadTireMarks_Manager", null, false, typeof(OffRoadTireMarks_Manager));
 
+            if (GamePlayer.Options.AiDriver) Kit.Go("AiDriver", null, false, typeof(AiDriver));
             Apis.Add(Apis.Race);
             var overlay = Overlay.Add();
 
@@ -215,6 +217,25 @@ namespace IxveToPlayer
                 Transform group = race.penaltyAndDamagePanel.transform.Find(name) ?? Kit.Go(name, race.penaltyAndDamagePanel.transform, true).transform;
                 control.transform.SetParent(group, false);
             }
+        }
+    }
+
+    /// <summary>
+    /// The driver at the wheel (option --ai-driver): once the race has started, the local car is handed to its own
+    /// Car_AI, which follows Path_1 round the track, and the keyboard and on-screen input let it be.
+    /// </summary>
+    internal sealed class AiDriver : MonoBehaviour
+    {
+        void Update()
+        {
+            var race = FindAnyObjectByType<Race_Manager>();
+            GameObject car = CarFinder.GetMyCar();
+            var ai = car != null ? car.GetComponent<Car_AI>() : null;
+            if (race == null || !race.raceStarted || ai == null) return;
+            foreach (var input in FindObjectsByType<InputSystem>(FindObjectsSortMode.None)) input.enabled = false;
+            ai.enabled = true;
+            ai.raceStarted = true;
+            enabled = false;
         }
     }
 }
