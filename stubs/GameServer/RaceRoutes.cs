@@ -163,7 +163,9 @@ namespace GameServer
             }
             if (st == null) return Reply.NotFound("Stage not found");
             string userId = c.Str("user_id");
-            List<Row> table = Standings.PlayerTable(s, Standings.Of(t, st));
+            // the match tab ranks the picked round; the stage tab the whole stage
+            Match picked = st.matches.FirstOrDefault(m => m.id == c.Str("match_id"));
+            List<Row> table = Standings.PlayerTable(s, c.Bool("is_stage") || picked == null ? Standings.Of(t, st) : new[] { (t, picked) });
             int rounds = st.matches.Count;
             return Reply.Ok(new JObject
             {
@@ -177,8 +179,8 @@ namespace GameServer
                         ["player_name"] = p?.player_name,
                         ["position"] = r.matches > 0 ? r.rank : (int?)null,
                         ["points"] = r.points,
-                        ["lap"] = r.matches.ToString(),
-                        ["total_lap"] = st.matches.Count(m => m.entries.Any(e => e.player_id == r.id)).ToString()
+                        ["lap"] = Standings.Seconds(r.best_lap),
+                        ["total_lap"] = Standings.SecondsFromMs(r.total_time_ms)
                     };
                 })),
                 ["round_details"] = new JArray(st.matches.OrderBy(m => m.round).Select(m =>
