@@ -236,6 +236,8 @@ namespace IxveToPlayer
             var home = dashboard.GetComponent<DashBoardUIScript>();
             Kit.Set(home, "dashboardCheckInPopup", Part<DashboardCheckInPopupUIScript>(dashboard, "CheckInPopup", false).gameObject);
             Kit.Set(home, "dashboardTournamentRegistrationPopup", Part<DashboardTournamentRegistrationPopupUIScript>(dashboard, "RegistrationPopup", false).gameObject);
+            // The tournament list's window check-in shows the window pop-up (its back button hides it again).
+            Screen(screens, UIScreen.tournamentListingScreen).GetComponent<TournamentListingController>().roundsPopupForWindowMode = Popup(popups, UIPopup.windowModePopup);
             Screen(screens, UIScreen.profileScreen).GetComponent<ProfileScreenController>().topRaceResultsPopup = Popup(popups, UIPopup.topRaceResultPopup);
             Popup(popups, UIPopup.topRaceResultPopup).GetComponent<TopRaceResultsUIScript>().listingPopupParent = Popup(popups, UIPopup.topRaceResultPopup);
             foreach (var detail in new[] { Screen(screens, UIScreen.SingleTournamentDetailsScreen), view.viewInfoPanel })
@@ -477,6 +479,8 @@ namespace IxveToPlayer
             Add(force, "UpdateButton").onClick.AddListener(force.UpdateButtonClick);
             var alert = Popup(popups, UIPopup.deleteAccountAlertPopup).GetComponent<DeleteAccountAlertPopupUIScript>();
             Add(alert, "CloseButton").onClick.AddListener(alert.CloseBtnClick);
+            var window = Popup(popups, UIPopup.windowModePopup).GetComponent<WindowPopUpController>();
+            window.startMatchButton.onClick.AddListener(window.OnClickStartMatch);
         }
 
         /// <summary>The driving-style labels; the create-profile screen sends the chosen one's text.</summary>
