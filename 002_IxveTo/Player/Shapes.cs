@@ -120,6 +120,7 @@ namespace IxveToPlayer
             ("ViewResultScript", "participantsContentParent", "+HorizontalLayoutGroup"),
             ("ViewResultScript", "roundSummaryStageParent", "+HorizontalLayoutGroup"),
             ("Pause_Menu", "pauseMenu", "tree:Panel"),
+            ("Race_Manager", "winnerUIHeader", "+TMPro.TextMeshProUGUI;in:winnerUI"),
             ("Start_Finish_UI", "viewCurrentStandingsBtn", "+Button"),
             ("Start_Finish_UI", "roundsText", "in:roundsItems"),
             ("Start_Finish_UI", "attemptsText", "in:attemptsItems"),
