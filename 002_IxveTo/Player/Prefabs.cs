@@ -61,7 +61,7 @@ namespace IxveToPlayer
             controller0.femaleDriver.SetActive(false);
             car.tag = "Player";
             car.GetComponent<BoxCollider>().size = new Vector3(2f, 1f, 4.5f);
-            car.GetComponent<Rigidbody>().useGravity = false;
+            car.GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);   // the car's origin at axle height, 0.3 m up
             var body = Kit.Go("Body", car.transform, false, typeof(MeshFilter), typeof(MeshRenderer));
             var controller = car.GetComponent<EasyCarController>();
             string[] wheels = { "FL", "FR", "RL", "RR" };

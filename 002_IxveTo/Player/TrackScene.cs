@@ -33,7 +33,16 @@ namespace IxveToPlayer
             settings.trackName = scene;
             settings.generateDrivableTestCar = false;   // the race spawns the cars
             settings.generateTestCamera = false;        // and has its own cameras
-            if (GamePlayer.Options.TrackLength > 0f) settings.trackLengthMeters = GamePlayer.Options.TrackLength;
+            if (GamePlayer.Options.TrackLength > 0f)
+            {
+                // As many corners per kilometre as the preset: its corners squeezed into a shorter lap would turn
+                // into hairpins tighter than the road is wide, with the roadside fences and stands on the road.
+                float share = Mathf.Min(1f, GamePlayer.Options.TrackLength / settings.trackLengthMeters);
+                settings.normalTurns = Mathf.RoundToInt(settings.normalTurns * share);
+                settings.heavyTurns = Mathf.RoundToInt(settings.heavyTurns * share);
+                settings.chicanes = Mathf.RoundToInt(settings.chicanes * share);
+                settings.trackLengthMeters = GamePlayer.Options.TrackLength;
+            }
             DorrilixGenerationResult track = DorrilixFormulaTrackGenerator.Generate(settings);
             Debug.Log($"[Player] Track '{scene}' generated: {track.info.checkpointCount} checkpoints, {track.measuredLength:0} m");
 

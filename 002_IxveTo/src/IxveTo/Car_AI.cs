@@ -6,10 +6,10 @@ namespace IxveTo
     /// <summary>
     /// Drives a bot (and the player's car on its victory lap) through the car's
     /// EasyCarController. The route is the children of the scene object named pathName, in
-    /// order, or the track's checkpoints when there is no such path. The car steers at the next
-    /// route point, lifts off and brakes for sharp turns, and moves on to the following point once
-    /// it is close or has passed it. Nothing is driven until raceStarted is set. With
-    /// canReverseCheck set, a car that stays stuck with the throttle down backs up for a moment.
+    /// order, or the track's checkpoints when there is no such path. The car steers along the arc
+    /// to the route point a look-ahead off, moving on as it nears or passes it, and brakes ahead of
+    /// each bend for the speed at which its full-lock turn fits the bend. Nothing is driven until
+    /// raceStarted is set. With canReverseCheck set, a car that stays stuck with the throttle down backs up for a moment.
     /// </summary>
     [RequireComponent(typeof(EasyCarController))]
     public class Car_AI : MonoBehaviour
@@ -20,9 +20,8 @@ namespace IxveTo
 
         [Header("Driving")]
         public float reachDistance = 12f;
-        public float maxSteerAngle = 35f;
-        /// <summary>Turn angle (degrees) to the next point above which the car lifts off and brakes.</summary>
-        public float brakeAngle = 45f;
+        /// <summary>Seconds of driving at the current speed the car looks ahead to steer.</summary>
+        public float lookAheadTime = 0.6f;
         /// <summary>Speed (km/h) below which the car never brakes for a turn.</summary>
         public float cornerSpeed = 60f;
 
@@ -61,21 +60,19 @@ namespace IxveTo
             if (targetIndex < 0 || targetIndex >= route.Count || route[targetIndex] == null)
                 targetIndex = NearestPointAhead();
 
-            Transform target = route[targetIndex];
-            Vector3 local = transform.InverseTransformPoint(target.position);
-            local.y = 0f;
-
-            // Close enough, or already beside or behind the car: head for the next point.
-            if (local.magnitude < reachDistance || local.z < 0f && local.magnitude < reachDistance * 3f)
+            // Head for the first route point a look-ahead off (longer when fast) that is not beside or behind the car.
+            float lookAhead = Mathf.Max(reachDistance, controller.currentSpeed / 3.6f * lookAheadTime);
+            Vector3 local = Flat(route[targetIndex].position);
+            for (int k = 0; k < route.Count && (local.magnitude < lookAhead || local.z < 0f && local.magnitude < lookAhead * 3f); k++)
             {
                 targetIndex = (targetIndex + 1) % route.Count;
-                target = route[targetIndex];
-                local = transform.InverseTransformPoint(target.position);
-                local.y = 0f;
+                local = Flat(route[targetIndex].position);
             }
 
+            // Steer along the arc through the target point (the yaw rate it needs against full lock's).
             float angle = Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg;
-            float steer = Mathf.Clamp(angle / maxSteerAngle, -1f, 1f);
+            float arcRate = controller.currentSpeed / 3.6f * 2f * local.x / Mathf.Max(1f, local.sqrMagnitude) * Mathf.Rad2Deg;
+            float steer = Mathf.Abs(angle) > 90f ? Mathf.Sign(angle) : Mathf.Clamp(arcRate / Mathf.Max(1f, controller.YawRate(controller.currentSpeed)), -1f, 1f);
 
             if (reverseTimer > 0f)
             {
@@ -86,9 +83,9 @@ namespace IxveTo
                 return;
             }
 
-            bool sharpTurn = Mathf.Abs(angle) > brakeAngle && controller.currentSpeed > cornerSpeed;
-            controller.throttleInput = sharpTurn ? 0f : 1f;
-            controller.brakeInput = sharpTurn ? 0.5f : 0f;
+            float over = controller.currentSpeed - SpeedLimit();
+            controller.throttleInput = over < 0f ? 1f : 0f;
+            controller.brakeInput = Mathf.Clamp01(over / 20f);
             controller.steerInput = steer;
 
             if (canReverseCheck)
@@ -100,6 +97,39 @@ namespace IxveTo
                     reverseTimer = reverseTime;
                 }
             }
+        }
+
+        Vector3 Flat(Vector3 point)
+        {
+            Vector3 local = transform.InverseTransformPoint(point);
+            local.y = 0f;
+            return local;
+        }
+
+        /// <summary>
+        /// The speed (km/h) the car may carry now: each bend of the route ahead allows the speed whose full-lock
+        /// turn fits in it, plus what half the brake sheds over the way there; never under cornerSpeed.
+        /// </summary>
+        float SpeedLimit()
+        {
+            float decel = controller.brakePower * controller.brakeDecelerationPerPower / 3.6f * 0.5f;
+            float limit = controller.maxSpeed, distance = 0f;
+            for (int k = -1; k < 12 && route.Count > 2; k++)
+            {
+                Vector3 a = route[(targetIndex + k - 1 + route.Count) % route.Count].position;
+                Vector3 b = route[(targetIndex + k + route.Count) % route.Count].position;
+                Vector3 c = route[(targetIndex + k + 1) % route.Count].position;
+                Vector3 ahead = Flat(b);
+                if (k < 0 && ahead.z < 0f) continue;
+                a.y = b.y = c.y = 0f;
+                distance = k <= 0 ? ahead.magnitude : distance + (b - a).magnitude;
+                float bend = Vector3.Angle(b - a, c - b) * Mathf.Deg2Rad;
+                float radius = (c - b).magnitude / Mathf.Max(bend, 1e-3f) * 0.8f;
+                float fits = controller.maxSpeed;
+                while (fits > cornerSpeed && fits / 3.6f / (controller.YawRate(fits) * Mathf.Deg2Rad) > radius) fits -= 5f;
+                limit = Mathf.Min(limit, Mathf.Sqrt(fits * fits / 12.96f + 2f * decel * distance) * 3.6f);
+            }
+            return Mathf.Max(limit, cornerSpeed);
         }
 
         void BuildRoute()

@@ -180,15 +180,21 @@ namespace IxveTo
 
         void Steer(float speed, float dt)
         {
-            float absSpeed = Mathf.Abs(speed);
-            if (absSpeed < 0.5f || Mathf.Abs(steerInput) < 0.01f) return;
+            if (Mathf.Abs(speed) < 0.5f || Mathf.Abs(steerInput) < 0.01f) return;
 
-            float lowSpeedFactor = Mathf.Clamp01(absSpeed / Mathf.Max(1f, steerFullSpeed));
-            float highSpeedFactor = Mathf.Lerp(1f, highSpeedSteerFactor, Mathf.Clamp01(absSpeed / Mathf.Max(1f, maxSpeed)));
-            float rate = steerRate * lowSpeedFactor * highSpeedFactor * (handBrake ? 1.5f : 1f);
+            float rate = YawRate(speed) * (handBrake ? 1.5f : 1f);
             // Backing up swings the nose the other way, as a real car does.
             float yaw = Mathf.Clamp(steerInput, -1f, 1f) * rate * Mathf.Sign(speed) * dt;
             rb.MoveRotation(rb.rotation * Quaternion.Euler(0f, yaw, 0f));
+        }
+
+        /// <summary>The yaw rate (degrees per second) of full lock at this speed (km/h).</summary>
+        public float YawRate(float speed)
+        {
+            float absSpeed = Mathf.Abs(speed);
+            float lowSpeedFactor = Mathf.Clamp01(absSpeed / Mathf.Max(1f, steerFullSpeed));
+            float highSpeedFactor = Mathf.Lerp(1f, highSpeedSteerFactor, Mathf.Clamp01(absSpeed / Mathf.Max(1f, maxSpeed)));
+            return steerRate * lowSpeedFactor * highSpeedFactor;
         }
 
         void UpdateGearAndRevs(float throttle)

@@ -1,4 +1,4 @@
-// Stands in for Unity's 3D physics, plainly: Rigidbody moves by its velocity each FixedUpdate (no solver, no gravity),
+// Stands in for Unity's 3D physics, plainly: Rigidbody moves by its velocity each FixedUpdate (gravity with useGravity, no solver),
 // a moving body is pushed out of static solid colliders (no friction, no bounce), colliders are oriented boxes (spheres
 // exact, capsules and meshes by their box), overlaps send trigger/collision messages, raycasts test those boxes (and
 // mesh triangles) and skip a collider that holds the ray's start.
@@ -265,13 +265,13 @@ namespace UnityEngine
         public bool SweepTest(Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Physics.Raycast(worldCenterOfMass, direction, out hitInfo, maxDistance, Physics.DefaultRaycastLayers, queryTriggerInteraction);
 
-        // one plain integration step: forces change the velocity, damping applies, the body moves by its velocity
+        // one plain integration step: forces and gravity change the velocity, damping applies, the body moves by its velocity
         internal void Integrate(float dt)
         {
             if (m_MovePosition.HasValue) { transform.position = m_MovePosition.Value; m_MovePosition = null; }
             if (m_MoveRotation.HasValue) { transform.rotation = m_MoveRotation.Value; m_MoveRotation = null; }
             if (isKinematic || m_Sleeping) { m_ForceAccum = m_TorqueAccum = Vector3.zero; return; }
-            m_Velocity += m_ForceAccum * dt;
+            m_Velocity += (useGravity ? m_ForceAccum + Physics.gravity : m_ForceAccum) * dt;
             m_AngularVelocity += m_TorqueAccum * dt;
             m_ForceAccum = m_TorqueAccum = Vector3.zero;
             m_Velocity *= Mathf.Max(0f, 1f - dt * linearDamping);
