@@ -211,6 +211,9 @@ namespace IxveToPlayer
             Kit.Go("CounterText", race.startCounter.transform, true, typeof(TextMeshProUGUI));
             Kit.Go("FadeImage", Object.FindFirstObjectByType<FadeMode>(FindObjectsInactive.Include).transform, true, typeof(Image));
             race.bigmapPopup.AddComponent<CanvasGroup>();
+            // The result panel's exit button, wired as in the Inspector.
+            var result = race.winnerUI.GetComponent<Start_Finish_UI>();
+            InspectorClick.Wire(result.exitButton.AddComponent<Button>(), result, nameof(Start_Finish_UI.ExitButtonClicked));
             // The pop-ups the race opens on an event start hidden (an open one holds the spectator's camera keys).
             foreach (var popup in new[] { race.winnerUI, race.reconnectingPanel, race.noInternetPanel, race.commonPanel, race.quitGameNoInternetPanel, race.spectatorMatchSummaryPopup, race.spectatorQualifierPopup, race.spectatorFinalResultsPopup })
                 popup.SetActive(false);
