@@ -53,6 +53,7 @@ namespace IxveTo.Tests
             game.WaitFor("[Training] Ending Race. Result: WIN");
 
             var panel = game.ShowUntil("/timeText [");
+            Assert.Equal("Race Completed", Shown(panel, "winnerUIHeader"));
             Assert.Equal("Ava Rossi", Shown(panel, "WinnerUI/contentParent/Start_Finish_UI.trainingrowPrefab(Clone)/nameText"));
             Assert.Equal("COMPLETED", Shown(panel, "trainingrowPrefab(Clone)/statusText"));
             string time = Shown(panel, "trainingrowPrefab(Clone)/timeText");
