@@ -120,6 +120,7 @@ namespace IxveToPlayer
             ("ViewResultScript", "participantsContentParent", "+HorizontalLayoutGroup"),
             ("ViewResultScript", "roundSummaryStageParent", "+HorizontalLayoutGroup"),
             ("Pause_Menu", "pauseMenu", "tree:Panel"),
+            ("Race_Manager", "winnerUIHeader", "+TMPro.TextMeshProUGUI;in:winnerUI"),
             ("AttemptItemUI", "lapContainer", "+ScrollRect"),
             ("DynamicScrollParentResizer", "content", "+VerticalLayoutGroup"),
             ("NotificationPopup", "titleText", "in:panel"),
