@@ -425,8 +425,8 @@ namespace GameServer
             FreePlayResult r = !string.IsNullOrEmpty(id) ? mine.FirstOrDefault(x => x.id == id) : mine.LastOrDefault();
             if (r == null) return Reply.NoData("No result for this game yet");
 
-            FreePlayResult previous = mine.Where(x => x != r && State.ParseTime(x.created_at) <= State.ParseTime(r.created_at) && x.best_lap > 0)
-                .OrderBy(x => x.best_lap).FirstOrDefault();
+            FreePlayResult previous = mine.Where(x => x != r && State.ParseTime(x.created_at) <= State.ParseTime(r.created_at) && x.best_time > 0)
+                .OrderBy(x => x.best_time).FirstOrDefault();
             var top = g.results.Where(x => x.best_time > 0).OrderBy(x => x.best_time).Take(3).ToList();
             string TopTime(int i) => i < top.Count ? Standings.Seconds(top[i].best_time) : "";
             Track tr = s.Track(g.track_id);
@@ -449,7 +449,7 @@ namespace GameServer
                 ["best_time_1"] = TopTime(0),
                 ["best_time_2"] = TopTime(1),
                 ["best_time_3"] = TopTime(2),
-                ["previous_best"] = previous == null ? (double?)null : previous.best_lap,
+                ["previous_best"] = previous == null ? (double?)null : previous.best_time,
                 ["lap_json"] = new JArray(r.lap_json.Select(l => new JObject { ["lap"] = l.lap, ["time"] = l.time })),
                 ["total_time"] = Standings.Seconds(total),
                 ["acceleration"] = r.acceleration.ToString("0.##", CultureInfo.InvariantCulture),
