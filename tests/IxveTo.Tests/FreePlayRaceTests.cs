@@ -51,7 +51,7 @@ namespace IxveTo.Tests
 
             var finish = game.ShowUntil("/WinnerUI/winnerUIHeader [");
             Assert.Contains(finish, l => l.Contains("/WinnerUI/contentParent/") && l.EndsWith("/nameText [TextMeshProUGUI] \"Ava Rossi\""));
-            game.Send("call Start_Finish_UI.ExitButtonClicked");
+            game.Send("tap exitButton");
             var shown = game.ShowUntil("freePlayResultScreen/lapTimesContent/");
             string Text(string ending) => Quoted.Match(shown.Single(l => l.Contains("freePlayResultScreen/" + ending + " ["))).Groups[1].Value;
             var rows = shown.Where(l => l.Contains("/lapTimesContent/") && l.Contains("/timeText [")).Select(l => Quoted.Match(l).Groups[1].Value).ToList();
