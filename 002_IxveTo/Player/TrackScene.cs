@@ -67,6 +67,7 @@ namespace IxveToPlayer
                 sfu.awards = Kit.Children(ui.transform, "Award", 3).ToArray();
             }
             Kit.Go("StartingGrid", hud, true, typeof(StartingGridController));
+            var gridRow = Prefabs.Row("StartingGridController.centerRow", typeof(CenterGridRow));
             Kit.Go("StartingPlayerDetail", hud, true, typeof(StartingPlayerDetailScript));
             Kit.Go("BigMapWeather", hud, true, typeof(BigMapWeatherImage));
             Kit.Go("Leaderboard", hud, true, typeof(LeaderboardManager)).GetComponent<LeaderboardManager>().itemPrefab =
@@ -96,7 +97,7 @@ namespace IxveToPlayer
             Apis.Add(Apis.Race);
             var overlay = Overlay.Add();
 
-            AfterFill.Then(() => { Overlay.AfterFill(overlay); RaceAfterFill(race); });
+            AfterFill.Then(() => { Overlay.AfterFill(overlay); RaceAfterFill(race, gridRow); });
         }
 
         /// <summary>
@@ -196,8 +197,11 @@ namespace IxveToPlayer
         /// The HUD groups the race switches on and off through a control's parent: the match timer, and the
         /// penalty and damage bars.
         /// </summary>
-        static void RaceAfterFill(Race_Manager race)
+        static void RaceAfterFill(Race_Manager race, GameObject gridRow)
         {
+            // The starting grid's centre column: a row for each place of a full room (20 players).
+            var grid = Object.FindFirstObjectByType<StartingGridController>();
+            for (int i = 0; i < 20; i++) grid.centerRows.Add(Object.Instantiate(gridRow, grid.centerContent).GetComponent<CenterGridRow>());
             // The countdown and the fade draw on their own objects' text and image.
             Kit.Go("CounterText", race.startCounter.transform, true, typeof(TextMeshProUGUI));
             Kit.Go("FadeImage", Object.FindFirstObjectByType<FadeMode>(FindObjectsInactive.Include).transform, true, typeof(Image));
@@ -205,6 +209,7 @@ namespace IxveToPlayer
             // The pop-ups the race opens on an event start hidden (an open one holds the spectator's camera keys).
             foreach (var popup in new[] { race.winnerUI, race.reconnectingPanel, race.noInternetPanel, race.commonPanel, race.quitGameNoInternetPanel, race.spectatorMatchSummaryPopup, race.spectatorQualifierPopup, race.spectatorFinalResultsPopup })
                 popup.SetActive(false);
+            race.winnerUI.GetComponent<Start_Finish_UI>().finishRaceMenu.SetActive(false);   // the finish menu opens when the race ends
             var board = race.leaderboardManager;
             board.scrollRect.content = (RectTransform)board.contentParent;
             board.scrollRect.viewport = board.viewport;
