@@ -24,7 +24,8 @@ namespace IxveTo.Tests
         const string Ava = "usr-ava";
         string _data;
 
-        /// <summary>Ava on her dashboard; the Live Cup's match starts (its check-in buffer off) shortly, over two laps.</summary>
+        /// <summary>Ava on her dashboard; the Live Cup's match starts (its check-in buffer off) shortly, over two laps,
+        /// with no disqualification for full damage.</summary>
         async Task<GameRun> SignedIn(params string[] playerArgs)
         {
             _data = GameRun.SignedInData();
@@ -32,6 +33,7 @@ namespace IxveTo.Tests
             {
                 var cup = seed.tournaments.First(t => t.id == "trn-live-cup");
                 cup.check_in_buffer = 0;
+                cup.more_than_hundred_disqualify = false;   // the fences the AI brushes add up to full damage
                 cup.stages[0].no_of_laps = 2;
                 cup.stages[0].matches[0].start_at = State.Iso(DateTime.UtcNow.AddSeconds(45));
             }, playerArgs);
@@ -105,6 +107,8 @@ namespace IxveTo.Tests
                 Assert.True(ava.match_end);
                 Assert.Equal(2, ava.laps);
                 Assert.Equal(1, ava.position);
+                Assert.Equal("completed", ava.status);
+                Assert.True(ava.points >= 25, "points " + ava.points);   // 1st place's base points, and bonuses
                 Assert.True(ava.total_time_ms > 0);
                 // The others never joined the room: the host reports them disqualified, behind her.
                 Assert.Equal(new[] { "disqualified", "disqualified" }, new[] { "usr-ben", "usr-chen" }.Select(p => Entry(game, p).status));
@@ -189,6 +193,31 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "completed", "completed", "incompleted", "disqualified", "disqualified" }, rows.Select(r => r.status));
             Assert.Equal(new[] { 1, 2, 0, 0, 0 }, rows.Select(r => r.result_position));
             Assert.Equal("m-1", race.hostPayloadDebug.match_id);
+        }
+
+        /// <summary>
+        /// Live positions (Race_Manager.Update_Position, from the progress points each car reports under its Photon
+        /// view, lap-major): finishers first by finish time, then the others by those points; ranks 1..n.
+        /// </summary>
+        [Fact]
+        public void Positions_put_finishers_first_by_time_then_racers_by_progress()
+        {
+            Host.Reset();
+            new GameObject("GameSessionManager").AddComponent<GameSessionManager>().currentGameMode = GameMode.Compete;
+            var race = new GameObject("Race_Manager").AddComponent<Race_Manager>();
+            race.enabled = false;
+            Race_Manager.Racer_Position Racer(string name, int view, bool done = false, float time = 0f) =>
+                new Race_Manager.Racer_Position { Name = name, PhotonViewID = view, matchCompleted = done, CurrentTime = time };
+            race.positions.AddRange(new[] { Racer("A", 1001, true, 50f), Racer("B", 2001, true, 48f), Racer("C", 3001), Racer("D", 4001) });
+            Host.Frames(30);   // the sort runs at most every 0.2 s
+
+            race.Update_Position(3001, 1_003_050f, false);   // lap 2, checkpoint 3, halfway on
+            race.Update_Position(4001, 5_020f, false);       // lap 1, checkpoint 5
+            Host.Frames(30);
+            race.Update_Position(3001, 1_003_060f, false);
+
+            Assert.Equal(new[] { "B", "A", "C", "D" }, race.sortedPositions.Select(r => r.Name));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, race.sortedPositions.Select(r => r.OfficialRank));
         }
     }
 }
