@@ -52,7 +52,9 @@ namespace IxveTo.Tests
             game.Send("tap TournamentTab");
             game.ShowUntil("Live Cup");
             game.Send("tap MyFavouriteTab");
-            game.ShowUntil("checkInBtnRef");
+            var deadline = DateTime.UtcNow.AddSeconds(40);   // the favourites tab lists the Live Cup alone
+            while (game.Show().Count(l => l.Contains("/itemContainer/") && l.Contains("/tournamentNameText [")) != 1 && DateTime.UtcNow < deadline)
+                Thread.Sleep(400);
             game.Send("tap checkInBtnRef");
             game.ShowUntil("READY TO CHECK-IN");
             game.Send("call CheckInScreenController.OnClickCheckIn");
