@@ -179,7 +179,7 @@ namespace IxveTo.Tests
 
             string Result(string id, bool end, string total, int cps) => JsonUtility.ToJson(new IndividualMatchResult
             {
-                user_id = id, match_end = end, total_time = total, checkpoints_passed = cps
+                user_id = id, match_end = end, total_time = total, checkpoints_passed = cps, finish_time = end ? "2026-12-13T18:41:03Z" : ""
             });
             race.OnRoomPropertiesUpdate(new Hashtable
             {
@@ -195,6 +195,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "completed", "completed", "incompleted", "disqualified", "disqualified" }, rows.Select(r => r.status));
             Assert.Equal(new[] { 1, 2, 0, 0, 0 }, rows.Select(r => r.result_position));
             Assert.Equal("m-1", race.hostPayloadDebug.match_id);
+            Assert.Equal("2026-12-13T18:41:03Z", rows[0].finish_time);   // as the finisher put it in the room
         }
 
         /// <summary>

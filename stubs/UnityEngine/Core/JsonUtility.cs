@@ -104,6 +104,7 @@ namespace UnityEngine
             NullValueHandling = NullValueHandling.Include,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             MaxDepth = 64,
+            DateParseHandling = DateParseHandling.None,   // Unity keeps a date-like string as it is
             Error = (s, e) => { e.ErrorContext.Handled = e.CurrentObject != null && e.ErrorContext.Member != null; },
         };
 
@@ -124,7 +125,7 @@ namespace UnityEngine
             if (type.IsAbstract || typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             try
             {
-                var token = JToken.Parse(json);
+                var token = JsonConvert.DeserializeObject<JToken>(json, s_Settings);
                 if (!(token is JObject)) throw new ArgumentException("JSON must represent an object type.");
                 return token.ToObject(type, JsonSerializer.Create(s_Settings));
             }
