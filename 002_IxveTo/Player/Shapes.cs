@@ -121,7 +121,6 @@ namespace IxveToPlayer
             ("ViewResultScript", "roundSummaryStageParent", "+HorizontalLayoutGroup"),
             ("Pause_Menu", "pauseMenu", "tree:Panel"),
             ("Race_Manager", "winnerUIHeader", "+TMPro.TextMeshProUGUI"),
-            ("Start_Finish_UI", "exitButton", "+Button"),
             ("Start_Finish_UI", "viewCurrentStandingsBtn", "+Button"),
             ("AttemptItemUI", "lapContainer", "+ScrollRect"),
             ("DynamicScrollParentResizer", "content", "+VerticalLayoutGroup"),

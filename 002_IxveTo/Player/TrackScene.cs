@@ -215,10 +215,14 @@ namespace IxveToPlayer
             Kit.Go("CounterText", race.startCounter.transform, true, typeof(TextMeshProUGUI));
             Kit.Go("FadeImage", Object.FindFirstObjectByType<FadeMode>(FindObjectsInactive.Include).transform, true, typeof(Image));
             race.bigmapPopup.AddComponent<CanvasGroup>();
+            // The result panel's exit buttons (after the race, after the final result), wired as in the Inspector.
+            var result = race.winnerUI.GetComponent<Start_Finish_UI>();
+            InspectorClick.Wire(result.exitButton.AddComponent<Button>(), result, nameof(Start_Finish_UI.ExitButtonClicked));
+            InspectorClick.Wire(result.finalResultExitButton.AddComponent<Button>(), result, nameof(Start_Finish_UI.ExitButtonClicked));
             // The pop-ups the race opens on an event start hidden (an open one holds the spectator's camera keys).
             foreach (var popup in new[] { race.winnerUI, race.reconnectingPanel, race.noInternetPanel, race.commonPanel, race.quitGameNoInternetPanel, race.spectatorMatchSummaryPopup, race.spectatorQualifierPopup, race.spectatorFinalResultsPopup })
                 popup.SetActive(false);
-            race.winnerUI.GetComponent<Start_Finish_UI>().finishRaceMenu.SetActive(false);   // the finish menu opens when the race ends
+            result.finishRaceMenu.SetActive(false);   // the finish menu opens when the race ends
             var board = race.leaderboardManager;
             board.scrollRect.content = (RectTransform)board.contentParent;
             board.scrollRect.viewport = board.viewport;
