@@ -123,7 +123,8 @@ namespace IxveTo.Tests
             Assert.Contains("Ava Rossi", names[0]);
             Assert.Contains(board, l => l.Contains("WinnerUI/contentParent/") && l.Contains("/statusText ") && l.Contains("Completed"));
 
-            game.Send("call Start_Finish_UI.ExitButtonClicked");
+            Assert.Contains(board, l => l.Contains("WinnerUI/") && l.Contains("finalResultExitButton [Button]"));
+            game.Send("tap finalResultExitButton");
             game.WaitFor("Returning from race. Source: TournamentListingScreen", 30);
             game.WaitFor("[Player] Scene loaded: MainMenuScene");
             game.ShowUntil("tournamentListingScreen/Tabs/AllTab");
