@@ -17,13 +17,11 @@ namespace IxveTo.Tests
         const string Ava = "usr-ava";
         const string Found = "searchListingContent/TournamentListingController.tournamentItemPrefab(Clone)/";
 
-        /// <summary>The Player on a short track with the AI at the wheel; the AI's knocks on the barriers may wreck the car
-        /// (100% damage), so the tournament's damage rule is off and a finished race stays completed.</summary>
+        /// <summary>The Player on a short track with the AI at the wheel.</summary>
         static Task<GameRun> Start(Action<Tournament> tournament, string id) =>
             GameRun.StartAsync(seed =>
             {
                 Tournament t = seed.tournaments.First(x => x.id == id);
-                t.more_than_hundred_disqualify = false;
                 tournament?.Invoke(t);
             }, GameRun.SignedIn(Ava), "--ai-driver", "--track-length", "1200");
 

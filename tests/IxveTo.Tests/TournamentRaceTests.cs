@@ -24,8 +24,7 @@ namespace IxveTo.Tests
         const string Ava = "usr-ava";
         string _data;
 
-        /// <summary>Ava on her dashboard; the Live Cup's match starts (its check-in buffer off) shortly, over two laps,
-        /// with no disqualification for full damage.</summary>
+        /// <summary>Ava on her dashboard; the Live Cup's match starts (its check-in buffer off) shortly, over two laps.</summary>
         async Task<GameRun> SignedIn(params string[] playerArgs)
         {
             _data = GameRun.SignedInData();
@@ -33,7 +32,6 @@ namespace IxveTo.Tests
             {
                 var cup = seed.tournaments.First(t => t.id == "trn-live-cup");
                 cup.check_in_buffer = 0;
-                cup.more_than_hundred_disqualify = false;   // the fences the AI brushes add up to full damage
                 cup.stages[0].no_of_laps = 2;
                 cup.stages[0].matches[0].start_at = State.Iso(DateTime.UtcNow.AddSeconds(45));
             }, playerArgs);

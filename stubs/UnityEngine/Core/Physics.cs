@@ -882,8 +882,9 @@ namespace UnityEngine
             foreach (var c in Colliders())
                 if (!(c is WheelCollider)) all.Add(new LiveCollider { c = c, b = c.bounds, rb = c.attachedRigidbody });
             Depenetrate(all);
-            foreach (var c in Colliders().OfType<WheelCollider>().ToArray()) c.Spin(dt);
-            DetectContacts(all);
+            var wheels = Colliders().OfType<WheelCollider>().ToArray();
+            foreach (var c in wheels) c.Spin(dt);
+            DetectContacts(all, new HashSet<Rigidbody>(wheels.Select(w => w.attachedRigidbody).Where(rb => rb != null)));
         }
 
         struct LiveCollider { public Collider c; public Bounds b; public Rigidbody rb; }
@@ -949,7 +950,9 @@ namespace UnityEngine
             }
         }
 
-        static void DetectContacts(List<LiveCollider> all)
+        // a body on wheels rides on them: the ground under it (a static solid touched in the body's lowest quarter)
+        // is the wheels' contact, which sends no collision messages
+        static void DetectContacts(List<LiveCollider> all, HashSet<Rigidbody> wheeled)
         {
             var now = new Dictionary<(int, int), Contact>();
             for (int i = 0; i < all.Count; i++)
@@ -976,6 +979,7 @@ namespace UnityEngine
                     }
                     // solid colliders touch within their contact offsets, triggers only when they overlap
                     if (!Touching(a, b, trigger ? 0f : a.contactOffset + b.contactOffset)) continue;
+                    if (!trigger && (rbB == null || rbB.isKinematic) && wheeled.Contains(rbA) && MakeCollision(a, b).contacts[0].point.y < all[i].b.min.y + 0.25f * all[i].b.size.y) continue;
                     now[key] = new Contact { a = a, b = b, trigger = trigger };
                 }
             }
