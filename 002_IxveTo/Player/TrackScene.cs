@@ -239,21 +239,25 @@ namespace IxveToPlayer
     }
 
     /// <summary>
-    /// The driver at the wheel (option --ai-driver): once the race has started, the local car is handed to its own
-    /// Car_AI, which follows Path_1 round the track, and the keyboard and on-screen input let it be.
+    /// The driver at the wheel (option --ai-driver): each time the race starts (again after a reconnect, which gives
+    /// the car back to the player), the local car is handed to its own Car_AI, which follows Path_1 round the track,
+    /// and the keyboard and on-screen input let it be.
     /// </summary>
     internal sealed class AiDriver : MonoBehaviour
     {
+        bool driving;
+
         void Update()
         {
             var race = FindAnyObjectByType<Race_Manager>();
             GameObject car = CarFinder.GetMyCar();
             var ai = car != null ? car.GetComponent<Car_AI>() : null;
-            if (race == null || !race.raceStarted || ai == null) return;
+            if (race != null && !race.raceStarted) driving = false;
+            if (race == null || !race.raceStarted || ai == null || driving) return;
             foreach (var input in FindObjectsByType<InputSystem>(FindObjectsSortMode.None)) input.enabled = false;
             ai.enabled = true;
             ai.raceStarted = true;
-            enabled = false;
+            driving = true;
         }
     }
 }

@@ -149,6 +149,29 @@ namespace IxveTo.Tests
             }
         }
 
+        /// <summary>E3 rejoin: the connection drops mid-race (no manual exit); the race's own reconnect rejoins the
+        /// room she is kept in as inactive, finds her own car (no new one), restores her progress, reports
+        /// "reconnect" to the server and races on.</summary>
+        [Fact]
+        public async Task E3_rejoin_after_a_connection_drop_finds_her_own_car_and_races_on()
+        {
+            await using var game = await SignedIn("--ai-driver", "--track-length", "1200");
+            CheckInAndRace(game);
+            game.WaitFor("[Photon] Saved Progress: CP_usr-ava -> 1|2|2", 60);
+
+            game.Send("call PhotonNetwork.Disconnect");
+            game.WaitFor("Connection Lost (DisconnectByClientLogic)", 20);
+            game.WaitFor("SUCCESS: Reconnected to Room!", 30);            // ReconnectAndRejoin, PlayerTtl kept her slot
+            game.WaitFor("[Success] Reconnected to car: Game_Car(Clone) | UserID: usr-ava", 30);
+            game.WaitFor("[Photon] Found Saved Progress: Lap 1");
+            game.WaitFor("RaceMnagerRaceStartedTrue", 30);
+            var log = game.Log;
+            Assert.DoesNotContain("[Spawn] Instantiating Networked Car", log.Substring(log.IndexOf("Connection Lost", StringComparison.Ordinal)));
+            Until(game, s => s.FindMatch("m-live-1").m.entries.First(e => e.player_id == Ava).connect_status == "reconnect", "her reconnect");
+            Assert.Equal("started", Entry(game, Ava).game_play_status);
+            game.WaitFor("[Photon] Saved Progress: CP_usr-ava -> ", 60);     // her car passes checkpoints again
+        }
+
         /// <summary>
         /// The host's final summary (Race_Manager.Host_SendFinalSummary, from the race data the players put in the
         /// room): finishers first by total time (as a number), ranked 1, 2...; then players still racing in the room,
