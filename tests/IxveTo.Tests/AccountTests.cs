@@ -61,17 +61,8 @@ namespace IxveTo.Tests
         static int Count(List<string> shown, string part) => shown.Count(l => l.Contains(part, StringComparison.Ordinal));
 
         /// <summary>Shows until <paramref name="done"/> holds for what is shown; returns that show.</summary>
-        static List<string> ShowWhen(GameRun game, Func<List<string>, bool> done, string what, int seconds = 30)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                var shown = game.Show();
-                if (done(shown)) return shown;
-                if (DateTime.UtcNow > deadline) throw new TimeoutException("never shown: " + what + "\nlast show:\n" + string.Join("\n", shown));
-                Thread.Sleep(300);
-            }
-        }
+        static List<string> ShowWhen(GameRun game, Func<List<string>, bool> ok, string what, int seconds = 30) =>
+            game.ShowWhen(ok, what, seconds);
 
         /// <summary>Calls a method of the scene until it answers <paramref name="answer"/> (screens and pop-ups change over frames).</summary>
         static void Until(GameRun game, string call, string answer)

@@ -219,15 +219,19 @@ namespace IxveTo.Tests
         }
 
         /// <summary>Shows until a shown line holds <paramref name="text"/> (screens change over frames); returns that show.</summary>
-        public List<string> ShowUntil(string text, int timeoutSeconds = DefaultTimeoutSeconds)
+        public List<string> ShowUntil(string text, int timeoutSeconds = DefaultTimeoutSeconds) =>
+            ShowWhen(shown => shown.Any(l => l.Contains(text, StringComparison.Ordinal)), $"\"{text}\"", timeoutSeconds);
+
+        /// <summary>Shows until <paramref name="ok"/> holds for what is shown; returns that show.</summary>
+        public List<string> ShowWhen(Func<List<string>, bool> ok, string what, int timeoutSeconds = DefaultTimeoutSeconds)
         {
             var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
             while (true)
             {
                 var shown = Show(timeoutSeconds);
-                if (shown.Any(l => l.Contains(text, StringComparison.Ordinal))) return shown;
+                if (ok(shown)) return shown;
                 if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException($"show never held \"{text}\"; last show:\n" + string.Join("\n", shown) + "\nthe log ends:\n" + Tail(40));
+                    throw new TimeoutException($"show never held {what}; last show:\n" + string.Join("\n", shown) + "\nthe log ends:\n" + Tail(40));
                 Thread.Sleep(500);
             }
         }

@@ -36,17 +36,8 @@ namespace IxveTo.Tests
                 { "ScreenCanvas/tournamentListingScreen/searchPanelParentRect/searchListingParent/searchListingscrollRect/" + Found + "parentOneFields/tournamentNameText [TextMeshProUGUI] \"" + name + "\"" }), name + " found");
         }
 
-        static List<string> ShowWhen(GameRun game, Func<List<string>, bool> ok, string what, int seconds = 60)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                var shown = game.Show();
-                if (ok(shown)) return shown;
-                if (DateTime.UtcNow > deadline) throw new TimeoutException("show never had " + what + ":\n" + string.Join("\n", shown));
-                Thread.Sleep(500);
-            }
-        }
+        static List<string> ShowWhen(GameRun game, Func<List<string>, bool> ok, string what, int seconds = 60) =>
+            game.ShowWhen(ok, what, seconds);
 
         static string Text(List<string> shown, string path) =>
             shown.Where(l => l.StartsWith(path + " [", StringComparison.Ordinal)).Select(l => l.Substring(l.IndexOf('"')).Trim('"')).FirstOrDefault();

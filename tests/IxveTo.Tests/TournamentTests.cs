@@ -41,18 +41,8 @@ namespace IxveTo.Tests
         static List<string> Cards(List<string> shown, string container = "/itemContainer/") => Texts(shown, container, "/tournamentNameText");
 
         /// <summary>Shows until <paramref name="ok"/> holds for what is shown.</summary>
-        static List<string> ShowWhen(GameRun game, Func<List<string>, bool> ok, string what, int seconds = 40)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                var shown = game.Show();
-                if (ok(shown)) return shown;
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("show never had " + what + "; last show:\n" + string.Join("\n", shown) + "\nlog:\n" + LogTail(game));
-                Thread.Sleep(400);
-            }
-        }
+        static List<string> ShowWhen(GameRun game, Func<List<string>, bool> ok, string what, int seconds = 40) =>
+            game.ShowWhen(ok, what, seconds);
 
         static void Until(GameRun game, Func<State, bool> ok, string what, int seconds = 30)
         {
