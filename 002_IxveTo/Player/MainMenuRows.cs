@@ -90,7 +90,6 @@ namespace IxveToPlayer
             leaderboard.loadingPrefab = Plain("LeaderboardUIScript.loadingPrefab");
 
             Kit.Set(F<NewsAndUpdateScreenController>(), "newsItemPrefab", Row("NewsAndUpdateScreenController.newsItemPrefab", "Thumb:I, Title:T, Body:T, Time:T", B));
-            Kit.Set(F<NewsListManager>(), "newsItemPrefab", Row("NewsListManager.newsItemPrefab", "Thumb:I, Title:T, Body:T, Time:T", B));
             var notificationCard = Cards("NotificationListingScreenController.notificationItemPrefab", typeof(NotificationItemUI), typeof(LayoutElement));
             notificationCard.GetComponent<LayoutElement>().preferredHeight = 200f;
             Kit.Set(F<NotificationListingScreenController>(), "notificationItemPrefab", notificationCard);

@@ -39,7 +39,7 @@ namespace IxveToPlayer
             (UIScreen.leaderBoardScreen, new[] { typeof(LeaderboardUIScript) }),
             (UIScreen.tournamentWinnersListScreen, new[] { typeof(TournamentWinnersScreenUIScript) }),
             (UIScreen.viewResultScreen, new[] { typeof(ViewResultScript) }),
-            (UIScreen.newsAndUpdateScreen, new[] { typeof(NewsAndUpdateScreenController), typeof(NewsListManager) }),
+            (UIScreen.newsAndUpdateScreen, new[] { typeof(NewsAndUpdateScreenController) }),
             (UIScreen.checkInScreen, new[] { typeof(CheckInScreenController) }),
             (UIScreen.otherPlayerProfileScreen, new[] { typeof(OtherPlayerProfileController) }),
             (UIScreen.createOrJoinTeam, new[] { typeof(CreateOrJoinTeamController) }),

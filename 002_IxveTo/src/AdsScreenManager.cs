@@ -78,8 +78,7 @@ public class AdsScreenManager : MonoBehaviour
     {
         List<string> urls = GameData.Instance.AdUrls;
 
-        // With no URLs the loop below is skipped, so StartupFlowController.CheckFlow is never
-        // reached from this path.
+        // With no URLs there is nothing to show; the skip goes on with StartupFlowController.CheckFlow.
         if (urls == null || urls.Count == 0)
         {
             OnSkipClicked();
@@ -219,6 +218,8 @@ public class AdsScreenManager : MonoBehaviour
 
     public void OnSkipClicked()
     {
+        isSkipped = true;
+        StartupFlowController.CheckFlow();
     }
 
     void SetBackground(int adIndex)

@@ -184,18 +184,19 @@ namespace IxveTo.Tests
             }
         }
 
-        /// <summary>C3: the news screen lists the news GetNewsListAPI brings (type "news" only); a row opens its page
-        /// and is marked read.</summary>
+        /// <summary>C3: the news screen lists the news GetNewsListAPI brings (type "news" only), each once; a row opens
+        /// its page and is marked read.</summary>
         [Fact]
         public async Task News_screen_lists_the_servers_news()
         {
             await using var game = await OnDashboard();
             game.Send("call DashBoardUIScript.NewsAndUpdateButton");
             const string N = "ScreenCanvas/newsAndUpdateScreen/contentParent/";
-            var list = game.ShowUntil(N + "NewsAndUpdateScreenController.newsItemPrefab(Clone)");
+            game.ShowUntil(N + "NewsAndUpdateScreenController.newsItemPrefab(Clone)");
             List<News> expected;
             lock (game.Server.State.Gate) expected = game.Server.State.Data.news.Where(n => n.type == "news").OrderByDescending(n => State.ParseTime(n.created_at)).ToList();
-            Assert.Equal(expected.Select(n => n.title), Rows(list, N + "NewsAndUpdateScreenController.newsItemPrefab(Clone)"));
+            game.Send("wait 1");
+            Assert.Equal(expected.Select(n => n.title), Rows(game.Show(), N));
 
             game.Send("tap NewsAndUpdateScreenController.newsItemPrefab(Clone)");
             string url = game.WaitFor("[OpenURL] ");
