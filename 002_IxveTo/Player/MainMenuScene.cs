@@ -137,6 +137,9 @@ namespace IxveToPlayer
             var screens = new List<ScreenMapping>();
             foreach (var (id, controllers) in Screens)
                 screens.Add(new ScreenMapping { screenID = id, screenGameObject = Panel(id.ToString(), screenCanvas.transform, controllers) });
+            // The free-play track detail wakes with the scene, so its Awake sets the Instance that the download screen's
+            // Skip uses before the screen is first shown; NavigationDirector's Awake then hides it with the others.
+            Screen(screens, UIScreen.freeplayTrackDetails).SetActive(true);
             var popups = new List<PopupMapping>();
             foreach (var (id, controllers) in Popups)
                 popups.Add(new PopupMapping { popupID = id, popupGameObject = Panel(id.ToString(), popupCanvas.transform, controllers) });

@@ -247,9 +247,10 @@ namespace IxveTo.Tests
         }
 
         /// <summary>F7: the free-play loading screen shows the server's track tips while the download runs; one bundle the
-        /// server cannot serve keeps it retrying until Cancel stops it and goes back, with nothing recorded.</summary>
+        /// server cannot serve keeps it retrying until Cancel stops it and goes back, with nothing recorded; Skip then
+        /// fetches the track details and starts the race on the default assets (the track detail never opened).</summary>
         [Fact]
-        public async Task Loading_screen_tips_and_cancel()
+        public async Task Loading_screen_tips_cancel_and_skip()
         {
             // A livery whose name breaks its URL: the server answers 404 for it.
             await using var game = await Start(seed => seed.cars.Add(new Car
@@ -276,6 +277,9 @@ namespace IxveTo.Tests
             int failures = game.Log.Split('\n').Count(l => l.Contains("Download Failed"));
             game.Show();
             Assert.Equal(failures, game.Log.Split('\n').Count(l => l.Contains("Download Failed")));
+
+            game.Send("tap downloadAssetsScreen/skipButton");
+            game.WaitFor("Starting Mode: Training_HotLap");
         }
 
         // ------------------------------------------------------------------ GameAssets.db
