@@ -140,6 +140,10 @@ namespace IxveToPlayer
             // The free-play track detail wakes with the scene, so its Awake sets the Instance that the download screen's
             // Skip uses before the screen is first shown; NavigationDirector's Awake then hides it with the others.
             Screen(screens, UIScreen.freeplayTrackDetails).SetActive(true);
+            // The older sign-in panels send their codes through RegisterUserAPI and VerifyOTPAPI, which use the login and
+            // OTP screens' instances: with those panels shown, both screens wake with the scene too.
+            if (options.OlderSignIn)
+                foreach (var id in new[] { UIScreen.loginScreen, UIScreen.OTPScreen }) Screen(screens, id).SetActive(true);
             var popups = new List<PopupMapping>();
             foreach (var (id, controllers) in Popups)
                 popups.Add(new PopupMapping { popupID = id, popupGameObject = Panel(id.ToString(), popupCanvas.transform, controllers) });
@@ -167,6 +171,7 @@ namespace IxveToPlayer
             ApiScreens(screens, apis);
             Configure(screens, popups);
             var otp = On<OTPScreenScript>(screens);
+            var olderOtp = screenCanvas.transform.Find("OtherSignIn/PhoneOTPVerification").GetComponent<PhoneOTPVerification>();
             AfterFill.Then(() =>
             {
                 // DatabaseManager's loading read-outs belong to the desktop host's download screen, which this scene
@@ -177,7 +182,11 @@ namespace IxveToPlayer
                 Overlay.AfterFill(overlay);
                 BottomTabs(bottom);
                 DownloadButtonsAfterFill(hub.GetComponent<CarDriverDownloadingUIScript>(), screens);
-                OtpBoxes(otp);
+                Kit.Set(otp, "otpBoxes", OtpBoxes(otp).Select(box => new OTPScreenScript.OTPBox { inputField = box }).ToArray());
+                Kit.Set(olderOtp, "otpBoxes", OtpBoxes(olderOtp).Select(box => new PhoneOTPVerification.OTPBox { inputField = box }).ToArray());
+                // VerifyOTPAPI shows a refused code through the OTP screen's script: with the older panels shown, its error
+                // label is the OTP panel's own, which the panel hides again at the next digit.
+                if (options.OlderSignIn) Kit.Set(otp, "phoneErrorText", Kit.Get(olderOtp, "phoneErrorText"));
                 DrivingStyles(On<CreateProfileController>(screens));
                 PopupButtons(popups);
                 // The garage's and driver list's failure pop-ups are hidden until a change is refused.
@@ -215,7 +224,7 @@ namespace IxveToPlayer
         /// <summary>
         /// The scripts that sit on a screen's children: the tabs of the tournament result screen (its own
         /// instances of the detail, winners, fixtures and standings controllers), the team profile tabs, pickers,
-        /// web views, inner pop-ups and the older sign-in controllers on the login screen.
+        /// web views, inner pop-ups and the older sign-in controllers beside the login screen.
         /// </summary>
         static void Parts(List<ScreenMapping> screens, List<PopupMapping> popups, Transform popupCanvas)
         {
@@ -460,14 +469,12 @@ namespace IxveToPlayer
             edit.emailNotificationToggle.onValueChanged.AddListener(edit.OnEmailToggleChanged);
         }
 
-        /// <summary>The six one-digit boxes of the OTP screen.</summary>
-        static void OtpBoxes(OTPScreenScript otp)
+        /// <summary>The six one-digit boxes of the OTP screen or of the older sign-in's OTP panel.</summary>
+        static TMP_InputField[] OtpBoxes(Component otp)
         {
             var row = Kit.Go("OTPBoxes", otp.transform, true);
-            Kit.Set(otp, "otpBoxes", Enumerable.Range(1, 6).Select(i => new OTPScreenScript.OTPBox
-            {
-                inputField = Kit.Go("OTPBox" + i, row.transform, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>(),
-            }).ToArray());
+            return Enumerable.Range(1, 6)
+                .Select(i => Kit.Go("OTPBox" + i, row.transform, true, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>()).ToArray();
         }
 
         /// <summary>The buttons of the update and account-alert popups, wired to their scripts as the Inspector wires them

@@ -223,8 +223,9 @@ namespace IxveTo.Tests
         }
 
         /// <summary>A8: the older sign-in panels (shown with the Player's --older-sign-in option): e-mail and password
-        /// with a wrong password, an unknown e-mail and the right password; a phone OTP sent to a known number and
-        /// refused for an unknown one; a guest login.</summary>
+        /// with a wrong password, an unknown e-mail and the right password; a phone OTP refused for an unknown number, sent
+        /// to a known one and typed into the panel's boxes (a wrong code refused, the resent one verified); a phone sign-up
+        /// opening the OTP screen; a guest login.</summary>
         [Fact]
         public async Task Older_sign_in_panels_log_in_by_password_phone_otp_and_as_guest()
         {
@@ -251,7 +252,29 @@ namespace IxveTo.Tests
             game.Send("type LoginPhoneController/phoneInput 9000000002");
             game.Send("tap LoginPhoneController/signInBtn");
             game.ShowUntil("ScreenCanvas/OtherSignIn/PhoneOTPVerification/topPhoneNoText [TextMeshProUGUI] \"+91 ******0002\"");
-            Assert.NotNull(game.Server.LastOtp("9000000002"));
+            void TypeCode(string code)
+            {
+                for (int i = 0; i < code.Length; i++) game.Send($"type PhoneOTPVerification/OTPBoxes/OTPBox{i + 1} {code[i]}");
+            }
+            string first = game.Server.LastOtp("9000000002");
+            TypeCode(first == "000000" ? "111111" : "000000");
+            const string Verify = "ScreenCanvas/OtherSignIn/PhoneOTPVerification/verifyBtn [Button]";
+            game.ShowWhen(shown => shown.Contains(Verify), Verify + " interactable");
+            game.Send("call PhoneOTPVerification.OnVerifyClicked");
+            game.ShowUntil("ScreenCanvas/OtherSignIn/PhoneOTPVerification/phoneErrorText [TextMeshProUGUI] \"Incorrect OTP. Please try again.\"");
+            game.Send("call PhoneOTPVerification.OnResendOtpClicked");
+            game.WaitFor("[OTP] Resending code to");
+            game.WaitFor("OTP Sent Successfully");
+            TypeCode(game.Server.LastOtp("9000000002"));
+            game.Send("call PhoneOTPVerification.OnVerifyClicked");
+            game.WaitFor("User Status: EXISTING");
+            Assert.Contains("usr-ben", File.ReadAllText(Path.Combine(game.DataPath, "playerprefs.json")));
+
+            game.Send("type PhoneSignUpController/phoneInputField 9123456789");
+            game.Send("tap PhoneSignUpController/agreementToggle");
+            game.Send("call PhoneSignUpController.OnSendOtpClicked");
+            game.ShowUntil("ScreenCanvas/OTPScreen/topPhoneNoText [TextMeshProUGUI] \"+91 ******6789\"");
+            Assert.NotNull(game.Server.LastOtp("9123456789"));
 
             game.Send("call AuthEntryController.OnGuestClicked");
             game.WaitFor("Entering Dashboard as Guest");
