@@ -686,14 +686,31 @@ namespace Dorrilix.TrackStudio.Runtime
             if (racingLine != null && racingLine.points != null && racingLine.points.Count > 2)
             {
                 List<Vector3> pts = racingLine.points;
-                // The search goes forward from the last demo index, so the car is placed ahead of
-                // where it was last tracked rather than at the globally nearest point.
-                int index = NearestForwardIndex(pts, _demoIndex);
+                // In Demo Drive the search goes forward from the last demo index, so the car is placed
+                // ahead of where it was last tracked. In keyboard mode the nearest point on the whole line is used.
+                int index = demoDrive ? NearestForwardIndex(pts, _demoIndex) : NearestLineIndex(pts);
                 _demoIndex = index;
                 Vector3 here = pts[index];
                 Vector3 next = pts[(index + 1) % pts.Count];
                 SetSpawnPosition(here, Quaternion.LookRotation(FlattenForward(next - here), Vector3.up));
             }
+        }
+
+        private int NearestLineIndex(List<Vector3> pts)
+        {
+            int best = 0;
+            float bestSq = float.MaxValue;
+            for (int i = 0; i < pts.Count; i++)
+            {
+                float sq = (pts[i] - transform.position).sqrMagnitude;
+                if (sq < bestSq)
+                {
+                    bestSq = sq;
+                    best = i;
+                }
+            }
+
+            return best;
         }
 
         private Transform FindNearestRespawn()
