@@ -32,6 +32,7 @@ namespace Dorrilix.TrackStudio.Runtime
             foreach (var l in lights)
             {
                 if (l.type == LightType.Directional) { l.shadows = allowShadows ? l.shadows : LightShadows.None; continue; }
+                if (l.bakingOutput.lightmapBakeType == LightmapBakeType.Baked) continue;
                 if (budget > 0) { l.enabled = true; l.shadows = allowShadows ? l.shadows : LightShadows.None; budget--; }
                 else l.enabled = false;
             }
