@@ -216,8 +216,8 @@ namespace Dorrilix.TrackStudio.Runtime
                     float n2 = Fbm(u * 15f - 40f, v * 15f - 7f, 3);
                     float ripple = n1 * 0.65f + n2 * 0.35f;
 
-                    Color c = Color.Lerp(deep, baseColor, Mathf.SmoothStep(0.25f, 0.7f, ripple));
-                    c = Color.Lerp(c, bright, Mathf.SmoothStep(0.72f, 0.96f, ripple));
+                    Color c = Color.Lerp(deep, baseColor, Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.25f, 0.7f, ripple)));
+                    c = Color.Lerp(c, bright, Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.72f, 0.96f, ripple)));
 
                     // Alpha follows the ripple value. With ripple in 0..1 it spans 0.56..0.84
                     // before clamping, so the water is never fully opaque or fully clear.
@@ -577,7 +577,7 @@ namespace Dorrilix.TrackStudio.Runtime
                     float n = Fbm(u * 4f + ox, v * 4f + oy, 5);
                     // Alpha is 0 below a noise value of 0.52 and 1 above 0.78, so about half the
                     // sky stays clear.
-                    float a = Mathf.SmoothStep(0.52f, 0.78f, n);   // soft, edged cover
+                    float a = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.52f, 0.78f, n));   // soft, edged cover
                     float l = 0.85f + n * 0.15f;                   // slight brightness variation
                     pixels[y * s + x] = new Color(l, l, l * 1.02f, a);
                 }
