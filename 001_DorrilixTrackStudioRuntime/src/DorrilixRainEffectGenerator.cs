@@ -70,6 +70,7 @@ namespace Dorrilix.TrackStudio.Runtime
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
+            go.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
             var ps = go.AddComponent<ParticleSystem>();
 
             var main = ps.main;
@@ -87,7 +88,7 @@ namespace Dorrilix.TrackStudio.Runtime
 
             var shape = ps.shape;
             shape.shapeType = ParticleSystemShapeType.Box;
-            shape.scale = new Vector3(70f, 1f, 70f);
+            shape.scale = new Vector3(70f, 70f, 1f);
 
             // Constant downward velocity over lifetime on top of gravity.
             var vel = ps.velocityOverLifetime;
