@@ -62,8 +62,8 @@ namespace Dorrilix.TrackStudio.Runtime
                 // The rubber line half-width is 12% of the road width with a 0.6 m minimum. A 12 m
                 // road gives a 1.44 m half-width, about 2.9 m across.
                 float half = Mathf.Max(0.6f, p.width * ColliderThickness);
-                // The line sits 1 cm up, below the 4 cm road surface offset.
-                Vector3 center = p.position + Vector3.up * 0.01f;
+                // The line sits 1 cm above the 4 cm road surface offset.
+                Vector3 center = p.position + Vector3.up * (RoadSurfaceOffset + 0.01f);
                 cLeft.Add(center - r * half);
                 cRight.Add(center + r * half);
             }
