@@ -36,14 +36,14 @@ namespace Dorrilix.TrackStudio.Runtime
                     // Both edges are set 4 cm above the path point's own height, so the runoff
                     // stays flat across its width.
                     innerEdge.y = p.position.y + 0.04f;
-                    // The inner edge goes into the list named left and the outer edge into right
-                    // on both sides, so the winding order mirrors between the two sides.
-                    left.Add(innerEdge);
+                    // On the right side the inner edge goes into the list named left and the outer
+                    // edge into right; the left side swaps them so both ribbons wind the same way.
+                    (rightSide ? left : right).Add(innerEdge);
                     // The outer edge is the road half-width plus the runoff width. A heavy turn on
                     // a 12 m road puts it 6 + 14 = 20 m out.
                     Vector3 outerEdge = p.position + dir * (half + width);
                     outerEdge.y = p.position.y + 0.04f;
-                    right.Add(outerEdge);
+                    (rightSide ? right : left).Add(outerEdge);
                 }
 
                 Mesh mesh = DorrilixMeshUtility.BuildRibbon(left, right, closed: true, uvTilingPerMeter: 12f,
