@@ -54,8 +54,8 @@ namespace Dorrilix.TrackStudio.Runtime
                 // The panel stands 3 m beyond the right road edge and 2.2 m up, facing back along
                 // the track.
                 var side = p.Right * (p.width * 0.5f + 3f);
-                var rot = Quaternion.LookRotation(-p.forward, Vector3.up);
-                DorrilixMeshUtility.CreateBox(root.transform, "Panel", side + Vector3.up * 2.2f, new Vector3(1.6f, 1.6f, 0.1f), panelMat, rot).name = "SectorPanel";
+                var rot = Quaternion.Inverse(root.transform.rotation) * Quaternion.LookRotation(-p.forward, Vector3.up);
+                DorrilixMeshUtility.CreateBox(root.transform, "Panel", root.transform.InverseTransformVector(side + Vector3.up * 2.2f), new Vector3(1.6f, 1.6f, 0.1f), panelMat, rot).name = "SectorPanel";
             }
         }
     }
