@@ -22,10 +22,10 @@ namespace Dorrilix.TrackStudio.Runtime
         private readonly List<DorrilixSponsorSurface> _surfaces = new List<DorrilixSponsorSurface>();
         private readonly Dictionary<DorrilixSponsorSurface, int> _index = new Dictionary<DorrilixSponsorSurface, int>();
         /// <summary>
-        /// Materials are cached per texture only, so the first panel's aspect fixes the fit for
-        /// every panel later showing that texture.
+        /// Materials are cached per texture and panel aspect, so each aspect gets its own fit.
         /// </summary>
-        private readonly Dictionary<Texture2D, Material> _cache = new Dictionary<Texture2D, Material>();
+        private readonly Dictionary<KeyValuePair<Texture2D, float>, Material> _cache =
+            new Dictionary<KeyValuePair<Texture2D, float>, Material>();
         private float _timer;
         private int _cursor;
 
@@ -104,10 +104,11 @@ namespace Dorrilix.TrackStudio.Runtime
             }
 
             Material mat;
-            if (!_cache.TryGetValue(tex, out mat))
+            KeyValuePair<Texture2D, float> key = new KeyValuePair<Texture2D, float>(tex, surface.AspectRatio);
+            if (!_cache.TryGetValue(key, out mat))
             {
                 mat = DorrilixSponsorMaterialUtility.CreateSponsorMaterial(tex, surface.AspectRatio);
-                _cache[tex] = mat;
+                _cache[key] = mat;
             }
 
             Renderer r = surface.GetComponent<Renderer>();
