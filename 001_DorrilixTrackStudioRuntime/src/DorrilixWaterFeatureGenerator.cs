@@ -24,10 +24,10 @@ namespace Dorrilix.TrackStudio.Runtime
             if (path == null || path.Count < 8) return;
 
             Vector3 centre = Centroid(path, out float radius);
-            // Water sits 0.06 below the surface constant and the shore 0.01 above it, so the shore
+            // Water sits 0.06 below the surface constant and the shore 0.01 below the water, so the shore
             // ring (drawn wider) shows as a muddy band around the water edge.
             float waterY = WaterSurfaceY - 0.06f;                         // calmer, slightly lowered water plane
-            float shoreY = WaterSurfaceY + 0.01f;
+            float shoreY = waterY - 0.01f;
             var tint = WaterTint(s.environment);
             var waterTex = DorrilixProceduralTextureFactory.Water(tint);
             var water = DorrilixMaterialFactory.CreateWater("Dorrilix_Water", tint, waterTex, 3f, 0.92f);
