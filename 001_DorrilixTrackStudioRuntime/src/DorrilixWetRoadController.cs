@@ -42,8 +42,8 @@ namespace Dorrilix.TrackStudio.Runtime
                 // 0.45 * 0.85 = 0.6175.
                 float darken = wet ? Mathf.Lerp(1f, 0.55f, wetness) : 1f;
                 // The base colour comes from the shared material, not the block, so repeated calls
-                // never darken twice. Materials without _BaseColor start from white.
-                Color baseC = mat.HasProperty("_BaseColor") ? mat.GetColor("_BaseColor") : Color.white;
+                // never darken twice. Materials without _BaseColor start from _Color, else white.
+                Color baseC = mat.HasProperty("_BaseColor") ? mat.GetColor("_BaseColor") : (mat.HasProperty("_Color") ? mat.GetColor("_Color") : Color.white);
                 Color tinted = new Color(baseC.r * darken, baseC.g * darken, baseC.b * darken, baseC.a);
                 // Reading the existing block first keeps any other per-renderer overrides.
                 r.GetPropertyBlock(_block);
