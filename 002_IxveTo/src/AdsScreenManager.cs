@@ -155,9 +155,13 @@ public class AdsScreenManager : MonoBehaviour
 
             if (vp != null && vp.gameObject.activeSelf)
             {
+                bool playbackFailed = false;
+                vp.errorReceived += (source, message) => playbackFailed = true;
                 vp.Play();
-                // Waits for playback to start; if the video never plays, this wait does not end.
-                yield return new WaitUntil(() => vp.isPlaying);
+                // Waits for playback to start; a load error or a skip also ends this wait.
+                yield return new WaitUntil(() => vp.isPlaying || playbackFailed || isSkipped);
+
+                if (isSkipped) yield break;
 
                 // Stops 0.1 s before the reported length or when playback stops, whichever comes
                 // first; for a 10 s clip that is 9.9 s.

@@ -1,4 +1,4 @@
-// Stands in for Unity's VideoPlayer (UnityEngine.Video): no media is decoded; a prepared clip plays for a fixed short length on the frame clock.
+// Stands in for Unity's VideoPlayer (UnityEngine.Video): no media is decoded; a prepared clip plays for a fixed short length on the frame clock, and a url that is no absolute URL fails to prepare.
 using UnityEngine.StandIn;
 
 namespace UnityEngine.Video
@@ -10,7 +10,12 @@ namespace UnityEngine.Video
 
         public delegate void EventHandler(VideoPlayer source);
 
+        public delegate void ErrorEventHandler(VideoPlayer source, string message);
+
         public event EventHandler prepareCompleted;
+
+        /// <summary>Raised on a later frame instead of prepareCompleted when url is no absolute URL.</summary>
+        public event ErrorEventHandler errorReceived;
 
         [SerializeField] string m_Url = "";
         [System.NonSerialized] bool m_Preparing;
@@ -51,6 +56,11 @@ namespace UnityEngine.Video
             {
                 m_Preparing = false;
                 if (this == null || preparing != m_Url) return;
+                if (!System.Uri.IsWellFormedUriString(preparing, System.UriKind.Absolute))
+                {
+                    errorReceived?.Invoke(this, "Cannot read file: " + preparing);
+                    return;
+                }
                 m_Prepared = true;
                 prepareCompleted?.Invoke(this);
             });
