@@ -319,7 +319,7 @@ public class CameraImagePicker : MonoBehaviour
 
     /// <summary>
     /// The width and height are swapped through ref, so repeated calls chain correctly. For a 2x1
-    /// source, the pixel at (x=1, y=0) lands at (0, 1) in a 1x2 result.
+    /// source, the pixel at (x=1, y=0) lands at (0, 0) in a 1x2 result.
     /// </summary>
     static Color32[] RotateClockwise90(Color32[] source, ref int width, ref int height)
     {
@@ -331,8 +331,8 @@ public class CameraImagePicker : MonoBehaviour
         {
             for (int x = 0; x < width; x++)
             {
-                int rotatedX = height - 1 - y;
-                int rotatedY = x;
+                int rotatedX = y;
+                int rotatedY = width - 1 - x;
                 rotated[rotatedY * rotatedWidth + rotatedX] = source[y * width + x];
             }
         }
