@@ -203,10 +203,12 @@ public class CarBrandSelectionScript : MonoBehaviour
 
         if (currentModelIndex >= totalModels)
             currentModelIndex = 0;
-        // currentCarObject is dereferenced before any null check, so this throws if no car object
-        // is set.
-        CarSelectionScreenManager.Instance.currentCarName = currentCarObject.name;
-        CarSelectionScreenManager.Instance.currentCarObject = currentCarObject;
+        // currentCarObject may be unset or already destroyed, so it is checked before use.
+        if (currentCarObject != null)
+        {
+            CarSelectionScreenManager.Instance.currentCarName = currentCarObject.name;
+            CarSelectionScreenManager.Instance.currentCarObject = currentCarObject;
+        }
         CarSelectionScreenManager.Instance.currentCarModel = currentModelIndex;
         LoadCarModel(currentBrandIndex, currentModelIndex);
         BackBtnClick();
@@ -223,8 +225,11 @@ public class CarBrandSelectionScript : MonoBehaviour
 
         if (currentModelIndex < 0)
             currentModelIndex = totalModels - 1;
-        CarSelectionScreenManager.Instance.currentCarName = currentCarObject.name;
-        CarSelectionScreenManager.Instance.currentCarObject = currentCarObject;
+        if (currentCarObject != null)
+        {
+            CarSelectionScreenManager.Instance.currentCarName = currentCarObject.name;
+            CarSelectionScreenManager.Instance.currentCarObject = currentCarObject;
+        }
         CarSelectionScreenManager.Instance.currentCarModel = currentModelIndex;
         LoadCarModel(currentBrandIndex, currentModelIndex);
         BackBtnClick();
@@ -286,7 +291,7 @@ public class CarBrandSelectionScript : MonoBehaviour
     /// </summary>
     public void SelectCar()
     {
-        string cleanName = currentCarObject.name.Replace("(Clone)", "").Trim();
+        string cleanName = currentCarObject != null ? currentCarObject.name.Replace("(Clone)", "").Trim() : CarSelectionScreenManager.Instance.currentCarName;
         CarSelectionScreenManager.Instance.currentCarObject = currentCarObject;
         CarSelectionScreenManager.Instance.currentCarName = cleanName;
         CarSelectionScreenManager.Instance.currentCarModel = currentModelIndex;
@@ -392,7 +397,7 @@ public class CarBrandSelectionScript : MonoBehaviour
         currentCarwheelRimIndex = ringIndex;
         // The choice is stored even when the car has no UpdateCarModelScript; only the visual
         // change is skipped.
-        UpdateCarModelScript car = currentCarObject.GetComponent<UpdateCarModelScript>();
+        UpdateCarModelScript car = currentCarObject != null ? currentCarObject.GetComponent<UpdateCarModelScript>() : null;
         if (car != null)
         {
             car.SetWheelRing(ringIndex);
