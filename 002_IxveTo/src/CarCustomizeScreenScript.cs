@@ -419,9 +419,9 @@ public class CarCustomizeScreenScript : MonoBehaviour
                 tex = Resources.Load<Texture2D>(resTexPath);
             }
 
-            // A texture missing from both sources gets no button and is not added to
-            // runtimeCarTextures.
-            if (tex == null) continue; // Skip missing items gracefully
+            // A texture missing from both sources gets no button; a null entry keeps
+            // runtimeCarTextures aligned with textureNames.
+            if (tex == null) { runtimeCarTextures.Add(null); continue; } // Skip missing items gracefully
 
             runtimeCarTextures.Add(tex);
             // Copy of the loop counter so each button's listener keeps its own index instead of
