@@ -44,8 +44,6 @@ public class CarDraggableScript : MonoBehaviour, IPointerDownHandler, IPointerUp
 
         RotateCar(eventData.delta.x);
             Debug.Log("DRagg");
-            float rotationY = eventData.delta.x * rotationSpeed;
-            transform.Rotate(Vector3.up, -rotationY, Space.World);
     }
     public void OnPointerUp(PointerEventData eventData)
     {
