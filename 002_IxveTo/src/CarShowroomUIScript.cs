@@ -742,7 +742,7 @@ public class CarShowroomUIScript : MonoBehaviour
                 rb.interpolation = RigidbodyInterpolation.None;
 
             Debug.Log("[Resources] Applying Textures for: " + prefabName);
-            ApplyTextureFromResources(currentCarObject, prefabName);
+            ApplyTextureFromResources(currentCarObject, bundleName);
 
             if (oldCar != null)
                 Destroy(oldCar);
@@ -799,6 +799,11 @@ public class CarShowroomUIScript : MonoBehaviour
 
             if (oldCar != null)
                 Destroy(oldCar);
+        }
+        else
+        {
+            Debug.LogError("❌ [CarSelection] Prefab " + prefabName + " not found in core bundle for " + bundleName);
+            OnLoadingFinished();
         }
     }
 
@@ -961,10 +966,11 @@ public class CarShowroomUIScript : MonoBehaviour
         string texPath = DatabaseManager.Instance.GetGameAssetPath(textureAssetName, 2);
 
         // The load requires both the core path and the texture path. If either is missing, the
-        // routine stops without spawning anything and without calling OnLoadingFinished.
+        // routine calls OnLoadingFinished and stops without spawning anything.
         if (string.IsNullOrEmpty(ssbPath) || string.IsNullOrEmpty(texPath))
         {
             Debug.LogError("❌ [CarSelection] Core or Texture paths missing for " + sanitizedName);
+            OnLoadingFinished();
             yield break;
         }
 
@@ -987,10 +993,11 @@ public class CarShowroomUIScript : MonoBehaviour
         });
 
         // On either bundle failure, the routine exits before LoadPrefabFromActiveBundle runs, so
-        // FinishCarSetup and OnLoadingFinished are not reached on this path.
+        // FinishCarSetup is not reached and OnLoadingFinished is called here instead.
         if (coreBundle == null)
         {
             Debug.LogError("❌ [CarSelection] Failed to load core bundle: " + coreInternalName);
+            OnLoadingFinished();
             yield break;
         }
 
@@ -1004,6 +1011,7 @@ public class CarShowroomUIScript : MonoBehaviour
         if (newTextureBundle == null)
         {
             Debug.LogError("❌ [CarSelection] Failed to load texture bundle: " + texInternalName);
+            OnLoadingFinished();
             yield break;
         }
 
