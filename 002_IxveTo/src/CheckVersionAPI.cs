@@ -3,6 +3,7 @@ using Best.HTTP.Request.Upload;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CheckVersionAPI : BaseApiManager
@@ -47,26 +48,26 @@ public class CheckVersionAPI : BaseApiManager
         // Versions are compared as floats, so "1.10" parses to 1.1 and ranks below a local 1.9. A
         // missing, empty or unparsable server version leaves the flag false, so no download is
         // asked for.
-        if (serverD.car != null && !string.IsNullOrEmpty(serverD.car.version) && float.TryParse(serverD.car.version, out float carSV))
+        if (serverD.car != null && !string.IsNullOrEmpty(serverD.car.version) && float.TryParse(serverD.car.version, NumberStyles.Float, CultureInfo.InvariantCulture, out float carSV))
         {
             carNeed = carSV > payload.car_version;
             Debug.Log($"{TAG} 🏎️ Car Version - Local: {payload.car_version}, Server: {carSV}, Update Needed: {carNeed}");
         }
 
-        if (serverD.car_texture != null && !string.IsNullOrEmpty(serverD.car_texture.version) && float.TryParse(serverD.car_texture.version, out float carTexSV))
+        if (serverD.car_texture != null && payload.car_texture != null && !string.IsNullOrEmpty(serverD.car_texture.version) && float.TryParse(serverD.car_texture.version, NumberStyles.Float, CultureInfo.InvariantCulture, out float carTexSV))
         {
             carTexNeed = carTexSV > payload.car_texture.version;
             Debug.Log($"{TAG} 🎨 Car Texture Version - Local: {payload.car_texture.version}, Server: {carTexSV}, Update Needed: {carTexNeed}");
         }
 
         // The car needs an update when either the model or its texture is newer. Texture values
-        // come from payload.car_texture, which must be non-null whenever the server returns a
-        // car_texture version.
+        // come from payload.car_texture; a missing local texture entry leaves the texture flag
+        // false.
         GameSessionManager.Instance.isCarUpdateNeeded = carNeed || carTexNeed;
 
         // --- Driver Check ---
         bool driverNeed = false;
-        if (serverD.driver_texture != null && !string.IsNullOrEmpty(serverD.driver_texture.version) && float.TryParse(serverD.driver_texture.version, out float drivTexSV))
+        if (serverD.driver_texture != null && payload.driver_texture != null && !string.IsNullOrEmpty(serverD.driver_texture.version) && float.TryParse(serverD.driver_texture.version, NumberStyles.Float, CultureInfo.InvariantCulture, out float drivTexSV))
         {
             driverNeed = drivTexSV > payload.driver_texture.version;
             Debug.Log($"{TAG} 🎨 Driver Texture Version - Local: {payload.driver_texture.version}, Server: {drivTexSV}, Update Needed: {driverNeed}");
@@ -78,13 +79,13 @@ public class CheckVersionAPI : BaseApiManager
         // --- Track Check ---
         bool trackNeed = false;
         bool trackTexNeed = false;
-        if (serverD.track != null && !string.IsNullOrEmpty(serverD.track.version) && float.TryParse(serverD.track.version, out float trackSV))
+        if (serverD.track != null && !string.IsNullOrEmpty(serverD.track.version) && float.TryParse(serverD.track.version, NumberStyles.Float, CultureInfo.InvariantCulture, out float trackSV))
         {
             trackNeed = trackSV > payload.track_version;
             Debug.Log($"{TAG} 🏁 Track Version - Local: {payload.track_version}, Server: {trackSV}, Update Needed: {trackNeed}");
         }
 
-        if (serverD.track_texture != null && !string.IsNullOrEmpty(serverD.track_texture.version) && float.TryParse(serverD.track_texture.version, out float trackTexSV))
+        if (serverD.track_texture != null && payload.track_texture != null && !string.IsNullOrEmpty(serverD.track_texture.version) && float.TryParse(serverD.track_texture.version, NumberStyles.Float, CultureInfo.InvariantCulture, out float trackTexSV))
         {
             trackTexNeed = trackTexSV > payload.track_texture.version;
             Debug.Log($"{TAG} 🎨 Track Texture Version - Local: {payload.track_texture.version}, Server: {trackTexSV}, Update Needed: {trackTexNeed}");
