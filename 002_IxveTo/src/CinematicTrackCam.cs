@@ -31,9 +31,10 @@ public class CinematicTrackCam : MonoBehaviour
     {
         // Initialize rotation trackers based on current camera state
         targetYRotation = transform.eulerAngles.y;
-        // eulerAngles.x is in the range 0 to 360, so looking 10 degrees up starts at 350, outside
-        // the later -85 to 85 clamp; the first mouse drag clamps it to 85.
-        targetXRotation = transform.eulerAngles.x;
+        // eulerAngles.x is in the range 0 to 360, so looking 10 degrees up reads as 350; it is
+        // mapped to -180 to 180 so it fits the later -85 to 85 clamp.
+        targetXRotation = Mathf.DeltaAngle(0f, transform.eulerAngles.x);
+        currentMoveTarget = transform.position;
         currentYRotation = targetYRotation;
         currentXRotation = targetXRotation;
     }
@@ -101,9 +102,10 @@ public class CinematicTrackCam : MonoBehaviour
 
         float currentSpeed = Input.GetKey(KeyCode.LeftShift) ? sprintSpeed : moveSpeed;
         
-        // The target is only one frame's travel ahead, so SmoothDamp mostly adds lag and easing
-        // rather than reaching full speed at once.
-        Vector3 targetPos = transform.position + direction * currentSpeed * Time.deltaTime;
+        // The target advances at full speed each frame, and SmoothDamp adds lag and easing
+        // as the camera follows it.
+        currentMoveTarget += direction * currentSpeed * Time.deltaTime;
+        Vector3 targetPos = currentMoveTarget;
 
         // Smoothly dampen movement
         transform.position = Vector3.SmoothDamp(transform.position, targetPos, ref moveInputVelocity, smoothTime);
