@@ -99,7 +99,7 @@ public class ContactUsAPI : BaseApiManager
     /// </summary>
     private void ResponseForContactUs(HTTPRequest request, HTTPResponse response)
     {
-        if (response == null)
+        if (response == null && request.State == HTTPRequestStates.Finished)
         {
             Debug.LogError("[ContactUsAPI] Response NULL");
             return;
@@ -132,7 +132,7 @@ public class ContactUsAPI : BaseApiManager
                 }
                 else
                 {
-                    // The loading bar is not hidden on this path.
+                    ContactUsScreenController.Instance?.ScreenLoadingBar(false);
                     Debug.LogError("[ContactUsAPI] Failed : " + message);
                 }
                 break;
@@ -142,6 +142,7 @@ public class ContactUsAPI : BaseApiManager
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.Aborted:
                 Debug.LogError("[ContactUsAPI] Request Failed");
+                ContactUsScreenController.Instance?.ScreenLoadingBar(false);
                 HandleNoResponse();
                 break;
         }
