@@ -579,6 +579,7 @@ public class CreateProfileController : MonoBehaviour
 
         if (nicknameErrorImage != null) nicknameErrorImage.gameObject.SetActive(false);
         if (nicknameTickImage != null) nicknameTickImage.SetActive(false);
+        ValidateInputs();
 
         // An empty nickname cancels a pending check instead of sending a blank one.
         if (string.IsNullOrEmpty(val))
