@@ -148,8 +148,8 @@ public class CustomContentSizeFitter : MonoBehaviour
         // Apply calculated sizes
         if (verticalFit)
         {
-            // Padding is added once here, so with the raw-children path it counts twice: 100 of
-            // child height plus 10 padding gives 110 from CalculateRawChildren and 120 here.
+            // Padding is added once here for every path: 100 of child height plus 10 padding
+            // gives 110.
             float height = totalHeight + verticalPadding;
             contentRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
 
@@ -277,10 +277,13 @@ public class CustomContentSizeFitter : MonoBehaviour
 
         float cellW = gLayout.cellSize.x;
         float cellH = gLayout.cellSize.y;
+        bool fixedRows = gLayout.constraint == GridLayoutGroup.Constraint.FixedRowCount;
+        int cols = fixedRows ? lines : constraintCount;
+        int rows = fixedRows ? constraintCount : lines;
 
         // Calculate dimensions based on constraint
-        totalWidth = (constraintCount * cellW) + ((constraintCount - 1) * gLayout.spacing.x) + gLayout.padding.left + gLayout.padding.right;
-        totalHeight = (lines * cellH) + ((lines - 1) * gLayout.spacing.y) + gLayout.padding.top + gLayout.padding.bottom;
+        totalWidth = (cols * cellW) + ((cols - 1) * gLayout.spacing.x) + gLayout.padding.left + gLayout.padding.right;
+        totalHeight = (rows * cellH) + ((rows - 1) * gLayout.spacing.y) + gLayout.padding.top + gLayout.padding.bottom;
     }
 
     private void CalculateRawChildren(out float totalWidth, out float totalHeight)
@@ -301,10 +304,7 @@ public class CustomContentSizeFitter : MonoBehaviour
             totalHeight += child.rect.height;
         }
 
-        // This path adds the component's own padding, unlike the layout-group paths, which use the
-        // group's padding.
-        totalWidth += horizontalPadding;
-        totalHeight += verticalPadding;
+        // The component's own padding is added by UpdateContentSize, as for the layout-group paths.
     }
 
     /// <summary>
