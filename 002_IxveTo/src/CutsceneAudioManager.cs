@@ -34,6 +34,7 @@ public class CutsceneAudioManager : MonoBehaviour
     [Tooltip("How long it takes for music to fade in/out.")]
     public float musicFadeDuration = 1.5f;
     private Coroutine _musicFadeCoroutine;
+    private Coroutine _ambientFadeCoroutine;
 
     [Header("Sound Effect Clips")]
     public AudioClip carRevealSound;
@@ -143,11 +144,16 @@ public class CutsceneAudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops all three sources at once with no fade; any fade coroutine still running keeps
-    /// changing volume afterwards.
+    /// Stops all three sources at once with no fade and ends any music fade; an ambient fade
+    /// coroutine still running keeps changing volume afterwards.
     /// </summary>
     public void StopAllSounds()
     {
+        if (_musicFadeCoroutine != null)
+        {
+            StopCoroutine(_musicFadeCoroutine);
+            _musicFadeCoroutine = null;
+        }
         if (musicSource != null && musicSource.isPlaying) musicSource.Stop();
         if (sfxSource != null && sfxSource.isPlaying) sfxSource.Stop();
         if (ambientSource != null && ambientSource.isPlaying) ambientSource.Stop();
@@ -162,7 +168,6 @@ public class CutsceneAudioManager : MonoBehaviour
     /// is identical to the currently playing one.</param>
     private void PlayMusicWithFade(AudioClip clip, bool restartIfSame = false)
     {
-        musicSource.loop = false;
         // Clip and flag are logged before the null check, so a missing clip still shows up in the
         // log.
         Debug.Log($"PlayMusicWithFade called with clip: {clip?.name}, restartIfSame: {restartIfSame}");
@@ -178,6 +183,7 @@ public class CutsceneAudioManager : MonoBehaviour
             StopCoroutine(_musicFadeCoroutine);
         }
 
+        musicSource.loop = false;
         _musicFadeCoroutine = StartCoroutine(CrossfadeMusic(clip, musicFadeDuration));
     }
     
@@ -260,9 +266,10 @@ public class CutsceneAudioManager : MonoBehaviour
             // Don't restart if it's already playing the same ambience
             if (ambientSource.isPlaying && ambientSource.clip == clip) return;
 
-            // Each call starts its own coroutine and none are tracked, so a fade-in and fade-out
-            // can run on the ambient source together.
-            StartCoroutine(FadeInAmbience(clip, musicFadeDuration));
+            // Any running ambient fade is stopped first, so only one fade writes to the ambient
+            // source at a time.
+            if (_ambientFadeCoroutine != null) StopCoroutine(_ambientFadeCoroutine);
+            _ambientFadeCoroutine = StartCoroutine(FadeInAmbience(clip, musicFadeDuration));
         }
     }
 
@@ -273,7 +280,8 @@ public class CutsceneAudioManager : MonoBehaviour
     {
         if (ambientSource != null && ambientSource.isPlaying)
         {
-            StartCoroutine(FadeOutAudio(ambientSource, musicFadeDuration));
+            if (_ambientFadeCoroutine != null) StopCoroutine(_ambientFadeCoroutine);
+            _ambientFadeCoroutine = StartCoroutine(FadeOutAudio(ambientSource, musicFadeDuration));
         }
     }
 
