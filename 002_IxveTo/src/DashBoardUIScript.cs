@@ -855,11 +855,11 @@ public class DashBoardUIScript : MonoBehaviour
             ? dashboardDetails.notification_count.Value
             : 0;
 
-        GameSessionManager.Instance.menuCountry = dashboardDetails.player.country;
-        GameSessionManager.Instance.menuCountryCode = dashboardDetails.player.country_code;
+        GameSessionManager.Instance.menuCountry = dashboardDetails.player?.country;
+        GameSessionManager.Instance.menuCountryCode = dashboardDetails.player?.country_code;
 
         Image countryImageView = countryImage;
-        Sprite flag = GetCountryFlag(dashboardDetails.player.country);
+        Sprite flag = GetCountryFlag(dashboardDetails.player?.country);
         // Without a matching flag the image keeps its current sprite, which is then stored in the
         // session.
         if (flag != null)
@@ -876,9 +876,9 @@ public class DashBoardUIScript : MonoBehaviour
         Debug.Log("MENU COUNTRY => " + GameSessionManager.Instance.menuCountry);
 
 
-        Debug.Log("MENU PLAYER NAME => " + dashboardDetails.player.player_name);
-        Debug.Log("MENU TEAM NAME => " + dashboardDetails.player.nick_name);
-        Debug.Log("MENU DISPLAY ID => " + dashboardDetails.player.avatar_url);
+        Debug.Log("MENU PLAYER NAME => " + dashboardDetails.player?.player_name);
+        Debug.Log("MENU TEAM NAME => " + dashboardDetails.player?.nick_name);
+        Debug.Log("MENU DISPLAY ID => " + dashboardDetails.player?.avatar_url);
         Debug.Log("MENU COUNTRY => " + GameSessionManager.Instance.menuCountry);
 
         // Set Team ID in Game Data for quick match later
@@ -888,19 +888,19 @@ public class DashBoardUIScript : MonoBehaviour
             Debug.Log("TEAM ID SAVED => " + GameSessionManager.Instance.teamID);
         }
 
-        playerName.text = CapitalizeFirstLetter(dashboardDetails.player.player_name);
-        playerCount.text = "LEVEL " + dashboardDetails.player.player_level.ToString();
+        playerName.text = CapitalizeFirstLetter(dashboardDetails.player?.player_name);
+        playerCount.text = "LEVEL " + dashboardDetails.player?.player_level.ToString();
 
         Debug.Log("SET TEXT => " + playerName.text);
 
-        teamName.text = dashboardDetails.player.nick_name;
+        teamName.text = dashboardDetails.player?.nick_name;
 
 
         Image playerIconView = playerProfileIcon;
 
         playerIconView.enabled = true;
 
-        if (!string.IsNullOrEmpty(dashboardDetails.player.avatar_url))
+        if (!string.IsNullOrEmpty(dashboardDetails.player?.avatar_url))
         {
             if (ImageDownloader.Instance != null)
             {
@@ -1584,9 +1584,9 @@ public class DashBoardUIScript : MonoBehaviour
                 continue;
             }
 
-            // The offset is in UI units per frame, not per second. With scrollSpeedForAds = 100,
-            // the row moves 100 units every frame, so the speed depends on frame rate.
-            float nx = adsBannerListContent.anchoredPosition.x - scrollSpeedForAds;
+            // The offset is in UI units per second. With scrollSpeedForAds = 100, the row moves
+            // 100 units each second, whatever the frame rate.
+            float nx = adsBannerListContent.anchoredPosition.x - scrollSpeedForAds * Time.deltaTime;
             if (nx <= -loopWidth) nx += loopWidth;
             adsBannerListContent.anchoredPosition = new Vector2(nx, adsBannerListContent.anchoredPosition.y);
             yield return null;
@@ -1631,7 +1631,7 @@ public class DashBoardUIScript : MonoBehaviour
                 continue;
             }
 
-            float nx = collegePartnersListContent.anchoredPosition.x - scrollSpeedForCollegePartners;
+            float nx = collegePartnersListContent.anchoredPosition.x - scrollSpeedForCollegePartners * Time.deltaTime;
             if (nx <= -loopWidth) nx += loopWidth;
             collegePartnersListContent.anchoredPosition = new Vector2(nx, collegePartnersListContent.anchoredPosition.y);
             yield return null;
