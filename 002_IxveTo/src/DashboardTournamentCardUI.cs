@@ -617,6 +617,7 @@ public class DashboardTournamentCardUI : MonoBehaviour
         // Hook up Rejoin button
         if (rejoinBtnRef != null)
         {
+            rejoinBtnRef.onClick.RemoveListener(OnRejoinButtonClicked);
             rejoinBtnRef.onClick.AddListener(OnRejoinButtonClicked);
         }
     }
