@@ -719,9 +719,10 @@ public class DatabaseManager : MonoBehaviour
         currentLoadingBar = loadingBar;
         currentPercentText = percentText;
         onDownloadCompleteAction = onComplete;
+        isDownloadCancelled = false;
 
-        // Unlike the car and driver entry points, this does not clear the cancel flag or the start
-        // offset. Those keep their values from the last call.
+        // Unlike the car and driver entry points, this does not reset the start offset. It keeps
+        // its value from the last call.
         ResetProgress();
 
         // Start Coroutine for Tracks, TrackTextures and TrackScenes only
@@ -739,6 +740,7 @@ public class DatabaseManager : MonoBehaviour
         currentPercentText = percentText;
         onDownloadCompleteAction = onComplete;
         startOffsetProgress = startOffset;
+        isDownloadCancelled = false;
 
         visualProgress = 0f;
         targetProgress = 0f;
@@ -1508,6 +1510,7 @@ public class DatabaseManager : MonoBehaviour
                 {
                     // The retry re-enters with the same data and progress window, so the server is
                     // not asked again after storage is freed.
+                    isDownloadCancelled = false;
                     StartCoroutine(ProcessDownloadItems(data, filterCategories, progressOffset, progressWeight, tourID, freePlayID, trackID, onStatusUpdate));
                 });
             }
@@ -1614,7 +1617,7 @@ public class DatabaseManager : MonoBehaviour
                 // The category version is written only after every item in the loop has been
                 // handled, so a cancel earlier leaves the old version and the next sync checks
                 // again.
-                if (!string.IsNullOrEmpty(data.car?.version))
+                if (!string.IsNullOrEmpty(data.car?.version) && !isDownloadCancelled)
                 {
                     UpdateCategoryVersion(CAT_ID_CARS, data.car.version);
                 }
@@ -1646,7 +1649,7 @@ public class DatabaseManager : MonoBehaviour
                     calculateTarget(0f);
                 }
 
-                if (!string.IsNullOrEmpty(data.driver?.version))
+                if (!string.IsNullOrEmpty(data.driver?.version) && !isDownloadCancelled)
                 {
                     UpdateCategoryVersion(CAT_ID_DRIVERS, data.driver.version);
                 }
@@ -1729,7 +1732,7 @@ public class DatabaseManager : MonoBehaviour
                 }
                 // Scenes share the track's category version, so both master rows are advanced
                 // together once every track item has been processed.
-                if (!string.IsNullOrEmpty(data.track?.version))
+                if (!string.IsNullOrEmpty(data.track?.version) && !isDownloadCancelled)
                 {
                     UpdateCategoryVersion(CAT_ID_TRACKS, data.track.version);
                     UpdateCategoryVersion(CAT_ID_TRACK_SCENES, data.track.version);
@@ -1765,7 +1768,7 @@ public class DatabaseManager : MonoBehaviour
                     calculateTarget(0f);
                 }
 
-                if (!string.IsNullOrEmpty(data.car_texture?.version))
+                if (!string.IsNullOrEmpty(data.car_texture?.version) && !isDownloadCancelled)
                 {
                     UpdateCategoryVersion(CAT_ID_TEXTURES, data.car_texture.version);
                 }
@@ -1800,7 +1803,7 @@ public class DatabaseManager : MonoBehaviour
                     calculateTarget(0f);
                 }
 
-                if (!string.IsNullOrEmpty(data.driver_texture?.version))
+                if (!string.IsNullOrEmpty(data.driver_texture?.version) && !isDownloadCancelled)
                 {
                     UpdateCategoryVersion(CAT_ID_DRIVER_TEXTURES, data.driver_texture.version);
                 }
@@ -1835,7 +1838,7 @@ public class DatabaseManager : MonoBehaviour
                     calculateTarget(0f);
                 }
 
-                if (!string.IsNullOrEmpty(data.track_texture?.version))
+                if (!string.IsNullOrEmpty(data.track_texture?.version) && !isDownloadCancelled)
                 {
                     UpdateCategoryVersion(CAT_ID_TRACK_TEXTURES, data.track_texture.version);
                 }
@@ -3410,9 +3413,9 @@ public class DatabaseManager : MonoBehaviour
 
                             if (currentId.Trim().Equals(masterUniqueKey, StringComparison.OrdinalIgnoreCase))
                             {
-                                // This uses the device's current culture, so a comma-decimal
-                                // culture may read "1.5" differently.
-                                if (float.TryParse(reader.GetStringValue("Version"), out float parsedVal))
+                                // This uses the invariant culture, so "1.5" reads the same on
+                                // every device.
+                                if (float.TryParse(reader.GetStringValue("Version"), NumberStyles.Float, CultureInfo.InvariantCulture, out float parsedVal))
                                 {
                                     version = parsedVal;
                                     Debug.Log($"<color=green>✅ [DB MATCH] {masterUniqueKey} = {version}</color>");
