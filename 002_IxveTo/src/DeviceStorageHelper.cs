@@ -44,7 +44,7 @@ public static class DeviceStorageHelper
 		{
 			// Probes the volume holding persistentDataPath, because free space is per volume.
 			DirectoryInfo volumeProbe = new DirectoryInfo(Application.persistentDataPath);
-			DriveInfo volume = new DriveInfo(volumeProbe.Root.FullName);
+			DriveInfo volume = FindVolume(volumeProbe);
 			return volume.AvailableFreeSpace;
 		}
 		catch (Exception exception)
@@ -52,5 +52,35 @@ public static class DeviceStorageHelper
 			Debug.LogWarning($"[DeviceStorageHelper] DriveInfo free-space check failed: {exception}");
 			return null;
 		}
+	}
+
+	/// <summary>
+	/// The mounted volume with the longest root that contains the probed directory,
+	/// or the directory's root if the mounts cannot be listed.
+	/// </summary>
+	private static DriveInfo FindVolume(DirectoryInfo probe)
+	{
+		string fullPath = probe.FullName;
+		DriveInfo best = null;
+		int bestLength = -1;
+		try
+		{
+			foreach (DriveInfo drive in DriveInfo.GetDrives())
+			{
+				string root = drive.RootDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+				bool contains = fullPath.Equals(root, StringComparison.Ordinal)
+					|| fullPath.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal);
+				if (contains && root.Length > bestLength)
+				{
+					best = drive;
+					bestLength = root.Length;
+				}
+			}
+		}
+		catch (Exception exception)
+		{
+			Debug.LogWarning($"[DeviceStorageHelper] Could not list volumes: {exception}");
+		}
+		return best ?? new DriveInfo(probe.Root.FullName);
 	}
 }
