@@ -903,7 +903,9 @@ public class DriverListUIScript : MonoBehaviour
 
             // A cache hit shows the preloaded sprite at once. A miss hands the untokenized garage
             // URL to the downloader.
-            if (preloadedDriverImages.TryGetValue(centerImageURL, out Sprite preloadedSprite) &&
+            Sprite preloadedSprite = null;
+            if (centerImageURL != null &&
+                preloadedDriverImages.TryGetValue(centerImageURL, out preloadedSprite) &&
                 preloadedSprite != null)
             {
                 ApplyPreloadedSprite(centerDriverImage, preloadedSprite);
