@@ -83,11 +83,11 @@ public class EditProfileAPI : BaseApiManager
     #region Response
     void ResponseForEditProfile(HTTPRequest request, HTTPResponse response)
     {
-        // A null response returns without touching the UI, so the loader stays up and the button
-        // stays disabled.
+        // A null response takes the same cleanup and retry path as the transport failures below.
         if (response == null)
         {
             Debug.LogError("Response NULL");
+            HandleNoResponse();
             return;
         }
 
@@ -112,9 +112,19 @@ public class EditProfileAPI : BaseApiManager
                 }
                 Debug.Log("Response : " + response.DataAsText);
 
-                // Throws if the body is not JSON, and nothing here catches it, so the loader would
-                // stay visible.
-                var react = JObject.Parse(response.DataAsText);
+                // A body that is not a JSON object restores the form and stops here.
+                JObject react;
+                try
+                {
+                    react = JObject.Parse(response.DataAsText);
+                }
+                catch (JsonException e)
+                {
+                    Debug.LogError($"{TAG} Parse error : {e}");
+                    EditProfileScreenController.Instance.ScreenLoadingBar(false);
+                    EditProfileScreenController.Instance.editProfileBtn.interactable = true;
+                    break;
+                }
                 string responseCode = react["response_code"]?.ToString();
 
                 if (responseCode == APIResponseCode.SUCCESS)
