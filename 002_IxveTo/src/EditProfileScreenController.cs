@@ -623,8 +623,7 @@ else
         // Allow Arabic, Hindi, English, numbers
         if (char.GetUnicodeCategory(addedChar) == UnicodeCategory.Surrogate ||
             char.GetUnicodeCategory(addedChar) == UnicodeCategory.OtherSymbol ||
-            char.GetUnicodeCategory(addedChar) == UnicodeCategory.EnclosingMark ||
-            char.GetUnicodeCategory(addedChar) == UnicodeCategory.NonSpacingMark)
+            char.GetUnicodeCategory(addedChar) == UnicodeCategory.EnclosingMark)
         {
             return '\0'; // block emoji / symbols / invisible joiners
         }
