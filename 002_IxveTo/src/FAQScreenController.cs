@@ -37,6 +37,12 @@ public class FAQScreenController : MonoBehaviour
             return;
         }
 
+        if (internetRetryCoroutine != null)
+        {
+            StopCoroutine(internetRetryCoroutine);
+            internetRetryCoroutine = null;
+        }
+
         Application.OpenURL(faqUrl);
         // The loader is hidden right after handing the URL off, because no page events follow an
         // external open.
@@ -52,6 +58,8 @@ public class FAQScreenController : MonoBehaviour
         // Cleared before the retry so TryLoadFaq can start a new poll if the connection drops
         // again.
         internetRetryCoroutine = null;
+        // The popup is closed so its own retry does not open the URL a second time.
+        UiManager.Instance.SetNoInternetScreen(false);
         TryLoadFaq();
     }
 
