@@ -249,7 +249,7 @@ public class FixturesListingAPIController : BaseApiManager
         APIFixturesListing(
             nextIndex.Value,
             GameSessionManager.Instance.tournamentID,
-            false,
+            filterByUser,
             searchKey
         );
     }
