@@ -884,8 +884,10 @@ public class FixturesListingController : MonoBehaviour
             return;
         }
 
+        bool requestedFilter = filterByUser;
+
         if (!UiManager.Instance.GuardInternetConnection(
-            () => { OnClickMyFixtures(); }))
+            () => { filterByUser = !requestedFilter; OnClickMyFixtures(); }))
         {
             return;
         }
@@ -1915,6 +1917,7 @@ public class FixturesListingController : MonoBehaviour
         // Passing null means no retry is queued when offline; the search is simply not sent.
         if (!UiManager.Instance.GuardInternetConnection(null))
         {
+            HideTableLoader();
             yield break;
         }
 
