@@ -356,16 +356,16 @@ public class FreePlayCardUI : MonoBehaviour
             baseTrackName = "spacircuit";
         }
 
-        // The scene, game bundle and manifest paths are all resolved with the same free-play id,
-        // so they come from one asset set.
+        // The scene, game bundle and manifest paths are all resolved with the same tournament or
+        // free-play id, so they come from one asset set.
         string scenePath = DatabaseManager.Instance.GetGameAssetPath(
-            baseTrackName, (int)DatabaseManager.AssetType.SCENE, null, freePlayID);
+            baseTrackName, (int)DatabaseManager.AssetType.SCENE, tournamentID, freePlayID);
 
         string gameBundlePath = DatabaseManager.Instance.GetGameAssetPath(
-            baseTrackName, (int)DatabaseManager.AssetType.GAME, null, freePlayID);
+            baseTrackName, (int)DatabaseManager.AssetType.GAME, tournamentID, freePlayID);
 
         string manifestPath = DatabaseManager.Instance.GetGameAssetPath(
-            sceneLogicalName, (int)DatabaseManager.AssetType.MANIFEST, null, freePlayID);
+            sceneLogicalName, (int)DatabaseManager.AssetType.MANIFEST, tournamentID, freePlayID);
 
         yield return GameSessionManager.Instance.StartTrackLoad(
             identifier, scenePath, gameBundlePath, manifestPath);
