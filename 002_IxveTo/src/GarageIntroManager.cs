@@ -256,9 +256,8 @@ public class GarageIntroManager : MonoBehaviour
         lights2.SetActive(true);
         trackObj.SetActive(true);
 
-        // Indexes the first three cars directly, so fewer than three spawned cars throws out of
-        // range here.
-        for (int i = 0; i < 3; i++)
+        // Drives up to the first three cars; with fewer spawned cars, fewer cars drive.
+        for (int i = 0; i < Mathf.Min(3, spawnedCars.Count); i++)
         {
             GameObject carObj = spawnedCars[i];
             string pathName = GetWaypointPathName(i);
@@ -302,9 +301,10 @@ public class GarageIntroManager : MonoBehaviour
                 if (target == null) continue;
                 Debug.Log($"{TAG} Moving camera to anchor {i}: {target.name}");
                 yield return StartCoroutine(MoveCamera( target, revealMoveDuration));
-                // Starts a fade-out after every runway move without waiting; screenFader has to be
-                // set by this point.
-                StartCoroutine(screenFader.FadeOut(introFadeDuration));
+                // Starts a fade-out after every runway move without waiting, when a screenFader is
+                // available.
+                if (screenFader != null)
+                    StartCoroutine(screenFader.FadeOut(introFadeDuration));
             }
         }
 
