@@ -126,7 +126,17 @@ public class GetCarListAPIInProfileScreen : BaseApiManager
                 }
                 Debug.Log("[GetDefaultCarListAPI] ? HTTP Success");
                 Debug.Log("[GetDefaultCarListAPI] Raw Response ? " + response.DataAsText);
-                var jsonObject = JObject.Parse(response.DataAsText);
+                JObject jsonObject;
+                try
+                {
+                    jsonObject = JObject.Parse(response.DataAsText);
+                }
+                catch (Exception ex)
+                {
+                    Debug.LogError($"{TAG} Parse Exception: {ex}");
+                    HandleNoResponse();
+                    return;
+                }
                 string responseCode = jsonObject["response_code"]?.ToString();
                 Debug.Log("[GetDefaultCarListAPI] Response Code ? " + responseCode);
                 // Here only response_code is compared; the HTTP status was already checked above.
@@ -231,7 +241,7 @@ public class GetCarListAPIInProfileScreen : BaseApiManager
     }
 
     /// <summary>
-    /// A restored connection only closes the screen; the request is not resent from here.
+    /// A restored connection closes the screen and resends the request.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -241,6 +251,7 @@ public class GetCarListAPIInProfileScreen : BaseApiManager
         {
             Debug.Log("[GetDefaultCarListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetDefaultCarList();
         }
         else
         {
