@@ -112,9 +112,18 @@ public class GetCountryListingAPI : BaseApiManager
 
                 Debug.Log($"{TAG} Response : {response.DataAsText}");
 
-                // A body that is not JSON makes Parse throw inside the callback, and no popup is
-                // shown for it.
-                JObject jsonObj = JObject.Parse(response.DataAsText);
+                // A body that is not JSON is treated like any other failed response.
+                JObject jsonObj;
+                try
+                {
+                    jsonObj = JObject.Parse(response.DataAsText);
+                }
+                catch (Newtonsoft.Json.JsonException e)
+                {
+                    Debug.LogError($"{TAG} Parse Failed : {e}");
+                    HandleNoResponse();
+                    return;
+                }
                 string responseCode = jsonObj["response_code"]?.ToString();
 
                 // A successful HTTP status alone is not enough; the body's response_code must also
@@ -242,9 +251,9 @@ public class GetCountryListingAPI : BaseApiManager
     {
         if (UiManager.Instance.IsInternetAvailable())
         {
-            // Even when the connection returns, this only hides the screen and does not re-send
-            // the request.
+            // When the connection returns, the screen is hidden and the request is sent again.
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetCountryListing();
         }
         else
         {
