@@ -399,6 +399,7 @@ public class GetDashboardListingAPI : BaseApiManager
         {
             Debug.Log($"[GetDashboardListingAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetDashboardListing();
         }
         else
         {
