@@ -289,8 +289,8 @@ public class GetDefaultCarListAPI : BaseApiManager
         Invoke(nameof(CheckInternetWithDelayCallBack), 0.4f);
     }
     /// <summary>
-    /// Runs 0.4 s after a failed retry. It only updates the screens and never re-sends the request,
-    /// so a restored connection still needs another user action.
+    /// Runs 0.4 s after a failed retry. It updates the screens and re-sends the request when the
+    /// connection has been restored.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -300,6 +300,7 @@ public class GetDefaultCarListAPI : BaseApiManager
         {
             Debug.Log("[GetDefaultCarListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetDefaultCarList();
         }
         else
         {
