@@ -255,7 +255,7 @@ public class GetDriverListAPI : BaseApiManager
         Invoke(nameof(CheckInternetWithDelayCallBack), 0.4f);
     }
     /// <summary>
-    /// Updates the screens only. The request is not re-sent automatically.
+    /// Updates the screens and re-sends the request once the connection is back.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -265,6 +265,7 @@ public class GetDriverListAPI : BaseApiManager
         {
             Debug.Log("[GetDriverListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetDriverList();
         }
         else
         {
