@@ -218,6 +218,7 @@ public class GetDriverListAPIInProfileScreen : BaseApiManager
         {
             Debug.Log("[GetDriverListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetDriverList();
         }
         else
         {
