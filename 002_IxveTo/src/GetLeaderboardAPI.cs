@@ -78,10 +78,11 @@ public class GetLeaderboardAPI : BaseApiManager
         CancelInvoke();
 
         // Abort any in-flight request from a prior session/sort so its stale response doesn't arrive later.
-        currentLeaderboardRequest?.Abort();
+        HTTPRequest requestToAbort = currentLeaderboardRequest;
         // The reference is cleared so a later abort cannot act on a request that has already
         // finished.
         currentLeaderboardRequest = null;
+        requestToAbort?.Abort();
 
         if (UiManager.Instance != null)
         {
@@ -249,6 +250,12 @@ public class GetLeaderboardAPI : BaseApiManager
 
     private void ResponseForGetLeaderboard(HTTPRequest request, HTTPResponse response, int requestVersion)
     {
+        // An abort from teardown leaves no current request, so no popup or retry action is set.
+        if (request.State == HTTPRequestStates.Aborted && request != currentLeaderboardRequest)
+        {
+            return;
+        }
+
         // Only the overlay is reset here. HandleNoResponse clears the loader, the tab lock and the
         // popup.
         if (response == null)
