@@ -122,10 +122,11 @@ public partial class GetNewsListAPI : BaseApiManager
     // ================= RESPONSE =================
     private void ResponseForAPIforGetNewsListing(HTTPRequest request, HTTPResponse response)
     {
-        // A null response returns without hiding the loader or showing a retry prompt.
+        // A null response hides the loader and shows the retry prompt before returning.
         if (response == null)
         {
             UnityEngine.Debug.LogError("Response is NULL");
+            HandleNoResponse();
             return;
         }
         UnityEngine.Debug.Log("API Ready to Call");
@@ -151,7 +152,7 @@ public partial class GetNewsListAPI : BaseApiManager
                 HandleNoResponse();
                 break;
 
-            case HTTPRequestStates.ProcessingTimedOut:
+            case HTTPRequestStates.TimedOut:
                 UnityEngine.Debug.LogError("[GetNewsListAPI] ? Processing TIMEOUT");
                 HandleNoResponse();
                 break;
@@ -270,13 +271,15 @@ public partial class GetNewsListAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Only updates the screens and does not resend the request, even when the connection is back.
+    /// Updates the screens, and resends the last stored page when the connection is back.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+            APIforGetNewsListing(StartIndex, Length, UserId, Type);
         }
         else
         {
