@@ -172,7 +172,7 @@ public class GetNotificationListAPI : BaseApiManager
 
             case HTTPRequestStates.Error:
             case HTTPRequestStates.ConnectionTimedOut:
-            case HTTPRequestStates.ProcessingTimedOut:
+            case HTTPRequestStates.TimedOut:
                 Debug.LogError($"{TAG} Request failed: {request.State}");
                 HandleNoResponse();
                 break;
