@@ -109,7 +109,7 @@ public class GetOtherPlayerProfileAPI : BaseApiManager
                 HandleNoResponse();
                 break;
 
-            case HTTPRequestStates.ProcessingTimedOut:
+            case HTTPRequestStates.TimedOut:
                 Debug.LogError("[GetOtherPlayerProfileAPI] TIMEOUT");
                 HandleNoResponse();
                 break;
