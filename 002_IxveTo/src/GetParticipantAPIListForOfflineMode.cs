@@ -109,8 +109,10 @@ public class GetParticipantAPIListForOfflineMode : BaseApiManager
 
                 // The body is parsed before the HTTP status is checked, because a failing status
                 // can still carry a response_code to act on.
-                JObject jsonObject = JObject.Parse(response.DataAsText);
-                string responseCode = jsonObject["response_code"]?.ToString();
+                JObject jsonObject = null;
+                try { jsonObject = JObject.Parse(response.DataAsText); }
+                catch (Exception ex) { Debug.LogWarning($"{TAG} Unparsable body: {ex.Message}"); }
+                string responseCode = jsonObject?["response_code"]?.ToString();
 
                 if (!response.IsSuccess)
                 {
@@ -215,6 +217,7 @@ public class GetParticipantAPIListForOfflineMode : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetParticipantsForPC(MatchID, PlayerDisplayID);
         }
         else
         {
