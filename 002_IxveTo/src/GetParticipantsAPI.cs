@@ -332,7 +332,7 @@ public class GetParticipantsAPI : BaseApiManager
             UiManager.Instance.SetNoInternetScreen(false, true);
             UiManager.Instance.SetLoadingScreen(true);
 
-            // Rechecks after 0.4 s. This only updates the screens, and the request is not re-sent.
+            // Rechecks after 0.4 s and re-sends the request if the connection is back.
             Invoke(nameof(CheckInternetWithDelayCallBack), 0.4f);
         }
     }
@@ -341,6 +341,7 @@ public class GetParticipantsAPI : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetParticipants(MatchID, currentCallback, ExecuteLines);
         }
         else
         {
