@@ -113,7 +113,7 @@ public class GetParticipantsListAPIController : BaseApiManager
             case HTTPRequestStates.Error:
             case HTTPRequestStates.Aborted:
             case HTTPRequestStates.ConnectionTimedOut:
-            case HTTPRequestStates.ProcessingTimedOut:
+            case HTTPRequestStates.TimedOut:
                 Debug.LogError($"{TAG} Request Error Context: {request.State}");
                 HandleNoResponse();
                 dynamicCompletionCallback?.Invoke(false);
@@ -256,8 +256,8 @@ public class GetParticipantsListAPIController : BaseApiManager
     // ================= No Internet =================
     public void NoInternetConnectCallBack()
     {
-        // If still offline, the loader is shown and the connection is rechecked after 0.4 s
-        // without resending. The pending callback is not invoked again.
+        // If still offline, the loader is shown and the connection is rechecked after 0.4 s,
+        // resending if it has returned. Otherwise the pending callback is not invoked again.
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
@@ -281,6 +281,7 @@ public class GetParticipantsListAPIController : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetParticipantsListing(dynamicCompletionCallback, true, false);
         }
         else
         {
