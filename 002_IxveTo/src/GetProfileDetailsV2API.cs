@@ -49,6 +49,8 @@ public class GetProfileDetailsV2API : BaseApiManager
 
     private bool isOtherProfileRequest = false;
 
+    private string lastPlayerId = "";
+
     protected override void Start()
     {
         base.Start();
@@ -81,6 +83,7 @@ public class GetProfileDetailsV2API : BaseApiManager
     public void APIforGetProfileDetails(string playerId = "", bool isOtherProfile = false)
     {
         Debug.Log("[GetProfileDetailsV2API] APIforGetProfileDetails called");
+        lastPlayerId = playerId;
 
         if (string.IsNullOrEmpty(playerId))
         {
@@ -93,7 +96,7 @@ public class GetProfileDetailsV2API : BaseApiManager
             UiManager.Instance.SetLoadingScreen(false);
             UiManager.Instance.SetNoInternetScreen(true, true);
             // The no-internet screen calls back into this handler when the user retries. Retries
-            // always pass no arguments, so they fetch the signed-in user's own profile.
+            // pass the last requested id, so they fetch the same profile again.
             UiManager.Instance.noInternetConnectAction = NoInternetConnectCallBack;
             return;
         }
@@ -290,9 +293,9 @@ public class GetProfileDetailsV2API : BaseApiManager
             UiManager.Instance.SetConnectionTimeoutScreen(false, true);
             UiManager.Instance.SetConnectionTimeoutScreen(false, false);
 
-            // Called without an id, so after a timeout the retry always fetches the signed-in
-            // user's profile, even if another player's profile was being viewed.
-            APIforGetProfileDetails();
+            // Called with the last requested id, so after a timeout the retry fetches the same
+            // profile that was being loaded.
+            APIforGetProfileDetails(lastPlayerId);
         }
         else
         {
@@ -309,15 +312,15 @@ public class GetProfileDetailsV2API : BaseApiManager
         {
             Debug.Log("[GetProfileDetailsV2API] Internet Available ? Retrying API");
             UiManager.Instance.SetNoInternetScreen(false, true);
-            APIforGetProfileDetails();
+            APIforGetProfileDetails(lastPlayerId);
         }
         else
         {
             Debug.LogWarning("[GetProfileDetailsV2API] Internet Still Not Available");
             UiManager.Instance.SetNoInternetScreen(false, true);
             UiManager.Instance.SetLoadingScreen(true);
-            // Shows a loader for 0.4 s, then re-checks the connection. This only updates the
-            // screens; it never resends the request.
+            // Shows a loader for 0.4 s, then re-checks the connection and resends the request if
+            // it has returned.
             CheckInternetWithDelay();
         }
     }
@@ -338,6 +341,7 @@ public class GetProfileDetailsV2API : BaseApiManager
         {
             Debug.Log("[GetProfileDetailsV2API] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetProfileDetails(lastPlayerId);
         }
         else
         {
