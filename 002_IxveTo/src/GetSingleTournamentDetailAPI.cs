@@ -432,9 +432,10 @@ public class GetSingleTournamentDetailAPI : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             Debug.Log("[GetSingleTournamentListAPI] Internet Restored");
-            // When the connection is back, this only hides the no-internet screen. It does not
-            // resend the request or clear the loader shown in NoInternetConnectCallBack.
+            // When the connection is back, this hides the no-internet screen and resends the
+            // request; the response handling clears the loader shown in NoInternetConnectCallBack.
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForGetSingleTournamentDetail(TournamentID);
         }
         else
         {
