@@ -139,6 +139,8 @@ public class GetStateListingAPI : BaseApiManager
                 // =========================
                 // PARSE JSON
                 // =========================
+                try
+                {
                 JObject parsedJson = JObject.Parse(response.DataAsText);
 
                 // A missing "response_code" gives null here, which falls to the failure branch
@@ -162,6 +164,12 @@ public class GetStateListingAPI : BaseApiManager
                 else
                 {
                     UiManager.Instance.SetLoadingScreen(false);
+                    HandleNoResponse();
+                }
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError($"{TAG} Parse Exception : {e}");
                     HandleNoResponse();
                 }
 
@@ -252,14 +260,15 @@ public class GetStateListingAPI : BaseApiManager
     }
 
     /// <summary>
-    /// This runs 0.4 s later. When the connection is back it only hides the screen and does not
-    /// re-issue the request, so the user has to trigger the fetch again.
+    /// This runs 0.4 s later. When the connection is back it hides the screen and re-issues the
+    /// request, whose response hides the loader.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetStateListing(CountryId);
         }
         else
         {
