@@ -131,8 +131,10 @@ public class GetTournamentDetailForOfflineMode : BaseApiManager
 
                 // Parsing comes first so a NOT_FOUND code inside a failing HTTP response can still
                 // show the wrong-match-ID message.
-                JObject json = JObject.Parse(response.DataAsText);
-                string responseCode = json["response_code"]?.ToString();
+                JObject json = null;
+                try { json = JObject.Parse(response.DataAsText); }
+                catch (Exception ex) { Debug.LogWarning($"{TAG} Parse failed: {ex.Message}"); }
+                string responseCode = json?["response_code"]?.ToString();
                 if (!response.IsSuccess)
                 {
                     Debug.LogWarning("[GetTournamentListAPI] ❌ HTTP Failed");
@@ -268,7 +270,7 @@ public class GetTournamentDetailForOfflineMode : BaseApiManager
             UiManager.Instance.SetNoInternetScreen(false, true);
             UiManager.Instance.SetLoadingScreen(true);
             // The popup is hidden, and the recheck after 0.4 s shows it again if the connection is
-            // still down; it never resends the request.
+            // still down, or resends the request once it is back.
             CheckInternetWithDelay();
         }
     }
@@ -287,6 +289,7 @@ public class GetTournamentDetailForOfflineMode : BaseApiManager
         {
             Debug.Log("[GetTournamentListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetTournamentListForOfflineMode(MatchCode);
         }
         else
         {
