@@ -167,7 +167,17 @@ public class GetTournamentWinnersAPI : BaseApiManager
                 Debug.Log($"{TAG} Raw Response ? {response.DataAsText}");
 
                 // ? Parse Response
-                JObject parsedJson = string.IsNullOrEmpty(response.DataAsText) ? new JObject() : JObject.Parse(response.DataAsText);
+                JObject parsedJson;
+                try
+                {
+                    parsedJson = string.IsNullOrEmpty(response.DataAsText) ? new JObject() : JObject.Parse(response.DataAsText);
+                }
+                catch (JsonException e)
+                {
+                    Debug.LogError($"{TAG} Parse Exception: {e}");
+                    HandleNoResponse();
+                    return;
+                }
 
                 string responseCode = parsedJson["response_code"]?.ToString();
 
@@ -287,7 +297,7 @@ public class GetTournamentWinnersAPI : BaseApiManager
                     // =========================
                     // HANDLE SPECIFIC FAILURE CODES
                     // =========================
-                    if (responseCode.Equals("NO_DATA", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(responseCode, "NO_DATA", StringComparison.OrdinalIgnoreCase))
                     {
                         Debug.Log("NO DATA FOUND");
 
@@ -449,7 +459,7 @@ public class GetTournamentWinnersAPI : BaseApiManager
     }
 
     /// <summary>
-    /// When the connection is back, this only clears the screen and does not re-issue the request.
+    /// When the connection is back, this clears the screen and re-issues the request.
     /// The loader turned on by the caller is left showing.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
@@ -457,6 +467,7 @@ public class GetTournamentWinnersAPI : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetTournamentWinnerListing(TournamentId);
         }
         else
         {
