@@ -242,8 +242,7 @@ public class GetTournamentsListAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Restored internet only hides the no-internet screen here; the request is not re-sent, so the
-    /// caller must trigger it again.
+    /// Restored internet hides the no-internet screen here and re-sends the request.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -252,6 +251,7 @@ public class GetTournamentsListAPI : BaseApiManager
         {
             Debug.Log("[GetTournamentsListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetTournamentList();
         }
         else
         {
