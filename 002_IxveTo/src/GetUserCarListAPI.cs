@@ -224,8 +224,7 @@ public class GetUserCarListAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Restored internet only hides the no-internet screen; the car list request is not re-sent
-    /// from here.
+    /// Restored internet hides the no-internet screen and re-sends the car list request.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -234,6 +233,7 @@ public class GetUserCarListAPI : BaseApiManager
         {
             Debug.Log("[GetCarListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetUserCarList();
         }
         else
         {
