@@ -276,7 +276,7 @@ public class GetUserOrganizerListingAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Only updates the screens; it does not resend the request once the connection is back.
+    /// Resends the request once the connection is back; otherwise it only updates the screens.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -286,6 +286,7 @@ public class GetUserOrganizerListingAPI : BaseApiManager
         {
             Debug.Log("[GetUserOrganizerListingAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForGetUserOrganizerListing();
         }
         else
         {
