@@ -75,6 +75,7 @@ namespace Photon.Pun
 
         public object[] InstantiationData { get; private set; }
         public int CreatorActorNr => creatorActorNr;
+        public int OwnerActorNr => ownerActorNr;
 
         /// <summary>The creator for a network object; null for a scene object (the room's).</summary>
         public Player Owner => ownerActorNr == 0 ? null : PhotonNetwork.FindPlayer(ownerActorNr);

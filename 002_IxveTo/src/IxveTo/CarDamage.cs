@@ -280,6 +280,11 @@ namespace IxveTo
 
             // ### SEND ACK ###
             PhotonView attackerView = PhotonView.Find(attackerViewId);
+            if (attackerView != null && info.Sender != null && attackerView.OwnerActorNr != info.Sender.ActorNumber)
+            {
+                Debug.LogWarning($"[Host] Ignored collision report: sender does not own attacker view {attackerViewId}.");
+                return;
+            }
             if (attackerView != null)
             {
                 // Send specifically to the owner (Player)
