@@ -243,13 +243,13 @@ namespace IxveTo
                 // --- API PROGRESS TRIGGER (Special or Lap Completion) ---
                 if (isHuman && race_Manager != null)
                 {
-                    // Progress is only sent from special checkpoints and lap crossings, and only
+                    // Progress is sent from lap crossings, and from special checkpoints only
                     // when lap or spawnpoint is ahead of the last sent values.
                     bool triggerAPI = isSpecialCheckpoint || isLapCrossing;
                     bool hasNewUpdate = false;
                     
                     // Check if current progress is actually NEW
-                    if (carPos.currentLap > carPos.lastAPISentLap)
+                    if (isLapCrossing || carPos.currentLap > carPos.lastAPISentLap)
                     {
                         hasNewUpdate = true;
                     }
