@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 namespace IxveTo
 {
@@ -170,10 +171,10 @@ namespace IxveTo
             Debug.Log("SetGameVolume : " + volumeValue);
 
             // Flutter se aafi string value (e.g., "0.5") ko convert karke float mein badlenge
-            if (float.TryParse(volumeValue, out float volume))
+            if (float.TryParse(volumeValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float volume))
             {
-                // Parsing uses the current culture, so a decimal comma or point may fail depending
-                // on the device. Out-of-range values are clamped to between 0 and 1.
+                // Parsing uses the invariant culture, so a decimal point is expected on every
+                // device. Out-of-range values are clamped to between 0 and 1.
                 AudioListener.volume = Mathf.Clamp01(volume); // Value 0 se 1 ke beech rahegi
                 Debug.Log("🔊 Game Volume Set to: " + AudioListener.volume);
             }
