@@ -62,12 +62,13 @@ namespace IxveTo
 
         void Update()
         {
+            bool isSpectator = GameSessionManager.Instance != null && GameSessionManager.Instance.isSpectator;
             // Block updates during respawn or if no car is assigned
-            if (isRespawning || GameSessionManager.Instance.isSpectator || carController == null)
+            if (isRespawning || isSpectator || carController == null)
             {
                 // Keep looking for the local car every frame until one turns up; spectators never
                 // look.
-                if (carController == null && !GameSessionManager.Instance.isSpectator)
+                if (carController == null && !isSpectator)
                 {
                     GameObject car = CarFinder.GetMyCar();
                     if (car != null)
