@@ -316,9 +316,8 @@ namespace IxveTo
             // ==========================================
             List<FreePlayLapData> lapDataList = new List<FreePlayLapData>();
 
-            // Only laps with status "Completed" are sent. This loop reads myLiveProgress and its
-            // lap list with no null check.
-            foreach (var ld in myLiveProgress.lap_details)
+            // Only laps with status "Completed" are sent; a missing progress or lap list sends none.
+            foreach (var ld in myLiveProgress?.lap_details ?? Enumerable.Empty<LapDetail>())
             {
                 if (ld.Status == "Completed")
                 {
@@ -350,7 +349,7 @@ namespace IxveTo
             else
             {
                 // กรณีไม่มีข้อมูลแยกรอบ ให้ยึดจาก total_time ที่รวมเสร็จแล้ว
-                if (!string.IsNullOrEmpty(myLiveProgress.total_time) && long.TryParse(myLiveProgress.total_time, out long sdkTime))
+                if (myLiveProgress != null && !string.IsNullOrEmpty(myLiveProgress.total_time) && long.TryParse(myLiveProgress.total_time, out long sdkTime))
                 {
                     // total_time is parsed as whole milliseconds and divided by 1000, so "95500"
                     // becomes 95.5.
