@@ -4,6 +4,7 @@ using Photon.Pun;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -189,11 +190,11 @@ namespace IxveTo
                 // Values are stored as "x|y|z", for example "12.5|0|-3". Rotation uses Euler
                 // angles in degrees in the same format.
                 string[] pArr = props[posKey].ToString().Split('|');
-                Vector3 finalPos = new Vector3(float.Parse(pArr[0]), float.Parse(pArr[1]), float.Parse(pArr[2]));
+                Vector3 finalPos = new Vector3(float.Parse(pArr[0], CultureInfo.InvariantCulture), float.Parse(pArr[1], CultureInfo.InvariantCulture), float.Parse(pArr[2], CultureInfo.InvariantCulture));
 
                 string rotKey = $"FinishRot_{viewID}";
                 string[] rArr = props[rotKey].ToString().Split('|');
-                Quaternion finalRot = Quaternion.Euler(float.Parse(rArr[0]), float.Parse(rArr[1]), float.Parse(rArr[2]));
+                Quaternion finalRot = Quaternion.Euler(float.Parse(rArr[0], CultureInfo.InvariantCulture), float.Parse(rArr[1], CultureInfo.InvariantCulture), float.Parse(rArr[2], CultureInfo.InvariantCulture));
 
                 targetView.transform.position = finalPos;
                 targetView.transform.rotation = finalRot;

@@ -782,8 +782,8 @@ namespace IxveTo
                 && carPv != null
                 && carPv.IsMine)
             {
-                string posData = $"{carObj.transform.position.x}|{carObj.transform.position.y}|{carObj.transform.position.z}";
-                string rotData = $"{carObj.transform.rotation.eulerAngles.x}|{carObj.transform.rotation.eulerAngles.y}|{carObj.transform.rotation.eulerAngles.z}";
+                string posData = FormattableString.Invariant($"{carObj.transform.position.x}|{carObj.transform.position.y}|{carObj.transform.position.z}");
+                string rotData = FormattableString.Invariant($"{carObj.transform.rotation.eulerAngles.x}|{carObj.transform.rotation.eulerAngles.y}|{carObj.transform.rotation.eulerAngles.z}");
 
                 ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable
                 {
