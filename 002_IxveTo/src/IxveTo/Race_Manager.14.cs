@@ -68,6 +68,13 @@ namespace IxveTo
             Debug.Log($"🔌 [Reconnect] Starting Reconnect Sequence for Task: {taskType}...");
 
             // 1. Force Connect if not connected
+            if (PhotonNetwork.IsConnected && !PhotonNetwork.InRoom)
+            {
+                // Connected but outside the room: drop the connection so a rejoin can be attempted
+                PhotonNetwork.Disconnect();
+                while (PhotonNetwork.IsConnected) yield return null;
+            }
+
             if (!PhotonNetwork.ReconnectAndRejoin())
             {
                 Debug.Log("ReconnectAndRejoin failed. Trying standard Connect...");
