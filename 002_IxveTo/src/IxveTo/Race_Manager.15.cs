@@ -330,8 +330,13 @@ namespace IxveTo
             // -------- GENDER ACTIVATION --------
             if (gender == "male")
             {
-                // Unlike the bundle path, this path does not null-check the chosen gender's driver
-                // before activating it.
+                // Unlike the bundle path, this path does not search children for a missing driver,
+                // and the female case does not null-check its driver before activating it.
+                if (carController.maleDriver == null)
+                {
+                    Debug.LogError("Male driver missing on car!");
+                    yield break;
+                }
                 carController.maleDriver.SetActive(true);
                 if (carController.femaleDriver != null)
                     carController.femaleDriver.SetActive(false);
