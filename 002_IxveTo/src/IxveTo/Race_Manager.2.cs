@@ -160,9 +160,9 @@ namespace IxveTo
             }
             else
             {
-                // Outside timed Compete races the clock advances by real time, so it keeps
-                // counting while Time.timeScale is 0.
-                calculatedGlobalTime = currentTime + Time.unscaledDeltaTime;
+                // Outside timed Compete races the clock advances by real time, and it holds
+                // while Time.timeScale is 0.
+                calculatedGlobalTime = currentTime + (Time.timeScale > 0f ? Time.unscaledDeltaTime : 0f);
             }
             if (raceStarted && !trainingRaceEnded)
             {
