@@ -416,6 +416,8 @@ namespace IxveTo
                         Debug.Log("[Lobby] Clearing old 'Finished' status from previous games.");
                         // In Photon, setting a custom property to null removes it, so all three
                         // finish flags are cleared for this player.
+                        bool alreadyFinishedBeforeClear = PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("FinishedStatus") &&
+                            (string)PhotonNetwork.LocalPlayer.CustomProperties["FinishedStatus"] == "completed";
                         PhotonHashtable cleanProps = new PhotonHashtable();
                         cleanProps["FinishedStatus"] = null; // Remove flag
                         cleanProps["FinishedTime"] = null;   // Remove time
@@ -596,8 +598,7 @@ namespace IxveTo
                                 PhotonNetwork.CurrentRoom.SetCustomProperties(timerProp);
                             }
                             // --- STOP USER FROM RACING IF ALREADY FINISHED ---
-                            if (PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("FinishedStatus") &&
-                                (string)PhotonNetwork.LocalPlayer.CustomProperties["FinishedStatus"] == "completed")
+                            if (alreadyFinishedBeforeClear)
                             {
                                 Debug.LogWarning("⚠️ [Reconnect] User ALREADY FINISHED this match. Aborting.");
 
