@@ -480,7 +480,7 @@ namespace IxveTo
         var firstPlayer = GameData.Instance.hostMatchResponse;
         CombinedUserResult userResults = new CombinedUserResult();
         userResults.userId = racer.UserID;
-        if (currentMode == ResultMode.MatchSummary)
+        if (currentMode == ResultMode.MatchSummary && firstPlayer != null)
         {
             if (firstPlayer.stage_type == "window")
             {
@@ -523,9 +523,8 @@ namespace IxveTo
         if (currentMode == ResultMode.MatchSummary)
         {
             row.viewResultSummary.gameObject.SetActive(true);
-            // hostMatchResponse is dereferenced here without a null check. The null test on the
-            // next line does not protect this line.
-            var playerScore =  GameData.Instance.hostMatchResponse.data.Find(x => x.user_id == racer.UserID);
+            // playerScore stays null when hostMatchResponse or its data has not been received.
+            var playerScore =  firstPlayer?.data?.Find(x => x.user_id == racer.UserID);
             if (sfu.completedMatchesItems != null && sfu.completedMatchesText !=null && firstPlayer != null && firstPlayer.data != null)
             {
                 string currentUserId = GameSessionManager.Instance.userID;
