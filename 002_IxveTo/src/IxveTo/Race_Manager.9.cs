@@ -714,7 +714,8 @@ namespace IxveTo
                     }
 
                     // Pass the explicit name to the UI Script
-                    raceManagerPhotonView.RPC("Rpc_ShowRaceNotification", RpcTarget.All, realUsername, "finished");
+                    if (targetPlayer.IsLocal)
+                        raceManagerPhotonView.RPC("Rpc_ShowRaceNotification", RpcTarget.All, realUsername, "finished");
 
                     // --- VICTORY LAP INITIALIZATION (local only — no RPCs) ---
                     if (targetPlayer.IsLocal)
