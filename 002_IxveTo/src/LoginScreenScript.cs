@@ -203,7 +203,7 @@ public class LoginScreenScript : MonoBehaviour
     {
         if (string.IsNullOrEmpty(input)) return false;
 
-        string pattern = @"^[a-zA-Z0-9._%+-]+@[a-zA-Z0-9-]+\.[a-zA-Z]{1,}$";
+        string pattern = @"^[a-zA-Z0-9._%+-]+@(?:[a-zA-Z0-9-]+\.)+[a-zA-Z]{1,}$";
         return Regex.IsMatch(input, pattern);
     }
 
