@@ -162,10 +162,10 @@ public class LoginSingleWindowPlayerAPI : BaseApiManager
                         decryptedJson
                     );
 
-                    // Not wrapped in try/catch, so a body that is not valid JSON throws here and
-                    // the loading screen stays on.
-                    var json =
-                        JObject.Parse(decryptedJson);
+                    // A body that is not valid JSON is treated as no response and opens the retry popup.
+                    JObject json;
+                    try { json = JObject.Parse(decryptedJson); }
+                    catch (JsonException) { HandleNoResponse(); break; }
 
                     string responseCode =
                         json["response_code"]?.ToString();
@@ -181,7 +181,7 @@ public class LoginSingleWindowPlayerAPI : BaseApiManager
                    
                    
                    
-                   var matches = GameData.Instance.loginSingleWindowPlayer.data.matches;
+                   var matches = GameData.Instance.loginSingleWindowPlayer?.data?.matches;
                    
 
                    // An empty match list leaves the session IDs unchanged and does not call the
@@ -366,8 +366,7 @@ public class LoginSingleWindowPlayerAPI : BaseApiManager
             "[LoginSingleWindowPlayerURL] Delay Callback"
         );
 
-        // Even if the connection is back, this only hides the screen and does not resend the
-        // login; the user must trigger it again.
+        // If the connection is back, this hides the screen and resends the login.
         if (UiManager.Instance.IsInternetAvailable())
         {
             Debug.Log(
@@ -376,6 +375,10 @@ public class LoginSingleWindowPlayerAPI : BaseApiManager
 
             UiManager.Instance
                 .SetNoInternetScreen(false, true);
+
+            APIforLoginSingleWindowPlayer(
+                singleWindowAPIPayload
+            );
         }
         else
         {
