@@ -137,7 +137,17 @@ public class LogoutAPI : BaseApiManager
 
                     // JObject.Parse throws on a non-JSON body, such as an HTML error page; this
                     // runs inside the callback, not inside SendRequest's try block.
-                    JObject json = JObject.Parse(response.DataAsText);
+                    JObject json;
+                    try
+                    {
+                        json = JObject.Parse(response.DataAsText);
+                    }
+                    catch (JsonReaderException ex)
+                    {
+                        Debug.LogError($"{TAG} Invalid response body → {ex.Message}");
+                        HandleNoResponse();
+                        break;
+                    }
                     string responseCode = json["response_code"]?.ToString();
 
                     UiManager.Instance.SetLoadingScreen(false);
@@ -331,11 +341,12 @@ public class LogoutAPI : BaseApiManager
 
     public void CheckInternetWithDelayCallBack()
     {
-        // A connection that comes back during the delay only hides the popup; no request is resent
-        // from here.
+        // A connection that comes back during the delay hides the popup and resends the logout.
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+            APIforLogout();
         }
         else
         {
