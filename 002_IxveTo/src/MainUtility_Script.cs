@@ -478,9 +478,9 @@ public class MainUtility_Script : MonoBehaviour
             return;
         }
 
-        trackID = GameSessionManager.Instance.track;
-        // Spaces are stripped, e.g. "Level 1" becomes "Level1". This means the "Level 1" alias
-        // check further down cannot match after this line.
+        trackID = GameSessionManager.Instance.track ?? "";
+        // Spaces are stripped, e.g. "Level 1" becomes "Level1". The "Level 1" alias check further
+        // down therefore reads the unstripped session track.
         trackID = trackID.Replace(" ", "");
 
         // ✅ Snapshot settings for Rejoin support (Multiplayer AND Tournament Solo)
@@ -504,7 +504,7 @@ public class MainUtility_Script : MonoBehaviour
         GameData.Instance?.ClearPreGameplayData();
 
         // An empty ID and the legacy track names all map to the lowercase "spacircuit" bundle.
-        if (string.IsNullOrEmpty(trackID) || trackID == "F_Track_1" || trackID == "Level 1" || trackID.Equals("SpaCircuit", StringComparison.OrdinalIgnoreCase))
+        if (string.IsNullOrEmpty(trackID) || trackID == "F_Track_1" || GameSessionManager.Instance.track == "Level 1" || trackID.Equals("SpaCircuit", StringComparison.OrdinalIgnoreCase))
         {
             trackID = "spacircuit";
         }
