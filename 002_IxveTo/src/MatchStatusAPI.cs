@@ -166,10 +166,18 @@ public class MatchStatusAPI : BaseApiManager
                 Debug.Log("[Match Status] Request Finished");
                 
 
-                // Parsing comes before the IsSuccess check, so a failed response with a non-JSON
-                // body throws here, inside the callback.
-                JObject responseJson = JObject.Parse(response.DataAsText);
-                string responseCode = responseJson["response_code"]?.ToString();
+                // Parsing comes before the IsSuccess check; a body that is not JSON leaves
+                // responseJson and responseCode null.
+                JObject responseJson = null;
+                try
+                {
+                    responseJson = JObject.Parse(response.DataAsText);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning($"{TAG} Body is not JSON: {e.Message}");
+                }
+                string responseCode = responseJson?["response_code"]?.ToString();
 
 
                 // Check if HTTP request failed
@@ -478,8 +486,7 @@ public class MatchStatusAPI : BaseApiManager
 
 
     /// <summary>
-    /// Only updates the screens. It never resends the status request, even when the connection is
-    /// back.
+    /// Updates the screens, and resends the status request when the connection is back.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -488,6 +495,7 @@ public class MatchStatusAPI : BaseApiManager
         {
             Debug.Log("[Match Status] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforGetMatchStatus();
         }
         else
         {
