@@ -450,10 +450,12 @@ public class MyCarListUIScript : MonoBehaviour
         var list = GameData.Instance.getUserCarListDetails.data;
         GameData.UserCarListData userCar = list[listIndex];
 
-        // FindIndex gives -1 when the brand or model name is not in the database, which makes the
-        // indexing below throw.
+        // FindIndex gives -1 when the brand or model name is not in the database; such a car loads
+        // nothing and its slot stays empty.
         int brandIndex = gameDB.allBrands.FindIndex(b => b.brandName == userCar.make.name);
+        if (brandIndex < 0) yield break;
         int modelIndex = gameDB.allBrands[brandIndex].modelsList.FindIndex(m => m.carName == userCar.car.name);
+        if (modelIndex < 0) yield break;
         CarData carData = gameDB.allBrands[brandIndex].modelsList[modelIndex];
 
         AssetBundle carBundle = null;
