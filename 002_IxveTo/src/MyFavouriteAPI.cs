@@ -287,8 +287,8 @@ public class MyFavouriteAPI : BaseApiManager
     }
 
     /// <summary>
-    /// This check only updates the prompts and never resends the request; CancelInvoke in OnDisable
-    /// drops a pending one.
+    /// This check updates the prompts and resends the request once the connection is back;
+    /// CancelInvoke in OnDisable drops a pending one.
     /// </summary>
     public void CheckInternetWithDelay()
     {
@@ -309,6 +309,13 @@ public class MyFavouriteAPI : BaseApiManager
             Debug.Log("[MyFavouriteAPI] Internet Restored");
 
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+
+            APIforMyFavouriteTournament(
+                User_ID,
+                Tournament_ID,
+                is_Favourite
+            );
         }
         else
         {
