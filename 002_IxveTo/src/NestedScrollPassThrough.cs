@@ -14,6 +14,7 @@ public class NestedScrollPassThrough : MonoBehaviour,
     private ScrollRect innerScroll;
     private ScrollRect parentScroll;
     private bool passDragToParent;
+    private bool innerVertical;
 
     private void Awake()
     {
@@ -54,6 +55,8 @@ public class NestedScrollPassThrough : MonoBehaviour,
             if (atBottom || atTop)
             {
                 passDragToParent = true;
+                innerVertical = innerScroll.vertical;
+                innerScroll.vertical = false;
                 parentScroll.OnBeginDrag(eventData);
                 return;
             }
@@ -79,6 +82,7 @@ public class NestedScrollPassThrough : MonoBehaviour,
         if (passDragToParent)
         {
             parentScroll.OnEndDrag(eventData);
+            innerScroll.vertical = innerVertical;
             // Reset so the next drag starts undecided.
             passDragToParent = false;
         }
