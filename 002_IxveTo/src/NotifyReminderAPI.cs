@@ -129,8 +129,9 @@ public class NotifyReminderAPI : BaseApiManager
                 Debug.Log($"{TAG} Request Finished");
                 // Parsed before the status check because the error branch also needs
                 // response_code.
-                JObject json = JObject.Parse(response.DataAsText);
-                string res_code = json["response_code"]?.ToString();
+                JObject json = null;
+                try { json = JObject.Parse(response.DataAsText); } catch (Exception) { }
+                string res_code = json?["response_code"]?.ToString();
 
                 // A non-2xx reply carrying ALREADY_EXISTS counts as a duplicate sign-up, not a
                 // network failure, so no retry screen is shown.
@@ -274,8 +275,8 @@ public class NotifyReminderAPI : BaseApiManager
     }
 
     /// <summary>
-    /// This never resends. When the connection is back it only hides the screen, so the user must
-    /// trigger the request again. When offline it reopens the no-internet screen, which keeps the
+    /// When the connection is back it hides the screen and the loader and resends the stored
+    /// request. When offline it reopens the no-internet screen, which keeps the
     /// action assigned earlier.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
@@ -286,6 +287,8 @@ public class NotifyReminderAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+            APIForNotifyReminderData(TournamentID, timeDuration, notificationTypes, isReminder);
         }
         else
         {
