@@ -378,6 +378,16 @@ public class OtherPlayerProfileController : MonoBehaviour
             );
         }
 
+        // With no downloads started, no callback will reveal the content, so reveal it here.
+        if (totalImages == 0)
+        {
+            if (loadingScreen != null)
+                loadingScreen.SetActive(false);
+
+            if (profileContent != null)
+                profileContent.SetActive(true);
+        }
+
 
 
         if (profile.overall_stats != null)
@@ -766,11 +776,11 @@ public class OtherPlayerProfileController : MonoBehaviour
 
     public void OnClickPlayer(string playerId)
     {
-        GameSessionManager.Instance.userID = playerId;
+        GameSessionManager.Instance.otherPlayerProfileId = playerId;
 
-        Debug.Log("Clicked User : " + GameSessionManager.Instance.userID);
+        Debug.Log("Clicked User : " + GameSessionManager.Instance.otherPlayerProfileId);
 
-        // This sets userID rather than otherPlayerProfileId, which is the value OnEnable reads.
+        // This sets otherPlayerProfileId, which is the value OnEnable reads.
         NavigationDirector.Instance.PushScreen(
             NavigationDirector.UIScreen.otherPlayerProfileScreen
         );
