@@ -101,6 +101,7 @@ public class ParticipantListScreen : MonoBehaviour
 
     void OnDisable()
     {
+        isAttemptingLoad = false;
         if (MatchTimerManager.Instance == null) return;
         MatchTimerManager.Instance.OnCountdownStarted -= EnableCheckIn;
         MatchTimerManager.Instance.OnMatchStarted -= DisableCheckIn;
@@ -376,6 +377,7 @@ public class ParticipantListScreen : MonoBehaviour
         {
             Debug.Log("Internet Available → Retrying API");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            if (hasCheckedIn) AttemptLoadAndCheckIn();
         }
         else
         {
@@ -400,6 +402,7 @@ public class ParticipantListScreen : MonoBehaviour
         {
             Debug.Log("Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            if (hasCheckedIn) AttemptLoadAndCheckIn();
         }
         else
         {
