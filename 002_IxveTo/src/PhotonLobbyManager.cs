@@ -406,9 +406,9 @@ public class PhotonLobbyManager : MonoBehaviourPunCallbacks
         Debug.Log("Match Timer : " + GameData.Instance.getParticipantDetailsV2.data.lap_time_limit);
 
         // A null limit becomes 1200 s; a value of 0 or below is then replaced by 3600 s below.
-        // no_of_laps.Value throws when the API sends no lap count.
+        // A missing lap count reads as 0.
         int lapTimeLimit = GameData.Instance.getParticipantDetailsV2.data.lap_time_limit ?? 1200;
-        int numberOfLaps = GameData.Instance.getParticipantDetailsV2.data.no_of_laps.Value;
+        int numberOfLaps = GameData.Instance.getParticipantDetailsV2.data.no_of_laps.GetValueOrDefault();
 
 
         // Logic: If lapTime is missing (null), use 1200s; if it is 0 or less, use 3600s.
