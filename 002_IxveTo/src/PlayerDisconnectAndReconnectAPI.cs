@@ -94,8 +94,9 @@ public class PlayerDisconnectAndReconnectAPI : BaseApiManager
                 return;
             }
 
-            // The no-internet callback is not assigned to UiManager here, so this screen's button
-            // runs whatever handler is already set.
+            // The no-internet callback is assigned to UiManager here, so this screen's button
+            // retries this request.
+            UiManager.Instance.noInternetConnectAction = NoInternetConnectCallBack;
             UiManager.Instance.SetNoInternetScreen(true, true);
             return;
         }
@@ -161,10 +162,17 @@ public class PlayerDisconnectAndReconnectAPI : BaseApiManager
                 }
                 else
                 {
-                    // A failed HTTP response is parsed as JSON too; a body that is not JSON throws
-                    // here and the loading screen stays up.
-                    var json = JObject.Parse(response.DataAsText);
-                    string message = json["message"]?.ToString();
+                    // A failed HTTP response is parsed as JSON too; a body that is not JSON leaves
+                    // the message empty.
+                    string message = null;
+                    try
+                    {
+                        var json = JObject.Parse(response.DataAsText);
+                        message = json["message"]?.ToString();
+                    }
+                    catch (Exception)
+                    {
+                    }
 
                     Debug.LogWarning($"{TAG} ❌ HTTP Failed: {response.StatusCode} {message}");
 
@@ -179,8 +187,8 @@ public class PlayerDisconnectAndReconnectAPI : BaseApiManager
                     }
                 }
 
-                // The loading screen is hidden only on a finished request; for the error states
-                // HandleNoResponse hides it only when there is no failure callback.
+                // The loading screen is hidden here on a finished request; for the error states it
+                // is hidden before the failure callback or by HandleNoResponse.
                 UiManager.Instance.SetLoadingScreen(false);
                 break;
 
@@ -192,6 +200,7 @@ public class PlayerDisconnectAndReconnectAPI : BaseApiManager
 
                 if (pendingFailureCallback != null)
                 {
+                    UiManager.Instance.SetLoadingScreen(false);
                     pendingFailureCallback();       // ⭐ CALL FAILURE CALLBACK
                     pendingFailureCallback = null;
                 }
@@ -272,6 +281,7 @@ public class PlayerDisconnectAndReconnectAPI : BaseApiManager
         {
             Debug.Log("[PlayerDisconnectAndReconnectAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforPlayerStatus(status_payload, pendingSuccessCallback);
         }
         else
         {
