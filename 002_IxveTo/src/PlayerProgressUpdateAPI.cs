@@ -59,6 +59,7 @@ public class PlayerProgressUpdateAPI : BaseApiManager
         if (!UiManager.Instance.IsInternetAvailable())
         {
             Debug.LogWarning($"{TAG} ❌ No Internet. UI will handle reconnection.");
+            UiManager.Instance.noInternetConnectAction = NoInternetConnectCallBack;
             UiManager.Instance.SetNoInternetScreen(true, true);
             return;
         }
@@ -146,9 +147,10 @@ public class PlayerProgressUpdateAPI : BaseApiManager
             case HTTPRequestStates.Aborted:
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.TimedOut:
-                // Failed requests are only logged here; they do not open the retry popup and the
-                // result is not resent automatically.
+                // Failed requests are logged and open the retry popup so the same result can be
+                // resent.
                 Debug.LogError($"{TAG} ❌ Request failed with state: {request.State}");
+                HandleNoResponse();
                 break;
         }
     }
