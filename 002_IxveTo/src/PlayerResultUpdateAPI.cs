@@ -345,6 +345,9 @@ public class PlayerResultUpdateAPI : BaseApiManager
 
         Debug.Log("⏳ [PlayerResultUpdateAPI] Starting 30s Auto-Retry Check...");
 
+        // Wait one frame so the caller stores this handle before the loop can clear it.
+        yield return null;
+
         while (timer < maxWaitTime)
         {
             // A success that arrives during the wait ends the loop without resending the result.
