@@ -367,12 +367,13 @@ UiManager.Instance.SetLoadingScreen(false);
     /// <summary>
     /// Flattens every team into (team, player) pairs, so players from different teams mix by
     /// position. For example, positions 2 and 1 from team A and 3 from team B give the order A1,
-    /// A2, B3. A null participants list throws, unlike the null skip in the fastest-lap search.
+    /// A2, B3. A null teams list or null participants list is skipped, like in the fastest-lap search.
     /// </summary>
     private List<TeamPlayerData> GetSortedTeamPlayers(
     List<GameData.TeamResultData> teams)
     {
-        return teams
+        return (teams ?? new List<GameData.TeamResultData>())
+            .Where(team => team != null && team.participants != null)
             .SelectMany(team =>
                 team.participants.Select(player => new TeamPlayerData
                 {
@@ -416,7 +417,7 @@ UiManager.Instance.SetLoadingScreen(false);
         if (teams != null)
         {
             players.AddRange(
-                teams.SelectMany(team =>
+                teams.Where(team => team != null && team.participants != null).SelectMany(team =>
                     team.participants.Select(player => new TeamPlayerData
                     {
                         team = team,
