@@ -32,8 +32,8 @@ namespace RacingAds
 
         void Awake()
         {
-            // Cache the Image component on the first child of the UI element
-            uiImage = transform.GetChild(0).GetComponent<Image>();
+            // Cache the Image component on this UI element
+            uiImage = GetComponent<Image>();
         }
 
         void Start()
@@ -73,7 +73,7 @@ namespace RacingAds
             yield return null;
 
             // --- OFFLINE MODE ---
-            if (GameSessionManager.Instance.isAssetBundleMode == false)
+            if (GameSessionManager.Instance == null || GameSessionManager.Instance.isAssetBundleMode == false)
             {
                 Debug.Log("texturePathInResources" + texturePathInResources);
                 if (!string.IsNullOrEmpty(texturePathInResources))
