@@ -110,11 +110,6 @@ public class RecentRacerListingAPI : BaseApiManager
 
                 Debug.Log($"[RecentRacerListingAPI] Request Finished");
 
-                // Parsed before the HTTP status check, so a non-JSON error body throws here
-                // instead of reaching the failure branch.
-                JObject json = JObject.Parse(response.DataAsText);
-                string responseCode = json["response_code"]?.ToString();
-
                 if (!response.IsSuccess)
                 {
                     Debug.LogWarning($"[RecentRacerListingAPI] ❌ HTTP Failed");
@@ -125,6 +120,11 @@ public class RecentRacerListingAPI : BaseApiManager
                     HandleNoResponse();
                     return;
                 }
+
+                // Parsed after the HTTP status check, so a non-JSON error body reaches the
+                // failure branch instead of throwing here.
+                JObject json = JObject.Parse(response.DataAsText);
+                string responseCode = json["response_code"]?.ToString();
 
                 Debug.Log($"[RecentRacerListingAPI] ✔ HTTP Success");
                 Debug.Log($"[RecentRacerListingAPI] Raw Response → {response.DataAsText}");
@@ -244,7 +244,7 @@ public class RecentRacerListingAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Restored connectivity only closes the screen here; it does not resend the request.
+    /// Restored connectivity closes the screen here and resends the request.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -254,6 +254,7 @@ public class RecentRacerListingAPI : BaseApiManager
         {
             Debug.Log($"[RecentRacerListingAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForRecentRacerListingAPI(UserID);
         }
         else
         {
