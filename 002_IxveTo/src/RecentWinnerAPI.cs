@@ -114,8 +114,8 @@ public class RecentWinnerAPI : BaseApiManager
             case HTTPRequestStates.Finished:
                 Debug.Log("[RecentWinnerAPI] Request Finished");
 
-                // Here the HTTP status is checked before parsing. On failure the loader is left as
-                // it is and only no-data is shown.
+                // Here the HTTP status is checked before parsing. On failure the loader is hidden
+                // and no-data is shown.
                 if (!response.IsSuccess)
                 {
                     Debug.LogWarning("[RecentWinnerAPI] HTTP Failed");
@@ -123,6 +123,7 @@ public class RecentWinnerAPI : BaseApiManager
                     Debug.LogWarning($"[RecentWinnerAPI] Message ? {response.Message}");
                     Debug.LogWarning($"[RecentWinnerAPI] Body ? {response.DataAsText}");
                     
+                    if (recentWinnersUIScript != null) recentWinnersUIScript.loaderObj.SetActive(false);
                     if (recentWinnersUIScript != null) recentWinnersUIScript.noDataObj.SetActive(true);
                     return;
                 }
@@ -201,6 +202,7 @@ public class RecentWinnerAPI : BaseApiManager
 
                 if (recentWinnersUIScript != null)
                 {
+                    recentWinnersUIScript.loaderObj.SetActive(false);
                     recentWinnersUIScript.noDataObj.SetActive(true);
                 }
 
@@ -214,6 +216,7 @@ public class RecentWinnerAPI : BaseApiManager
 
                 if (recentWinnersUIScript != null)
                 {
+                    recentWinnersUIScript.loaderObj.SetActive(false);
                     recentWinnersUIScript.noDataObj.SetActive(true);
                 }
 
@@ -228,6 +231,7 @@ public class RecentWinnerAPI : BaseApiManager
 
                 if (recentWinnersUIScript != null)
                 {
+                    recentWinnersUIScript.loaderObj.SetActive(false);
                     recentWinnersUIScript.noDataObj.SetActive(true);
                 }
 
