@@ -104,10 +104,11 @@ public class RegisterTournamentAPIForSolo : BaseApiManager
 
                 Debug.Log($"[RegisterTournamentAPIForSolo] Request Finished");
 
-                // Parsing happens before the status check, so a 409 with a non-JSON body throws
-                // before its branch is reached.
-                JObject json = JObject.Parse(response.DataAsText);
-                string responseCode = json["response_code"]?.ToString();
+                // Parsing happens before the status check; a non-JSON body leaves the response
+                // code empty so the status branches still run.
+                JObject json = null;
+                try { json = JObject.Parse(response.DataAsText); } catch (Exception) { }
+                string responseCode = json?["response_code"]?.ToString();
 
                 if (!response.IsSuccess)
                 {
@@ -240,7 +241,7 @@ public class RegisterTournamentAPIForSolo : BaseApiManager
     }
 
     /// <summary>
-    /// Checks once after 0.4 seconds; no request is sent from the delayed check.
+    /// Checks once after 0.4 seconds; the delayed check resends the request if the connection is back.
     /// </summary>
     public void CheckInternetWithDelay()
     {
@@ -249,7 +250,7 @@ public class RegisterTournamentAPIForSolo : BaseApiManager
     }
 
     /// <summary>
-    /// Only closes or reopens the no-internet screen; the player has to start registration again.
+    /// Closes the no-internet screen and resends the request, or reopens the screen if still offline.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -259,6 +260,7 @@ public class RegisterTournamentAPIForSolo : BaseApiManager
         {
             Debug.Log($"[RegisterTournamentAPIForSolo] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForRegisterTournamentforSolo(TournamentID);
         }
         else
         {
