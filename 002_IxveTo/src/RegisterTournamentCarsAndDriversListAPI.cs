@@ -102,10 +102,10 @@ public class RegisterTournamentCarsAndDriversListAPI : BaseApiManager
 
                 Debug.Log($"[RegisterTournamentCarsAndDriversListAPI] Request Finished");
 
-                // Parsing comes before the status check, so a non-JSON error body throws before
-                // the failure branch.
-                JObject json = JObject.Parse(response.DataAsText);
-                string responseCode = json["response_code"]?.ToString();
+                // Parsing is skipped for failed statuses, so a non-JSON error body reaches the
+                // failure branch.
+                JObject json = response.IsSuccess ? JObject.Parse(response.DataAsText) : null;
+                string responseCode = json?["response_code"]?.ToString();
 
                 if (!response.IsSuccess)
                 {
@@ -227,7 +227,7 @@ public class RegisterTournamentCarsAndDriversListAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Restored connectivity only closes the screen; the list is not requested again from here.
+    /// Restored connectivity closes the screen and requests the list again.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -237,6 +237,7 @@ public class RegisterTournamentCarsAndDriversListAPI : BaseApiManager
         {
             Debug.Log($"[RegisterTournamentCarsAndDriversListAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForRegisterTournamentCarsAndDriversList(UserID, TournamentID);
         }
         else
         {
