@@ -207,6 +207,11 @@ public class RegisterUserAPI : BaseApiManager
                          responseCode == "CREATE_FAILED" ||
                          responseCode == "EMAIL_FAILED" ||
                          responseCode == "INVALID_NUMBER" ||
+                         responseCode == "USER_NOT_FOUND" ||
+                         responseCode == "INVALID_ROLE" ||
+                         responseCode == "INACTIVE_USER" ||
+                         responseCode == "INPUT_VALIDATION_ERROR" ||
+                         responseCode == "INTERNAL_SERVER_ERROR" ||
                          responseCode == "NOT_ALLOWED")
                 {
                     // Error: Validation Errors (Show UI Error)
@@ -357,8 +362,10 @@ public class RegisterUserAPI : BaseApiManager
     {
         if (UiManager.Instance.IsInternetAvailable())
         {
-            // The API is not called again once the connection returns; the user must try again.
+            // The API is called again once the connection returns.
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+            APIforRegisterUser(cachedPhone, cachedEmail, false);
         }
         else
         {
