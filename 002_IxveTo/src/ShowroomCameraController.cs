@@ -92,7 +92,9 @@ public class ShowroomCameraController : MonoBehaviour
         travelTime = travel;
         BuildSpline(slots);
         // Stops any running tour so two coroutines never drive the dolly at once.
-        if (tourCoroutine != null) StopCoroutine(tourCoroutine);
+        if (tourCoroutine != null) StopAllCoroutines();
+        StopIntroSmoke();
+        if (splineDolly != null) splineDolly.enabled = true;
         tourCoroutine = StartCoroutine(TourCoroutine(0)); // always start at the top
     }
 
@@ -103,7 +105,9 @@ public class ShowroomCameraController : MonoBehaviour
     {
         // Index is into knots, which includes wheel stops, so it can differ from the slot index.
         if (knots == null || index < 0 || index >= knots.Count) return;
-        if (tourCoroutine != null) StopCoroutine(tourCoroutine);
+        if (tourCoroutine != null) StopAllCoroutines();
+        StopIntroSmoke();
+        if (splineDolly != null) splineDolly.enabled = true;
         SnapToKnot(index);
         tourCoroutine = StartCoroutine(TourCoroutine(index));
     }
@@ -204,7 +208,9 @@ public class ShowroomCameraController : MonoBehaviour
 
             // Expects the Animator on the first child; when that child has none, a legacy
             // Animation on the root is tried instead.
-            var tyreAnimator = tyreTransition.transform.GetChild(0).GetComponent<Animator>();
+            var tyreAnimator = tyreTransition.transform.childCount > 0
+                ? tyreTransition.transform.GetChild(0).GetComponent<Animator>()
+                : null;
             if (tyreAnimator != null)
             {
                 tyreAnimator.enabled = true;
@@ -365,11 +371,9 @@ public class ShowroomCameraController : MonoBehaviour
     {
         if (splineDolly == null) yield break;
 
-        int n = knots.Count;
-        // Knots are treated as evenly spaced along the dolly position: with 5 knots, knot 2 sits
-        // at 0.5.
-        float fromT = n <= 1 ? 0f : (float)fromIndex / (n - 1);
-        float toT = n <= 1 ? 0f : (float)toIndex / (n - 1);
+        // Each knot's dolly position is its normalized distance along the spline.
+        float fromT = KnotToPosition(fromIndex);
+        float toT = KnotToPosition(toIndex);
 
         Quaternion fromRot = knots[fromIndex].transform.rotation;
         Quaternion toRot = toRotOverride ?? knots[toIndex].transform.rotation;
@@ -401,12 +405,17 @@ public class ShowroomCameraController : MonoBehaviour
     {
         if (knots == null || index >= knots.Count) return;
 
-        int n = knots.Count;
         if (splineDolly != null)
-            splineDolly.CameraPosition = n <= 1 ? 0f : (float)index / (n - 1);
+            splineDolly.CameraPosition = KnotToPosition(index);
 
         if (dollyCamera != null)
             dollyCamera.transform.rotation = knots[index].transform.rotation;
+    }
+
+    private float KnotToPosition(int index)
+    {
+        if (splineContainer == null || knots == null || knots.Count <= 1) return 0f;
+        return splineContainer.Spline.ConvertIndexUnit(index, PathIndexUnit.Knot, PathIndexUnit.Normalized);
     }
 
     /// <summary>

@@ -74,6 +74,49 @@ namespace UnityEngine.Splines
         public int Count => m_Knots.Count;
 
         public BezierKnot this[int index] => m_Knots[index];
+
+        /// <summary>Converts a place on the spline between knot index, distance and normalized distance; each
+        /// curve's length is summed from points sampled along it.</summary>
+        public float ConvertIndexUnit(float t, PathIndexUnit fromPathUnit, PathIndexUnit targetPathUnit)
+        {
+            int curves = Closed ? Count : System.Math.Max(Count - 1, 0);
+            var lengths = new float[curves];
+            float total = 0f;
+            for (int i = 0; i < curves; i++)
+            {
+                BezierKnot a = m_Knots[i], b = m_Knots[(i + 1) % Count];
+                Vector3 p0 = a.Position, p1 = (Vector3)a.Position + (Quaternion)a.Rotation * a.TangentOut;
+                Vector3 p2 = (Vector3)b.Position + (Quaternion)b.Rotation * b.TangentIn, p3 = b.Position, last = p0;
+                for (int s = 1; s <= 32; s++)
+                {
+                    float u = s / 32f, v = 1f - u;
+                    Vector3 point = v * v * v * p0 + 3f * v * v * u * p1 + 3f * v * u * u * p2 + u * u * u * p3;
+                    lengths[i] += Vector3.Distance(last, point);
+                    last = point;
+                }
+                total += lengths[i];
+            }
+            float distance = fromPathUnit == PathIndexUnit.Distance ? t : fromPathUnit == PathIndexUnit.Normalized ? t * total : 0f;
+            if (fromPathUnit == PathIndexUnit.Knot)
+                for (int i = 0; i < curves && i < t; i++)
+                    distance += lengths[i] * System.Math.Min(1f, t - i);
+            if (targetPathUnit == PathIndexUnit.Distance) return distance;
+            if (targetPathUnit == PathIndexUnit.Normalized) return total > 0f ? distance / total : 0f;
+            float knot = 0f;
+            for (int i = 0; i < curves; i++, knot++)
+            {
+                if (distance <= lengths[i]) return knot + (lengths[i] > 0f ? distance / lengths[i] : 0f);
+                distance -= lengths[i];
+            }
+            return knot;
+        }
+    }
+
+    public enum PathIndexUnit
+    {
+        Distance,
+        Normalized,
+        Knot
     }
 
     public class SplineContainer : MonoBehaviour
