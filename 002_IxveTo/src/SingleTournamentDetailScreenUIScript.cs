@@ -490,7 +490,7 @@ public class SingleTournamentDetailScreenUIScript : MonoBehaviour
         tournamentDescription.text = singleTournamentData.short_description;
         playerRegisteredCount.text = singleTournamentData.registeredCount.ToString();
         Debug.Log(singleTournamentData.first_prize);
-        int i = singleTournamentData.first_prize[0];
+        int i = string.IsNullOrEmpty(singleTournamentData.first_prize) ? 0 : singleTournamentData.first_prize[0];
         Debug.Log(i.ToString("X"));
         UpdatePrize(singleTournamentData.first_prize);
         softTxt.text = singleTournamentData.damage_per_hit.soft.ToString();
