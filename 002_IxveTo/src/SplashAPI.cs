@@ -623,6 +623,8 @@ public class SplashAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored after delay.");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+            APIforGetSplash(cachedPayload, onSplashComplete, cachedShowNoInternetPopup);
         }
         else
         {
