@@ -197,14 +197,30 @@ public class StartingGridController : MonoBehaviour
         }
 
         Debug.Log($"Starting Grid Initialized with {gridPositions.Count} unique players.");
-        // An empty grid makes PlayPresentation do nothing, so the race start below is never
-        // reached.
+        // An empty grid makes PlayPresentation skip the pairs and go straight to the race start.
         StartCoroutine(PlayPresentation());
 
     }
 
     IEnumerator PlayPresentation()
     {
+        if (gridPositions.Count == 0)
+        {
+            yield return new WaitForSeconds(raceStartDelay);
+            if (!useTestPlayers && raceManager != null)
+            {
+                if (GameSessionManager.Instance != null && GameSessionManager.Instance.currentGameMode == GameMode.Compete)
+                {
+                    raceManager.RaceStartUICouroutine();
+                }
+                else
+                {
+                    raceManager.StartRaceSession();
+                }
+            }
+            yield break;
+        }
+
         // Pairs use indices (0,1), (2,3) and so on; with an odd count the last pair has no right
         // driver.
         for (int i = 0; i < gridPositions.Count; i += 2)
