@@ -362,7 +362,7 @@ public class StartingPlayerDetailScript : MonoBehaviour
             carThumbnail = cars[0].car?.thumbnail;
 
             if (string.IsNullOrEmpty(carThumbnail))
-                carThumbnail = cars[0].car.thumbnail;
+                carThumbnail = cars[0].car?.thumbnail;
         }
 
         if (!string.IsNullOrEmpty(carThumbnail) && ImageDownloader.Instance != null)
