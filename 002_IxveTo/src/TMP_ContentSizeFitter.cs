@@ -6,6 +6,7 @@ public class TMP_ContentSizeFitter : MonoBehaviour
 {
     private TextMeshProUGUI m_TextMeshPro;
     private RectTransform m_RectTransform;
+    private bool m_IsUpdating;
 
     [Header("Axis Constraints")]
     [SerializeField] private bool fitHorizontal = true;
@@ -36,7 +37,7 @@ public class TMP_ContentSizeFitter : MonoBehaviour
 
     private void OnTextChanged(Object obj)
     {
-        if (obj == m_TextMeshPro)
+        if (obj == m_TextMeshPro && !m_IsUpdating)
         {
             UpdateSize();
         }
@@ -47,10 +48,19 @@ public class TMP_ContentSizeFitter : MonoBehaviour
         if (m_TextMeshPro == null || m_RectTransform == null) return;
 
         // Force mesh update to get accurate values
-        m_TextMeshPro.ForceMeshUpdate();
+        Vector2 preferredValues;
+        m_IsUpdating = true;
+        try
+        {
+            m_TextMeshPro.ForceMeshUpdate();
 
-        // Get the parameters from TMP
-        Vector2 preferredValues = m_TextMeshPro.GetPreferredValues();
+            // Get the parameters from TMP
+            preferredValues = m_TextMeshPro.GetPreferredValues();
+        }
+        finally
+        {
+            m_IsUpdating = false;
+        }
 
         // Start from current rect size
         Vector2 targetSize = m_RectTransform.sizeDelta;
