@@ -124,9 +124,13 @@ public class TeamTopWinningsUIScript : MonoBehaviour
             }
             return;
         }
-        // The check covers GameSessionManager, but the team id is read through GameData.Instance,
-        // so a missing profile response still throws here.
-        if (GameSessionManager.Instance == null || string.IsNullOrEmpty(GameData.Instance.teamProfileResponse.data.team.id))
+        // The check covers GameSessionManager and each step of the team id path read through
+        // GameData.Instance, so a missing profile response shows the no-data state.
+        if (GameSessionManager.Instance == null || GameData.Instance == null ||
+            GameData.Instance.teamProfileResponse == null ||
+            GameData.Instance.teamProfileResponse.data == null ||
+            GameData.Instance.teamProfileResponse.data.team == null ||
+            string.IsNullOrEmpty(GameData.Instance.teamProfileResponse.data.team.id))
         {
             Debug.LogError("Team ID NULL");
             HideTableLoader();
