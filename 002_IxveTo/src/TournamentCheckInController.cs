@@ -818,7 +818,10 @@ public class TournamentCheckInController : MonoBehaviour
             {
                 Debug.Log($"[API Callback] API Finished. Result: {success}. Calling CheckAndForceStartAPI...");
                 // The connect is scheduled whether the callback reports success or failure.
-                StartCoroutine(StartPhotonConnectDelay());
+                if (this != null && isActiveAndEnabled)
+                {
+                    StartCoroutine(StartPhotonConnectDelay());
+                }
 
             }, false);
         }
