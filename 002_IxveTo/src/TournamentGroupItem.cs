@@ -229,7 +229,8 @@ public class TournamentGroupItem : MonoBehaviour
                 ui.rankText.text = "#" + player.rank;
                 ui.teamNameText.text = player.team_name;
                 ui.pointsText.text = player.score.ToString();
-                ui.timeText.text = FormatLapTime(player.stage_stats.fastest_lap);
+                if (player.stage_stats != null)
+                    ui.timeText.text = FormatLapTime(player.stage_stats.fastest_lap);
 
                 ui.backgroundImage.sprite = player.is_qualifier
                     ? ui.qualifiedBG
@@ -339,8 +340,9 @@ public class TournamentGroupItem : MonoBehaviour
                     ui.pointsText.text =
                         player.score.ToString();
 
-                    ui.fastestLapText.text =
-                        FormatLapTime(player.stage_stats.fastest_lap);
+                    if (player.stage_stats != null)
+                        ui.fastestLapText.text =
+                            FormatLapTime(player.stage_stats.fastest_lap);
 
                     if (player.car_details != null)
                     {
@@ -396,7 +398,8 @@ public class TournamentGroupItem : MonoBehaviour
                     teamUI.rankText.text = "#" + player.rank;
                     teamUI.teamNameText.text = player.team_name;
                     teamUI.pointsText.text = player.score.ToString();
-                    teamUI.timeText.text = FormatLapTime(player.stage_stats.fastest_lap);
+                    if (player.stage_stats != null)
+                        teamUI.timeText.text = FormatLapTime(player.stage_stats.fastest_lap);
 
                     teamUI.backgroundImage.sprite = player.is_qualifier
                         ? teamUI.qualifiedBG
