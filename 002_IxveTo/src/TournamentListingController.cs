@@ -111,6 +111,7 @@ public class TournamentListingController : MonoBehaviour
     {
         scrollRect.gameObject.SetActive(true);
         tabSwitchLockCoroutine = null;
+        searchSlideCoroutine = null;
         SetTabButtonsInteractable(true);
         searchButtonInteractableCoroutine = null;
         closeButtonInteractableCoroutine = null;
@@ -167,6 +168,10 @@ public class TournamentListingController : MonoBehaviour
         if (scrollRect != null)
         {
             scrollRect.onValueChanged.AddListener(OnScrollValueChanged);
+        }
+        if (searchListingscrollRect != null)
+        {
+            searchListingscrollRect.onValueChanged.AddListener(OnScrollValueChanged);
         }
 
         if (searchButton != null)
@@ -226,6 +231,10 @@ public class TournamentListingController : MonoBehaviour
         if (scrollRect != null)
         {
             scrollRect.onValueChanged.RemoveListener(OnScrollValueChanged);
+        }
+        if (searchListingscrollRect != null)
+        {
+            searchListingscrollRect.onValueChanged.RemoveListener(OnScrollValueChanged);
         }
     }
 
