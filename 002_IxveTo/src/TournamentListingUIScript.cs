@@ -368,7 +368,7 @@ public class TournamentListingUIScript : MonoBehaviour {
             trackVersion,
             result => isUpToDate = result);
 
-        if (this == null || downloadAssetButton == null)
+        if (this == null || downloadAssetButton == null || currentItemContext != itemData)
         {
             yield break;
         }
