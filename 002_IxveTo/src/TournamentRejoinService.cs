@@ -111,8 +111,8 @@ public static class TournamentRejoinService
         }
 
         GameSessionManager.Instance.track = participantData.track_name;
-        // no_of_laps is nullable, and .Value throws if the response leaves it empty.
-        GameSessionManager.Instance.lapCount = participantData.no_of_laps.Value;
+        // no_of_laps is nullable; an empty value gives 1 lap, as at check-in.
+        GameSessionManager.Instance.lapCount = participantData.no_of_laps ?? 1;
 
         // Spectators skip the reconnect entirely but still reach onSuccess.
         if (!GameSessionManager.Instance.isSpectator)
