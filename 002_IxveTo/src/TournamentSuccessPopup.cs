@@ -368,9 +368,9 @@ public class TournamentSuccessPopup : MonoBehaviour
             listingController.SwitchTab(TournamentListingController.TournamentCategory.All);
         }
 
-        // Also pushes a screen based on the navigation source, which may not be the listing
-        // screen.
-        ClosePopup();
+        // Closes the popup and pushes the tournament listing screen.
+        NavigationDirector.Instance.ClosePopup(NavigationDirector.UIPopup.tournamentRegisterSuccess);
+        NavigationDirector.Instance.PushScreen(NavigationDirector.UIScreen.tournamentListingScreen);
     } 
     public void OnClickManageBtn()
     {
