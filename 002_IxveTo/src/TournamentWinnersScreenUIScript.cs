@@ -174,6 +174,7 @@ public class TournamentWinnersScreenUIScript : MonoBehaviour
             Debug.LogError("singleTournamentWinnerListResponse is null");
             nodataObj.SetActive(true);
             viewResultScript.shareResultsButton.gameObject.SetActive(false);
+            StartCoroutine(RefreshWinnerLayout());
             return;
         }
 
@@ -183,6 +184,7 @@ public class TournamentWinnersScreenUIScript : MonoBehaviour
         {
             nodataObj.SetActive(true);
             viewResultScript.shareResultsButton.gameObject.SetActive(false);
+            StartCoroutine(RefreshWinnerLayout());
             return;
         }
         else
