@@ -229,21 +229,24 @@ public class TrackDetailController : MonoBehaviour
             }
             SetText(driverNameText, driver.name);
             SetText(driverDescriptionText, driver.description);
-            // Age and country fall back to "-" when driver_stats is null, but the stat lines below
-            // still read driver_stats directly.
+            // Age and country fall back to "-" when driver_stats is null, and the stat lines below
+            // are skipped in that case.
             SetText(driverAgeText, driver.driver_stats?.age.ToString() ?? "-");
             SetText(driverCountryText, driver.driver_stats?.country ?? "-");
 
             DownloadImage(driver.preview_image, driverImage);
-            SetText(speedSlider, driver.driver_stats.speed.ToString());
-            SetText(focusSlider, driver.driver_stats.focus.ToString());
-            SetText(driverHandlingSlider, driver.driver_stats.handling.ToString());
-            SetText(consistencySlider, driver.driver_stats.consistency.ToString());
-            // Division by 4.0f keeps the fraction before rounding; for example 80, 75, 90 and 70
-            // give 78.75, which rounds to 79. The Image bar then fills to 0.79.
-            int average_points = Mathf.RoundToInt((driver.driver_stats.speed + driver.driver_stats.focus + driver.driver_stats.handling + driver.driver_stats.consistency) / 4.0f);
-            SetText(driveAveragePoints, average_points.ToString());
-            SetSlider(driverSlider, average_points);
+            if (driver.driver_stats != null)
+            {
+                SetText(speedSlider, driver.driver_stats.speed.ToString());
+                SetText(focusSlider, driver.driver_stats.focus.ToString());
+                SetText(driverHandlingSlider, driver.driver_stats.handling.ToString());
+                SetText(consistencySlider, driver.driver_stats.consistency.ToString());
+                // Division by 4.0f keeps the fraction before rounding; for example 80, 75, 90 and 70
+                // give 78.75, which rounds to 79. The Image bar then fills to 0.79.
+                int average_points = Mathf.RoundToInt((driver.driver_stats.speed + driver.driver_stats.focus + driver.driver_stats.handling + driver.driver_stats.consistency) / 4.0f);
+                SetText(driveAveragePoints, average_points.ToString());
+                SetSlider(driverSlider, average_points);
+            }
             PopulateTraits(driver.driver_traits);
         }
 
