@@ -131,7 +131,7 @@ public class TrackingCameraSwitch : MonoBehaviour
         Transform t = cam.cameraObject.transform;
 
         //  Zoom in while staying completely still
-        yield return StartCoroutine(FOVZoom(camera, cam.originalFOV, cam.maxFOV, cam.fovDuration));
+        yield return StartCoroutine(FOVZoom(camera, cam.originalFOV, cam.minFOV, cam.fovDuration));
 
         //  Once zoomed, sweep to the new rotation
         yield return StartCoroutine(RotateCamera(t, cam.targetRotation, cam.rotateDuration));
