@@ -178,8 +178,8 @@ public class UiManager : MonoBehaviour
 	public void LowMemoryPopupDashboardBtn()
 	{
 		SetLowMemoryScreen(false);
-		DatabaseManager.isLowMemoryAbort = false;
 		lowMemoryRetryAction = null;
+		StartCoroutine(LowMemoryCleanupAndGoToDashboard());
 	}
 
 	/// <summary>
