@@ -471,6 +471,8 @@ public class UpdateCarModelAPI : BaseApiManager
             Debug.Log("[UpdateCarModelAPI] Internet Restored");
 
             UiManager.Instance.SetNoInternetScreen(false, true);
+
+            APIforUpdateCarModel(updateCarModelAPIPayload);
         }
         else
         {
