@@ -253,6 +253,8 @@ public class UpdateCustomizedCarAPI : BaseApiManager
             Debug.Log("[UpdateCustomizedCarAPI] Internet Restored");
 
             UiManager.Instance.SetNoInternetScreen(false, true);
+
+            APIforUpdateCustomizedCar(customizeCarModel_payload);
         }
         else
         {
