@@ -425,7 +425,7 @@ public class UpdateDriverAPI : BaseApiManager
                 HandleNoResponse();
                 break;
 
-            case HTTPRequestStates.ProcessingTimedOut:
+            case HTTPRequestStates.TimedOut:
                 Debug.LogError("[UpdateDriverAPI] ❌ Processing TIMEOUT");
                 HandleNoResponse();
                 break;
@@ -512,12 +512,13 @@ public class UpdateDriverAPI : BaseApiManager
     public void CheckInternetWithDelayCallBack()
     {
         Debug.Log("[UpdateDriverAPI] Delay Callback");
-        // When the connection comes back, this only hides the no-internet screen and does not
-        // resend the request. The driver list overlay is also left as it was.
+        // When the connection comes back, this hides the no-internet screen and resends the
+        // request with the stored values. The driver list overlay stays on until the response.
         if (UiManager.Instance.IsInternetAvailable())
         {
             Debug.Log("[UpdateDriverAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforUpdateDriver(driverID, DriverImageURL, Tournament_ID);
         }
         else
         {
