@@ -252,7 +252,7 @@ public class UpdateNewsReadStatusAPI : BaseApiManager
 
     public void CheckInternetWithDelay()
     {
-        // The 0.4 second recheck only updates the prompts and never resends the request.
+        // The 0.4 second recheck updates the prompts and resends the request once online.
         Invoke(nameof(CheckInternetWithDelayCallBack), 0.4f);
     }
 
@@ -261,6 +261,8 @@ public class UpdateNewsReadStatusAPI : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            UiManager.Instance.SetLoadingScreen(false);
+            APIforUpdateNewsReadStatus(UserId, NewsId);
         }
         else
         {
