@@ -196,9 +196,18 @@ public class UpdateNotificationAPI : BaseApiManager
 
                 Debug.Log($"{TAG} Raw Response → {response.DataAsText}");
 
-                // This parse is not guarded, so a 2xx body that is not a JSON object throws before
-                // the loading overlay is hidden.
-                JToken json = JObject.Parse(response.DataAsText);
+                // A 2xx body that is not a JSON object hides the loading overlay and offers a retry.
+                JToken json;
+                try
+                {
+                    json = JObject.Parse(response.DataAsText);
+                }
+                catch (JsonException e)
+                {
+                    Debug.LogWarning($"{TAG} Parse Failed → {e.Message}");
+                    HandleNoResponse();
+                    return;
+                }
                 string responseCode = json["response_code"]?.ToString();
 
                 if (UiManager.Instance != null)
@@ -235,7 +244,7 @@ public class UpdateNotificationAPI : BaseApiManager
                 break;
 
             case HTTPRequestStates.ConnectionTimedOut:
-            case HTTPRequestStates.ProcessingTimedOut:
+            case HTTPRequestStates.TimedOut:
                 Debug.LogError($"{TAG} Request failed → {request.State}");
                 if (UiManager.Instance != null)
                 {
@@ -333,9 +342,9 @@ public class UpdateNotificationAPI : BaseApiManager
 
         if (UiManager.Instance.IsInternetAvailable())
         {
-            // This only hides the screen. The request is not resent until the player triggers it
-            // again.
+            // This hides the screen and resends the request with the saved copy.
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforUpdateNotification(notifications_local);
         }
         else
         {
