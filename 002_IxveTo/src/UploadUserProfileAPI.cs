@@ -85,9 +85,9 @@ public class UploadUserProfileAPI : BaseApiManager
 
             var request = HTTPRequest.CreatePost(url, ResponseForAPIUploadUserProfile);
 
-            // With a 5 s limit, larger images on slow links may time out and go through
-            // HandleNoResponse.
-            request.TimeoutSettings.Timeout = TimeSpan.FromSeconds(5); // Shorter timeout for better UX
+            // Only connecting is limited to 5 s, so larger images on slow links can still finish
+            // uploading instead of going through HandleNoResponse.
+            request.TimeoutSettings.ConnectTimeout = TimeSpan.FromSeconds(5); // Shorter timeout for better UX
 
             // Create multipart form data
             var formData = new MultipartFormDataStream();

@@ -40,10 +40,10 @@ namespace Best.HTTP
 
     public sealed class HTTPRequest
     {
-        // Time allowed to open the connection; a slower connect ends as ConnectionTimedOut.
-        private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
+        // The request's TimeoutSettings.ConnectTimeout, read when a connection is opened for it.
+        private static readonly HttpRequestOptionsKey<TimeSpan> ConnectTimeoutKey = new HttpRequestOptionsKey<TimeSpan>("ConnectTimeout");
         private static readonly Lazy<HttpClient> Client = new Lazy<HttpClient>(() =>
-            new HttpClient(new SocketsHttpHandler { ConnectTimeout = ConnectTimeout })
+            new HttpClient(new SocketsHttpHandler { ConnectCallback = ConnectAsync })
             {
                 Timeout = System.Threading.Timeout.InfiniteTimeSpan
             });
@@ -165,6 +165,7 @@ namespace Best.HTTP
         private HttpRequestMessage BuildMessage()
         {
             var message = new HttpRequestMessage(ToHttpMethod(MethodType), HostMap(Uri));
+            message.Options.Set(ConnectTimeoutKey, TimeoutSettings.ConnectTimeout);
             byte[] body = null;
             string bodyType = null;
             Stream upload = UploadSettings.UploadStream;
@@ -237,6 +238,32 @@ namespace Best.HTTP
                         Complete(HTTPRequestStates.ConnectionTimedOut, null, e);
                     else
                         Complete(HTTPRequestStates.Error, null, e);
+                }
+            }
+        }
+
+        // Opens the connection; a connect slower than the request's ConnectTimeout ends as ConnectionTimedOut.
+        private static async ValueTask<Stream> ConnectAsync(SocketsHttpConnectionContext context, CancellationToken token)
+        {
+            context.InitialRequestMessage.Options.TryGetValue(ConnectTimeoutKey, out TimeSpan limit);
+            var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
+            using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(token))
+            {
+                timeout.CancelAfter(limit);
+                try
+                {
+                    await socket.ConnectAsync(context.DnsEndPoint, timeout.Token);
+                    return new NetworkStream(socket, true);
+                }
+                catch (OperationCanceledException e) when (!token.IsCancellationRequested)
+                {
+                    socket.Dispose();
+                    throw new TimeoutException($"The connection was not opened within {limit}.", e);
+                }
+                catch
+                {
+                    socket.Dispose();
+                    throw;
                 }
             }
         }

@@ -21,5 +21,8 @@ namespace Best.HTTP.Request.Settings
     {
         /// The whole request, connect to last byte; past it the request ends as TimedOut.
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
+
+        /// Opening the connection; past it the request ends as ConnectionTimedOut.
+        public TimeSpan ConnectTimeout { get; set; } = TimeSpan.FromSeconds(20);
     }
 }
