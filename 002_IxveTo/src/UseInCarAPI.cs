@@ -274,7 +274,7 @@ public class UseInCarAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Only updates the screens; it never resends the request, so the user must press the button
+    /// Resends the cached request if the connection is back; otherwise shows the no-internet screen
     /// again.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
@@ -286,6 +286,7 @@ public class UseInCarAPI : BaseApiManager
             Debug.Log($"{TAG} Internet Restored");
 
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforUseInCarAPI(CarID, Apply);
         }
         else
         {
