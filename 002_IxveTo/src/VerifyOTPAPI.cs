@@ -194,7 +194,7 @@ public class VerifyOTPAPI : BaseApiManager
             return;
         }
 
-        Debug.Log($"[VerifyOTPAPI] 📥 Raw Body Received: {response.DataAsText}");
+        Debug.Log($"[VerifyOTPAPI] 📥 Response Received | Status: {response.StatusCode}");
 
         if (request.State == HTTPRequestStates.Finished)
         {
@@ -206,7 +206,7 @@ public class VerifyOTPAPI : BaseApiManager
 
                 if (response.IsSuccess && responseCode == APIResponseCode.SUCCESS)
                 {
-                    Debug.Log("[VerifyOTPAPI] 🎉 OTP VERIFIED SUCCESSFULLY : " + response.DataAsText);
+                    Debug.Log("[VerifyOTPAPI] 🎉 OTP VERIFIED SUCCESSFULLY");
 
                    
                     // Parse to GameData.VerifyOTPResponse class
