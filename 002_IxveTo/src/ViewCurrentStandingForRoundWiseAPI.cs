@@ -271,8 +271,8 @@ public class ViewCurrentStandingForRoundWiseAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Hides the loader only when the connection is still down; when it is back it just closes the
-    /// screen and leaves the request for the user to resend.
+    /// Hides the loader only when the connection is still down; when it is back it closes the
+    /// screen and resends the request, which handles the loader from then on.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -282,6 +282,8 @@ public class ViewCurrentStandingForRoundWiseAPI : BaseApiManager
         {
             Debug.Log("[ViewCurrentStandingForRoundWiseAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForViewCurrentstandingsForRoundWise(stageID,
+                                                   false, false, null);
         }
         else
         {
