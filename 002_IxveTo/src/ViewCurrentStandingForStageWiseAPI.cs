@@ -269,7 +269,7 @@ public class ViewCurrentStandingForStageWiseAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Only updates the screens and never resends the request.
+    /// Updates the screens and resends the request once the connection is back.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -279,6 +279,8 @@ public class ViewCurrentStandingForStageWiseAPI : BaseApiManager
         {
             Debug.Log("[ViewCurrentStandingForStageWiseAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIForViewCurrentstandingsForStageWise(stageID,
+                                                   false, false, null);
         }
         else
         {
