@@ -2244,6 +2244,9 @@ public class ViewResultScript : MonoBehaviour
             {
                 foreach (var round in group.rounds)
                 {
+                    if (round.player == null)
+                        continue;
+
                     var obj = Instantiate(
                         roundsPrefab,
                         roundsParent,
@@ -2783,8 +2786,10 @@ public class ViewResultScript : MonoBehaviour
         // ==================================================
         else if (formatType == "mixed")
         {
-            if (squadListingTeamAndPlayerResponse.data.team == null ||
-                squadListingTeamAndPlayerResponse.data.team.Count == 0)
+            if ((squadListingTeamAndPlayerResponse.data.team == null ||
+                 squadListingTeamAndPlayerResponse.data.team.Count == 0) &&
+                (squadListingTeamAndPlayerResponse.data.player == null ||
+                 squadListingTeamAndPlayerResponse.data.player.Count == 0))
             {
                 noDataText.SetActive(true);
 
@@ -3218,16 +3223,22 @@ public class ViewResultScript : MonoBehaviour
 
         foreach (var player in leaderboardResponse.data)
         {
+            if (player.user_id != GameSessionManager.Instance.userID &&
+                player.team_id != GameSessionManager.Instance.teamID)
+                continue;
+
             if(player.user_id == GameSessionManager.Instance.userID)
                 {
                     Debug.Log("Found my profile");
                     NavigationDirector.Instance.PushScreen(NavigationDirector.UIScreen.profileScreen);
+                    return;
                 }
                 if(player.team_id == GameSessionManager.Instance.teamID)
                 {
                     Debug.Log("Found my team profile");
                     GameSessionManager.Instance.isTeamProfileClicked = "";
                     NavigationDirector.Instance.PushScreen(NavigationDirector.UIScreen.teamProfileScreen);
+                    return;
                 }
                 else
                 {
