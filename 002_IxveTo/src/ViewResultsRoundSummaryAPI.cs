@@ -189,6 +189,7 @@ public class ViewResultsRoundSummaryAPI : BaseApiManager
 
                     string responseMessage = json["message"]?.ToString();
                     Debug.LogWarning($"{TAG} ? API Error: {responseCode}");
+                    EnableNoResponsePopup();
                 }
 
             }
