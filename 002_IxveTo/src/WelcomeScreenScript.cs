@@ -47,7 +47,7 @@ public class WelcomeScreenScript : MonoBehaviour, IPointerDownHandler, IDragHand
             nextButton.onClick.AddListener(OnNextButtonClicked);
 
 
-        // Cancels any earlier repeating auto-scroll so that a second Start does not schedule it
+        // Cancels any earlier pending auto-scroll so that a second Start does not schedule it
         // twice.
         if (IsInvoking("InvokingAutoScroll"))
         {
@@ -56,7 +56,7 @@ public class WelcomeScreenScript : MonoBehaviour, IPointerDownHandler, IDragHand
 
         // Start auto-scroll invoking
         if (autoScroll)
-            InvokeRepeating("InvokingAutoScroll", 4f, 5f);
+            Invoke("InvokingAutoScroll", 4f);
 
         StartCoroutine(InitAfterLayout());
         UpdateUIFeedback();
@@ -145,6 +145,7 @@ public class WelcomeScreenScript : MonoBehaviour, IPointerDownHandler, IDragHand
                     scrollRect.content.anchoredPosition = targetPosition;
                     isTransitioning = false;
                     autoScroll = false;
+                    UpdateUIFeedback();
 
                     // After the last page, auto-scroll waits and jumps back to page 0 instead of
                     // advancing.
@@ -155,8 +156,7 @@ public class WelcomeScreenScript : MonoBehaviour, IPointerDownHandler, IDragHand
                     }
                     else
                     {
-                        currentPage++;
-                        SetPage(currentPage);
+                        currentPage = Mathf.Clamp(currentPage + 1, 0, pages.Count - 1);
                         StartAutoScroll(); // ✅ start next transition
                     }
                 }
@@ -213,9 +213,8 @@ public class WelcomeScreenScript : MonoBehaviour, IPointerDownHandler, IDragHand
             yield break;
 
         autoScroll = true;
-        // This position uses the viewport width, while SetPage and the drag code use scrollAmount;
-        // the two agree only where they are equal.
-        targetPosition = GetPagePosition(currentPage);
+        // This position uses scrollAmount, like SetPage and the drag code.
+        targetPosition = new Vector2(-currentPage * scrollAmount, 0);
         isTransitioning = true;
     }
 
