@@ -284,9 +284,17 @@ public class WindowModeAPIForFixtureScreen : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             Debug.Log("[WindowModeAPIForFixtureScreen] Internet Restored");
-            // When the connection comes back, only the popup is closed; the request is not resent
-            // and the loader stays up.
+            // When the connection comes back, the popup is closed and the request is resent.
             UiManager.Instance.SetNoInternetScreen(false, true);
+
+            if (fixtureCellUI != null)
+            {
+                APIforWindowModeForFixtureList(Match_ID, User_ID, fixtureCellUI);
+            }
+            else
+            {
+                APIforWindowModeForFixtureList(Match_ID, User_ID);
+            }
         }
         else
         {
