@@ -297,8 +297,8 @@ public class WindowModeAPIForTournamentListing : BaseApiManager
     }
 
     /// <summary>
-    /// This only updates the screens; it never resends the request, so the user must press retry
-    /// again.
+    /// This updates the screens and resends the request once the connection is back; if still
+    /// offline the user must press retry again.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -308,6 +308,7 @@ public class WindowModeAPIForTournamentListing : BaseApiManager
         {
             Debug.Log("[WindowModeAPIForTournamentListing] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforWindowModeForTournamentList(Tour_ID, User_ID, Stage_ID, Match_ID, Is_Stage);
         }
         else
         {
