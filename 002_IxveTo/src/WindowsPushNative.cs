@@ -13,6 +13,8 @@ internal static class WindowsPushNative
 
     private delegate void ChannelCallback(IntPtr channelUriUtf8, IntPtr errorUtf8);
 
+    private static readonly ChannelCallback _channelCallback = OnChannelResult;
+
     [DllImport("WindowsPushBridge", EntryPoint = "WindowsPush_RequestChannelAsync")]
     private static extern void WindowsPush_RequestChannelAsync(ChannelCallback callback);
 
@@ -26,7 +28,7 @@ internal static class WindowsPushNative
     public static Task<string> RequestChannelAsync()
     {
         _pendingChannelRequest = new TaskCompletionSource<string>();
-        WindowsPush_RequestChannelAsync(OnChannelResult);
+        WindowsPush_RequestChannelAsync(_channelCallback);
         return _pendingChannelRequest.Task;
     }
 
