@@ -145,9 +145,9 @@ namespace Dorrilix.TrackStudio.Runtime
                 // loop.
                 var tangent = (path[(idx + 1) % path.Count] - path[idx]).normalized;
                 var side = Vector3.Cross(Vector3.up, tangent).normalized; // road width direction
-                // The offset is at most 4 units to either side, and the 0.02 lift keeps the quad
-                // from z-fighting with the road.
-                var pos = path[idx] + side * UnityEngine.Random.Range(-4f, 4f) + Vector3.up * 0.02f;
+                // The offset is at most 4 units to either side, and the 0.06 lift keeps the quad
+                // above the road surface and its rubber line.
+                var pos = path[idx] + side * UnityEngine.Random.Range(-4f, 4f) + Vector3.up * 0.06f;
                 var size = new Vector2(UnityEngine.Random.Range(1.5f, 4f), UnityEngine.Random.Range(1.5f, 4f));
                 var rot = Quaternion.LookRotation(tangent, Vector3.up);
                 var go = DorrilixMeshUtility.CreateQuad(parent, "Puddle_" + n++, pos, size, mat, rot);

@@ -34,7 +34,7 @@ namespace Dorrilix.TrackStudio.Runtime
                     DorrilixTrackPathPoint p = path[pi];
                     Vector3 r = p.Right;
                     float half = p.width * 0.5f;
-                    Vector3 center = p.position + Vector3.up * 0.025f;
+                    Vector3 center = p.position + Vector3.up * 0.045f;
                     left.Add(center - r * half);
                     right.Add(center + r * half);
                 }

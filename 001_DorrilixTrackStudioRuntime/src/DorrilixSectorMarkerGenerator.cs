@@ -37,7 +37,7 @@ namespace Dorrilix.TrackStudio.Runtime
 
                 GameObject root = new GameObject($"Sector_{s + 1}");
                 root.transform.SetParent(holder.transform, false);
-                root.transform.position = p.position + Vector3.up * 0.03f;
+                root.transform.position = p.position + Vector3.up * 0.05f;
                 root.transform.rotation = Quaternion.LookRotation(p.forward, Vector3.up);
 
                 Material lineMat = DorrilixMaterialFactory.CreateUnlit("Dorrilix_SectorLine_" + (s + 1).ToString(), color, true);
