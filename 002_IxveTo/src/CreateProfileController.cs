@@ -117,7 +117,6 @@ public class CreateProfileController : MonoBehaviour
 
         // BLOCK FIRST because Emoji Starters are "OtherSymbol"
         if (cat == UnicodeCategory.Surrogate ||
-            cat == UnicodeCategory.NonSpacingMark ||
             cat == UnicodeCategory.EnclosingMark ||
             cat == UnicodeCategory.OtherSymbol)
         {
