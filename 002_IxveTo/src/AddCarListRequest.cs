@@ -288,8 +288,9 @@ public class AddCarListAPI : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             Debug.Log("[AddCarListAPI] Internet Restored");
-            // The delayed check only updates the screens and does not resend the request.
+            // The delayed check updates the screens and resends the request.
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforAddCarList(carList_payload);
         }
         else
         {

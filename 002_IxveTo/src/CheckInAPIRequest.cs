@@ -339,6 +339,16 @@ public class CheckInAPI : BaseApiManager
         {
             Debug.Log("[CheckInAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIforCheckIn(
+                tournamentId,
+                matchId,
+                teamId,
+                userId,
+                isCheckin,
+                isLate,
+                carId,
+                carType
+            );
         }
         else
         {

@@ -296,8 +296,8 @@ public class FreePlayListingAPI : BaseApiManager
     }
 
     /// <summary>
-    /// When still offline, it hides the screen and checks again once after a delay. It does not
-    /// resend on its own.
+    /// When still offline, it hides the screen and checks again once after a delay, which resends
+    /// if the connection is back.
     /// </summary>
     public void NoInternetConnectCallBack()
     {
@@ -335,8 +335,7 @@ public class FreePlayListingAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Even when the connection is back, this path only hides the screen and does not resend the
-    /// request.
+    /// When the connection is back, this path hides the screen and resends the same page.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -345,6 +344,7 @@ public class FreePlayListingAPI : BaseApiManager
             Debug.Log($"{TAG} Internet Restored");
 
             UiManager.Instance.SetNoInternetScreen(false);
+            APIFreeplayData(startIndex, mode);
         }
         else
         {

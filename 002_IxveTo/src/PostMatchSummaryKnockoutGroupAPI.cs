@@ -325,7 +325,7 @@ public class PostMatchSummaryKnockoutGroupAPI : BaseApiManager
     }
 
     /// <summary>
-    /// This only hides or reopens the screen; it never resends on its own.
+    /// This hides the screen and resends when online; otherwise it reopens the screen.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -335,6 +335,7 @@ public class PostMatchSummaryKnockoutGroupAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIPostMatchSummaryKnockoutGroup(currentMatchID, currentUserID);
         }
         else
         {

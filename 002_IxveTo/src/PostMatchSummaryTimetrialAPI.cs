@@ -313,7 +313,7 @@ public class PostMatchSummaryTimetrialAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Never resends; it only hides or reopens the no-internet screen.
+    /// Hides the no-internet screen and resends when online; otherwise reopens the screen.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -323,6 +323,7 @@ public class PostMatchSummaryTimetrialAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIPostMatchSummaryTimetrial(currentMatchID, currentTournamentID);
         }
         else
         {

@@ -309,7 +309,7 @@ public class PostMatchSummaryWindowsAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Only toggles the screen; a restored connection does not resend the request here.
+    /// Toggles the screen; a restored connection resends the request here.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
@@ -320,6 +320,7 @@ public class PostMatchSummaryWindowsAPI : BaseApiManager
             Debug.Log("[PostMatchSummaryWindowsAPI] Internet Restored");
 
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIPostMatchSummaryWindows(currentMatchID, currentTournamentID);
         }
         else
         {

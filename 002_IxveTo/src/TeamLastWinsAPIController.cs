@@ -364,6 +364,7 @@ public class TeamLastWinsAPIController : BaseApiManager
         {
             UiManager.Instance
                 .SetNoInternetScreen(false, true);
+            APITeamLastWins(teamID);
         }
         else
         {

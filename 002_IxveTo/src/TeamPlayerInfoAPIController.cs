@@ -367,6 +367,7 @@ public class TeamPlayerInfoAPIController : BaseApiManager
         {
             UiManager.Instance
                 .SetNoInternetScreen(false, true);
+            APITeamPlayerInfo(teamID, startIndex, length);
         }
         else
         {

@@ -368,6 +368,7 @@ public class TeamProfileAPIController : BaseApiManager
         {
             UiManager.Instance
                 .SetNoInternetScreen(false, true);
+            APITeamProfile(teamID);
         }
         else
         {

@@ -345,6 +345,7 @@ public class TeamTopPlayersAPIController : BaseApiManager
         {
             UiManager.Instance
                 .SetNoInternetScreen(false, true);
+            APITeamTopPlayers(teamID);
         }
         else
         {

@@ -261,6 +261,7 @@ public class TeamTopWinningsAPIController : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APITeamTopWinnings(teamID);
         }
         else
         {

@@ -257,7 +257,7 @@ public class TimeTrialMatchCheckinAPI : BaseApiManager
             ViewResultScript.loader.SetActive(false);
             UiManager.Instance.SetNoInternetScreen(false, true);
             // The no-internet screen is closed first and reopened after 0.4 seconds if still
-            // offline, with no automatic resend.
+            // offline; if the connection is back by then, the request is resent.
             CheckInternetWithDelay();
         }
     }
@@ -277,6 +277,7 @@ public class TimeTrialMatchCheckinAPI : BaseApiManager
         {
             Debug.Log("[TimeTrialMatchCheckinAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APITimeTrialMatchCheckin(currentMatchID, currentUserID);
         }
         else
         {

@@ -292,6 +292,7 @@ public class TopRaceResultsListingAPI : BaseApiManager
         {
             Debug.Log("[TopRaceResultsListingAPI] Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APITopRaceResultsListing(UserID);
         }
         else
         {

@@ -336,6 +336,7 @@ public class ViewResultsFinalResultsAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIFinalResultsData(startIndex, leaderboardType, tournament_ID);
         }
         else
         {

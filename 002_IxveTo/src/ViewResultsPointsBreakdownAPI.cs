@@ -265,6 +265,7 @@ public class ViewResultsPointsBreakdownAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIPointsBreakdownData(TournamentID, UserID, TeamId);
         }
         else
         {

@@ -347,9 +347,9 @@ public class ViewResultsSquadAPI : BaseApiManager
         {
             Debug.Log("[squadURL] Internet Restored");
 
-            // A restored connection only hides the screen. No request is sent here, so the user
-            // must trigger the load again.
+            // A restored connection hides the screen and sends the request again.
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APITournamentSquad(currentTournamentID, currentStageID);
         }
         else
         {

@@ -271,6 +271,7 @@ public class ViewResultsTeamPlayerSquadListingAPI : BaseApiManager
         {
             Debug.Log($"{TAG} Internet Restored");
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APITournamentTeamPlayerSquadListing(currentTournamentID, currentTeamID);
         }
         else
         {

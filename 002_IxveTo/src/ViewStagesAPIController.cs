@@ -245,12 +245,15 @@ public class ViewStagesAPIController : BaseApiManager
     }
 
     /// <summary>
-    /// Only toggles the popup; it does not resend the request.
+    /// Toggles the popup and resends the request when the connection is back.
     /// </summary>
     public void CheckInternetWithDelayCallBack()
     {
         if (UiManager.Instance.IsInternetAvailable())
+        {
             UiManager.Instance.SetNoInternetScreen(false, true);
+            APIViewStages(tournamentID, userID, teamID);
+        }
         else
             UiManager.Instance.SetNoInternetScreen(true, true);
     }
