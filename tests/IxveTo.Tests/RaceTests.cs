@@ -67,9 +67,10 @@ namespace IxveTo.Tests
             game.WaitFor("[Player] Scene loaded: MainMenuScene");
         }
 
-        /// <summary>E8: pause holds the car (no checkpoint is passed) and resume lets it drive on; the settings take the steering
-        /// controls, sound off, and a graphics quality and a frame rate picked in their dropdowns, and keep them over the
-        /// restart, which reloads the track and starts the race again; quit goes back to the menu.</summary>
+        /// <summary>E8: pause holds the car (no checkpoint is passed) and the race clock, and resume lets it drive on; the
+        /// settings take the steering controls, sound off, and a graphics quality and a frame rate picked in their
+        /// dropdowns, and keep them over the restart, which reloads the track and starts the race again; quit goes back
+        /// to the menu.</summary>
         [Fact]
         public async Task E8_pause_settings_restart_and_quit()
         {
@@ -77,8 +78,10 @@ namespace IxveTo.Tests
             game.Send("call Pause_Menu.Pause");
             game.WaitFor("called Pause_Menu.Pause");
             int passed = Passes(game);
+            string clock = Shown(game.Show(), "currentTimeInfo");
             Thread.Sleep(3000);   // some 160 m of the lap at full speed, two checkpoints or more
             Assert.Equal(passed, Passes(game));
+            Assert.Equal(clock, Shown(game.Show(), "currentTimeInfo"));   // the race clock holds too
 
             game.Send("call Pause_Menu.SettingsBtnClicked");
             game.ShowUntil("options=5");

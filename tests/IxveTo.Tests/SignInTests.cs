@@ -357,6 +357,7 @@ namespace IxveTo.Tests
         [InlineData("12345", "12345", false, "Enter a valid phone number.")]
         [InlineData("98765432101234567", "987654321012345", true, null)]
         [InlineData("Ava.Rossi@Example.COM", "ava.rossi@example.com", true, null)]
+        [InlineData("ava@mail.example.co.uk", "ava@mail.example.co.uk", true, null)]
         [InlineData("ava@example", "ava@example", false, "Enter a valid email address.")]
         [InlineData("+919876543210", "+919876543210", false, "Enter a valid email address.")]
         [InlineData("", "", false, null)]

@@ -181,6 +181,9 @@ namespace IxveTo.Tests
             lock (game.Server.State.Gate) Assert.Equal("approved", game.Server.State.RegistrationOf(game.Server.State.Tournament("trn-spring-open"), game.Server.State.User(Ava)).status);
 
             game.Send("tap downloadAssetsPopup/cancelButton");
+            game.Send("tap tournamentRegisterSuccess/backToAllTournamentsButton");
+            ShowWhen(game, s => Cards(s).Count == 6 && !s.Any(l => l.StartsWith("Popups/tournamentRegisterSuccess/")), "the tournament list");
+            OpenSpringOpenDetail(game);
             game.Send("tap tournamentRegisterSuccess/closeButton");
             game.Send("call SingleTournamentDetailScreenUIScript.OnRegisterClicked");
             ShowWhen(game, s => s.Any(l => l.Contains("tournamentRegisterPopup/confirmRegisterButton")), "the register pop-up again");
@@ -389,6 +392,18 @@ namespace IxveTo.Tests
             var stageWise = ShowWhen(game, s => Texts(s, "groupAndRacerListContentForStageWise/", "/bestLapText").Count == 3, "the stage-wise standings");
             Assert.Equal(new[] { "Best Lap: 01:01.400", "Best Lap: 01:02.000", "Best Lap: 01:03.200" }, Texts(stageWise, "groupAndRacerListContentForStageWise/", "/bestLapText"));
             Assert.Contains(stageWise, l => l.Contains("currentStandingsPanel/stageNameeTextForRounds") && l.Contains("Qualifier standings - Group Stage"));
+        }
+
+        /// <summary>D11, mixed tournament: the participants tab lists the solo players when no team entered.</summary>
+        [Fact]
+        public async Task D11_mixed_participants_without_teams()
+        {
+            await using var game = await SignedIn(seed => seed.tournaments.Single(t => t.id == "trn-autumn-gp").format_type = "mixed");
+            OpenFinished(game, "autumn", "Autumn grand prix");
+
+            game.Send("tap participantsBtn");
+            var participants = ShowWhen(game, s => Texts(s, "playersParent/", "/playerNameText").Count == 3, "the participants");
+            Assert.Equal(new[] { "Ava Rossi", "Ben Okafor", "Chen Li" }, Texts(participants, "playersParent/", "/playerNameText"));
         }
 
         /// <summary>D11, team tournament: the final results' team tab and the participants' team pop-up with its squad.</summary>

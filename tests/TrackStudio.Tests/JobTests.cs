@@ -30,6 +30,7 @@ namespace TrackStudio.Tests
             Assert.Null(garage.Find("PitFascia_Face").GetComponent<Collider>());
             Assert.Equal(DorrilixSponsorGroup.PitLane, garage.GetComponentInChildren<DorrilixSponsorSurface>().group);
             Assert.NotNull(r.root.GetComponentInChildren<DorrilixKeyboardCarController>());
+            Assert.All(r.root.transform.Find("05_Runoff").GetComponentsInChildren<MeshFilter>(), f => Assert.True(f.sharedMesh.normals.Count(n => n.y > 0f) > f.sharedMesh.normals.Length / 2, f.name));
         }
 
         [Fact]
@@ -345,6 +346,7 @@ namespace TrackStudio.Tests
             Assert.Equal(128, mobile.width);
             Assert.Equal(256, pc.width);
             Assert.Same(pc, DorrilixProceduralTextureFactory.Asphalt());
+            Assert.Contains(DorrilixProceduralTextureFactory.Clouds().GetPixels(), c => c.a == 0f);
 
             var lib = DorrilixMaterialLibrary.Build(Track.Settings());
             Assert.Same(lib.WetRoad, DorrilixRoadMaterialBuilder.GetBaseRoadMaterial(lib, DorrilixWeatherType.NightRain));
