@@ -107,7 +107,7 @@ namespace Dorrilix.TrackStudio.Runtime
             DorrilixFormulaTrackSettings set = ctx.Settings;
             if (!set.extraCacti && !set.extraButtes) return;
             Material cactusMat = DorrilixMaterialFactory.CreateLit("Dorrilix_Cactus", new Color(0.24f, 0.42f, 0.22f), 0.1f);
-            Material buttehMat = DorrilixMaterialFactory.CreateLit("Dorrilix_Sandstone", new Color(0.72f, 0.46f, 0.28f), 0.05f);
+            Material butteMat = DorrilixMaterialFactory.CreateLit("Dorrilix_Sandstone", new Color(0.72f, 0.46f, 0.28f), 0.05f);
             if (set.extraCacti)
             {
                 // Cacti and buttes draw from both sides at different distances, 24 and 42 units,
@@ -118,7 +118,7 @@ namespace Dorrilix.TrackStudio.Runtime
             if (set.extraButtes)
             {
                 foreach (DorrilixSidePlacer.SidePose pose in PickPoses(GatherPoses(ctx, 3, 42f), ExtraTarget(ctx, set.buttesCount)))
-                    CreateButte(ctx, parent, "Butte_" + (id++), pose.position, buttehMat);
+                    CreateButte(ctx, parent, "Butte_" + (id++), pose.position, butteMat);
             }
         }
 

@@ -167,9 +167,9 @@ public class PostMatchSummaryKnockoutGroupAPI : BaseApiManager
 
                     // The sheet found in the scene receives the data, but drawing goes through the
                     // postMatchScreen field.
-                    PostMatchSheetUI vrs = GameObject.FindFirstObjectByType<PostMatchSheetUI>();
+                    PostMatchSheetUI postMatchSheet = GameObject.FindFirstObjectByType<PostMatchSheetUI>();
 
-                    if (vrs == null)
+                    if (postMatchSheet == null)
                     {
                         Debug.LogError("ViewResultScript NOT FOUND");
                         return;
@@ -188,9 +188,9 @@ public class PostMatchSummaryKnockoutGroupAPI : BaseApiManager
                     }
                     // The other result kinds are cleared so the sheet shows only knockout or group
                     // data.
-                    vrs.postMatchTimeTrialResponse = null;
-                    vrs.windowsMatchResultResponse = null;
-                    vrs.postMatchknockoutAndGroupResultResponse = GameData.Instance.postMatchknockoutAndGroupResultResponse;
+                    postMatchSheet.postMatchTimeTrialResponse = null;
+                    postMatchSheet.windowsMatchResultResponse = null;
+                    postMatchSheet.postMatchknockoutAndGroupResultResponse = GameData.Instance.postMatchknockoutAndGroupResultResponse;
                     postMatchScreen.GeneratePlayers();
                     postMatchScreen.GenerateFastestLapDetails();
                 }

@@ -156,9 +156,9 @@ public class PostMatchSummaryTimetrialAPI : BaseApiManager
                     }
 
 
-                    PostMatchSheetUI vrs = GameObject.FindFirstObjectByType<PostMatchSheetUI>();
+                    PostMatchSheetUI postMatchSheet = GameObject.FindFirstObjectByType<PostMatchSheetUI>();
 
-                    if (vrs == null)
+                    if (postMatchSheet == null)
                     {
                         Debug.LogError("ViewResultScript NOT FOUND");
                         return;
@@ -176,9 +176,9 @@ public class PostMatchSummaryTimetrialAPI : BaseApiManager
                         return;
                     }
                     // Clears the other result kinds so the sheet shows only time-trial data.
-                    vrs.postMatchknockoutAndGroupResultResponse = null;
-                    vrs.windowsMatchResultResponse = null;
-                    vrs.postMatchTimeTrialResponse = GameData.Instance.postMatchResultTimeTrialResponse;
+                    postMatchSheet.postMatchknockoutAndGroupResultResponse = null;
+                    postMatchSheet.windowsMatchResultResponse = null;
+                    postMatchSheet.postMatchTimeTrialResponse = GameData.Instance.postMatchResultTimeTrialResponse;
                     postMatchScreen.GeneratePlayers();
                     postMatchScreen.GenerateFastestLapDetails();
                 }

@@ -385,13 +385,13 @@ public class ViewResultScript : MonoBehaviour
         Debug.Log("[ScrollFix] SCROLLFIX_BUILD_MARKER_V4 - ViewResultScript.OnEnable fired");
 
         // Detect reopen of the same tournament detail under a go-back navigation.
-        string bootiDetailTournamentId = GameSessionManager.Instance.tournamentID;
+        string currentTournamentId = GameSessionManager.Instance.tournamentID;
         // Only a go-back activation counts as a reopen. Pushing this screen again for the same
         // tournament still starts at the top.
         bool cameFromGoBack = NavigationDirector.Instance != null && NavigationDirector.Instance.LastActivationWasGoBack;
         // All three conditions must hold. The first activation has no previous offset, and a
         // different tournament id means the old offset belongs to other content.
-        bool isSameTournamentReopen = hasEnabledBefore && bootiDetailTournamentId == lastOpenedTournamentId && cameFromGoBack;
+        bool isSameTournamentReopen = hasEnabledBefore && currentTournamentId == lastOpenedTournamentId && cameFromGoBack;
         if (isSameTournamentReopen && mainScroll != null)
         {
             // Capture the main scroll offset BEFORE OnEnable-driven resets wipe it,
@@ -407,7 +407,7 @@ public class ViewResultScript : MonoBehaviour
         }
         // Remembered on every activation, so the next OnEnable compares against the tournament
         // shown this time.
-        lastOpenedTournamentId = bootiDetailTournamentId;
+        lastOpenedTournamentId = currentTournamentId;
 
         // In the same-context reopen case only the initial loader is hidden;
         // the cold-open and cross-tournament-reopen paths show it and hide the tab loaders.
