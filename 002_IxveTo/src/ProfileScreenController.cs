@@ -338,7 +338,7 @@ else
             // The total must be greater than 0 to avoid dividing by zero. Missing XP counts as 0,
             // and the fill is clamped to 0–1. For example, 1250 / 5000 gives 0.25, and 6000 / 5000
             // is clamped to 1.
-            float fill = (float)data.user_xp.GetValueOrDefault() / (float)data.total_xp_progress;
+            float fill = (float)data.user_xp.GetValueOrDefault() / data.total_xp_progress;
             loaderFill.fillAmount = Mathf.Clamp01(fill);
         }
         else

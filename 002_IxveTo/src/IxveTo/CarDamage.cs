@@ -522,8 +522,8 @@ namespace IxveTo
 
             if (raceManager != null && raceManager.myLiveProgress != null)
             {
-                float serverDamage = (float)(raceManager.myLiveProgress.damage_percentage);
-                float serverPenalty = (float)(raceManager.myLiveProgress.penalties);
+                float serverDamage = raceManager.myLiveProgress.damage_percentage;
+                float serverPenalty = raceManager.myLiveProgress.penalties;
 
                 Debug.Log("Server Damage : " + serverDamage);
                 Debug.Log("Server Penalty : " + serverPenalty);

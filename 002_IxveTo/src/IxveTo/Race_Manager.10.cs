@@ -575,10 +575,7 @@ namespace IxveTo
                     Sfu.roundsText.text = match.completed_rounds.ToString() + "/" + match.total_rounds.ToString();
                 }
 
-                int completedr = match.completed_rounds;
-                int totalr = match.total_rounds;
-
-                ShowRemainingMessage(Sfu, completedr, totalr);
+                ShowRemainingMessage(Sfu, match.completed_rounds, match.total_rounds);
             }
             else if (match.stage_type == "time_trial")
             {

@@ -192,7 +192,7 @@ namespace IxveTo
             sortedPositions = positions
                 .OrderByDescending(p => p.matchCompleted) // Completed racers at top
                 .ThenBy(p => p.matchCompleted ? p.CurrentTime : float.MaxValue) // Faster finish time first
-                .ThenByDescending(p => p.matchCompleted ? (float)0 : p.Position) // Sort by Race Progress
+                .ThenByDescending(p => p.matchCompleted ? 0f : p.Position) // Sort by Race Progress
                 .ToList();
                 
             // Update UI Rankings  

@@ -635,7 +635,7 @@ namespace IxveTo
                 {
                     Debug.Log("SendLocalMatchResult_Compete");
                     // Send SUCCESS to Server
-                    double finalRaceTime = (double)currentTime;
+                    double finalRaceTime = currentTime;
                     Hashtable propsToSet = new Hashtable
                     {
                         { "FinishedTime", finalRaceTime },
