@@ -49,10 +49,10 @@ namespace Dorrilix.TrackStudio.Runtime
 
             // Pillars + top beam (placeholder gantry).
             DorrilixMeshUtility.CreateBox(root.transform, "Pillar_L",
-                new Vector3(-half, 8.5f * 0.5f, 0f),
+                new Vector3(-half, GantryHeight * 0.5f, 0f),
                 new Vector3(0.6f, GantryHeight, 0.6f), lib.Metal);
             DorrilixMeshUtility.CreateBox(root.transform, "Pillar_R",
-                new Vector3(half, 8.5f * 0.5f, 0f),
+                new Vector3(half, GantryHeight * 0.5f, 0f),
                 new Vector3(0.6f, GantryHeight, 0.6f), lib.Metal);
             DorrilixMeshUtility.CreateBox(root.transform, "TopBeam",
                 new Vector3(0f, GantryHeight, 0f),

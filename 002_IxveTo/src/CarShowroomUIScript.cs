@@ -962,8 +962,8 @@ public class CarShowroomUIScript : MonoBehaviour
             GameSessionManager.Instance.GetActiveFreePlayAssetID();
         }
 
-        string ssbPath = DatabaseManager.Instance.GetGameAssetPath(coreAssetName, 1);
-        string texPath = DatabaseManager.Instance.GetGameAssetPath(textureAssetName, 2);
+        string ssbPath = DatabaseManager.Instance.GetGameAssetPath(coreAssetName, DatabaseManager.CAT_ID_CARS);
+        string texPath = DatabaseManager.Instance.GetGameAssetPath(textureAssetName, DatabaseManager.CAT_ID_TEXTURES);
 
         // The load requires both the core path and the texture path. If either is missing, the
         // routine calls OnLoadingFinished and stops without spawning anything.

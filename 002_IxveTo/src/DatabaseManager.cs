@@ -1914,7 +1914,7 @@ public class DatabaseManager : MonoBehaviour
 
         // Category ids 2, 4 and 6 are the texture categories (CAT_ID_TEXTURES,
         // CAT_ID_DRIVER_TEXTURES and CAT_ID_TRACK_TEXTURES).
-        bool isTextureCategory = (catID == 2 || catID == 4 || catID == 6);
+        bool isTextureCategory = (catID == CAT_ID_TEXTURES || catID == CAT_ID_DRIVER_TEXTURES || catID == CAT_ID_TRACK_TEXTURES);
 
         if (localItem != null)
         {
@@ -3492,7 +3492,7 @@ public class DatabaseManager : MonoBehaviour
     public string GetGameAssetPath(string identifier, int catID, string tournamentID = "", string freePlayID = "")
     {
         // Remove spaces ONLY for track (5), track scene (7), and track texture (6) assets
-        if (catID == 5 || catID == 7 || catID == 6)
+        if (catID == CAT_ID_TRACKS || catID == CAT_ID_TRACK_SCENES || catID == CAT_ID_TRACK_TEXTURES)
         {
             if (identifier != null) identifier = identifier.Replace(" ", "");
         }
@@ -3540,7 +3540,7 @@ public class DatabaseManager : MonoBehaviour
         string tag = GetCategoryTag(catID);
         // Only cars and the car, driver and track texture categories (1, 2, 4, 6) carry the device
         // quality suffix. This must match how SmartSyncItem names textures.
-        string qualitySuffix = (catID == 1 || catID == 2 || catID == 4 || catID == 6) ? GetQualitySuffix() : "";
+        string qualitySuffix = (catID == CAT_ID_CARS || catID == CAT_ID_TEXTURES || catID == CAT_ID_DRIVER_TEXTURES || catID == CAT_ID_TRACK_TEXTURES) ? GetQualitySuffix() : "";
 
         // 🔥 Diagnostic Logging: Path Components
         Debug.Log($"[Path Components] cleanName: '{cleanName}', subFolder: '{subFolder}', tag: '{tag}', qualitySuffix: '{qualitySuffix}'");
@@ -4452,7 +4452,7 @@ public class DatabaseManager : MonoBehaviour
         // contains the quality suffix is chosen; otherwise the first URL is used.
         if (splitUrls.Length == 1) return splitUrls[0].Trim();
 
-        if (catID == 1 || catID == 2)
+        if (catID == CAT_ID_CARS || catID == CAT_ID_TEXTURES)
         {
             string requiredSuffix = GetQualitySuffix().ToLower();
             foreach (var url in splitUrls)

@@ -154,7 +154,7 @@ public class DefaultAssetManager : MonoBehaviour
             string categoryTag = GetCategoryTag(catID);
             // Only cars and car textures carry the device quality suffix, so one car bundle file
             // exists per quality tier.
-            string qualitySuffix = (catID == 1 || catID == 2) ? GetQualitySuffix() : "";
+            string qualitySuffix = (catID == DatabaseManager.CAT_ID_CARS || catID == DatabaseManager.CAT_ID_TEXTURES) ? GetQualitySuffix() : "";
             // For example identifier "F1-75-V 0.1" with category 2 and suffix "_low" gives
             // "f1-75_texture_low"; the whole name is lowercased before the tournament ID is
             // appended.
@@ -194,25 +194,25 @@ public class DefaultAssetManager : MonoBehaviour
     /// </summary>
     private string GetSubfolderName(int catID) => catID switch
     {
-        1 => "Cars",
-        2 => "Textures",
-        3 => "Drivers",
-        4 => "DriverTextures",
-        5 => "Tracks",
-        6 => "TrackTextures",
-        7 => "TrackScenes",
+        DatabaseManager.CAT_ID_CARS => "Cars",
+        DatabaseManager.CAT_ID_TEXTURES => "Textures",
+        DatabaseManager.CAT_ID_DRIVERS => "Drivers",
+        DatabaseManager.CAT_ID_DRIVER_TEXTURES => "DriverTextures",
+        DatabaseManager.CAT_ID_TRACKS => "Tracks",
+        DatabaseManager.CAT_ID_TRACK_TEXTURES => "TrackTextures",
+        DatabaseManager.CAT_ID_TRACK_SCENES => "TrackScenes",
         _ => ""
     };
 
     private string GetCategoryTag(int catID) => catID switch
     {
-        1 => "car",
-        2 => "texture",
-        3 => "driver",
-        4 => "texture",
-        5 => "track",
-        6 => "texture",
-        7 => "scn",
+        DatabaseManager.CAT_ID_CARS => "car",
+        DatabaseManager.CAT_ID_TEXTURES => "texture",
+        DatabaseManager.CAT_ID_DRIVERS => "driver",
+        DatabaseManager.CAT_ID_DRIVER_TEXTURES => "texture",
+        DatabaseManager.CAT_ID_TRACKS => "track",
+        DatabaseManager.CAT_ID_TRACK_TEXTURES => "texture",
+        DatabaseManager.CAT_ID_TRACK_SCENES => "scn",
         _ => ""
     };
 

@@ -75,13 +75,13 @@ public class DriverAssetDownloadAndLoadingUIScript : MonoBehaviour
         versionData.device_type   = "windows";
         // Odd category ids 1, 3 and 5 are the model versions; 2, 4 and 6 below are the matching
         // texture versions.
-        versionData.car_version   = DatabaseManager.Instance.GetLocalCategoryVersion(1);
-        versionData.driver_version = DatabaseManager.Instance.GetLocalCategoryVersion(3);
-        versionData.track_version = DatabaseManager.Instance.GetLocalCategoryVersion(5);
+        versionData.car_version   = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_CARS);
+        versionData.driver_version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_DRIVERS);
+        versionData.track_version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TRACKS);
 
-        float carTextureVersion   = DatabaseManager.Instance.GetLocalCategoryVersion(2);
-        float driverTextureVersion = DatabaseManager.Instance.GetLocalCategoryVersion(4);
-        float trackTextureVersion  = DatabaseManager.Instance.GetLocalCategoryVersion(6);
+        float carTextureVersion   = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TEXTURES);
+        float driverTextureVersion = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_DRIVER_TEXTURES);
+        float trackTextureVersion  = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TRACK_TEXTURES);
 
         versionData.car_texture    = new GameData.SplashCarTextureRequest { tournament_id = "", version = carTextureVersion };
         versionData.driver_texture = new GameData.SplashDriverTextureRequest { tournament_id = "", version = driverTextureVersion };

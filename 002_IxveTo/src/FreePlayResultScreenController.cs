@@ -335,7 +335,7 @@ public class FreePlayResultScreenController : MonoBehaviour
         rt.anchorMin = new Vector2(0f, 1f);
         rt.anchorMax = new Vector2(1f, 1f);
         rt.pivot = new Vector2(0.5f, 1f);
-        rt.anchoredPosition = new Vector2(0f, -155f);
+        rt.anchoredPosition = new Vector2(0f, -RowsTopOffset);
         rt.sizeDelta = new Vector2(rt.sizeDelta.x, 0f);
     }
 
@@ -646,9 +646,9 @@ public class FreePlayResultScreenController : MonoBehaviour
 
         // The numbers select which stored asset value is returned; keep them in step with
         // DatabaseManager.
-        string currentVersion = DatabaseManager.Instance.GetGameAssetPath(normalized, 6, null, freePlayID);
-        string currentBundlePath = DatabaseManager.Instance.GetGameAssetPath(normalized, 5, null, freePlayID);
-        string currentBundleURL = DatabaseManager.Instance.GetGameAssetPath(originalOrNormalized, 7, null, freePlayID);
+        string currentVersion = DatabaseManager.Instance.GetGameAssetPath(normalized, DatabaseManager.CAT_ID_TRACK_TEXTURES, null, freePlayID);
+        string currentBundlePath = DatabaseManager.Instance.GetGameAssetPath(normalized, DatabaseManager.CAT_ID_TRACKS, null, freePlayID);
+        string currentBundleURL = DatabaseManager.Instance.GetGameAssetPath(originalOrNormalized, DatabaseManager.CAT_ID_TRACK_SCENES, null, freePlayID);
         yield return GameSessionManager.Instance.StartTrackLoad(identifier, currentVersion, currentBundlePath, currentBundleURL);
     }
 }

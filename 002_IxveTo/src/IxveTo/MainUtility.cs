@@ -950,7 +950,7 @@ namespace IxveTo
             }
 
             // Car textures
-            string carTexturePath = DatabaseManager.Instance.GetGameAssetPath(carTextureName, 2, tourneyID, freePlayID);
+            string carTexturePath = DatabaseManager.Instance.GetGameAssetPath(carTextureName, DatabaseManager.CAT_ID_TEXTURES, tourneyID, freePlayID);
             if (!string.IsNullOrEmpty(carTexturePath))
             {
                 AssetBundle texBundle = null;
@@ -961,7 +961,7 @@ namespace IxveTo
             }
 
             // Driver textures
-            string driverTexturePath = DatabaseManager.Instance.GetGameAssetPath(driverName, 4, tourneyID, freePlayID);
+            string driverTexturePath = DatabaseManager.Instance.GetGameAssetPath(driverName, DatabaseManager.CAT_ID_DRIVER_TEXTURES, tourneyID, freePlayID);
             if (!string.IsNullOrEmpty(driverTexturePath))
             {
                 AssetBundle drvTexBundle = null;
@@ -973,7 +973,7 @@ namespace IxveTo
 
             // The core mesh is looked up without a tournament id, so the same core bundle is
             // shared by all tournaments. Only the texture lookups are scoped by tournament.
-            string carBundlePath = DatabaseManager.Instance.GetGameAssetPath(hardcodedCoreBundle, 1, null, freePlayID);
+            string carBundlePath = DatabaseManager.Instance.GetGameAssetPath(hardcodedCoreBundle, DatabaseManager.CAT_ID_CARS, null, freePlayID);
             if (string.IsNullOrEmpty(carBundlePath))
             {
                 Debug.LogError($"❌ [DiskToPool] Failed to resolve paths for: {prefabName}");
@@ -1254,11 +1254,11 @@ namespace IxveTo
             // Three paths are resolved: the track scoped by tournament or free play, a track with
             // no scope, and its HDR data. Choosing between them is left to StartTrackLoad.
             string tournamentPath =
-              DatabaseManager.Instance.GetGameAssetPath(sceneIdentifier, 6, tournamentID, freePlayID);
+              DatabaseManager.Instance.GetGameAssetPath(sceneIdentifier, DatabaseManager.CAT_ID_TRACK_TEXTURES, tournamentID, freePlayID);
 
-            string offlineTrackPath = DatabaseManager.Instance.GetGameAssetPath(sceneIdentifier, 5, null, null);
+            string offlineTrackPath = DatabaseManager.Instance.GetGameAssetPath(sceneIdentifier, DatabaseManager.CAT_ID_TRACKS, null, null);
 
-            string offlineTrackHdrPath = DatabaseManager.Instance.GetGameAssetPath(hdrIdentifier, 7, null, null);
+            string offlineTrackHdrPath = DatabaseManager.Instance.GetGameAssetPath(hdrIdentifier, DatabaseManager.CAT_ID_TRACK_SCENES, null, null);
 
             yield return GameSessionManager.Instance.StartTrackLoad(
                 identifier,

@@ -559,8 +559,8 @@ namespace IxveTo
                 carAssetId += "_Spectator";
             }
 
-            string carPath = DatabaseManager.Instance.GetGameAssetPath(carAssetId, 1, null, ftp_id);
-            string texturePath = DatabaseManager.Instance.GetGameAssetPath(prefabName, 2, t_id, ftp_id);
+            string carPath = DatabaseManager.Instance.GetGameAssetPath(carAssetId, DatabaseManager.CAT_ID_CARS, null, ftp_id);
+            string texturePath = DatabaseManager.Instance.GetGameAssetPath(prefabName, DatabaseManager.CAT_ID_TEXTURES, t_id, ftp_id);
 
             // Without a car path there is nothing to load. A missing texture path only skips the
             // texture step.

@@ -575,10 +575,10 @@ namespace IxveTo
                 string activeFreeAsset = GameSessionManager.Instance.GetActiveFreePlayAssetID();
 
 
-                string bundlePath = DatabaseManager.Instance.GetGameAssetPath(coreBundleName, 1, null, activeFreeAsset);
+                string bundlePath = DatabaseManager.Instance.GetGameAssetPath(coreBundleName, DatabaseManager.CAT_ID_CARS, null, activeFreeAsset);
 
 
-                string texturePath = DatabaseManager.Instance.GetGameAssetPath(downloadedAssetID, 2, null, activeFreeAsset);
+                string texturePath = DatabaseManager.Instance.GetGameAssetPath(downloadedAssetID, DatabaseManager.CAT_ID_TEXTURES, null, activeFreeAsset);
 
                 if (string.IsNullOrEmpty(bundlePath))
                 {
@@ -847,7 +847,7 @@ namespace IxveTo
             }
 
             string strippedAssetID = carPrefix.ToLower().Replace(" ", "_").Replace(".", "_");
-            return DatabaseManager.Instance.GetGameAssetPath(strippedAssetID, 2, currentTourneyID, MyApisUpTourneyID);
+            return DatabaseManager.Instance.GetGameAssetPath(strippedAssetID, DatabaseManager.CAT_ID_TEXTURES, currentTourneyID, MyApisUpTourneyID);
         }
 
         public string ResolveDriverTextureBundlePath(string driverName)
@@ -863,7 +863,7 @@ namespace IxveTo
             {
                 MyApisUpTourneyID = GameSessionManager.Instance.GetActiveFreePlayAssetID();
             }
-            return DatabaseManager.Instance.GetGameAssetPath(driverName, 4, currentTourneyID, MyApisUpTourneyID);
+            return DatabaseManager.Instance.GetGameAssetPath(driverName, DatabaseManager.CAT_ID_DRIVER_TEXTURES, currentTourneyID, MyApisUpTourneyID);
         }
 
         public IEnumerator LoadAndApplyCarTexture(GameObject carObj, string carPrefix, bool isOpponent, bool preferCacheOnly = false)
