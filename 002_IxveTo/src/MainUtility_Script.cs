@@ -129,7 +129,7 @@ public class MainUtility_Script : MonoBehaviour
             {
                 // Car models (type 1) are looked up without a tournament ID, while textures (2)
                 // and drivers (4) pass one.
-                string modelPath = DatabaseManager.Instance.GetGameAssetPath(identifier, 1, null, preloadFreePlayID);
+                string modelPath = DatabaseManager.Instance.GetGameAssetPath(identifier, DatabaseManager.CAT_ID_CARS, null, preloadFreePlayID);
                 if (!string.IsNullOrEmpty(modelPath))
                 {
                     AssetBundle b = null;
@@ -142,7 +142,7 @@ public class MainUtility_Script : MonoBehaviour
                 // The normalisation must match the cleanName built in LoadCarFromDiskToPool, e.g.
                 // "GT 3.5" becomes "gt_3_5", so the same cached bundle is hit.
                 string textureKey = textureName.ToLower().Replace(" ", "_").Replace(".", "_");
-                string texturePath = DatabaseManager.Instance.GetGameAssetPath(textureKey, 2, preloadTourneyID, preloadFreePlayID);
+                string texturePath = DatabaseManager.Instance.GetGameAssetPath(textureKey, DatabaseManager.CAT_ID_TEXTURES, preloadTourneyID, preloadFreePlayID);
                 if (!string.IsNullOrEmpty(texturePath))
                 {
                     AssetBundle b = null;
@@ -151,7 +151,7 @@ public class MainUtility_Script : MonoBehaviour
             }
             foreach (string driverTextureName in uniqueDriverTextureNames)
             {
-                string driverPath = DatabaseManager.Instance.GetGameAssetPath(driverTextureName, 4, preloadTourneyID, preloadFreePlayID);
+                string driverPath = DatabaseManager.Instance.GetGameAssetPath(driverTextureName, DatabaseManager.CAT_ID_DRIVER_TEXTURES, preloadTourneyID, preloadFreePlayID);
                 if (!string.IsNullOrEmpty(driverPath))
                 {
                     AssetBundle b = null;
@@ -275,7 +275,7 @@ public class MainUtility_Script : MonoBehaviour
 
         // Texture and driver bundles are only loaded into the cache here, not read, so that they
         // are resident when the car prefab is instantiated.
-        string texPath = DatabaseManager.Instance.GetGameAssetPath(textureAssetName, 2, tourneyID, freePlayID);
+        string texPath = DatabaseManager.Instance.GetGameAssetPath(textureAssetName, DatabaseManager.CAT_ID_TEXTURES, tourneyID, freePlayID);
         if (!string.IsNullOrEmpty(texPath))
         {
             AssetBundle carTextureBundle = null;
@@ -286,7 +286,7 @@ public class MainUtility_Script : MonoBehaviour
         {
             string driverTextureName = driverName;
 
-            string driverPath = DatabaseManager.Instance.GetGameAssetPath(driverTextureName, 4, tourneyID, freePlayID);
+            string driverPath = DatabaseManager.Instance.GetGameAssetPath(driverTextureName, DatabaseManager.CAT_ID_DRIVER_TEXTURES, tourneyID, freePlayID);
 
             if (!string.IsNullOrEmpty(driverPath))
             {
@@ -298,7 +298,7 @@ public class MainUtility_Script : MonoBehaviour
         string assetID = hardcodedCoreBundle;
         // The model path is looked up without a tournament ID, the same as in the warm-up, so both
         // resolve the same cached bundle.
-        string carBundlePath = DatabaseManager.Instance.GetGameAssetPath(assetID, 1, null, freePlayID);
+        string carBundlePath = DatabaseManager.Instance.GetGameAssetPath(assetID, DatabaseManager.CAT_ID_CARS, null, freePlayID);
 
         if (string.IsNullOrEmpty(carBundlePath))
         {
@@ -577,9 +577,9 @@ public class MainUtility_Script : MonoBehaviour
 
         // The environment (6) is the only one scoped to the tournament or free play. Vegetation
         // (5) and the scene (7) are looked up without them.
-        string envPath = DatabaseManager.Instance.GetGameAssetPath(environmentIdentifier, 6, tournamentID, freePlayID);
-        string vegPath = DatabaseManager.Instance.GetGameAssetPath(environmentIdentifier, 5, null, null);
-        string scenePath = DatabaseManager.Instance.GetGameAssetPath(sceneIdentifier, 7, null, null);
+        string envPath = DatabaseManager.Instance.GetGameAssetPath(environmentIdentifier, DatabaseManager.CAT_ID_TRACK_TEXTURES, tournamentID, freePlayID);
+        string vegPath = DatabaseManager.Instance.GetGameAssetPath(environmentIdentifier, DatabaseManager.CAT_ID_TRACKS, null, null);
+        string scenePath = DatabaseManager.Instance.GetGameAssetPath(sceneIdentifier, DatabaseManager.CAT_ID_TRACK_SCENES, null, null);
 
         yield return GameSessionManager.Instance.StartTrackLoad(identifier, envPath, vegPath, scenePath);
     }

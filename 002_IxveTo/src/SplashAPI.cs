@@ -293,7 +293,7 @@ public class SplashAPI : BaseApiManager
         // --- CAR (category 1) ---
         if (!string.IsNullOrEmpty(vData.car?.version))
         {
-            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(1).ToString();
+            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_CARS).ToString();
             bool isEqual = AreVersionsEqual(vData.car.version, localVersion);
             Debug.Log($"{TAG} 🔍 Car Version - Server: {vData.car.version}, Local: {localVersion}, Match: {isEqual}");
             isCarRelatedUpdateNeeded = !isEqual;
@@ -302,7 +302,7 @@ public class SplashAPI : BaseApiManager
         // --- CAR TEXTURE (category 2) ---
         if (!string.IsNullOrEmpty(vData.car_texture?.version))
         {
-            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(2).ToString();
+            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TEXTURES).ToString();
             bool isEqual = AreVersionsEqual(vData.car_texture.version, localVersion);
             Debug.Log($"{TAG} 🔍 CarTexture Version - Server: {vData.car_texture.version}, Local: {localVersion}, Match: {isEqual}");
 
@@ -313,7 +313,7 @@ public class SplashAPI : BaseApiManager
         // --- DRIVER TEXTURE (category 4) ---
         if (!string.IsNullOrEmpty(vData.driver_texture?.version))
         {
-            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(4).ToString();
+            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_DRIVER_TEXTURES).ToString();
             bool isEqual = AreVersionsEqual(vData.driver_texture.version, localVersion);
             Debug.Log($"{TAG} 🔍 DriverTexture Version - Server: {vData.driver_texture.version}, Local: {localVersion}, Match: {isEqual}");
             isDriverRelatedUpdateNeeded = !isEqual;
@@ -322,7 +322,7 @@ public class SplashAPI : BaseApiManager
         // --- TRACK (category 5) ---
         if (!string.IsNullOrEmpty(vData.track?.version))
         {
-            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(5).ToString();
+            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TRACKS).ToString();
             bool isEqual = AreVersionsEqual(vData.track.version, localVersion);
             Debug.Log($"{TAG} 🔍 Track Version - Server: {vData.track.version}, Local: {localVersion}, Match: {isEqual}");
             isTrackRelatedUpdateNeeded = !isEqual;
@@ -331,7 +331,7 @@ public class SplashAPI : BaseApiManager
         // --- TRACK TEXTURE (category 6) ---
         if (!string.IsNullOrEmpty(vData.track_texture?.version))
         {
-            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(6).ToString();
+            string localVersion = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TRACK_TEXTURES).ToString();
             bool isEqual = AreVersionsEqual(vData.track_texture.version, localVersion);
             Debug.Log($"{TAG} 🔍 TrackTexture Version - Server: {vData.track_texture.version}, Local: {localVersion}, Match: {isEqual}");
             isTrackRelatedUpdateNeeded = isTrackRelatedUpdateNeeded || !isEqual;

@@ -347,23 +347,23 @@ public class VerifyOTPAPI : BaseApiManager
             platform = "game",
             user_id = GameSessionManager.Instance.userID,
             device_type = "windows",
-            car_version = DatabaseManager.Instance.GetLocalCategoryVersion(1),
-            driver_version = DatabaseManager.Instance.GetLocalCategoryVersion(3),
-            track_version = DatabaseManager.Instance.GetLocalCategoryVersion(5),
+            car_version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_CARS),
+            driver_version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_DRIVERS),
+            track_version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TRACKS),
             car_texture = new GameData.SplashCarTextureRequest
             {
                 tournament_id = "",
-                version = DatabaseManager.Instance.GetLocalCategoryVersion(2)
+                version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TEXTURES)
             },
             driver_texture = new GameData.SplashDriverTextureRequest
             {
                 tournament_id = "",
-                version = DatabaseManager.Instance.GetLocalCategoryVersion(4)
+                version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_DRIVER_TEXTURES)
             },
             track_texture = new GameData.SplashTrackTextureRequest
             {
                 tournament_id = "",
-                version = DatabaseManager.Instance.GetLocalCategoryVersion(6)
+                version = DatabaseManager.Instance.GetLocalCategoryVersion(DatabaseManager.CAT_ID_TRACK_TEXTURES)
             },
             is_default = 0
         };
