@@ -3,7 +3,7 @@ using System;
 namespace IxveToPlayer
 {
     /// <summary>
-    /// The Player's options: values that MainMenuScene's Inspector sets in Unity where a job needs another one.
+    /// The Player's options: values that MainMenuScene's Inspector sets in Unity where a run needs another one.
     /// The setting IXVETO_API_ROOT (an environment variable) points BaseApiManager's Local environment at a
     /// game server and makes it the active one.
     /// </summary>
@@ -22,19 +22,19 @@ namespace IxveToPlayer
             "  --track-length M the track scenes are generated M metres long instead of their preset's length\n" +
             "setting: " + ApiRootVariable + "=http://127.0.0.1:3006/api/ points the game at that server (Local environment)";
 
-        /// <summary>CommunicationManager.isCommunicate (desktop-host mode, job A9).</summary>
+        /// <summary>CommunicationManager.isCommunicate (desktop-host mode).</summary>
         public bool DesktopHost;
 
         /// <summary>GameSessionManager.isAssetBundleMode.</summary>
         public bool AssetBundleMode;
 
-        /// <summary>The older sign-in panels' objects are active in MainMenuScene (job A8).</summary>
+        /// <summary>The older sign-in panels' objects are active in MainMenuScene.</summary>
         public bool OlderSignIn;
 
-        /// <summary>GameSessionManager.isOfflineMode (the Launcher's quick mode, job E7).</summary>
+        /// <summary>GameSessionManager.isOfflineMode (the Launcher's quick mode).</summary>
         public bool OfflineMode;
 
-        /// <summary>GameSessionManager.isSpectatorLocal (the Launcher's match-code spectator pop-up, job E6).</summary>
+        /// <summary>GameSessionManager.isSpectatorLocal (the Launcher's match-code spectator pop-up).</summary>
         public bool SpectatorLocal;
 
         /// <summary>The local car is driven by its Car_AI round the track, as a player at the wheel would drive it.</summary>

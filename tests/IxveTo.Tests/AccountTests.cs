@@ -45,7 +45,7 @@ namespace IxveTo.Tests
         }
     }
 
-    /// <summary>Teams, notifications, settings and account (jobs G1–G2, H1–H3, I1–I7), from the Player's own screens.</summary>
+    /// <summary>Teams, notifications, settings and account, from the Player's own screens.</summary>
     public class AccountTests : IClassFixture<SignedInGame>
     {
         readonly GameRun _game;
@@ -88,7 +88,7 @@ namespace IxveTo.Tests
 
         static JObject Prefs(string dataPath) => JObject.Parse(File.ReadAllText(Path.Combine(dataPath, "playerprefs.json")));
 
-        /// <summary>G1: a team card opens the team's profile (team/get-team-info); each of its four tabs loads its own list.</summary>
+        /// <summary>A team card opens the team's profile (team/get-team-info); each of its four tabs loads its own list.</summary>
         [Fact]
         public void Team_profile_and_its_four_tabs()
         {
@@ -118,7 +118,7 @@ namespace IxveTo.Tests
             Assert.True(Shows(last, "teamProfileScreen/LastWinsTab/lastWinsContentParent/", "Autumn Grand Prix"));
         }
 
-        /// <summary>G2: the team tab's create, join and invite screens follow their buttons; they have no server calls.</summary>
+        /// <summary>The team tab's create, join and invite screens follow their buttons; they have no server calls.</summary>
         [Fact]
         public void Team_create_join_and_invite_screens()
         {
@@ -153,7 +153,7 @@ namespace IxveTo.Tests
         }
 
         /// <summary>
-        /// H1: the notification list pages by ten as it scrolls to its end, filters by type, opens an item (read on the
+        /// The notification list pages by ten as it scrolls to its end, filters by type, opens an item (read on the
         /// server), deletes one and then all.
         /// </summary>
         [Fact]
@@ -199,7 +199,7 @@ namespace IxveTo.Tests
         }
 
         /// <summary>
-        /// H2: a push message that arrives in the foreground shows the notification pop-up; a tapped one opens its
+        /// A push message that arrives in the foreground shows the notification pop-up; a tapped one opens its
         /// tournament (NotificationDataHandler), once per message id.
         /// </summary>
         [Fact]
@@ -226,7 +226,7 @@ namespace IxveTo.Tests
             ScreenIs(game, "dashBoardScreen");
         }
 
-        /// <summary>H3: a channel toggle on the settings screen saves the channels on the server (general/update/notification).</summary>
+        /// <summary>A channel toggle on the settings screen saves the channels on the server (general/update/notification).</summary>
         [Fact]
         public void Channel_toggle_saves_the_preferences()
         {
@@ -239,7 +239,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "inapp", "push", "sms" }, OnServer(game, s => s.User("usr-ava").notification.ToArray()));
         }
 
-        /// <summary>I1: edit profile refuses an empty display name on screen, then saves the new one (general/v2/profile).</summary>
+        /// <summary>Edit profile refuses an empty display name on screen, then saves the new one (general/v2/profile).</summary>
         [Fact]
         public void Edit_profile_refuses_an_empty_name_then_saves()
         {
@@ -260,7 +260,7 @@ namespace IxveTo.Tests
             Assert.Equal("Ava Rossa", OnServer(game, s => s.User("usr-ava").player_name));
         }
 
-        /// <summary>I5: the language and time-zone pickers list their choices and show the one picked.</summary>
+        /// <summary>The language and time-zone pickers list their choices and show the one picked.</summary>
         [Fact]
         public void Language_and_time_zone_pickers_show_the_pick()
         {
@@ -280,7 +280,7 @@ namespace IxveTo.Tests
             ShowWhen(game, s => Shows(s, "editProfileScreen/TimeZonePopup/timeZoneText", "(GMT +07:00) Indochina Time"), "the time zone picked");
         }
 
-        /// <summary>I6: contact us refuses a missing subject, then a missing message, and sends a full one (general/contact-us).</summary>
+        /// <summary>Contact us refuses a missing subject, then a missing message, and sends a full one (general/contact-us).</summary>
         [Fact]
         public void Contact_us_refuses_missing_fields_then_sends()
         {
@@ -304,7 +304,7 @@ namespace IxveTo.Tests
             PopupIs(game, "contactusPopup", false);
         }
 
-        /// <summary>I7: the switch-organizer pop-up lists the user's organizers and their roles, leaving out those she administers.</summary>
+        /// <summary>The switch-organizer pop-up lists the user's organizers and their roles, leaving out those she administers.</summary>
         [Fact]
         public void Switch_organizer_lists_the_users_organizers_but_admin_ones()
         {
@@ -320,7 +320,7 @@ namespace IxveTo.Tests
             ShowWhen(game, s => Count(s, "switchOrganizerPopup/") == 0, "the pop-up closed");
         }
 
-        /// <summary>I2: deleting the account (player/deleting-player) logs out to the login screen.</summary>
+        /// <summary>Deleting the account (player/deleting-player) logs out to the login screen.</summary>
         [Fact]
         public async Task Delete_account_then_logout()
         {
@@ -343,7 +343,7 @@ namespace IxveTo.Tests
         }
 
         /// <summary>
-        /// I3: log out (general/logout) returns to the login screen; the session's keys are gone from the device while
+        /// Log out (general/logout) returns to the login screen; the session's keys are gone from the device while
         /// the welcome step and the device's settings stay.
         /// </summary>
         [Fact]
@@ -376,7 +376,7 @@ namespace IxveTo.Tests
             finally { try { Directory.Delete(data, true); } catch (Exception) { } }
         }
 
-        /// <summary>I4: the app settings (graphics quality, FPS, sound, music, display toggles) are kept across a restart, and the
+        /// <summary>The app settings (graphics quality, FPS, sound, music, display toggles) are kept across a restart, and the
         /// graphics quality picked is the one applied at the next launch.</summary>
         [Fact]
         public async Task App_settings_are_kept_across_a_restart()

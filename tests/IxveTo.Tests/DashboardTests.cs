@@ -12,7 +12,7 @@ using static NavigationDirector;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// B1–B2 and C1–C6, run as Ava Rossi (usr-ava), who signed in on this device before: the profile screens, the
+    /// Run as Ava Rossi (usr-ava), who signed in on this device before: the profile screens, the
     /// dashboard, news, recent winners, the leaderboard and the menu, against the game server stand-in.
     /// </summary>
     public class DashboardTests
@@ -39,7 +39,7 @@ namespace IxveTo.Tests
                 ? line.Substring(q + 1, line.LastIndexOf('"') - q - 1) : null;
 
         /// <summary>
-        /// C1: the dashboard shows what `player/{id}/dashboard` says — stats, player card, banners, tournaments,
+        /// The dashboard shows what `player/{id}/dashboard` says — stats, player card, banners, tournaments,
         /// the three latest news with their age, winners and the top player; its check-in pop-up comes once per
         /// launch; its buttons open the screens they name.
         /// </summary>
@@ -102,7 +102,7 @@ namespace IxveTo.Tests
             game.WaitFor("called NavigationDirector.IsPopupActive: true");
         }
 
-        /// <summary>B1: my profile from the bottom bar — details, my cars and drivers, top race results (and their
+        /// <summary>My profile from the bottom bar — details, my cars and drivers, top race results (and their
         /// full list), recent races and the recent racers' history.</summary>
         [Fact]
         public async Task My_profile_shows_cars_drivers_top_results_and_recent_racers()
@@ -137,7 +137,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "Autumn Grand Prix", "Autumn Grand Prix", "Team Clash" }, Rows(racers, Racers));
         }
 
-        /// <summary>B2: a leaderboard row opens that player's profile, and its team button their team.</summary>
+        /// <summary>A leaderboard row opens that player's profile, and its team button their team.</summary>
         [Fact]
         public async Task Leaderboard_row_opens_another_players_profile_and_their_team()
         {
@@ -165,7 +165,7 @@ namespace IxveTo.Tests
             Assert.Contains(name, Rows(teamScreen, "ScreenCanvas/teamProfileScreen/playerContentParent/"));
         }
 
-        /// <summary>C2: a dashboard news row marks that news read on the server and opens its page.</summary>
+        /// <summary>A dashboard news row marks that news read on the server and opens its page.</summary>
         [Fact]
         public async Task Dashboard_news_row_is_marked_read_and_its_link_opens()
         {
@@ -184,7 +184,7 @@ namespace IxveTo.Tests
             }
         }
 
-        /// <summary>C3: the news screen lists the news GetNewsListAPI brings (type "news" only), each once; a row opens
+        /// <summary>The news screen lists the news GetNewsListAPI brings (type "news" only), each once; a row opens
         /// its page and is marked read.</summary>
         [Fact]
         public async Task News_screen_lists_the_servers_news()
@@ -205,7 +205,7 @@ namespace IxveTo.Tests
                 Assert.Equal(expected.Where(n => url.EndsWith(n.news_html_url, StringComparison.Ordinal)), game.Server.State.Data.news.Where(n => n.read_by.Contains("usr-ava")));
         }
 
-        /// <summary>C4: recent winners from `organizer/tournament/latest-winners`: player cards and team groups; a
+        /// <summary>Recent winners from `organizer/tournament/latest-winners`: player cards and team groups; a
         /// player's card opens their profile.</summary>
         [Fact]
         public async Task Recent_winners_list_the_servers_winners_and_open_a_profile()
@@ -228,7 +228,7 @@ namespace IxveTo.Tests
         }
 
         /// <summary>
-        /// C5: the leaderboard asks `game-play/leaderboard` page by page (15 rows) until the server has no more,
+        /// The leaderboard asks `game-play/leaderboard` page by page (15 rows) until the server has no more,
         /// switches to teams, and filters by period and by Ava's country.
         /// </summary>
         [Fact]
@@ -283,7 +283,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "Dev patel", "Ava rossi" }, Rows(country, L));
         }
 
-        /// <summary>C6: each menu entry opens its screen, pop-up or link.</summary>
+        /// <summary>Each menu entry opens its screen, pop-up or link.</summary>
         [Fact]
         public async Task Menu_entries_open_their_screens_popups_and_links()
         {

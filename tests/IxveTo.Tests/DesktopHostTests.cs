@@ -8,7 +8,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// The desktop-host mode (A9) and the PC launcher it opens (E6 spectate, E7 offline quick mode and single-window
+    /// The desktop-host mode and the PC launcher it opens (spectate, offline quick mode and single-window
     /// login): the Player started with --desktop-host serves the FlutterUnityPipe pipe, the desktop host stand-in
     /// connects to it from the test and answers the game's requests with the user and the scene.
     /// </summary>
@@ -32,7 +32,7 @@ namespace IxveTo.Tests
             return (game, host);
         }
 
-        /// <summary>A9: the host's user and scene (the Launcher in Compete mode) open the Launcher, which reports the asset
+        /// <summary>The host's user and scene (the Launcher in Compete mode) open the Launcher, which reports the asset
         /// versions back and goes straight to the match's lobby for that user; EXIT quits the game.</summary>
         [Fact]
         public async Task Host_opens_the_launcher_in_compete_mode_and_exit_quits()
@@ -55,7 +55,7 @@ namespace IxveTo.Tests
             Assert.True(game.WaitForExit());
         }
 
-        /// <summary>A9, the Downloader: nothing to download outside asset-bundle mode, so the game reports the
+        /// <summary>The Downloader: nothing to download outside asset-bundle mode, so the game reports the
         /// tournament it was given and closes itself (no EXIT needed).</summary>
         [Fact]
         public async Task Host_downloader_reports_the_tournament_then_quits()
@@ -70,7 +70,7 @@ namespace IxveTo.Tests
             Assert.DoesNotContain("[Player] Scene loaded: Downloader", game.Log);
         }
 
-        /// <summary>E7 offline quick mode: a wrong match code and a player who is not in the match are refused on the
+        /// <summary>Offline quick mode: a wrong match code and a player who is not in the match are refused on the
         /// pop-ups; the right code shows the match's tournament and stage, the player's display id (in any case) finds the player and
         /// the waiting screen asks the server whether the organizer has started the match.</summary>
         [Fact]
@@ -102,7 +102,7 @@ namespace IxveTo.Tests
             game.ShowUntil("Waiting for Organizer to start the game");
         }
 
-        /// <summary>E7 single-window login: the tournament list comes from the server into the dropdown, picking one opens
+        /// <summary>Single-window login: the tournament list comes from the server into the dropdown, picking one opens
         /// the display-id pop-up, and the player's display id logs in and routes by the stage of the player's first live
         /// match (Ava's is the Window Challenge: a hot lap on its track).</summary>
         [Fact]
@@ -126,7 +126,7 @@ namespace IxveTo.Tests
             game.WaitFor("[Player] Scene loaded: spacircuit");
         }
 
-        /// <summary>E6: the spectator's match code finds the match, the spectator gets an id of its own, checks in
+        /// <summary>The spectator's match code finds the match, the spectator gets an id of its own, checks in
         /// without the server (no entry is added), joins the match's Photon room as a spectator, and the camera keys
         /// switch the trackside cameras.</summary>
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// E2: free play from the dashboard, as Ava runs it: the hot-lap list, the card's download, the track detail,
+    /// Free play from the dashboard, as Ava runs it: the hot-lap list, the card's download, the track detail,
     /// the race driven by the car's own AI, the result posted, the result screen and its retry.
     /// </summary>
     public class FreePlayRaceTests
@@ -17,10 +17,10 @@ namespace IxveTo.Tests
         /// <summary>A time as the screens show it ("01:14.919").</summary>
         static double Seconds(string shown) => RaceTimeFormatter.TryParse(shown, out TimeSpan t) ? t.TotalSeconds : double.NaN;
 
-        /// <summary>E2: the hot lap's laps are posted and recorded, the result screen lists them with their totals,
+        /// <summary>The hot lap's laps are posted and recorded, the result screen lists them with their totals,
         /// and retry starts the race again.</summary>
         [Fact]
-        public async Task E2_hot_lap_result_posted_shown_and_retried()
+        public async Task hot_lap_result_posted_shown_and_retried()
         {
             await using var game = await GameRun.StartAsync(seed => seed.free_play.First(g => g.id == "fp-spa-hotlap").no_of_laps = 2,
                 GameRun.SignedIn("usr-ava", ("team_id", "team-apex")), "--ai-driver", "--track-length", "1200");

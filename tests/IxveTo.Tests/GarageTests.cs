@@ -13,7 +13,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// F1–F7, the garage and the asset downloads, as Ava (a returning user on the seed's server) runs them from the
+    /// The garage and the asset downloads, as Ava (a returning user on the seed's server) runs them from the
     /// Player; then the rules they rest on: DatabaseManager's version comparison, URL-by-quality choice and bundle name
     /// helpers, and the AES the garage calls are sent in.
     /// </summary>
@@ -56,9 +56,9 @@ namespace IxveTo.Tests
             return game.ShowUntil("Canvas/MyCarList/carNameText [TextMeshProUGUI] \"");
         }
 
-        // ------------------------------------------------------------------ the jobs
+        // ------------------------------------------------------------------ the screens
 
-        /// <summary>F1: the garage lists the first make's models with the server's pick first; the other model,
+        /// <summary>The garage lists the first make's models with the server's pick first; the other model,
         /// picked and continued, becomes Ava's car on the server and the garage returns to the dashboard.</summary>
         [Fact]
         public async Task Default_car_list_pick_and_apply()
@@ -84,7 +84,7 @@ namespace IxveTo.Tests
             game.ShowUntil("ScreenCanvas/dashBoardScreen/");
         }
 
-        /// <summary>F2: the car shown in the garage, added to my cars (AES body), is a new car of Ava's on the server.</summary>
+        /// <summary>The car shown in the garage, added to my cars (AES body), is a new car of Ava's on the server.</summary>
         [Fact]
         public async Task Adding_the_shown_car_to_my_cars()
         {
@@ -99,7 +99,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "car-f175-v2", "car-f175-v1" }, cars);
         }
 
-        /// <summary>F3: MyCarListScene lists Ava's car (not in use); "use" makes it her car on the server and the
+        /// <summary>MyCarListScene lists Ava's car (not in use); "use" makes it her car on the server and the
         /// list, fetched again, shows it in use.</summary>
         [Fact]
         public async Task My_cars_use_in()
@@ -118,7 +118,7 @@ namespace IxveTo.Tests
             Assert.Equal("car-f175-v2", Server(game, s => AvaOn(s).car_id));
         }
 
-        /// <summary>F4: CarCustomizeScene for Ava's car: a livery, rim, spoiler and tyre picked from their tools, saved
+        /// <summary>CarCustomizeScene for Ava's car: a livery, rim, spoiler and tyre picked from their tools, saved
         /// (PUT, AES), are the car's kit on the server, and the game returns to my cars.</summary>
         [Fact]
         public async Task Customise_a_car_and_save()
@@ -145,7 +145,7 @@ namespace IxveTo.Tests
             Assert.Equal((3, 2, 2), (kit.selectedTextureIndex, kit.selectedSpoilerIndex, kit.selectedTyreIndex));
         }
 
-        /// <summary>F5: the driver tab (after the driver download) lists the drivers with Ava's first; the other one,
+        /// <summary>The driver tab (after the driver download) lists the drivers with Ava's first; the other one,
         /// picked and continued, is her driver on the server.</summary>
         [Fact]
         public async Task Driver_list_pick_and_save()
@@ -169,7 +169,7 @@ namespace IxveTo.Tests
             Assert.Equal("drv-lando-white", Server(game, s => AvaOn(s).driver_id));
         }
 
-        /// <summary>F6: back from my cars the game opens the showroom scene, whose sequence runs: the platforms filled
+        /// <summary>Back from my cars the game opens the showroom scene, whose sequence runs: the platforms filled
         /// (with the fallback cars and drivers: no race participants), the camera tour, the garage intro's reveal and
         /// drive-out ending on the garage's UI; the Spa intro lines its cars up and tours them.</summary>
         [Fact]
@@ -189,7 +189,7 @@ namespace IxveTo.Tests
                 l => l.StartsWith("[Error]") || l.StartsWith("[Exception]"));
         }
 
-        /// <summary>F7: the garage's car download checks the versions, saves each car and car livery bundle under
+        /// <summary>The garage's car download checks the versions, saves each car and car livery bundle under
         /// GameAssets and records it in GameAssets.db; on the next launch the garage opens on them with no download.</summary>
         [Fact]
         public async Task Downloaded_cars_are_found_again_on_the_next_launch()
@@ -216,7 +216,7 @@ namespace IxveTo.Tests
             finally { await game.DisposeAsync(); }
         }
 
-        /// <summary>F7: a free-play track's download (from its card) and then a tournament's (from the tournament list)
+        /// <summary>A free-play track's download (from its card) and then a tournament's (from the tournament list)
         /// save the track, scene and texture bundles and record the free-play and tournament versions; the free-play card
         /// then offers the race instead of the download.</summary>
         [Fact]
@@ -246,7 +246,7 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { id + "|1.0" }, Query(game, "SELECT * FROM TournamentVersion"));
         }
 
-        /// <summary>F7: the free-play loading screen shows the server's track tips while the download runs; one bundle the
+        /// <summary>The free-play loading screen shows the server's track tips while the download runs; one bundle the
         /// server cannot serve keeps it retrying until Cancel stops it and goes back, with nothing recorded; Skip then
         /// fetches the track details and starts the race on the default assets (the track detail never opened).</summary>
         [Fact]

@@ -7,7 +7,7 @@ namespace IxveTo.Tests
 {
     public class LaunchTests
     {
-        /// <summary>A1/A2: a first launch loads MainMenuScene, opens GameAssets.db, gets the splash answer, shows
+        /// <summary>A first launch loads MainMenuScene, opens GameAssets.db, gets the splash answer, shows
         /// the splash ads, whose Skip opens the welcome screen at once, and the welcome's play button brings up the
         /// login screen; the ads do not come back.</summary>
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// E1/E2: a race's laps are counted through its checkpoints. A player car whose throttle is
+    /// A race's laps are counted through its checkpoints. A player car whose throttle is
     /// held through the InputSystem drives down a line of Checkpoint_Trigger gates, and
     /// Checkpoint_Trigger moves the car's Car_Position on gate by gate, in track order.
     /// </summary>

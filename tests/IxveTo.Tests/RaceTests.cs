@@ -9,7 +9,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// E1 and E8: a practice race from the dashboard, run from the Player signed in as Ava on a 1.2 km circuit, the
+    /// A practice race from the dashboard, run from the Player signed in as Ava on a 1.2 km circuit, the
     /// car at the wheel of its own Car_AI (--ai-driver).
     /// </summary>
     public class RaceTests : IDisposable
@@ -41,10 +41,10 @@ namespace IxveTo.Tests
         static string Shown(List<string> shown, string ending) =>
             shown.Where(l => l.Contains("RaceCanvas/") && l.Contains(ending + " [")).Select(l => Regex.Match(l, "\"(.*)\"").Groups[1].Value).FirstOrDefault();
 
-        /// <summary>E1: the three laps are counted at the lap line, the last one ends the race, and the result
+        /// <summary>The three laps are counted at the lap line, the last one ends the race, and the result
         /// panel shows Ava's race time (the race clock's) as completed; its exit button goes back to the menu.</summary>
         [Fact]
-        public async Task E1_practice_three_laps_then_the_result_panel_and_back_to_the_menu()
+        public async Task practice_three_laps_then_the_result_panel_and_back_to_the_menu()
         {
             await using var game = await PracticeStarted();
             for (int lap = 1; lap <= 3; lap++)
@@ -67,12 +67,12 @@ namespace IxveTo.Tests
             game.WaitFor("[Player] Scene loaded: MainMenuScene");
         }
 
-        /// <summary>E8: pause holds the car (no checkpoint is passed) and the race clock, and resume lets it drive on; the
+        /// <summary>Pause holds the car (no checkpoint is passed) and the race clock, and resume lets it drive on; the
         /// settings take the steering controls, sound off, and a graphics quality and a frame rate picked in their
         /// dropdowns, and keep them over the restart, which reloads the track and starts the race again; quit goes back
         /// to the menu.</summary>
         [Fact]
-        public async Task E8_pause_settings_restart_and_quit()
+        public async Task pause_settings_restart_and_quit()
         {
             await using var game = await PracticeStarted();
             game.Send("call Pause_Menu.Pause");

@@ -16,7 +16,7 @@ using static NavigationDirector;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// Jobs A1-A8 run from the Player's start against the game server stand-in, as a user runs them from the
+    /// The start and sign-in flows run from the Player's start against the game server stand-in, as a user runs them from the
     /// console: the buttons a scene wires in Unity's Inspector are pressed with `call`.
     /// </summary>
     public class SignInTests
@@ -56,7 +56,7 @@ namespace IxveTo.Tests
             game.Send("call OTPScreenScript.OnVerifyClicked");
         }
 
-        /// <summary>A4/A5: a new user signs up by phone. A malformed number is refused on screen and sends nothing;
+        /// <summary>A new user signs up by phone. A malformed number is refused on screen and sends nothing;
         /// a good one registers and opens the OTP screen; a wrong code shows the error; a resent code replaces the
         /// first one and opens profile creation.</summary>
         [Fact]
@@ -97,7 +97,7 @@ namespace IxveTo.Tests
                 Assert.True(game.Server.State.Data.players.Single(p => p.phone == "9123456789").logged_in);
         }
 
-        /// <summary>A1/A4/A5: a deleted account is refused by the server (NOT_ALLOWED) with the delete-account alert;
+        /// <summary>A deleted account is refused by the server (NOT_ALLOWED) with the delete-account alert;
         /// an inactive one signs in but the splash answer after the OTP opens that alert, whose close logs out; a
         /// returning user signing in by e-mail goes on past profile creation to the car download.</summary>
         [Fact]
@@ -135,7 +135,7 @@ namespace IxveTo.Tests
             Assert.Contains("usr-ava", prefs);
         }
 
-        /// <summary>A6/A7: a new user creates the profile (a taken nickname refused, a free one ticked, an avatar
+        /// <summary>A new user creates the profile (a taken nickname refused, a free one ticked, an avatar
         /// picked from an image file and uploaded, the country and state found from the device's region), then
         /// downloads the cars, picks one, downloads the drivers, picks one, sees the onboarding summary and reaches
         /// the dashboard; the next launch on that device goes straight to the dashboard.</summary>
@@ -222,7 +222,7 @@ namespace IxveTo.Tests
             Assert.DoesNotContain(second, l => l.StartsWith("ScreenCanvas/welcomeScreen/") || l.StartsWith("ScreenCanvas/loginScreen/"));
         }
 
-        /// <summary>A8: the older sign-in panels (shown with the Player's --older-sign-in option): e-mail and password
+        /// <summary>The older sign-in panels (shown with the Player's --older-sign-in option): e-mail and password
         /// with a wrong password, an unknown e-mail and the right password; a phone OTP refused for an unknown number, sent
         /// to a known one and typed into the panel's boxes (a wrong code refused, the resent one verified); a phone sign-up
         /// opening the OTP screen; a guest login.</summary>
@@ -282,7 +282,7 @@ namespace IxveTo.Tests
                 Assert.Single(game.Server.State.Data.players, p => p.role == "guest" && p.logged_in);
         }
 
-        /// <summary>A1: a server version above the app's opens the update popup and holds the start there; the soft
+        /// <summary>A server version above the app's opens the update popup and holds the start there; the soft
         /// one can be skipped (the start goes on to the welcome screen), the force one only leads to the store page.</summary>
         [Theory]
         [InlineData("soft")]
@@ -317,7 +317,7 @@ namespace IxveTo.Tests
     }
 
     /// <summary>
-    /// The rules the start and sign-in jobs rest on, run on the game's own classes in this process: the login
+    /// The rules the start and sign-in flows rest on, run on the game's own classes in this process: the login
     /// field's phone/e-mail rule, the order in which StartupFlowController picks the next screen, and the version
     /// comparison that opens the update popups.
     /// </summary>
@@ -349,7 +349,7 @@ namespace IxveTo.Tests
             return go.AddComponent<T>();
         }
 
-        /// <summary>A4: what is typed into the login field is lowercased and capped at 15 digits; Sign In opens for
+        /// <summary>What is typed into the login field is lowercased and capped at 15 digits; Sign In opens for
         /// 6-15 digits or an e-mail address, anything else says which of the two it fails.</summary>
         [Theory]
         [InlineData("9876543210", "9876543210", true, null)]
@@ -415,7 +415,7 @@ namespace IxveTo.Tests
         static UIScreen Shown(NavigationDirector navigation) =>
             Enum.GetValues(typeof(UIScreen)).Cast<UIScreen>().Single(navigation.IsScreenActive);
 
-        /// <summary>A1/A7: the screen CheckFlow opens from the onboarding flags (welcome, profile, car, driver) and the
+        /// <summary>The screen CheckFlow opens from the onboarding flags (welcome, profile, car, driver) and the
         /// session (a new user's flow, is_new_user, a driver update waiting), checked in that order.</summary>
         [Theory]
         [InlineData("", false, 1, false, UIScreen.welcomeScreen)]
@@ -441,7 +441,7 @@ namespace IxveTo.Tests
             Assert.Equal(finished, AppSessionManager.IsOnboardingCompleted());
         }
 
-        /// <summary>A1/A2: an open update popup holds the flow until it closes; the splash ads come once per
+        /// <summary>An open update popup holds the flow until it closes; the splash ads come once per
         /// session before the welcome screen; a return from a race goes back to its source screen first.</summary>
         [Fact]
         public void Update_popup_holds_the_flow_and_ads_come_once()
@@ -468,7 +468,7 @@ namespace IxveTo.Tests
             Assert.False(GameSessionManager.Instance.returnToSourceScreen);
         }
 
-        /// <summary>A1: the soft/force update popups open only for a server version strictly above the app's,
+        /// <summary>The soft/force update popups open only for a server version strictly above the app's,
         /// compared part by part as numbers; a blank or malformed version never asks for an update.</summary>
         [Theory]
         [InlineData("1.0", "0.0.1", false)]

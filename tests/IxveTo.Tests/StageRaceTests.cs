@@ -9,7 +9,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// E4 and E5: a window round and a time-trial attempt raced from the Player as Ava, her car driven by its AI on a
+    /// A window round and a time-trial attempt raced from the Player as Ava, her car driven by its AI on a
     /// short track, up to the host result the server records and the result panel, and back to the menu.
     /// </summary>
     public class StageRaceTests
@@ -63,10 +63,10 @@ namespace IxveTo.Tests
             return total;
         }
 
-        /// <summary>E4: the list's check-in opens the window pop-up on the first unplayed round; starting it races that
+        /// <summary>The list's check-in opens the window pop-up on the first unplayed round; starting it races that
         /// round as a hot lap, and its one-participant host result is recorded with Ava's time.</summary>
         [Fact]
-        public async Task E4_window_round_race_and_host_result()
+        public async Task window_round_race_and_host_result()
         {
             await using var game = await Start(t => t.stages[0].no_of_laps = 1, "trn-window-challenge");
             Find(game, "window", "Window Challenge");
@@ -88,10 +88,10 @@ namespace IxveTo.Tests
             }
         }
 
-        /// <summary>E5: once the tournament's track is downloaded, the fixture's ready-up asks for the attempts and offers
+        /// <summary>Once the tournament's track is downloaded, the fixture's ready-up asks for the attempts and offers
         /// the play pop-up; the attempt is raced as a time trial, the server counts it, and the next ready-up shows it.</summary>
         [Fact]
-        public async Task E5_time_trial_attempt_counted()
+        public async Task time_trial_attempt_counted()
         {
             await using var game = await Start(null, "trn-tt-masters");
             Find(game, "trial", "Time Trial Masters");

@@ -15,7 +15,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// E3 and the tournament part of E8: Ava checks in to the Live Cup's knockout match, the lobby joins the Photon
+    /// A tournament race through the Photon room, and its quit from the pause menu: Ava checks in to the Live Cup's knockout match, the lobby joins the Photon
     /// room and the track loads; the match timer runs out and her car races it (driven by its own Car_AI).
     /// </summary>
     [Collection("Engine")]
@@ -44,7 +44,7 @@ namespace IxveTo.Tests
             try { if (_data != null) System.IO.Directory.Delete(_data, true); } catch (Exception) { }
         }
 
-        /// <summary>D5/D6 as a user goes: the favourites tab's Live Cup card, check in, the lobby, the track.</summary>
+        /// <summary>Check-in and lobby as a user goes: the favourites tab's Live Cup card, check in, the lobby, the track.</summary>
         static void CheckInAndRace(GameRun game)
         {
             game.Send("tap TournamentTab");
@@ -79,11 +79,11 @@ namespace IxveTo.Tests
             }
         }
 
-        /// <summary>E3: the race through the Photon room: start-match, the car spawned, the grid and start RPCs, a
+        /// <summary>The race through the Photon room: start-match, the car spawned, the grid and start RPCs, a
         /// progress post after lap 1, the finish ranked 1st among the room's finish times, the final result, the
         /// host's summary of all three participants, the final leaderboard, and back to the tournament list.</summary>
         [Fact]
-        public async Task E3_knockout_race_progress_final_result_host_summary_and_back_to_the_menu()
+        public async Task knockout_race_progress_final_result_host_summary_and_back_to_the_menu()
         {
             await using var game = await SignedIn("--ai-driver", "--track-length", "1200");
             CheckInAndRace(game);
@@ -128,10 +128,10 @@ namespace IxveTo.Tests
             game.ShowUntil("tournamentListingScreen/Tabs/AllTab");
         }
 
-        /// <summary>E8 in a tournament: quitting from the pause menu reports a manual exit to the server (the race
+        /// <summary>In a tournament, quitting from the pause menu reports a manual exit to the server (the race
         /// counts as not completed) and leaves the room for the screen the player came from.</summary>
         [Fact]
-        public async Task E8_tournament_quit_from_the_pause_menu_reports_manual_exit_and_leaves()
+        public async Task tournament_quit_from_the_pause_menu_reports_manual_exit_and_leaves()
         {
             await using var game = await SignedIn("--track-length", "1200");
             CheckInAndRace(game);
@@ -149,11 +149,11 @@ namespace IxveTo.Tests
             }
         }
 
-        /// <summary>E3 rejoin: the connection drops mid-race (no manual exit); the race's own reconnect rejoins the
+        /// <summary>Rejoin: the connection drops mid-race (no manual exit); the race's own reconnect rejoins the
         /// room she is kept in as inactive, finds her own car (no new one), restores her progress, reports
         /// "reconnect" to the server and races on.</summary>
         [Fact]
-        public async Task E3_rejoin_after_a_connection_drop_finds_her_own_car_and_races_on()
+        public async Task rejoin_after_a_connection_drop_finds_her_own_car_and_races_on()
         {
             await using var game = await SignedIn("--ai-driver", "--track-length", "1200");
             CheckInAndRace(game);

@@ -11,7 +11,7 @@ using Xunit;
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// D1–D11: the tournament jobs, run from the Player signed in as Ava (a returning user of the seed) against the
+    /// The tournament screens, run from the Player signed in as Ava (a returning user of the seed) against the
     /// server stand-in, through the list, detail, registration, check-in, fixtures and result screens.
     /// </summary>
     public class TournamentTests : IDisposable
@@ -63,10 +63,10 @@ namespace IxveTo.Tests
             return ShowWhen(game, ok, what);
         }
 
-        /// <summary>D1: each tab asks for its list, the scroll to the end of the first page asks for the next, and the
+        /// <summary>Each tab asks for its list, the scroll to the end of the first page asks for the next, and the
         /// search panel lists what the search finds in the tab.</summary>
         [Fact]
-        public async Task D1_list_tabs_paging_and_search()
+        public async Task list_tabs_paging_and_search()
         {
             await using var game = await SignedIn(seed =>
             {
@@ -109,10 +109,10 @@ namespace IxveTo.Tests
             Assert.Empty(Cards(found));   // the list behind the search panel is hidden
         }
 
-        /// <summary>D2: the card's star favourites the tournament on the server and lists it under my favourites; the
+        /// <summary>The card's star favourites the tournament on the server and lists it under my favourites; the
         /// highlighted star takes it off again.</summary>
         [Fact]
-        public async Task D2_favourite_and_unfavourite()
+        public async Task favourite_and_unfavourite()
         {
             await using var game = await SignedIn();
             game.Send("tap TournamentTab");
@@ -140,9 +140,9 @@ namespace IxveTo.Tests
             return ShowWhen(game, s => s.Any(l => l.Contains("viewInfoPanel/tournamentName [") && l.Contains("Spring open")), "Spring Open's detail");
         }
 
-        /// <summary>D3: a card's view button opens the result screen on the tournament's detail.</summary>
+        /// <summary>A card's view button opens the result screen on the tournament's detail.</summary>
         [Fact]
-        public async Task D3_tournament_detail()
+        public async Task tournament_detail()
         {
             await using var game = await SignedIn();
             var detail = OpenSpringOpenDetail(game);
@@ -155,10 +155,10 @@ namespace IxveTo.Tests
             Assert.Contains(detail, l => l.Contains("viewResultScreen/tourStatusText") && l.Contains("TOURNAMENT PUBLISHED"));
         }
 
-        /// <summary>D4: register shows Ava's car and driver first; without the rules accepted it is refused on screen;
+        /// <summary>Register shows Ava's car and driver first; without the rules accepted it is refused on screen;
         /// accepted, the server registers her and the success pop-up shows; a second registration shows the failed one.</summary>
         [Fact]
-        public async Task D4_register_solo_then_again()
+        public async Task register_solo_then_again()
         {
             await using var game = await SignedIn();
             OpenSpringOpenDetail(game);
@@ -192,10 +192,10 @@ namespace IxveTo.Tests
             Assert.Contains(failed, l => l.StartsWith("Popups/tournamentRegisterFailed/headingText") && l.Contains("Registration Failed"));
         }
 
-        /// <summary>D5 and D6: the live card's check-in opens the check-in screen; checking in is recorded on the
+        /// <summary>The live card's check-in opens the check-in screen; checking in is recorded on the
         /// server and the lobby connects through Photon, joins the match's room and loads the track scene.</summary>
         [Fact]
-        public async Task D5_D6_check_in_then_lobby_joins_the_room_and_loads_the_track()
+        public async Task check_in_then_lobby_joins_the_room_and_loads_the_track()
         {
             await using var game = await SignedIn(seed =>
                 seed.tournaments.First(t => t.id == "trn-live-cup").stages[0].matches[0].start_at = State.Iso(DateTime.UtcNow.AddMinutes(5)));
@@ -217,10 +217,10 @@ namespace IxveTo.Tests
             game.WaitFor("Player joined in room : LIVE-01");
         }
 
-        /// <summary>D7: the fixtures screen opens on the dropdown's first tournament; the dropdown's search finds another
+        /// <summary>The fixtures screen opens on the dropdown's first tournament; the dropdown's search finds another
         /// and picking it lists its fixtures; the fixtures search narrows them.</summary>
         [Fact]
-        public async Task D7_fixtures_dropdown_and_search()
+        public async Task fixtures_dropdown_and_search()
         {
             await using var game = await SignedIn();
             game.Send("tap MyFixtureTab");
@@ -244,10 +244,10 @@ namespace IxveTo.Tests
             Assert.Contains("\"search_key\": \"Group B\"", game.Log);
         }
 
-        /// <summary>D8: a finished fixture's post-match opens the summary of its kind: time trial attempts, a window
+        /// <summary>A finished fixture's post-match opens the summary of its kind: time trial attempts, a window
         /// round, and a knockout race with its players in finishing order.</summary>
         [Fact]
-        public async Task D8_post_match_summaries()
+        public async Task post_match_summaries()
         {
             await using var game = await SignedIn(seed =>
             {
@@ -305,9 +305,9 @@ namespace IxveTo.Tests
             ShowWhen(game, s => s.Any(l => l.Contains("viewResultScreen/tournamentNameText") && l.Contains(shownName)), "the result screen");
         }
 
-        /// <summary>D9: the detail's view-stages lists each stage with its type, track and laps.</summary>
+        /// <summary>The detail's view-stages lists each stage with its type, track and laps.</summary>
         [Fact]
-        public async Task D9_stages_and_rounds()
+        public async Task stages_and_rounds()
         {
             await using var game = await SignedIn();
             OpenFinished(game, "autumn", "Autumn grand prix");
@@ -319,10 +319,10 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "1" }, Texts(stages, "viewStagePopup/", "/RoundNo"));
         }
 
-        /// <summary>D10: notify me on a tournament whose registration opens tomorrow offers the reminder times that fit
+        /// <summary>Notify me on a tournament whose registration opens tomorrow offers the reminder times that fit
         /// before it; confirming sets the reminder on the server, a second one is refused.</summary>
         [Fact]
-        public async Task D10_notify_me()
+        public async Task notify_me()
         {
             await using var game = await SignedIn(seed =>
                 seed.tournaments.First(t => t.id == "trn-spring-open").registration_start_date = State.Iso(DateTime.UtcNow.AddHours(2).AddMinutes(30)));
@@ -347,10 +347,10 @@ namespace IxveTo.Tests
             ShowWhen(game, s => s.Any(l => l.Contains("notifyCallBackPopupText") && l.Contains("Tournament reminder already exists")), "the second reminder refused");
         }
 
-        /// <summary>D11: the result tabs of the finished solo tournament: final results, round summary, points
+        /// <summary>The result tabs of the finished solo tournament: final results, round summary, points
         /// breakdown, participants, winners with search, current standings round- and stage-wise.</summary>
         [Fact]
-        public async Task D11_results_tabs()
+        public async Task results_tabs()
         {
             await using var game = await SignedIn();
             OpenFinished(game, "autumn", "Autumn grand prix");
@@ -394,9 +394,9 @@ namespace IxveTo.Tests
             Assert.Contains(stageWise, l => l.Contains("currentStandingsPanel/stageNameeTextForRounds") && l.Contains("Qualifier standings - Group Stage"));
         }
 
-        /// <summary>D11, mixed tournament: the participants tab lists the solo players when no team entered.</summary>
+        /// <summary>Mixed tournament: the participants tab lists the solo players when no team entered.</summary>
         [Fact]
-        public async Task D11_mixed_participants_without_teams()
+        public async Task mixed_participants_without_teams()
         {
             await using var game = await SignedIn(seed => seed.tournaments.Single(t => t.id == "trn-autumn-gp").format_type = "mixed");
             OpenFinished(game, "autumn", "Autumn grand prix");
@@ -406,9 +406,9 @@ namespace IxveTo.Tests
             Assert.Equal(new[] { "Ava Rossi", "Ben Okafor", "Chen Li" }, Texts(participants, "playersParent/", "/playerNameText"));
         }
 
-        /// <summary>D11, team tournament: the final results' team tab and the participants' team pop-up with its squad.</summary>
+        /// <summary>Team tournament: the final results' team tab and the participants' team pop-up with its squad.</summary>
         [Fact]
-        public async Task D11_team_results_and_squad_popup()
+        public async Task team_results_and_squad_popup()
         {
             await using var game = await SignedIn();
             OpenFinished(game, "clash", "Team clash");
@@ -433,7 +433,7 @@ namespace IxveTo.Tests
 namespace IxveTo.Tests
 {
     /// <summary>
-    /// The rules the tournament jobs rest on: the server's status strings read into states, a card's state from its
+    /// The rules the tournament screens rest on: the server's status strings read into states, a card's state from its
     /// registration, dates and live match, the fixtures' check-in window and lifecycle, and the clocks they print.
     /// </summary>
     public class TournamentRuleTests

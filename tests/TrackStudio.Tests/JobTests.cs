@@ -8,11 +8,11 @@ using Xunit;
 
 namespace TrackStudio.Tests
 {
-    /// <summary>One test per job T1–T18 of the track library.</summary>
+    /// <summary>One test per feature of the track library.</summary>
     public class JobTests
     {
         [Fact]
-        public void T1_Generate_builds_every_stage_from_a_sample_preset()
+        public void Generate_builds_every_stage_from_a_sample_preset()
         {
             var progress = new List<float>();
             var s = Track.Settings(car: true);
@@ -34,7 +34,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T2_Path_is_a_closed_loop_starting_on_the_start_finish_straight()
+        public void Path_is_a_closed_loop_starting_on_the_start_finish_straight()
         {
             var s = Track.Settings();
             var path = DorrilixTrackPathBuilder.Build(s, new System.Random(7));
@@ -48,7 +48,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T3_Triggers_count_checkpoints_sectors_laps_and_wrong_way()
+        public void Triggers_count_checkpoints_sectors_laps_and_wrong_way()
         {
             var r = Track.Generate();
             var m = r.checkpointManager;
@@ -75,7 +75,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T4_Test_car_drives_by_keyboard_and_in_demo_mode()
+        public void Test_car_drives_by_keyboard_and_in_demo_mode()
         {
             var r = Track.Generate(Track.Settings(car: true));
             var car = r.root.GetComponentInChildren<DorrilixKeyboardCarController>();
@@ -109,7 +109,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T5_Generic_adapter_connects_any_car_to_the_track()
+        public void Generic_adapter_connects_any_car_to_the_track()
         {
             var r = Track.Generate();
             var car = Track.Probe("AnyCar");
@@ -125,7 +125,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T6_Runtime_API_answers_queries_about_the_track()
+        public void Runtime_API_answers_queries_about_the_track()
         {
             var r = Track.Generate();
             var api = r.root.GetComponentInChildren<DorrilixTrackRuntimeAPI>();
@@ -143,7 +143,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T7_Weather_switcher_fades_fog_and_rain_to_the_new_weather()
+        public void Weather_switcher_fades_fog_and_rain_to_the_new_weather()
         {
             var r = Track.Generate();
             Host.Frame();
@@ -157,7 +157,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T8_Time_of_day_switcher_moves_sun_and_ambient_and_switches_floodlights()
+        public void Time_of_day_switcher_moves_sun_and_ambient_and_switches_floodlights()
         {
             var r = Track.Generate();
             Host.Frame();
@@ -176,7 +176,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T9_Control_panel_buttons_switch_weather_and_time_and_M_toggles_the_minimap()
+        public void Control_panel_buttons_switch_weather_and_time_and_M_toggles_the_minimap()
         {
             var r = Track.Generate();
             Host.Frame();
@@ -195,7 +195,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T10_Cameras_follow_the_car_rise_to_the_top_view_and_fly_through()
+        public void Cameras_follow_the_car_rise_to_the_top_view_and_fly_through()
         {
             Host.Reset();
             var car = new GameObject("Car");
@@ -232,7 +232,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T11_Sky_is_rebuilt_from_the_game_session_choice()
+        public void Sky_is_rebuilt_from_the_game_session_choice()
         {
             var r = Track.Generate();
             GameSessionManager.Instance = new GameSessionManager { selectedWeather = " Foggy ", selectedTimeOfDay = "Morning" };
@@ -245,7 +245,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T12_Race_bootstrap_installs_the_race_policies_once()
+        public void Race_bootstrap_installs_the_race_policies_once()
         {
             var r = Track.Generate();
             DorrilixRaceTrackBootstrap.ApplyToActiveScene();
@@ -257,7 +257,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T13_Quality_band_configures_streaming_and_optimisation()
+        public void Quality_band_configures_streaming_and_optimisation()
         {
             var r = Track.Generate();
             var streamer = r.root.GetComponentInChildren<DorrilixDetailStreamer>();
@@ -278,7 +278,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T14_Rain_and_night_mood_presets_build_their_groups_once()
+        public void Rain_and_night_mood_presets_build_their_groups_once()
         {
             var r = Track.Generate();
             var mobile = DorrilixOptimizationProfile.CreateDefault(DorrilixOptimizationTarget.Mobile);
@@ -295,7 +295,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T15_Start_lights_hold_the_car_until_green()
+        public void Start_lights_hold_the_car_until_green()
         {
             var r = Track.Generate();
             var lights = r.root.GetComponentInChildren<DorrilixStartLightController>();
@@ -313,7 +313,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T16_Sponsor_rotator_paints_and_rotates_group_textures()
+        public void Sponsor_rotator_paints_and_rotates_group_textures()
         {
             var r = Track.Generate();
             var set = ScriptableObject.CreateInstance<DorrilixSponsorGroupSet>();
@@ -337,7 +337,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T17_Procedural_textures_and_materials_follow_the_target()
+        public void Procedural_textures_and_materials_follow_the_target()
         {
             DorrilixProceduralTextureFactory.SetQuality(DorrilixOptimizationTarget.Mobile);
             var mobile = DorrilixProceduralTextureFactory.Asphalt();
@@ -360,7 +360,7 @@ namespace TrackStudio.Tests
         }
 
         [Fact]
-        public void T18_Metadata_and_manifest_record_the_settings()
+        public void Metadata_and_manifest_record_the_settings()
         {
             var s = Track.Settings();
             s.enableBridges = false;

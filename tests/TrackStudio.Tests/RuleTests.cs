@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TrackStudio.Tests
 {
-    /// <summary>The rules the jobs rest on: path layout, sectors and DRS, checkpoint order, weather and light tables, quality bands.</summary>
+    /// <summary>The rules the track library rests on: path layout, sectors and DRS, checkpoint order, weather and light tables, quality bands.</summary>
     public class RuleTests
     {
         [Theory]

@@ -23,8 +23,6 @@ namespace IxveTo
 
         ///------------------------ RPC's Triggered from Host Player to all ------------------------///
         
-        // Task : 01
-
         public void Update_Position(int id, float totalPoints, bool isdebug)
         {
             // 1. Find My Racer Data (for UI highlight in Window Standings)
@@ -253,7 +251,6 @@ namespace IxveTo
         }
 
 
-        // Task : 02
         public void Show_StartUI()
         {
             Debug.Log("ShowStartUI");
@@ -279,7 +276,6 @@ namespace IxveTo
             }
         }
 
-        // Task : 03 
         public IEnumerator StartUI_Delay() 
         {
             // A very short wait, which in practice lasts at least one frame, so the weather popup
@@ -331,7 +327,6 @@ namespace IxveTo
         }
 
 
-        // Task : 04
        private void Update_Final_Leaderboard_UI(List<Racer_Position> sortedList, HostFinalSummaryPayload sourceData = null)
 {
     if (reconnectingPanel != null)

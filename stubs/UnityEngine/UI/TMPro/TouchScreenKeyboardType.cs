@@ -1,5 +1,4 @@
 // Stands in for Unity's UnityEngine.TouchScreenKeyboardType, the keyboard kind an input field asks for.
-// Placed here by the unity-ui helper because TMP_InputField.keyboardType needs it; it belongs beside TouchScreenKeyboard in Core.
 namespace UnityEngine
 {
     public enum TouchScreenKeyboardType
