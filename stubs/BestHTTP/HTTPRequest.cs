@@ -34,8 +34,7 @@ namespace Best.HTTP
         Error,
         Aborted,
         ConnectionTimedOut,
-        TimedOut,
-        ProcessingTimedOut
+        TimedOut
     }
 
     public sealed class HTTPRequest
