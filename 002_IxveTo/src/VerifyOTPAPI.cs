@@ -376,7 +376,7 @@ public class VerifyOTPAPI : BaseApiManager
         SplashAPI.Instance.APIforGetSplash(splashPayload, (resp) =>
         {
             // On a null reply the spinner is reset, but isApiFinished stays false, so the
-            // WaitUntil below never completes and HandleVerificationSuccess is not called.
+            // WaitUntil below, and so HandleVerificationSuccess, waits until a retry answers.
             if (resp == null)
             {
                 // Stop spinner
