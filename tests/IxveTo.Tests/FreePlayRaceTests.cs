@@ -20,7 +20,7 @@ namespace IxveTo.Tests
         /// <summary>The hot lap's laps are posted and recorded, the result screen lists them with their totals,
         /// and retry starts the race again.</summary>
         [Fact]
-        public async Task hot_lap_result_posted_shown_and_retried()
+        public async Task Hot_lap_result_posted_shown_and_retried()
         {
             await using var game = await GameRun.StartAsync(seed => seed.free_play.First(g => g.id == "fp-spa-hotlap").no_of_laps = 2,
                 GameRun.SignedIn("usr-ava", ("team_id", "team-apex")), "--ai-driver", "--track-length", "1200");

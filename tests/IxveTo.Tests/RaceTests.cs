@@ -44,7 +44,7 @@ namespace IxveTo.Tests
         /// <summary>The three laps are counted at the lap line, the last one ends the race, and the result
         /// panel shows Ava's race time (the race clock's) as completed; its exit button goes back to the menu.</summary>
         [Fact]
-        public async Task practice_three_laps_then_the_result_panel_and_back_to_the_menu()
+        public async Task Practice_three_laps_then_the_result_panel_and_back_to_the_menu()
         {
             await using var game = await PracticeStarted();
             for (int lap = 1; lap <= 3; lap++)
@@ -72,7 +72,7 @@ namespace IxveTo.Tests
         /// dropdowns, and keep them over the restart, which reloads the track and starts the race again; quit goes back
         /// to the menu.</summary>
         [Fact]
-        public async Task pause_settings_restart_and_quit()
+        public async Task Pause_settings_restart_and_quit()
         {
             await using var game = await PracticeStarted();
             game.Send("call Pause_Menu.Pause");

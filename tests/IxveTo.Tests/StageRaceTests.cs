@@ -66,7 +66,7 @@ namespace IxveTo.Tests
         /// <summary>The list's check-in opens the window pop-up on the first unplayed round; starting it races that
         /// round as a hot lap, and its one-participant host result is recorded with Ava's time.</summary>
         [Fact]
-        public async Task window_round_race_and_host_result()
+        public async Task Window_round_race_and_host_result()
         {
             await using var game = await Start(t => t.stages[0].no_of_laps = 1, "trn-window-challenge");
             Find(game, "window", "Window Challenge");
@@ -91,7 +91,7 @@ namespace IxveTo.Tests
         /// <summary>Once the tournament's track is downloaded, the fixture's ready-up asks for the attempts and offers
         /// the play pop-up; the attempt is raced as a time trial, the server counts it, and the next ready-up shows it.</summary>
         [Fact]
-        public async Task time_trial_attempt_counted()
+        public async Task Time_trial_attempt_counted()
         {
             await using var game = await Start(null, "trn-tt-masters");
             Find(game, "trial", "Time Trial Masters");

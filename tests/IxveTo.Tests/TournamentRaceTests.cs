@@ -83,7 +83,7 @@ namespace IxveTo.Tests
         /// progress post after lap 1, the finish ranked 1st among the room's finish times, the final result, the
         /// host's summary of all three participants, the final leaderboard, and back to the tournament list.</summary>
         [Fact]
-        public async Task knockout_race_progress_final_result_host_summary_and_back_to_the_menu()
+        public async Task Knockout_race_progress_final_result_host_summary_and_back_to_the_menu()
         {
             await using var game = await SignedIn("--ai-driver", "--track-length", "1200");
             CheckInAndRace(game);
@@ -131,7 +131,7 @@ namespace IxveTo.Tests
         /// <summary>In a tournament, quitting from the pause menu reports a manual exit to the server (the race
         /// counts as not completed) and leaves the room for the screen the player came from.</summary>
         [Fact]
-        public async Task tournament_quit_from_the_pause_menu_reports_manual_exit_and_leaves()
+        public async Task Tournament_quit_from_the_pause_menu_reports_manual_exit_and_leaves()
         {
             await using var game = await SignedIn("--track-length", "1200");
             CheckInAndRace(game);
@@ -153,7 +153,7 @@ namespace IxveTo.Tests
         /// room she is kept in as inactive, finds her own car (no new one), restores her progress, reports
         /// "reconnect" to the server and races on.</summary>
         [Fact]
-        public async Task rejoin_after_a_connection_drop_finds_her_own_car_and_races_on()
+        public async Task Rejoin_after_a_connection_drop_finds_her_own_car_and_races_on()
         {
             await using var game = await SignedIn("--ai-driver", "--track-length", "1200");
             CheckInAndRace(game);

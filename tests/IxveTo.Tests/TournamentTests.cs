@@ -66,7 +66,7 @@ namespace IxveTo.Tests
         /// <summary>Each tab asks for its list, the scroll to the end of the first page asks for the next, and the
         /// search panel lists what the search finds in the tab.</summary>
         [Fact]
-        public async Task list_tabs_paging_and_search()
+        public async Task List_tabs_paging_and_search()
         {
             await using var game = await SignedIn(seed =>
             {
@@ -112,7 +112,7 @@ namespace IxveTo.Tests
         /// <summary>The card's star favourites the tournament on the server and lists it under my favourites; the
         /// highlighted star takes it off again.</summary>
         [Fact]
-        public async Task favourite_and_unfavourite()
+        public async Task Favourite_and_unfavourite()
         {
             await using var game = await SignedIn();
             game.Send("tap TournamentTab");
@@ -142,7 +142,7 @@ namespace IxveTo.Tests
 
         /// <summary>A card's view button opens the result screen on the tournament's detail.</summary>
         [Fact]
-        public async Task tournament_detail()
+        public async Task Tournament_detail()
         {
             await using var game = await SignedIn();
             var detail = OpenSpringOpenDetail(game);
@@ -158,7 +158,7 @@ namespace IxveTo.Tests
         /// <summary>Register shows Ava's car and driver first; without the rules accepted it is refused on screen;
         /// accepted, the server registers her and the success pop-up shows; a second registration shows the failed one.</summary>
         [Fact]
-        public async Task register_solo_then_again()
+        public async Task Register_solo_then_again()
         {
             await using var game = await SignedIn();
             OpenSpringOpenDetail(game);
@@ -195,7 +195,7 @@ namespace IxveTo.Tests
         /// <summary>The live card's check-in opens the check-in screen; checking in is recorded on the
         /// server and the lobby connects through Photon, joins the match's room and loads the track scene.</summary>
         [Fact]
-        public async Task check_in_then_lobby_joins_the_room_and_loads_the_track()
+        public async Task Check_in_then_lobby_joins_the_room_and_loads_the_track()
         {
             await using var game = await SignedIn(seed =>
                 seed.tournaments.First(t => t.id == "trn-live-cup").stages[0].matches[0].start_at = State.Iso(DateTime.UtcNow.AddMinutes(5)));
@@ -220,7 +220,7 @@ namespace IxveTo.Tests
         /// <summary>The fixtures screen opens on the dropdown's first tournament; the dropdown's search finds another
         /// and picking it lists its fixtures; the fixtures search narrows them.</summary>
         [Fact]
-        public async Task fixtures_dropdown_and_search()
+        public async Task Fixtures_dropdown_and_search()
         {
             await using var game = await SignedIn();
             game.Send("tap MyFixtureTab");
@@ -247,7 +247,7 @@ namespace IxveTo.Tests
         /// <summary>A finished fixture's post-match opens the summary of its kind: time trial attempts, a window
         /// round, and a knockout race with its players in finishing order.</summary>
         [Fact]
-        public async Task post_match_summaries()
+        public async Task Post_match_summaries()
         {
             await using var game = await SignedIn(seed =>
             {
@@ -307,7 +307,7 @@ namespace IxveTo.Tests
 
         /// <summary>The detail's view-stages lists each stage with its type, track and laps.</summary>
         [Fact]
-        public async Task stages_and_rounds()
+        public async Task Stages_and_rounds()
         {
             await using var game = await SignedIn();
             OpenFinished(game, "autumn", "Autumn grand prix");
@@ -322,7 +322,7 @@ namespace IxveTo.Tests
         /// <summary>Notify me on a tournament whose registration opens tomorrow offers the reminder times that fit
         /// before it; confirming sets the reminder on the server, a second one is refused.</summary>
         [Fact]
-        public async Task notify_me()
+        public async Task Notify_me()
         {
             await using var game = await SignedIn(seed =>
                 seed.tournaments.First(t => t.id == "trn-spring-open").registration_start_date = State.Iso(DateTime.UtcNow.AddHours(2).AddMinutes(30)));
@@ -350,7 +350,7 @@ namespace IxveTo.Tests
         /// <summary>The result tabs of the finished solo tournament: final results, round summary, points
         /// breakdown, participants, winners with search, current standings round- and stage-wise.</summary>
         [Fact]
-        public async Task results_tabs()
+        public async Task Results_tabs()
         {
             await using var game = await SignedIn();
             OpenFinished(game, "autumn", "Autumn grand prix");
@@ -396,7 +396,7 @@ namespace IxveTo.Tests
 
         /// <summary>Mixed tournament: the participants tab lists the solo players when no team entered.</summary>
         [Fact]
-        public async Task mixed_participants_without_teams()
+        public async Task Mixed_participants_without_teams()
         {
             await using var game = await SignedIn(seed => seed.tournaments.Single(t => t.id == "trn-autumn-gp").format_type = "mixed");
             OpenFinished(game, "autumn", "Autumn grand prix");
@@ -408,7 +408,7 @@ namespace IxveTo.Tests
 
         /// <summary>Team tournament: the final results' team tab and the participants' team pop-up with its squad.</summary>
         [Fact]
-        public async Task team_results_and_squad_popup()
+        public async Task Team_results_and_squad_popup()
         {
             await using var game = await SignedIn();
             OpenFinished(game, "clash", "Team clash");
