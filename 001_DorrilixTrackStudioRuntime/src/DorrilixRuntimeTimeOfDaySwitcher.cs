@@ -91,6 +91,16 @@ namespace Dorrilix.TrackStudio.Runtime
             if (weatherManager != null)
             {
                 weatherManager.timeOfDay = tod;
+                // The weather's sun dimming and fog tint carry over to the new time of day, and the
+                // weather fade restarts towards the same values, so the two switchers do not fight.
+                var weatherSwitcher = weatherManager.GetComponent<DorrilixRuntimeWeatherSwitcher>();
+                if (weatherSwitcher != null)
+                {
+                    var weather = weatherSwitcher.FadingTo ?? weatherManager.weather;
+                    weatherSwitcher.SetWeather(weather);
+                    _to.sunIntensity = weatherSwitcher.SunIntensityFor(weather);
+                    _to.fogColor = weatherSwitcher.FogColorFor(weather);
+                }
                 if (weatherManager.timeOfDayController != null)
                     weatherManager.timeOfDayController.timeOfDay = tod;
                 if (weatherManager.skyController != null)

@@ -25,6 +25,9 @@ namespace Dorrilix.TrackStudio.Runtime
         bool _targetWet;
         DorrilixWeatherType _targetWeather;
 
+        /// <summary>The weather being faded to, or null when no fade runs.</summary>
+        public DorrilixWeatherType? FadingTo => _transitioning ? _targetWeather : (DorrilixWeatherType?)null;
+
         void Awake()
         {
             _manager = GetComponent<DorrilixWeatherManager>();
@@ -93,7 +96,7 @@ namespace Dorrilix.TrackStudio.Runtime
         /// Example: a preset with sun intensity 1.2 gives 0.6 under heavy rain and 0.96 under
         /// cloud.
         /// </summary>
-        float SunIntensityFor(DorrilixWeatherType type)
+        internal float SunIntensityFor(DorrilixWeatherType type)
         {
             // Scale the active preset's sun intensity by an overcast factor.
             float baseIntensity = _manager != null
@@ -110,7 +113,7 @@ namespace Dorrilix.TrackStudio.Runtime
             }
         }
 
-        Color FogColorFor(DorrilixWeatherType type)
+        internal Color FogColorFor(DorrilixWeatherType type)
         {
             // The fallback colour (0.8, 0.85, 0.9) is used only when there is no manager.
             var baseFog = _manager != null ? DorrilixTimeOfDayController.GetPreset(_manager.timeOfDay).fogColor : new Color(0.8f, 0.85f, 0.9f);

@@ -163,11 +163,13 @@ namespace TrackStudio.Tests
             Host.Frame();
             var switcher = r.root.GetComponentInChildren<DorrilixRuntimeTimeOfDaySwitcher>();
             var noon = DorrilixTimeOfDayController.GetPreset(DorrilixTimeOfDay.Noon);
+            r.root.GetComponentInChildren<DorrilixRuntimeWeatherSwitcher>().SetWeather(DorrilixWeatherType.HeavyRain);
             switcher.SetTimeOfDay(DorrilixTimeOfDay.Noon);
             Host.Frames((int)(switcher.transitionDuration / 0.02f) + 2);
 
             Assert.Equal(DorrilixTimeOfDay.Noon, r.weatherManager.timeOfDay);
-            Assert.Equal(noon.sunIntensity, switcher.sun.intensity, 3);
+            Assert.Equal(noon.sunIntensity * 0.5f, switcher.sun.intensity, 3);
+            Assert.Equal(noon.fogColor * 0.55f, RenderSettings.fogColor);
             Assert.Equal(noon.ambient, RenderSettings.ambientLight);
             var floodlights = r.root.GetComponentsInChildren<DorrilixGeneratedProp>(true)
                 .Where(p => p.category == DorrilixReplacementCategory.FloodlightPrefab).SelectMany(p => p.GetComponentsInChildren<Light>(true)).ToList();
