@@ -24,10 +24,10 @@ public partial class GetNewsListAPI : BaseApiManager
 {
     public void APIforGetNewsList(int startIndex,int length)
     {
-        // When offline, the scroll-loading state is stopped and no popup is shown.
+        // When offline, the scroll-loading state, loader and lock are released and no popup is shown.
         if (!UiManager.Instance.IsInternetAvailable())
         {
-            NewsListManager.Instance.StopMissionUpdateScroll();
+            StopMissionLoaderScrollLock();
             Debug.LogError($"{TAG} No Internet Connection");
             return;
         }
@@ -66,7 +66,7 @@ public partial class GetNewsListAPI : BaseApiManager
     {
         if (response == null)
         {
-            NewsListManager.Instance.StopMissionUpdateScroll();
+            StopMissionLoaderScrollLock();
             HandleNoNewsListResponse();
             return;
         }
@@ -127,10 +127,11 @@ public partial class GetNewsListAPI : BaseApiManager
     }
     void SetDataToNewsListScrollView(GetNewsResponse response)
     {
-        // This early return skips StopMissionLoaderScrollLock, so the loader and lock stay set.
+        // An empty reply releases the loader and lock too, so the next page can still be requested.
         if (response == null || response.data == null)
         {
             Debug.LogError($"{TAG} Response or response.data is NULL");
+            StopMissionLoaderScrollLock();
             return;
         }
 
