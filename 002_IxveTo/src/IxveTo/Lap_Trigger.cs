@@ -13,8 +13,12 @@ namespace IxveTo
 		{
 			if (col.transform.tag == PlayerTag || col.transform.tag == RacerTag)
 			{
-				// Adds a lap on every exit by a tagged car, without checking checkpoint order.
+				// A lap counts only when the checkpoints have set canPassLap since the last one, as
+				// Checkpoint_Trigger counts it, so backing out over the line and driving through again
+				// adds nothing.
+				if (!col.GetComponent<Car_Position>().canPassLap) return;
 				col.GetComponent<Car_Position>().currentLap = col.GetComponent<Car_Position>().currentLap + 1;
+				col.GetComponent<Car_Position>().canPassLap = false;
 
 			}
 		}
