@@ -42,8 +42,8 @@ public class UpdateCustomizedCarAPI : BaseApiManager
     }
 
     /// <summary>
-    /// Unlike the car-model call, the no-internet path here registers no retry hook, so
-    /// NoInternetConnectCallBack runs only if something else assigns it.
+    /// As in the car-model call, the no-internet path registers NoInternetConnectCallBack as the
+    /// retry hook, so retry resends the same payload.
     /// </summary>
     public void APIforUpdateCustomizedCar(CustomizeCarModelPayload payload)
     {
@@ -53,6 +53,7 @@ public class UpdateCustomizedCarAPI : BaseApiManager
         {
             Debug.LogWarning("[UpdateCustomizedCarAPI] ? No Internet");
             UiManager.Instance.SetNoInternetScreen(true, true);
+            UiManager.Instance.noInternetConnectAction = NoInternetConnectCallBack;
             return;
         }
 
