@@ -149,8 +149,12 @@ public class AssetBundleDownloader : MonoBehaviour
                 // Prevent the corrupted file from sitting on the disk
                 handler.removeFileOnAbort = true;
                 uwr.downloadHandler = handler;
-                // Timeout is in seconds.
-                uwr.timeout = 30;
+                // No limit on the whole transfer (uwr.timeout counts from the start, so a large bundle
+                // on a slow link could never finish): the loop below aborts the request once no byte
+                // has arrived for 30 seconds.
+                const float stallTimeout = 30f;
+                ulong lastDownloadedBytes = 0;
+                float lastByteTime = Time.realtimeSinceStartup;
 
                 var operation = uwr.SendWebRequest();
                 while (!operation.isDone)
@@ -176,6 +180,18 @@ public class AssetBundleDownloader : MonoBehaviour
                     // reports it.
                     if (uwr.result == UnityWebRequest.Result.ConnectionError)
                         break;
+
+                    if (uwr.downloadedBytes != lastDownloadedBytes)
+                    {
+                        lastDownloadedBytes = uwr.downloadedBytes;
+                        lastByteTime = Time.realtimeSinceStartup;
+                    }
+                    else if (Time.realtimeSinceStartup - lastByteTime > stallTimeout)
+                    {
+                        // Aborted like a timed-out request: the failure branch below reports it.
+                        uwr.Abort();
+                        break;
+                    }
 
                     onProgress?.Invoke(uwr.downloadProgress);
                     yield return null;
