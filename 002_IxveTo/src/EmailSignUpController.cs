@@ -123,8 +123,8 @@ public class EmailSignUpController : MonoBehaviour
         // Check connection directly (no AddListener to avoid pollution)
         if (!UiManager.Instance.GuardInternetConnection(OnSendOtpClicked) ) return;
 
-        // Register the e-mail via RegisterUserAPI
-        RegisterUserAPI.Instance.APIforRegisterUser("", emailInput.text, false);
+        // Register the e-mail and password via RegisterUserAPI
+        RegisterUserAPI.Instance.APIforRegisterUser("", emailInput.text, false, passwordInput.text);
     }
     
     // -------------------------------------------------------------

@@ -13,6 +13,7 @@ public class RegisterPayload
 {
     public string phone;
     public string email;
+    public string password;
     /// <summary>
     /// This client always sends "player".
     /// </summary>
@@ -80,10 +81,12 @@ public class RegisterUserAPI : BaseApiManager
     /// </summary>
     /// <param name="phone">Phone Number (optional)</param>
     /// <param name="email">Email Address (optional)</param>
-    public void APIforRegisterUser(string phone, string email, bool isResend = false)
+    /// <param name="password">Password chosen at e-mail sign-up (optional)</param>
+    public void APIforRegisterUser(string phone, string email, bool isResend = false, string password = null)
     {
         cachedPhone = phone;
         cachedEmail = email;
+        cachedPassword = password;
         isResendRequest = isResend;
 
         // 1. Check Internet first
@@ -116,6 +119,7 @@ public class RegisterUserAPI : BaseApiManager
             {
                 phone = !string.IsNullOrEmpty(phone) ? phone : null,
                 email = !string.IsNullOrEmpty(email) ? email : null,
+                password = !string.IsNullOrEmpty(password) ? password : null,
                 role = "player",
                 device_type = "android",
                 device_token = SystemInfo.deviceUniqueIdentifier,
@@ -325,7 +329,7 @@ public class RegisterUserAPI : BaseApiManager
             UiManager.Instance.SetConnectionTimeoutScreen(false, false);
             // Retries always pass isResend false, so a successful retry of a resend still opens
             // the OTP screen.
-            APIforRegisterUser(cachedPhone, cachedEmail, false);
+            APIforRegisterUser(cachedPhone, cachedEmail, false, cachedPassword);
         }
         else
         {
@@ -341,7 +345,7 @@ public class RegisterUserAPI : BaseApiManager
         if (UiManager.Instance.IsInternetAvailable())
         {
             UiManager.Instance.SetNoInternetScreen(false, true);
-            APIforRegisterUser(cachedPhone, cachedEmail, false);
+            APIforRegisterUser(cachedPhone, cachedEmail, false, cachedPassword);
         }
         else
         {
@@ -365,7 +369,7 @@ public class RegisterUserAPI : BaseApiManager
             // The API is called again once the connection returns.
             UiManager.Instance.SetNoInternetScreen(false, true);
             UiManager.Instance.SetLoadingScreen(false);
-            APIforRegisterUser(cachedPhone, cachedEmail, false);
+            APIforRegisterUser(cachedPhone, cachedEmail, false, cachedPassword);
         }
         else
         {

@@ -105,6 +105,7 @@ namespace GameServer
                     display_id = s.NewDisplayId(),
                     phone = phone,
                     email = email,
+                    password = c.Str("password"),
                     login_method = !string.IsNullOrEmpty(phone) ? "phone" : "email",
                     created_at = s.NowIso,
                     access_token = s.NewId("tok")

@@ -225,7 +225,7 @@ namespace IxveTo.Tests
         /// <summary>The older sign-in panels (shown with the Player's --older-sign-in option): e-mail and password
         /// with a wrong password, an unknown e-mail and the right password; a phone OTP refused for an unknown number, sent
         /// to a known one and typed into the panel's boxes (a wrong code refused, the resent one verified); a phone sign-up
-        /// opening the OTP screen; a guest login.</summary>
+        /// opening the OTP screen; an e-mail sign-up whose password then logs in; a guest login.</summary>
         [Fact]
         public async Task Older_sign_in_panels_log_in_by_password_phone_otp_and_as_guest()
         {
@@ -275,6 +275,17 @@ namespace IxveTo.Tests
             game.Send("call PhoneSignUpController.OnSendOtpClicked");
             game.ShowUntil("ScreenCanvas/OTPScreen/topPhoneNoText [TextMeshProUGUI] \"+91 ******6789\"");
             Assert.NotNull(game.Server.LastOtp("9123456789"));
+
+            game.Send("type EmailSignUpController/emailInput new@example.com");
+            game.Send("type EmailSignUpController/passwordInput Signup@2024");
+            game.Send("type EmailSignUpController/confirmPasswordInput Signup@2024");
+            game.Send("tap EmailSignUpController/agreementToggle");
+            game.Send("call EmailSignUpController.OnSendOtpClicked");
+            game.WaitFor("Registration Success");
+            game.Send("type LoginEmailController/emailInput new@example.com");
+            game.Send("type LoginEmailController/passwordInput Signup@2024");
+            game.Send("tap LoginEmailController/signInBtn");
+            game.WaitFor("[LoginEmail] Login successful");
 
             game.Send("call AuthEntryController.OnGuestClicked");
             game.WaitFor("Entering Dashboard as Guest");
