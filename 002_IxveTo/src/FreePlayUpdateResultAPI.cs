@@ -175,9 +175,9 @@ public class FreePlayUpdateResultAPI : BaseApiManager
             {
                 string apiMessage = jsonObject["message"]?.ToString() ?? $"Update result failed: {responseCode}";
                 Debug.LogWarning($"[FreePlayUpdateResultAPI] API Error → {apiMessage}");
-                // Server rejections also auto-retry every 4 seconds. This continues until a call
-                // succeeds or the object is disabled.
-                AttemptAutoRetry();
+                // A server error (5xx) auto-retries every 4 seconds; a rejection is reported once
+                // and not resent, as it would only be rejected again.
+                if (response.StatusCode >= 500) AttemptAutoRetry();
                 Fail(apiMessage);
                 return;
             }

@@ -65,6 +65,13 @@ namespace IxveTo.Tests
             game.Send("call FreePlayResultScreenController.OnClickRetry");
             game.WaitFor("[Player] Scene loaded: spacircuit");
             game.WaitFor("Starting Mode: Training_HotLap");
+
+            // The game withdrawn during the retried race: its result is rejected, posted once and not sent again.
+            lock (game.Server.State.Gate) game.Server.State.Data.free_play.RemoveAll(g => g.id == "fp-spa-hotlap");
+            game.WaitFor("[FreePlayUpdateResultAPI] API Error → Game not found", 240);
+            game.Send("wait 5");
+            game.Show();
+            Assert.Equal(2, Regex.Matches(game.Log, @"\[FreePlayUpdateResultAPI\] URL → ").Count);
         }
     }
 }
