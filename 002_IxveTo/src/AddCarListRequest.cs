@@ -21,6 +21,7 @@ public class CarKiPayload
     public int selectedTextureIndex;
     public int selectedSpoilerIndex;
     public int selectedTyreIndex;
+    public int selectedRimsIndex;
 }
 
 //********************************************************//

@@ -668,7 +668,7 @@ public class CarCustomizeScreenScript : MonoBehaviour
             Debug.Log("selectedTextureIndex" + CarSelectionScreenManager.Instance.selectedTextureIndex);
             Debug.Log("selectedTyreIndex" + CarSelectionScreenManager.Instance.selectedTyreIndex);
 
-            // The payload carries only the spoiler, texture and tyre indices.
+            // The payload carries the spoiler, texture, tyre and rim indices; the sponsor is not sent.
             CustomizeCarModelPayload customizeCarModelPayload = new CustomizeCarModelPayload
             {
                 id = existingUserCarModel_Id,
@@ -676,7 +676,8 @@ public class CarCustomizeScreenScript : MonoBehaviour
                 {
                     selectedSpoilerIndex = CarSelectionScreenManager.Instance.selectedSpoilerIndex,
                     selectedTextureIndex = CarSelectionScreenManager.Instance.selectedTextureIndex,
-                    selectedTyreIndex = CarSelectionScreenManager.Instance.selectedTyreIndex
+                    selectedTyreIndex = CarSelectionScreenManager.Instance.selectedTyreIndex,
+                    selectedRimsIndex = CarSelectionScreenManager.Instance.selectedWheelRimIndex
                 }
             };
 
@@ -703,7 +704,8 @@ public class CarCustomizeScreenScript : MonoBehaviour
                 {
                     selectedSpoilerIndex = CarSelectionScreenManager.Instance.selectedSpoilerIndex,
                     selectedTextureIndex = CarSelectionScreenManager.Instance.selectedTextureIndex,
-                    selectedTyreIndex = CarSelectionScreenManager.Instance.selectedTyreIndex
+                    selectedTyreIndex = CarSelectionScreenManager.Instance.selectedTyreIndex,
+                    selectedRimsIndex = CarSelectionScreenManager.Instance.selectedWheelRimIndex
                 }
             };
             AddCarListAPI.Instance.APIforAddCarList(addCarListPayload);

@@ -1127,6 +1127,7 @@ public class CarShowroomUIScript : MonoBehaviour
             selectedSpoilerIndex = CarSelectionScreenManager.Instance.selectedSpoilerIndex,
             selectedTextureIndex = CarSelectionScreenManager.Instance.selectedTextureIndex,
             selectedTyreIndex = CarSelectionScreenManager.Instance.selectedTyreIndex,
+            selectedRimsIndex = CarSelectionScreenManager.Instance.selectedWheelRimIndex,
         };
 
         AddCarListPayload payload = new AddCarListPayload()

@@ -530,6 +530,7 @@ public class UpdateCarModelAPI : BaseApiManager
         public int selectedTextureIndex;
         public int selectedSpoilerIndex;
         public int selectedTyreIndex;
+        public int selectedRimsIndex;
     }
 
     [System.Serializable]

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using PhotonPlayer = Photon.Realtime.Player;
 
 /// <summary>
-/// Sends paint, spoiler and tyre choices as an encrypted PUT. A successful reply replaces
+/// Sends paint, spoiler, tyre and rim choices as an encrypted PUT. A successful reply replaces
 /// GameData's user car list.
 /// </summary>
 public class UpdateCustomizedCarAPI : BaseApiManager

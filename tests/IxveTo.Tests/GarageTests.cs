@@ -142,7 +142,7 @@ namespace IxveTo.Tests
             game.WaitFor("[Player] Scene loaded: MyCarListScene");
 
             var kit = Server(game, s => AvaOn(s).cars.Single().car_kit);
-            Assert.Equal((3, 2, 2), (kit.selectedTextureIndex, kit.selectedSpoilerIndex, kit.selectedTyreIndex));
+            Assert.Equal((3, 2, 2, 2), (kit.selectedTextureIndex, kit.selectedSpoilerIndex, kit.selectedTyreIndex, kit.selectedRimsIndex));
         }
 
         /// <summary>The driver tab (after the driver download) lists the drivers with Ava's first; the other one,
