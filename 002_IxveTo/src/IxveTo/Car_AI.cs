@@ -43,6 +43,8 @@ namespace IxveTo
 
         void OnDisable()
         {
+            // Enabled again (a respawn may have moved the car meanwhile), it heads for the route point nearest ahead.
+            targetIndex = -1;
             if (controller == null) return;
             controller.throttleInput = 0f;
             controller.brakeInput = 0f;
